@@ -1,0 +1,11 @@
+namespace SG2
+{
+    public partial interface IMasterQuestDialogDidShowEnemyEventData : IMasterQuestDialogEventData
+    {
+        /// <summary>
+        /// Actor whose appearance triggers these lines; the lines come from the base event
+        /// interface.
+        /// </summary>
+        MasterQuestDialogActorData actor { get; }
+    }
+}

@@ -1,0 +1,49 @@
+using ProtoBuf;
+
+namespace JALNORO
+{
+	/// <summary>
+	/// Continue call; shares the field layout of the lose request.
+	/// </summary>
+	[ProtoContract]
+	public sealed class MultiPlayQuestContinueRequest : ITokenizedRequest
+	{
+		[ProtoMember(1)]
+		public string roomId { get; set; }
+
+		[ProtoMember(2)]
+		public uint submitToken { get; set; }
+
+		[ProtoMember(240)]
+		public uint time { get; set; }
+
+		[ProtoMember(241)]
+		public string ctoken { get; set; }
+
+		[ProtoMember(242)]
+		public string stoken { get; set; }
+
+		[ProtoMember(243)]
+		public uint platform { get; set; }
+
+		[ProtoMember(244)]
+		public uint client { get; set; }
+
+		[ProtoMember(245)]
+		public ulong rtoken { get; set; }
+
+		[ProtoMember(246)]
+		public uint rcount { get; set; }
+
+		[ProtoMember(247)]
+		public uint otime { get; set; }
+        
+		/// <summary>
+		/// Adds roomId and submitToken to the shared text; a null roomId shows as nothing.
+		/// </summary>
+		public string ToLogString()
+		{
+			return LoggingUtils.RequestToString( this ) + ", roomId=" + roomId + ",submitToken=" + submitToken;
+		}
+	}
+}

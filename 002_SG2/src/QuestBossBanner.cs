@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Acts like the start banner unchanged.
+/// </summary>
+public class QuestBossBanner : QuestStartBanner
+{
+
+}

@@ -1,0 +1,8 @@
+public class RoomBattleProgressData
+{
+	public int pTrn;
+
+	public int eTrn;
+
+	public int nTrn;
+}

@@ -1,0 +1,127 @@
+using System.Collections.Generic;
+
+namespace SG2
+{
+	/// <summary>
+	/// Builds cached proxy lists from the current user's deck.
+	/// </summary>
+	public class UserDeckProxy
+	{		
+		protected IUserDeckData _data;
+		private List<UserCharacterProxy> _proxies;
+
+		public UserDeckProxy()
+		{
+			// The deck is read once, here, and no changes made later are followed.
+			this._data = SG2Instance.User.Data.deck;
+		}
+
+		public IList<UserCharacterProxy> All
+		{
+			get
+			{
+				if(this._proxies == null)
+				{
+					int num = 0;
+					if(this._data != null)
+					{
+						num = this._data.Count;
+					}
+					this._proxies = new List<UserCharacterProxy>(num);
+					if(this._data != null)
+					{
+						foreach(string id in this._data.Keys)
+						{
+							// Each proxy looks up its own data in the deck by id, so iterating the
+							// deck's keys always finds a match.
+							this._proxies.Add(new UserCharacterProxy(id, null, null));
+						}
+					}
+				}
+				return (IList<UserCharacterProxy>)this._proxies;
+			}
+		}
+
+		public IList<UserCharacterProxy> Formation
+		{
+			get
+			{
+				if(this._proxies == null)
+				{
+					int num = 0;
+					if(this._data != null)
+					{
+						num = this._data.Count;
+					}
+					
+					this._proxies = new List<UserCharacterProxy>(num);
+					if(this._data != null)
+					{
+						foreach(string id in this._data.Keys)
+						{
+							UserCharacterProxy proxy = new UserCharacterProxy(id, null, null);
+							// Evolution materials, fortify materials and sell materials are all
+							// left out of the formation list.
+							if(proxy.characterTypeEnum == UserCharacterProxy.CharacterTypeKind.EvolutionMaterial)
+							{
+								// 進化素材なので何もしない
+							}
+							else if(proxy.characterTypeEnum == UserCharacterProxy.CharacterTypeKind.FortifyMaterial)
+							{
+								continue;
+							}
+							else if(proxy.characterTypeEnum == UserCharacterProxy.CharacterTypeKind.SellMaterial)
+							{
+								continue;
+							}
+							else
+							{
+								this._proxies.Add(new UserCharacterProxy(id, null, null));
+							}
+						}
+					}
+				}
+				return (IList<UserCharacterProxy>)this._proxies;
+			}
+		}
+		
+		public IList<UserCharacterProxy> Evolution
+		{
+			get
+			{
+				if(this._proxies == null)
+				{
+					int num = 0;
+					if(this._data != null)
+					{
+						num = this._data.Count;
+					}
+					
+					this._proxies = new List<UserCharacterProxy>(num);
+					if(this._data != null)
+					{
+						foreach(string id in this._data.Keys)
+						{
+							UserCharacterProxy proxy = new UserCharacterProxy(id, null, null);
+							// Evolution materials are kept here, and only fortify and sell
+							// materials are dropped.
+							if(proxy.characterTypeEnum == UserCharacterProxy.CharacterTypeKind.FortifyMaterial)
+							{
+								continue;
+							}
+							else if(proxy.characterTypeEnum == UserCharacterProxy.CharacterTypeKind.SellMaterial)
+							{
+								continue;
+							}
+							else
+							{
+								this._proxies.Add(new UserCharacterProxy(id, null, null));
+							}
+						}
+					}
+				}
+				return (IList<UserCharacterProxy>)this._proxies;
+			}
+		}
+	}
+}
