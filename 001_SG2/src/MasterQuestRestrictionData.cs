@@ -74,16 +74,16 @@ namespace SG2
 			bool restricted = false;
 			switch (weaponType)
 			{
-			case (uint)WeaponType.gun:
+			case (uint)WeaponType.Gun:
 				restricted = allowGunCharacter;
 				break;
-			case (uint)WeaponType.bit:
+			case (uint)WeaponType.Bit:
 				restricted = allowBitCharacter;
 				break;
-			case (uint)WeaponType.sword:
+			case (uint)WeaponType.Sword:
 				restricted = allowSwordCharacter;
 				break;
-			case (uint)WeaponType.shield:
+			case (uint)WeaponType.Shield:
 				restricted = allowShieldCharacter;
 				break;
 			}

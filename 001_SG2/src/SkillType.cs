@@ -35,5 +35,7 @@ namespace SG2
         SuperChainPartyBoostAtackPoints,
         SuperChainRemovePanelBoostAttackPoints,
         HealByRecoveryPoint,
+        CriticalHit,
+        DamageMagnification_Shield,
     }
 }

@@ -16,6 +16,13 @@ public sealed class UserCurrentQuestBattleStateData : IUserCurrentQuestBattleSta
 	/// </summary>
 	public static uint VERSION = 1;
 
+	// Values of progressData.progressState: INIT until the battle starts.
+	public static class State {
+		public const uint INIT = 0;
+		public const uint RUNNING = 1;
+		public const uint PROGRESS = 2;
+	}
+
 	public UserCurrentQuestBattleStateData() {
 	}
 

@@ -9,7 +9,7 @@ namespace SG2
     /// </summary>
     [ProtoContract]
     public sealed class UserRewardDataMap
-        : Dictionary<uint, List<UserRewardData>>, IUserRewardDataMap
+        : Dictionary<uint, List<UserRewardData>>, IUserRewardDataMap, ILoggableObject
     {
         /// <summary>
         /// The getter never returns an empty list: missing, null or empty entries all come back as

@@ -6,7 +6,7 @@ namespace SG2
     /// Coin and friend point totals for the player, as sent by the server.
     /// </summary>
     [ProtoContract]
-    public sealed class UserScoreData : IUserScoreData
+    public sealed class UserScoreData : IUserScoreData, ILoggableObject
     {
         [ProtoMember(1, IsRequired = false)]
         public uint coins { get; set; }

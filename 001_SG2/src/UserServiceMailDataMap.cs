@@ -8,7 +8,7 @@ namespace SG2
     /// </summary>
     [ProtoContract]
     public sealed class UserServiceMailDataMap
-        : Dictionary<string, List<UserServiceMailData>>, IUserServiceMailDataMap
+        : Dictionary<string, List<UserServiceMailData>>, IUserServiceMailDataMap, ILoggableObject
     {
         /// <summary>
         /// Unlike the reward map, an empty or null list is returned as it is here; only a missing

@@ -6,7 +6,7 @@ namespace SG2
     /// Stamina is stored as the value at the last update together with the time of that update.
     /// </summary>
     [ProtoContract]
-    public sealed class UserStaminaData : IUserStaminaData
+    public sealed class UserStaminaData : IUserStaminaData, ILoggableObject
     {
         [ProtoMember(1, IsRequired = false)]
         public uint lastUpdatedStamina { get; set; }

@@ -6,7 +6,7 @@ namespace SG2
     /// Stone counts kept as two separate uints, purchase and provision.
     /// </summary>
     [ProtoContract]
-    public sealed class UserStoneData : IUserStoneData
+    public sealed class UserStoneData : IUserStoneData, ILoggableObject
     {
         [ProtoMember(1, IsRequired = false)]
         public uint purchase { get; set; }

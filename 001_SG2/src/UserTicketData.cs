@@ -6,7 +6,7 @@ namespace SG2
     /// A ticket amount, plus a map of the amounts that expire at each time.
     /// </summary>
     [ProtoContract]
-    public sealed class UserTicketData : IUserTicketData
+    public sealed class UserTicketData : IUserTicketData, ILoggableObject
     {
         [ProtoMember(1, IsRequired = false)]
         public uint amount { get; set; }

@@ -9,7 +9,7 @@ namespace SG2
     /// </summary>
     [ProtoContract]
     public sealed class UserTicketExpirationDataMap
-        : Dictionary<uint, uint>, IUserTicketExpirationDataMap
+        : Dictionary<uint, uint>, IUserTicketExpirationDataMap, ILoggableObject
     {
         /// <summary>
         /// A missing key reads as 0 rather than throwing, so an absent expiry means no tickets.

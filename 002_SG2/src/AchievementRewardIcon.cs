@@ -30,10 +30,10 @@ public class AchievementRewardIcon : MonoBehaviour
 			_sprite = sprite;
 		}
 
-		// A null reward is treated like RewardType.NONE and hides all icons.
-		if( reward == null  || reward.type == SG2.MasterRewardData.RewardType.NONE ) {
+		// A null reward is treated like type 0 and hides all icons.
+		if( reward == null  || reward.type == 0 ) {
 			InitializeNothing();
-		} else if( reward.type != SG2.MasterRewardData.RewardType.CHARACTER ) {
+		} else if( reward.type != REWARD_TYPE.CHAR ) {
 			InitializeIcon( reward );
 		} else {
 			InitializeUnitIcon( reward );

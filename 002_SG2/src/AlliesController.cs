@@ -716,8 +716,8 @@ public class AlliesController : TeamController<AllyController>
 		_buff.TurnNext(battle, null);
 		
 		//カウント系バフのカウント更新
-		_buff.DecreaseCount(SkillType.EffectiveTurn_Buff, battle);
-		_buff.DecreaseCount(SkillType.EffectiveTurn_DeBuff, battle);
+		_buff.DecreaseCount(SkillType.PartyReductionDamage, battle);
+		_buff.DecreaseCount(SkillType.PartyAbsoluteDefense, battle);
 	}
 	
 	public void RunTo(Vector2 pos, float duration, TweenDelegate.TweenCallback complete = null)
@@ -973,7 +973,7 @@ public class AlliesController : TeamController<AllyController>
 		}
 		_checksumable.UpdateCheckSum();
 		
-		_buff.MarkCountBuff(SkillType.EffectiveTurn_Buff);
+		_buff.MarkCountBuff(SkillType.PartyReductionDamage);
 		// TurnAtStartHitPoints is only updated while the party is alive. After a lethal hit it
 		// keeps the last nonzero HP, and ZeroHitPointsRecovery reads that value.
 		if( this.IsAlive ) {
@@ -987,7 +987,7 @@ public class AlliesController : TeamController<AllyController>
 		_state.hitPoints = afterHP;
 		_checksumable.UpdateCheckSum();
 		
-		_buff.MarkCountBuff(SkillType.EffectiveTurn_Buff);
+		_buff.MarkCountBuff(SkillType.PartyReductionDamage);
 		if( this.IsAlive ) {
 			this.TurnAtStartHitPoints = _state.hitPoints;
 		}
@@ -1198,7 +1198,7 @@ public class AlliesController : TeamController<AllyController>
 	public bool ZeroHitPointsRecovery(BattleController battle, TweenDelegate.TweenCallback complete)
 	{
 		//少なくとも1つ以上のスキル効果によるHP0回復が有効であるか
-		BuffController.BuffState[] states = this.Buff.GetBuffStates((uint)SkillType.ZeroHitPointsRecovery, true);
+		BuffController.BuffState[] states = this.Buff.GetBuffStates((uint)SkillType.ZeroHitPointsHoldOut, true, true);
 		// A null result means no revive buff is active, so the caller must handle the party's
 		// death as usual.
 		if (states == null) {

@@ -705,12 +705,12 @@ public class AllyController : TeamUnitController
         });
         
         //指定位置から特定の方向に移動   指定の位置を多少奥にズラす
-        seq.Append(CreateMoveTo(pos + offset, duration, complate:null, parms: parms));
+        seq.Append(CreateMoveTo(pos + offset, duration, complete:null, parms: parms));
         
         parms = new HOTween.TweenParms();
         parms.Ease(HOTween.EaseType.EaseOutBack);
         //ズラした際の座標補正
-        seq.Append(CreateMoveTo(pos, 1.0f ,complate:null,parms:parms));
+        seq.Append(CreateMoveTo(pos, 1.0f ,complete:null,parms:parms));
         
         if(startAnimation != null) PlayBodyAnimation(startAnimation, false);
         

@@ -93,7 +93,7 @@ public class AllyMove
         BattleController.DamageInformation dmgInfo, ActionHandler damage, TweenCallback start = null)
     {
         AnimatedHitPointsLabel label = null;
-        bool hasAffinity = dmgInfo.attckerAffinity != SG2.WeaponAffinity.None;
+        bool hasAffinity = dmgInfo.attckerAffinity != SG2.WeaponAffinity.Equal;
         float showScale = _battle.UI.GetDamagePointsShowScale(dmgInfo.attckerAffinity);
         float showTranslateY = _battle.UI.GetDamagePointsShowTranslate(dmgInfo.attckerAffinity);
         Color color = _battle.Allies.GetDamagePointsColorForUnit(_ally);
@@ -208,7 +208,7 @@ public class AllyMove
                     if (hasAffinity)
                     {
                         SG2.WeaponAffinity affinity = BattleUtils.CompareAttackerWeaponAffinity(dmgInfo.attackWeaponType, dmgInfo.enemy.weaponType);
-                        if (affinity == SG2.WeaponAffinity.DISADVANTAGE)
+                        if (affinity == SG2.WeaponAffinity.High)
                         {
                             dmgInfo.enemy.ShowWeakAndReduce(WeakAndReduce.ANIMATION_TYPE.WEAK, _battle);
                         }
@@ -223,7 +223,7 @@ public class AllyMove
                         }
                     );
                     SG2.WeaponAffinity affinity = BattleUtils.CompareAttackerWeaponAffinity(dmgInfo.attackWeaponType, dmgInfo.enemy.weaponType);
-                    if (affinity == SG2.WeaponAffinity.DISADVANTAGE)
+                    if (affinity == SG2.WeaponAffinity.High)
                     {
                         dmgInfo.enemy.ShowWeakAndReduce(WeakAndReduce.ANIMATION_TYPE.WEAK, _battle);
                     }

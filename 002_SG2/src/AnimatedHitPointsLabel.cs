@@ -1,5 +1,6 @@
 using UnityEngine;
 using Holoville.HOTween;
+using Holoville.HOTween.Core;
 
 /// <summary>
 /// Label that counts a hit-point number up through HOTween tweens on HitPoints; Construct must run

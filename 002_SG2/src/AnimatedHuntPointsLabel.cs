@@ -1,5 +1,6 @@
 using UnityEngine;
 using Holoville.HOTween;
+using Holoville.HOTween.Core;
 
 /// <summary>
 /// Hunt-point popup: the background and icon grow in, the "P" label appears, it holds, then

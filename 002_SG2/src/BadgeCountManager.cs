@@ -227,7 +227,7 @@ public class BadgeCountManager : MonoConstructable
                     continue;
                 }
 
-                if (item.clearState != SG2.UserDungeonParticipationListProxy.DungeonParticipation.ClearState.Incomplete)
+                if (item.clearState == SG2.UserDungeonParticipationListProxy.ClearState.Cleared)
                 {
                     continue;
                 }
@@ -252,9 +252,9 @@ public class BadgeCountManager : MonoConstructable
         if (huntDungeonParticipation != null)
         {
             SG2.MasterDungeonProxy masterDungeonProxy = huntDungeonParticipation.proxy;
-            if (huntDungeonParticipation.clearState == SG2.UserDungeonParticipationListProxy.DungeonParticipation.ClearState.Incomplete)
+            if (huntDungeonParticipation.clearState != SG2.UserDungeonParticipationListProxy.ClearState.Cleared)
             {
-                if (masterDungeonProxy.GetPublishStatus() == (uint)SG2.MasterDungeonProxy.State.Running)
+                if (masterDungeonProxy.GetPublishStatus() == (uint)SG2.MasterDungeonProxy.PublishStatus.Publishing)
                 {
                     return 1;
                 }

@@ -117,7 +117,7 @@ public class BattleAchievementController : MonoBehaviourBase
 	{
 		if (this._questMenuBarController != null) {
 			QuestMenuBarController questMenuBarController;
-			(questMenuBarController = this._questMenuBarController).Achievements = questMenuBarController.Achievements + 1u;
+			(questMenuBarController = this._questMenuBarController).Achievements = questMenuBarController.Achievements + 1;
 		}
 	}
 	

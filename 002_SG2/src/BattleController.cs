@@ -228,16 +228,16 @@ public class BattleController : MonoConstructable
 	public void UnloadAll()
 	{
 		if (_allies != null) {
-			_allies.UnloadAll();
+			_allies.UnloadAll(true, true);
 			_allies = null;
 		}
 		if (_enemies != null) {
 			_enemies.OnUnitWillDie -= _OnEnemyWillDie;
-			_enemies.UnloadAll();
+			_enemies.UnloadAll(true, true);
 			_enemies = null;
 		}
 		if (_ui != null) {
-			_ui.UnloadAll();
+			_ui.UnloadAll(true);
 			_ui = null;
 		}
 		_stageCam = null;
@@ -325,7 +325,7 @@ public class BattleController : MonoConstructable
 
 		uint dungeonId = _participation.request.dungeonId;
 		IMasterDungeonData dungeonData = _participation.battleStateData.masterData.dungeons[dungeonId];
-		_isHuntEvent = (dungeonData.type == (uint)QuestMapDungeonType.EVENT_HUNT);
+		_isHuntEvent = (dungeonData.type == (uint)MasterDungeonProxy.DungeonType.Hunt);
 
 		UserCharacterProxy helperProxy = null;
 
@@ -344,7 +344,7 @@ public class BattleController : MonoConstructable
 
 		// The battle counter only advances once the previous battle is recorded as cleared.
 		// Resuming in the middle of a battle rebuilds the same battle instead of skipping it.
-		if (_participation.battleStateData.progressData.progressState == (uint)QuestProgressState.BATTLE_AFTER_CLEAR_BATTLE) {
+		if (_participation.battleStateData.progressData.progressState == UserCurrentQuestBattleStateData.State.RUNNING) {
 			_state.battleCount++;
 			_turn.NextBattle();
 

@@ -523,17 +523,17 @@ public class BattleTurnAlliesPlan
 				if( allyinfo.damageInfo.damagePointsOriginal <  allyinfo.damageInfo.damagePoints )
 				{
 					//属性あり(大)
-					affinity = WeaponAffinity.MIDDLE;
+					affinity = WeaponAffinity.High;
 				}
 				else if( allyinfo.damageInfo.damagePointsOriginal >  allyinfo.damageInfo.damagePoints )
 				{
 					//属性あり(小)
-					affinity = WeaponAffinity.WEAK;
+					affinity = WeaponAffinity.Low;
 				}
 				else
 				{
 					//属性なし
-					affinity = WeaponAffinity.NORMAL;
+					affinity = WeaponAffinity.Equal;
 				}
 				if( (allyinfo.dmgBitFlag & PlanAllyInfomation.DMG_BITFLG_CRIYICAL ) > 0 )
 				{
@@ -788,17 +788,17 @@ public class BattleTurnAlliesPlan
 		if( damagePointsAffinity <  damagePoints )
 		{
 			//属性あり(大)
-			affinity = WeaponAffinity.MIDDLE;
+			affinity = WeaponAffinity.High;
 		}
 		else if( damagePointsAffinity >  damagePoints )
 		{
 			//属性あり(小)
-			affinity = WeaponAffinity.WEAK;
+			affinity = WeaponAffinity.Low;
 		}
 		else
 		{
 			//属性なし
-			affinity = WeaponAffinity.NORMAL;
+			affinity = WeaponAffinity.Equal;
 		}
 
 		//超チェインの場合はダメージ額を積み上げる
@@ -1473,9 +1473,9 @@ public class BattleTurnAlliesPlan
 		for( int index = 0; index < this._pickAliveEnemyCount; ++index )
 		{
 			WeaponAffinity affinity = this._pickAliveEnemies[ index ].CompareAttackerWeaponAffinity( ally.weaponType );
-			// The only affinity counted as weak here is MIDDLE, matching the label for increased
+			// The only affinity counted as weak here is High, matching the label for increased
 			// damage.
-			if ( affinity != WeaponAffinity.MIDDLE )
+			if ( affinity != WeaponAffinity.High )
 			{
 				continue;
 			}

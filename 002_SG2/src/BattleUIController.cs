@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using SG2;
 using Puzzle;
-using SMVC.Local;
 
 /// <summary>
 /// バトルシーンのUILayerに関する管理
@@ -178,7 +177,7 @@ public class BattleUIController : MonoConstructable
         // 光玉エフェクト
         foreach(CellBallEffectLOD effect in cellBallEffectPrefab) {
             if(!pool.IsRegistered(effect.prefab.gameObject)) {
-                if(effect.prefab.effectType == CellBallEffectLOD.EffectMaterialType.RenderMaterial) {
+                if(effect.prefab.effectType == CellBallEffectLOD.EffectMaterialType.UISprite) {
                     var effectHandler = CreateEffectInstantiator(_uiLayer);
                     pool.Register(effect.prefab.gameObject, 4, 40, effectHandler, null);
                 }
@@ -280,7 +279,7 @@ public class BattleUIController : MonoConstructable
 		return particle;
 	}
 
-	public static ParticleController InstantiateParticle(string name, GameObject prefab, bool activate, TweenDelegate.TweenCallback complete = null)
+	public static ParticleController InstantiateParticle(string name, GameObject prefab, bool activate = true, TweenDelegate.TweenCallback complete = null)
 	{
 		return InstantiateParticle(name, prefab, prefab.transform.position, prefab.transform.rotation, activate, complete);
 	}
@@ -646,7 +645,7 @@ public class BattleUIController : MonoConstructable
         // length minus one.
         CellBallEffect cellBallEffectPrefab = this.cellBallEffectPrefab[level].prefab;
         CellBallEffect effect = null;
-        if(cellBallEffectPrefab.effectType == CellBallEffectLOD.EffectMaterialType.RenderMaterial) {
+        if(cellBallEffectPrefab.effectType == CellBallEffectLOD.EffectMaterialType.UISprite) {
 			GameObject go = ObjectPool.Instance.Instantiate(cellBallEffectPrefab.gameObject, localStartPosition, Quaternion.identity, true);
             effect = go.GetComponent<CellBallEffect>();
 

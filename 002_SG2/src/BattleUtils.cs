@@ -36,7 +36,7 @@ public class BattleUtils
             return WeaponAffinity.Low;
         }
 		// Equal elements, or any value outside 1 to 3, give a neutral result.
-		return WeaponAffinity.Normal;
+		return WeaponAffinity.Equal;
 	}
 
 	public static uint GetWeakWeaponType(uint defender)

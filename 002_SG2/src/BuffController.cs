@@ -332,13 +332,13 @@ public class BuffController
 			int num = _attachBuff[i].state.combineSkill.effectValue1;
 			if (num == 0)
 			{
-				return WeaponAffinity.WEAK;
+				return WeaponAffinity.High;
 			}
 			while (num > 0)
 			{
 				if (num % 10 == attackerWeapon)
 				{
-					return WeaponAffinity.WEAK;
+					return WeaponAffinity.High;
 				}
 				num /= 10;
 			}
@@ -351,19 +351,19 @@ public class BuffController
 				num = buffState.state.combineSkill.effectValue1;
 				if (num == 0)
 				{
-					return WeaponAffinity.WEAK;
+					return WeaponAffinity.High;
 				}
 				while (num > 0)
 				{
 					if (num % 10 == attackerWeapon)
 					{
-						return WeaponAffinity.WEAK;
+						return WeaponAffinity.High;
 					}
 					num /= 10;
 				}
 			}
 		}
-		return WeaponAffinity.NORMAL;
+		return WeaponAffinity.Equal;
 	}
 
 	public bool MarkAbsoluteDefense(uint attackerWeapon)

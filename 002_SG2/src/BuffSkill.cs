@@ -205,7 +205,7 @@ public static class BuffSkill
             wType /= 10;
             switch (checkWeaponType)
             {
-                case WeaponType.ARMS_TYPE_SWORD:
+                case WeaponType.Sword:
                     // A reduction of 0 or less counts as "none yet", so the first buff sets the
                     // multiplier and later ones multiply it: 20% and 50% give 0.8*0.5 = 0.4 of the
                     // damage taken.
@@ -214,19 +214,19 @@ public static class BuffSkill
                     else
                         adjustState.damageReductionSword *= mag;
                     break;
-                case WeaponType.ARMS_TYPE_GUN:
+                case WeaponType.Gun:
                     if (adjustState.damageReductionGun <= 0)
                         adjustState.damageReductionGun = mag;
                     else
                         adjustState.damageReductionGun *= mag;
                     break;
-                case WeaponType.ARMS_TYPE_BIT:
+                case WeaponType.Bit:
                     if (adjustState.damageReductionBit <= 0)
                         adjustState.damageReductionBit = mag;
                     else
                         adjustState.damageReductionBit *= mag;
                     break;
-                case WeaponType.ARMS_TYPE_SHIELD:
+                case WeaponType.Shield:
                     if (adjustState.damageReductionShield <= 0)
                         adjustState.damageReductionShield = mag;
                     else

@@ -415,7 +415,7 @@ public class CharObjes : MonoBehaviour
 
     private void OnTargetAttackComplete()
     {
-        target.BackToIdle(false);
+        target.BackToIdle(false, null, false);
     }
 
     public void WalkStart()
@@ -454,7 +454,7 @@ public class CharObjes : MonoBehaviour
 
         for (int i = 0; i < allies.Length; ++i)
         {
-            allies[i].Die();
+            allies[i].Die(null);
         }
     }
 

@@ -269,7 +269,7 @@ public class CharacterGrantAnimationScreen : SimpleScreen
 			detailScreen.OnDidLoadCharacter += del;
 			// A second proxy holding just the same user character id is passed as the state after
 			// the grant.
-			UserCharacterProxy afterProxy = new UserCharacterProxy(_character.userCharacterId, null);
+			UserCharacterProxy afterProxy = new UserCharacterProxy(_character.userCharacterId);
 			detailScreen.LoadCharacterWithBackScreenAction(_character, afterProxy);
 		});
 

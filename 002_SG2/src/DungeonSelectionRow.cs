@@ -61,7 +61,7 @@ public class DungeonSelectionRow : MonoBehaviourBase {
     {
         // Outside multiplay mode the buttons keep their prefab sprites; inside it both switch to
         // the red variants and ForceUpdate redraws them.
-        if ( MenuController.Instance.MultiplayModeState == MenuController.MULTIPLAY_MODE_STATE.None )
+        if ( MenuController.Instance.MultiplayModeState == MenuController.MultiplayMode.SOLO )
         {
             return;
         }

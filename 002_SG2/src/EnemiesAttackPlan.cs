@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using BattleTurnAlliesPlan;
+using static BattleTurnAlliesPlan;
 using SG2;
 using UnityEngine;
 

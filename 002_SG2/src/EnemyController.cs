@@ -1150,7 +1150,7 @@ public class EnemyController : TeamUnitController {
 		// やられていない状態でHP減少かつ、非無敵状態時のみやられモーション
 		// Sprite
 		if(_state.hitPoints > 0 && !isInvincible) {
-			if(dmgInfo.attckerAffinity == WeaponAffinity.Weak) {
+			if(dmgInfo.attckerAffinity == WeaponAffinity.High) {
 				_weakMotion.Play();
 			} else {
 				_damageMotion.Play();
@@ -1311,8 +1311,8 @@ public class EnemyController : TeamUnitController {
 	public WeaponAffinity CompareAttackerWeaponAffinity(uint attackerWeaponType){
 		// A weak-affinity buff takes precedence over the normal weapon comparison.
 		WeaponAffinity result = _buff.CompareWeakAffinity(attackerWeaponType);
-		if(result == WeaponAffinity.Weak){
-			return WeaponAffinity.Weak;
+		if(result == WeaponAffinity.High){
+			return WeaponAffinity.High;
 		}
 
 		result = BattleUtils.CompareAttackerWeaponAffinity(attackerWeaponType, this.weaponType);

@@ -1,5 +1,4 @@
 using UnityEngine;
-using sg.mvc.model;
 using SG2;
 using Holoville.HOTween.Core;
 using TweenCallback = Holoville.HOTween.Core.TweenDelegate.TweenCallback;

@@ -1,6 +1,5 @@
 using Holoville.HOTween.Core;
 using JsonFx.Json;
-using sg.mvc.model;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Effect;
 using UnityEngine;
 using Holoville.HOTween.Core;
 

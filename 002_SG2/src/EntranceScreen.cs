@@ -2,13 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using MGF;
 using UnityEngine;
-using EasyMovieTexture;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
 using SG2;
-using OzmaBB;
 
 //======================================================================================================================
 // エントランス画面

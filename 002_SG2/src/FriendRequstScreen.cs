@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using SG2;
-using NGUIExtensions;
 
 
 /// <summary>
@@ -40,7 +39,7 @@ public class FriendRequstScreen : SimpleListMenuScreen {
 	/// </summary>
 	public void Load(UserCurrentQuestParticipationData participation, List<MultiPlayQuestParty> i_questParty, List<uint> firstMeetingBonus){
 		playMode = participation.playMode;
-		if(participation.playMode == QuestPlayMode.MULTIPLAY)
+		if(participation.playMode == QuestPlayMode.Multiplay)
 		{
 			partyUserIds = participation.multiplayUserIds;
 			partyNickNames = participation.multiplayNicknames;
@@ -124,10 +123,10 @@ public class FriendRequstScreen : SimpleListMenuScreen {
 			rowScript.UpdateRank(partyRanks[i]);
 			rowScript.SetThumb(proxy, _grid);
 
-			if(playMode == QuestPlayMode.MULTIPLAY){
-				if(userData.dataType == MultiPlayQuestParty.DataType.PVP_DATA){
+			if(playMode == QuestPlayMode.Multiplay){
+				if(userData.dataType == MultiPlayQuestParty.DataType.Server){
 					rowScript.SetThumbnailPressEventForMultiPlay(partyUserIds[i], partyUserCharacterIds[i], null);
-				}else if(userData.dataType == MultiPlayQuestParty.DataType.FRIEND_DATA){
+				}else if(userData.dataType == MultiPlayQuestParty.DataType.Dummy){
 					rowScript.CopyLongPressEventToPress();
 				}
 			}

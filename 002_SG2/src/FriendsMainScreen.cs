@@ -87,7 +87,7 @@ public class FriendsMainScreen : StandardListMenuScreen
 
 			bool isRetryEnabled = false;
 			// Retry is offered only for a registered account.
-			if(SG2.SG2Instance.UserAccount != null && SG2.SG2Instance.UserAccount.IsRegistered == true) {
+			if(SG2Instance.UserAccount != null && SG2Instance.UserAccount.IsRegistered == true) {
 				isRetryEnabled = true;
 			}
 

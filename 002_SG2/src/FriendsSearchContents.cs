@@ -154,7 +154,7 @@ public class FriendsSearchContents : SimpleListMenuScreen
     protected void ShowInvalidResult()
     {
         SG2.APIClientError error = new SG2.APIClientError("user_data_checks");
-        SimpleMessagePopup popup = ScreenController.Instance.ShowErrorPopup(error);
+        SimpleMessagePopup popup = ScreenController.Instance.ShowErrorPopup(error, null);
         popup.SetupMiddleButton("ok", delegate(bool isDown, SimpleButton button)
         {
             if (isDown == false && popup.enabled) {

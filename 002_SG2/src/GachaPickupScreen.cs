@@ -83,7 +83,7 @@ public class GachaPickupScreen : SimpleListMenuScreen
 				row.UpdateNickName(tmpCharaData.name);
 				row.UpdateNickNameRuby(string.Format("({0})", tmpCharaData.ruby));
 			}
-			row.SetAbilityIcon(virtualProxy, _grid);
+			row.SetAbilityIcon(virtualProxy, _grid, false, true);
 			string leaderSkillTitle;
 			string leaderSkillExplanation;
 			string leaderSkillTitleNone;

@@ -1,8 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using BannerSlider;
-using ServerEvent;
+using static BannerSlider;
 using SG2;
 
 public class GachaSelectionScreen : SimpleListMenuScreen
@@ -796,7 +795,7 @@ public class GachaSelectionScreen : SimpleListMenuScreen
 		}
 	}
 
-	protected void OnDidRareBannerLoaded(BannerSlider.BannerSlider slider) {
+	protected void OnDidRareBannerLoaded(BannerSlider slider) {
 
 		var gSlider = (GachaBannerSlider)slider;
 		Debug.Log("OnDidRareBannerLoaded " + gSlider.GachaId);
@@ -813,7 +812,7 @@ public class GachaSelectionScreen : SimpleListMenuScreen
 		SetGachaRemainOpenTimeForBanner(gSlider.GachaId, timeObject);
 	}
 
-	protected void OnDidFriendBannerLoaded(BannerSlider.BannerSlider slider) {
+	protected void OnDidFriendBannerLoaded(BannerSlider slider) {
 		var gSlider = (GachaBannerSlider)slider;
 		Debug.Log("OnDidFriendBannerLoaded " + gSlider.GachaId);
 
@@ -837,7 +836,7 @@ public class GachaSelectionScreen : SimpleListMenuScreen
 		return bannerInfo;
 	}	
 	
-	protected IEnumerator DelayedEnableLazyLoad(BannerSlider.BannerSlider slider)
+	protected IEnumerator DelayedEnableLazyLoad(BannerSlider slider)
 	{
 		yield return new WaitForSeconds(0.5f);
 		// 途中でMenuListが書き換わっている可能性を考えてチェック

@@ -833,7 +833,7 @@ public partial class GameRoomManager : RealTimeNetworkBase
 					StartCoroutine (_backTurn());
 				}
 			}
-			else if (planInfo.recvState == (BattleTurnAlliesPlan.PLANSTATE_RECV_ATTACK | BattleTurnAlliesPlan.PLANSTATE_RECV_ENEMY))
+			else if (planInfo.recvState == (BattleTurnAlliesPlan.BattleTurnPlanInfomation.RECV_ALLY_ATTACK | BattleTurnAlliesPlan.BattleTurnPlanInfomation.RECV_ENEMY_ATTACK))
 			{
 				//ターンを巻き戻さない
 			}

@@ -53,7 +53,7 @@ public class GimmickController : MonoBehaviour
         _battle = _quest.battle;
 
         gimmickLogics = new Dictionary<SG2.WeaponType, ActiveGimmickHandler>();
-        gimmickLogics.Add(SG2.WeaponType.GIMMICK_MINE, gimmickLogicMine);
+        gimmickLogics.Add(SG2.WeaponType.Mine, gimmickLogicMine);
 
         // Assets load asynchronously; until callBackGimmick runs, _gimmickAssets is null and
         // EmitParticle and PlaySimpleSE return null.
@@ -121,7 +121,7 @@ public class GimmickController : MonoBehaviour
         {
             return;
         }
-        Puzzle.Cell[] cells = _quest.puzzle.FindCells((int)SG2.WeaponType.GIMMICK_MINE);
+        Puzzle.Cell[] cells = _quest.puzzle.FindCells((int)SG2.WeaponType.Mine);
 
         var listData = new SocketChangePuzzleData();
         listData.count = cells.Length;

@@ -521,7 +521,7 @@ public class HelperSelectionScreen : SimpleListMenuScreen
 	
 	protected void SelectHumanHelperAnalytics (UserPublicProfileProxy helper)
 	{
-		IDictionary<string, string> segments = new Dictionary<string, string> (8);
+		Dictionary<string, string> segments = new Dictionary<string, string> (8);
 		SG2Instance.AddUserSegmentation(segments);
 		segments["helper_rank"] = helper.rank.ToString();
 		segments["is_friend"] = (helper.IsFriend ? "yes" : "no");

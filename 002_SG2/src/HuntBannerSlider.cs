@@ -1,9 +1,6 @@
 using UnityEngine;
 
-using MiniJSON;
-
 using SG2;
-using Master = SG2.Master;
 
 public class HuntBannerInfo : BannerSlider.IBannerInfo
 {

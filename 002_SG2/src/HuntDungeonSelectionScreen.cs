@@ -38,7 +38,7 @@ public class HuntDungeonSelectionScreen : SimpleListMenuScreen {
 	/// Fixed to HUNT; also passed to OnWillSwitchMode and used to rebuild the participation list
 	/// when checking for a reload.
 	/// </summary>
-	protected	uint			_type = (uint)QuestScreenType.HUNT;
+	protected	uint			_type = (uint)MasterDungeonProxy.DungeonType.Hunt;
 
 	protected	SimpleButton		_changeNormalModeButton;
 
@@ -123,12 +123,12 @@ public class HuntDungeonSelectionScreen : SimpleListMenuScreen {
 	/// </summary>
 	public override void Instantiate()
 	{
-		_type = (uint)QuestScreenType.HUNT;
+		_type = (uint)MasterDungeonProxy.DungeonType.Hunt;
 
 		_detail = new DungeonDetailInfo();
 		// With no current event, _detail keeps zeros and the PRIVATE-or-unmatched branch of
 		// CreateBannerResourceList decides the banners.
-		UserDungeonParticipationListProxy proxyNew = new UserDungeonParticipationListProxy(_type, isErased:false);
+		UserDungeonParticipationListProxy proxyNew = new UserDungeonParticipationListProxy(_type, tutorialCheckOnly:false);
 		_proxy = proxyNew.GetCurrentPublishHuntEvent();
 		MasterDungeonProxy masterProxy = null;
 		if (_proxy != null)
@@ -373,7 +373,7 @@ public class HuntDungeonSelectionScreen : SimpleListMenuScreen {
 			return;
 
 		enabled = false;
-		MenuController.Instance.ShowQuestScreenFromDungeonType((uint)QuestScreenType.NORMAL, isQuick:false, isTown:false, dungeonId:0, back:false);
+		MenuController.Instance.ShowQuestScreenFromDungeonType((uint)MasterDungeonProxy.DungeonType.Normal, forceShow:false, autoDungeonSelect:false, dungeonId:0, forceSelect:false);
 	}
 	
 	/// <summary>
@@ -432,7 +432,7 @@ public class HuntDungeonSelectionScreen : SimpleListMenuScreen {
 		}
 		switch (publishStatus)
 		{
-		case (uint)DungeonPublishStatus.PUBLISH_BEFORE:
+		case (uint)MasterDungeonProxy.PublishStatus.Before:
 		{
 			string resourceKey = GetDungeonBeforeResourceId(dungeonId);
 			if (!HasBannerResource(resourceKey))
@@ -442,7 +442,7 @@ public class HuntDungeonSelectionScreen : SimpleListMenuScreen {
 			resourceList.Add(resourceKey);
 		}
 			break;
-		case (uint)DungeonPublishStatus.PUBLISH_NOW:
+		case (uint)MasterDungeonProxy.PublishStatus.Publishing:
 		{
 			uint dungeonEventId = detail.dungeonEventId;
 			uint bannerIndex = 0;
@@ -466,7 +466,7 @@ public class HuntDungeonSelectionScreen : SimpleListMenuScreen {
 			}
 		}
 			break;
-		case (uint)DungeonPublishStatus.PUBLISH_END:
+		case (uint)MasterDungeonProxy.PublishStatus.After:
 		{
 			string resourceKey = GetDungeonAfterResourceId(dungeonId);
 			if (!HasBannerResource(resourceKey))
@@ -476,7 +476,7 @@ public class HuntDungeonSelectionScreen : SimpleListMenuScreen {
 			resourceList.Add(resourceKey);
 		}
 			break;
-		case (uint)DungeonPublishStatus.PRIVATE:
+		case (uint)MasterDungeonProxy.PublishStatus.OutSide:
 		{
 			resourceList.Add(GetClosedResourceId());
 		}
@@ -556,7 +556,7 @@ public class HuntDungeonSelectionScreen : SimpleListMenuScreen {
 		if ((_proxy != null) && (_proxy.proxy != null))
 		{
 			uint status = _proxy.proxy.GetPublishStatus();
-			if ((status == (uint)DungeonPublishStatus.PUBLISH_NOW) || (status == (uint)DungeonPublishStatus.PUBLISH_END))
+			if ((status == (uint)MasterDungeonProxy.PublishStatus.Publishing) || (status == (uint)MasterDungeonProxy.PublishStatus.After))
 			{
 				return true;
 			}
@@ -571,7 +571,7 @@ public class HuntDungeonSelectionScreen : SimpleListMenuScreen {
 	/// </summary>
 	protected bool NeedsReloadScreen()
 	{
-		UserDungeonParticipationListProxy proxyNew = new UserDungeonParticipationListProxy(_type, isErased:false);
+		UserDungeonParticipationListProxy proxyNew = new UserDungeonParticipationListProxy(_type, tutorialCheckOnly:false);
 		UserDungeonParticipationListProxy.DungeonParticipation proxyCurrent = proxyNew.GetCurrentPublishHuntEvent();
 		MasterDungeonProxy masterProxy = null;
 		if(proxyCurrent != null)
@@ -603,12 +603,12 @@ public class HuntDungeonSelectionScreen : SimpleListMenuScreen {
 		}
 
 		uint status = _proxy.proxy.GetPublishStatus();
-		if ( (status == (uint)DungeonPublishStatus.PUBLISH_NOW) 
-		    || (status == (uint)DungeonPublishStatus.PUBLISH_END) )
+		if ( (status == (uint)MasterDungeonProxy.PublishStatus.Publishing) 
+		    || (status == (uint)MasterDungeonProxy.PublishStatus.After) )
 		{
 			return true;
 		}
-		if (status == (uint)DungeonPublishStatus.PRIVATE)
+		if (status == (uint)MasterDungeonProxy.PublishStatus.OutSide)
 		{
 			HuntMissionTermEndPopup();
 		}
@@ -624,12 +624,12 @@ public class HuntDungeonSelectionScreen : SimpleListMenuScreen {
 		}
 		
 		uint status = _proxy.proxy.GetPublishStatus();
-		if (status == (uint)DungeonPublishStatus.PUBLISH_NOW)
+		if (status == (uint)MasterDungeonProxy.PublishStatus.Publishing)
 		{
 			return true;
 		}
-		if ( (status == (uint)DungeonPublishStatus.PUBLISH_END) 
-		    || (status == (uint)DungeonPublishStatus.PRIVATE) )
+		if ( (status == (uint)MasterDungeonProxy.PublishStatus.After) 
+		    || (status == (uint)MasterDungeonProxy.PublishStatus.OutSide) )
 		{
 			HuntMissionTermEndPopup();
 		}

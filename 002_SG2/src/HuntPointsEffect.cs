@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using Holoville.HOTween;
+using Holoville.HOTween.Core;
 using Holoville.HOTween.Plugins;
 
 public class HuntPointsEffect : MonoBehaviour

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Master = SG2.Master;
 
 /// <summary>
 /// Shows a reward as either a sprite icon or a character SD texture; a null reward hides both.

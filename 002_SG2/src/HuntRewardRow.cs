@@ -2,8 +2,6 @@ using UnityEngine;
 
 using SG2;
 
-using Master = SG2.Master;
-
 /// <summary>
 /// Row pairing a reward icon with a localized description; a null reward leaves the row unchanged.
 /// </summary>

@@ -11,7 +11,7 @@ public class HuntTrophyExchangePopup : SimpleMessagePopup
 		
 		// Character rewards keep the icon background in its prefab state; all other reward types
 		// turn it on.
-		if (data.reward.type != (uint)RewardMasterType.CHARACTER)
+		if (data.reward.type != REWARD_TYPE.CHAR)
 		{
 			NGUIUtils.SetActiveDownwards(rewardIcon.Background, true);
 		}
@@ -31,11 +31,11 @@ public class HuntTrophyExchangePopup : SimpleMessagePopup
 		string rewardName = null;
 		switch (reward.type)
 		{
-		case (uint)RewardMasterType.COIN:
+		case REWARD_TYPE.COIN:
 			translationKey += "coins_format";
 			rewardName = reward.coins.ToString();
 			break;
-		case (uint)RewardMasterType.CHARACTER:
+		case REWARD_TYPE.CHAR:
 			MasterCharacterDataMap charaList = SG2Instance.Master.Data.characters;
 			IMasterCharacterData charaData = charaList[reward.characterId];
 			// The plural key takes the count as a second parameter, as the translation below
@@ -43,15 +43,15 @@ public class HuntTrophyExchangePopup : SimpleMessagePopup
 			translationKey += (reward.characterCount>1 ? "characters_format" : "character_format");
 			rewardName = charaData.name.ToString();
 			break;
-		case (uint)RewardMasterType.FRIEND_POINT:
+		case REWARD_TYPE.ITEM_FRIEND_POINT:
 			translationKey += "friend_points_format";
 			rewardName = reward.friendPoints.ToString();
 			break;
-		case (uint)RewardMasterType.TICKET:
+		case REWARD_TYPE.ITEM_TICKET:
 			translationKey += "tickets_format";
 			rewardName = reward.tickets.ToString();
 			break;
-		case (uint)RewardMasterType.HUNT_TROPHY:
+		case REWARD_TYPE.TROPHY_HUNT:
 			translationKey += "hunt_trophies_format";
 			rewardName = reward.huntTrophies.ToString();
 			break;
@@ -63,7 +63,7 @@ public class HuntTrophyExchangePopup : SimpleMessagePopup
 		}
 
 		string rewardNameWithCount = string.Empty;
-		if (reward.type == (uint)RewardMasterType.CHARACTER && reward.characterCount > 1)
+		if (reward.type == REWARD_TYPE.CHAR && reward.characterCount > 1)
 		{
 			rewardNameWithCount = I18nInstance.Translate(translationKey, rewardName, reward.characterCount.ToString());
 		}
@@ -74,7 +74,7 @@ public class HuntTrophyExchangePopup : SimpleMessagePopup
 
 		string messageKey = "hunt_exchange.confirm_exchange";
 		// The message receives the trophy cost and the formatted reward.
-		SetupMessage(messageKey, data.count.ToString(), rewardNameWithCount);
+		SetupMessage(messageKey, new object[]{data.count.ToString(), rewardNameWithCount});
 	}
 
 	public override void Close()

@@ -262,7 +262,7 @@ public class HuntTrophyExchangeScreen : SimpleListMenuScreen {
 				return;
 			}
 
-			if(proxy.type == (uint) MasterHuntTrophyExchangeProxy.RewardType.Character
+			if(proxy.type == REWARD_TYPE.CHAR
 				&& !MenuController.Instance.CheckCharactersLimit()){
 				enabled = true;
 				return;
@@ -386,11 +386,11 @@ public class HuntTrophyExchangeScreen : SimpleListMenuScreen {
 			popup.Close();
 			// Leaves for the hunt quest screen, since exchanges cannot continue here.
 			MenuController.Instance.ShowQuestScreenFromDungeonType(
-				dungeonType: (uint) MasterDungeonProxy.DungeonTypeKind.Hunt,
-				changeBackGroundEnabled: false,
-				animationEnabled: false,
-				questId: 0,
-				showErrorNetworkDialog: false);
+				dungeonType: (uint) MasterDungeonProxy.DungeonType.Hunt,
+				forceShow: false,
+				autoDungeonSelect: false,
+				dungeonId: 0,
+				forceSelect: false);
 		});
 		popup.Show();
 	}

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Holoville.HOTween;
 using SG2;
-using Gluon.Common.Util;
 
 /// <summary>
 /// InformationAlertPopup class.

@@ -50,7 +50,7 @@ public class LoginBonusIcon : MonoBehaviour {
            return;
         }
 
-        if (reward.type != SG2.UserRewardData.RewardType.UNIT) {
+        if (reward.type != REWARD_TYPE.CHAR) {
             InitializeIcon(reward);
         }
         else {
@@ -118,13 +118,13 @@ public class LoginBonusIcon : MonoBehaviour {
     //	報酬獲得数を取得（アイテム報酬以外）
     private UInt32 GetValue(SG2.UserRewardData reward) {
 		switch (reward.type) {
-		case SG2.UserRewardData.RewardType.CHALLENGE_STONE:
+		case REWARD_TYPE.ITEM:
 			return reward.stones;
-		case SG2.UserRewardData.RewardType.COINS:
+		case REWARD_TYPE.COIN:
 			return reward.coins;
-		case SG2.UserRewardData.RewardType.FRIEND_POINT:
+		case REWARD_TYPE.ITEM_FRIEND_POINT:
 			return reward.friendPoints;
-		case SG2.UserRewardData.RewardType.RARE_STONE:
+		case REWARD_TYPE.ITEM_TICKET:
 			return reward.tickets;
 		default:
 			return 0;

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using SG;
 
 /// <summary>
 /// Lobby row list for one co-op room: builds a fixed set of member rows, mirrors room and player
@@ -777,7 +776,7 @@ public class MatchingRoomMenu : MonoConstructable
 				participation = new SG2.UserCurrentQuestParticipationData();
 			}
 
-			participation.state = SG2.UserCurrentQuestParticipationState.Started;
+			participation.state = SG2.UserCurrentQuestParticipationState.Undecided;
 
 			// The token returned by the server is kept separately from the one that was sent.
 			participation.multiplaySubmitToken	= multiPlayQuestStartAPI.Response.submitToken;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using SG;
 
 /// <summary>
 /// Screen hosting one MatchingRoomMenu cell. It handles the back and dissolve buttons, a master

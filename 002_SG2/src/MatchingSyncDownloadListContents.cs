@@ -1,12 +1,7 @@
 using System;
 using Holoville.HOTween;
-using DataState;
-using ValraLix;
 using UnityEngine;
-using SG.Tram;
-using SG;
 using SG2;
-using SG2.Tram;
 [AddComponentMenu("Scripts/UI/Base/MatchingSyncDownloadListContents")]
 public class MatchingSyncDownloadListContents : UISimpleGridCell
 {

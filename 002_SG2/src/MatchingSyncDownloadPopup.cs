@@ -2,12 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Holoville.HOTween;
-using ValraLix;
 using UnityEngine;
-using SG;
-using SG.Tram;
 using SG2;
-using SG2.Tram;
 
 
 public class MatchingSyncDownloadPopup : SimpleMessageWithDetailPopup
@@ -259,7 +255,7 @@ public class MatchingSyncDownloadPopup : SimpleMessageWithDetailPopup
 					string userId = (string)player.customProperties["userId"];
 					int multiPlayState = (int)matchingManager.GetPlayerCustomProperty(player, "multiPlayState");
 					// Players already flagged as kicked are skipped, so they are not kicked again.
-					if (matchingManager.CheckMultiPlayState(multiPlayState, (int)MatchingManager.MultiPlayState.STATE_BIT_KICK))
+					if (matchingManager.CheckMultiPlayState(multiPlayState, (int)MatchingManager.MULTIPLAY_STATE_KICKING))
 					{
 						continue;
 					}
@@ -364,7 +360,7 @@ public class MatchingSyncDownloadPopup : SimpleMessageWithDetailPopup
 		{
 			int multiPlayState = (int)matchingManager.GetPlayerCustomProperty(player, "multiPlayState");
 			// Players who have left the room are skipped, as are ids not in the list.
-			if (matchingManager.CheckMultiPlayState(multiPlayState,(int)MatchingManager.MultiPlayState.STATE_BIT_LEAVE_ROOM))
+			if (matchingManager.CheckMultiPlayState(multiPlayState,(int)MatchingManager.MULTIPLAY_STATE_KICKED))
 			{
 				continue;
 			}
@@ -385,7 +381,7 @@ public class MatchingSyncDownloadPopup : SimpleMessageWithDetailPopup
 		int multiPlayState = (int)matchingManager.GetPlayerCustomProperty(player, "multiPlayState");
 		// A player marked as having left is hidden and the sync info is refreshed. The progress
 		// handling below is skipped.
-		if (matchingManager.CheckMultiPlayState(multiPlayState, (int)MatchingManager.MultiPlayState.STATE_BIT_LEAVE_ROOM))
+		if (matchingManager.CheckMultiPlayState(multiPlayState, (int)MatchingManager.MULTIPLAY_STATE_KICKED))
 		{
 			UnityEngine.Debug.Log("Found Kick Player:" + player.name);
 			LeaveUser(userId);
@@ -394,7 +390,7 @@ public class MatchingSyncDownloadPopup : SimpleMessageWithDetailPopup
 		}
 		int cellIndex = userIndexes[userId];
 		cells[cellIndex].UpdateProgress(progress);
-		if (matchingManager.CheckMultiPlayState(multiPlayState, (int)MatchingManager.MultiPlayState.STATE_BIT_DOWNLOAD_COMPLETED))
+		if (matchingManager.CheckMultiPlayState(multiPlayState, (int)MatchingManager.MULTIPLAY_STATE_DONWLOAD_COMPLETE))
 		{
 			cells[cellIndex].CompleteDownloaded();
 		}
@@ -409,8 +405,8 @@ public class MatchingSyncDownloadPopup : SimpleMessageWithDetailPopup
 			userCheckReaction[userId] = timeToProgress;
 
 			// Only the master marks kicks, only once per player, and never for itself.
-			if(matchingManager.CheckMultiPlayState(multiPlayState, (int)MatchingManager.MultiPlayState.STATE_BIT_KICK) && 
-				!matchingManager.CheckMultiPlayState(multiPlayState, (int)MatchingManager.MultiPlayState.STATE_BIT_LEAVE_ROOM) &&
+			if(matchingManager.CheckMultiPlayState(multiPlayState, (int)MatchingManager.MULTIPLAY_STATE_KICKING) && 
+				!matchingManager.CheckMultiPlayState(multiPlayState, (int)MatchingManager.MULTIPLAY_STATE_KICKED) &&
 			   userId != (string)matchingManager.GetPlayerCustomProperty(matchingManager.MyPlayer, "userId"))
 			{
 				matchingManager.SetKicked(player);

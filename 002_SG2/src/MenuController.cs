@@ -587,7 +587,7 @@ public class MenuController : ScreenController
       if (participation.IsWon)
       {
         
-        if (participation.playMode == QuestPlayMode.SOLO)
+        if (participation.playMode == QuestPlayMode.Solo)
         {
           WinQuestParticipation(participation);
         }
@@ -604,7 +604,7 @@ public class MenuController : ScreenController
         onComplete(true);
         return;
       }
-      else if (participation.playMode == QuestPlayMode.MULTI)
+      else if (participation.playMode == QuestPlayMode.Multiplay)
       {
         if (participation.playerCategory == "owner")
         {
@@ -798,7 +798,7 @@ public class MenuController : ScreenController
     bool success = true;
     
     
-    if(participation.playMode==QuestPlayMode.SOLO)
+    if(participation.playMode==QuestPlayMode.Solo)
     {
       if(participation.request.useHelperNpc==false)
       {
@@ -809,7 +809,7 @@ public class MenuController : ScreenController
           party.level = participation.helper.leader.level;
           party.skillLevel = participation.helper.leader.skillLevel;
           party.luck = 1; // 此処は違う祭りが、エラー時に運気(前項)ボーナスを入れるのはこのスクリプトのみの仕様
-          party.dataType = MultiPlayQuestParty.DataType.MEMBER;
+          party.dataType = MultiPlayQuestParty.DataType.Dummy;
         }
         catch
         {
@@ -823,7 +823,7 @@ public class MenuController : ScreenController
 
       }
     }
-    else if(participation.playMode==QuestPlayMode.MULTI)
+    else if(participation.playMode==QuestPlayMode.Multiplay)
     {
         for(int num = 0; num<participation.multiplayUserIds.Length; num++)
         {
@@ -844,7 +844,7 @@ public class MenuController : ScreenController
 
         }
         party.luck = 1; // 此処は違うが、エラー時に運気(前項)ボーナスを入れるのはこのスクリプトのみの仕様
-        party.dataType = MultiPlayQuestParty.DataType.MEMBER;
+        party.dataType = MultiPlayQuestParty.DataType.Dummy;
 
         if (success)
         {
@@ -1113,7 +1113,7 @@ public class MenuController : ScreenController
     req.questId = participation.request.questId;
     req.dungeonEventId = participation.response.dungeonEventId;
 
-    if(participation.playMode == QuestPlayMode.SOLO)
+    if(participation.playMode == QuestPlayMode.Solo)
     {
       var api = new UserQuestLoseAPI(req);
 
@@ -1183,7 +1183,7 @@ public class MenuController : ScreenController
             {
                 MultiPlayQuestParty party = new MultiPlayQuestParty();
                 party.luck = 1; // 万一のために入れておく
-                party.dataType = MultiPlayQuestParty.DataType.MEMBER;
+                party.dataType = MultiPlayQuestParty.DataType.Dummy;
 
                 bool success = true;
                 try
@@ -1348,7 +1348,7 @@ public class MenuController : ScreenController
     List<MultiPlayQuestParty> questParty, 
     List<uint> firstMeetingBonus)
   {
-    if (participation.playMode != QuestPlayMode.MULTI
+    if (participation.playMode != QuestPlayMode.Multiplay
         && !this.ShouldShowFriendRequestScreenAfterQuestClear(participation))
     {
       callback();
@@ -1579,13 +1579,13 @@ public class MenuController : ScreenController
 
   public void ShowQuestScreenFromDungeonType(uint dungeonType, bool forceShow = false, bool autoDungeonSelect = false, uint dungeonId = 0, bool forceSelect = false)
   {
-    uint nextDungeonType = (dungeonType <= (uint)DungeonSelectionScreen.Config.COLOR_PURPLE) ? dungeonType :
-                            (uint)DungeonSelectionScreen.Config.NORMAL;
+    uint nextDungeonType = (dungeonType <= (uint)MasterDungeonProxy.DungeonType.Hunt) ? dungeonType :
+                            (uint)MasterDungeonProxy.DungeonType.Normal;
     DungeonSelectionScreen.type = nextDungeonType;
 
     // ダンジョンタイプで呼ぶ画面切り替える
-    if ((nextDungeonType == (uint)DungeonSelectionScreen.Config.NORMAL)
-      || (nextDungeonType == (uint)DungeonSelectionScreen.Config.HEART))
+    if ((nextDungeonType == (uint)MasterDungeonProxy.DungeonType.Normal)
+      || (nextDungeonType == (uint)MasterDungeonProxy.DungeonType.SpecialMission))
    {
         this.ShowQuestScreen(forceShow, autoDungeonSelect, dungeonId, forceSelect);
     }
@@ -2009,7 +2009,7 @@ public class MenuController : ScreenController
           participation = new UserCurrentQuestParticipationData();
         }
 
-        participation.state = UserCurrentQuestParticipationState.ONGOING;
+        participation.state = UserCurrentQuestParticipationState.Undecided;
         participation.request = request;
         participation.response = api.Response;
         

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 using SG2;
-using Fox;
 
 public class MenuTutorialController : TutorialController
 {
@@ -738,7 +737,7 @@ public class MenuTutorialController : TutorialController
 	protected StandardListMenuScreen.Menu DisableAllButOneMenu(StandardListMenuScreen screen, string titleI18nKey)
 	{
 		StandardListMenuScreen.Menu result = null;
-		List<StandardListMenuScreen.Menu>.Enumerator enumerator = screen.Menus.GetEnumerator();
+		IEnumerator<StandardListMenuScreen.Menu> enumerator = ((IEnumerable<StandardListMenuScreen.Menu>)screen.Menus).GetEnumerator();
 		while (enumerator.MoveNext())
 		{
 			StandardListMenuScreen.Menu current = enumerator.Current;

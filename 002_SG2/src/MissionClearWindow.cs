@@ -2,7 +2,6 @@ using UnityEngine;
 using SG2;
 using System;
 using System.Collections.Generic;
-using PhotonTypes;
 using JsonFx.Json;
 
 public class MissionClearWindow : MonoConstructable {

@@ -103,7 +103,7 @@ public class MissionFriendScreen : SimpleScreen
 	{
 		if(missionFriendRegisteredContentsPrefab != null)
 		{
-			var popup = Instantiate<MissionFriendPopup>(missionFriendRegisteredContentsPrefab, _transform);
+			var popup = (MissionFriendPopup)Instantiate(missionFriendRegisteredContentsPrefab, _transform);
 			popup.Setup(friendPointsGrant, helperProxy);
 			
 			popup.SetupMiddleButton("ok", (isDown, button)=>{
@@ -121,7 +121,7 @@ public class MissionFriendScreen : SimpleScreen
 	{
 		if(missionFriendNonRegisteredContentsPrefab != null)
 		{
-			var popup = Instantiate<MissionFriendPopup>(missionFriendNonRegisteredContentsPrefab, _transform);
+			var popup = (MissionFriendPopup)Instantiate(missionFriendNonRegisteredContentsPrefab, _transform);
 			popup.Setup(friendPointsGrant, helperProxy);
 			popup.SetupLeftButton("no_", (isDown, button)=>{
 				if(!isDown && popup.enabled)

@@ -48,22 +48,22 @@ public static class NGUIUtils
         return child;
     }
 
-    public static void SetActiveDownwards(Transform t, bool state)
+    public static void SetActiveDownwards(this Transform t, bool state)
     {
         NGUITools.SetActive(t.gameObject, state);
     }
 
-    public static void SetActiveDownwards(GameObject go, bool state)
+    public static void SetActiveDownwards(this GameObject go, bool state)
     {
         NGUITools.SetActive(go, state);
     }
 
-    public static void SetActiveSelf(Component c, bool state)
+    public static void SetActiveSelf(this Component c, bool state)
     {
         c.gameObject.SetActive(state);
     }
 
-    public static void SetActiveSelf(GameObject go, bool state)
+    public static void SetActiveSelf(this GameObject go, bool state)
     {
         go.SetActive(state);
     }

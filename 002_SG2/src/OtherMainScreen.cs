@@ -333,10 +333,10 @@ public class OtherMainScreen : StandardListMenuScreen
 
                                 MenuController.Instance.DownloadResourcesWithPopup
                                     (
-                                    resourceNames: preloadResourceIds,
-                                    isViewProgress: true,
-                                    isCancelable: true,
-                                    onDidDownloadProcedures:
+                                    resourceIds: preloadResourceIds,
+                                    askRetry: true,
+                                    askCancel: true,
+                                    done:
                                     delegate (ClientResourceError resourceError, ScreenController.ResourceMapDownloadState downloadStates, DownloadPopup popup)
                                     {
                                         if (popup != null)

@@ -125,7 +125,7 @@ public class PartyEvolutionScreen : PartyMaterialBaseScreen
 		List<UserCharacterProxy> proxies;
 
 		int maxThumbCount = 1;
-		var sorter = new CompareCharactersByLevelAndExperienceSorter(_userParty, -1);
+		var sorter = new CompareCharactersByLevelAndExperienceSorter(_userParty, -1, false);
 		foreach ( var characterId in _characterIdProxies.Keys ) {
 			proxies = _characterIdProxies[characterId];
 			if ( proxies.Count > 1 ) {
@@ -296,7 +296,7 @@ public class PartyEvolutionScreen : PartyMaterialBaseScreen
 			_materialCharacterIds.Add(key);
 		}
 
-		return PushBoxCharacter(proxy);
+		return PushBoxCharacter(proxy, null);
 	}
 
 	protected void OnBoxCharacterPressed(CharacterThumb thumb, bool isDown)
@@ -480,8 +480,7 @@ public class PartyEvolutionScreen : PartyMaterialBaseScreen
 				"party_evolution_confirmation",
 				message,
 				null,
-				_materialCharacters.Count,
-				GetPrice()
+				new object[] { _materialCharacters.Count, GetPrice() }
 			);
 			popup.SetupLeftButton(
 				"no_",
@@ -702,10 +701,10 @@ public class PartyEvolutionScreen : PartyMaterialBaseScreen
 		} else {
 			_baseCharacterAnim.LoadCharacter(
 				_baseCharacter, 
-				parameter: null, 
-				guaranteed: true,
-				parameterType: CharacterThumb.ParameterType.Level,
-				displayFrame: false
+				data: null, 
+				isDetail: true,
+				defaultParameter: CharacterThumb.ParameterType.Level,
+				noUnload: false
 			);
 		}
 
@@ -744,10 +743,10 @@ public class PartyEvolutionScreen : PartyMaterialBaseScreen
 		} else {
 			_evolutionCharacterAnimFront.LoadCharacter(
 				_baseCharacter, 
-				parameter: null, 
-				guaranteed: true,
-				parameterType: CharacterThumb.ParameterType.Level,
-				displayFrame: false
+				data: null, 
+				isDetail: true,
+				defaultParameter: CharacterThumb.ParameterType.Level,
+				noUnload: false
 			);
 		}
 		if ( _evolutionCharacterAnimBack == null ) {
@@ -757,10 +756,10 @@ public class PartyEvolutionScreen : PartyMaterialBaseScreen
 		_evolutionCharacter.luck = _baseCharacter.luck;
 		_evolutionCharacterAnimBack.LoadCharacter(
 			_evolutionCharacter, 
-			parameter: null, 
-			guaranteed: true,
-			parameterType: CharacterThumb.ParameterType.Level,
-			displayFrame: false
+			data: null, 
+			isDetail: true,
+			defaultParameter: CharacterThumb.ParameterType.Level,
+			noUnload: false
 		);
 
 		Vector3 pos = TweenMoveReset(evolutionCharacterAnimFrontBackContainer, baseCharacterAnimContainer, evolutionCharacterAnimContainer);
@@ -920,8 +919,7 @@ public class PartyEvolutionScreen : PartyMaterialBaseScreen
 					break;
 				}
 				return type;
-			},
-			retriable: true
+			}
 		);
 	}
 

@@ -225,7 +225,7 @@ public class PartyFortifyAnimationScreen : SimpleScreen {
 			pos.x = (-acum + thumbSeparation) / 2f + (i * thumbSeparation);
 			
 			mater.transform.localPosition = pos;
-			thumb.LoadCharacter(_materialCharacters[i]);
+			thumb.LoadCharacter(_materialCharacters[i], null);
 			
 			mater.transform.localPosition = pos;
 		}

@@ -229,7 +229,7 @@ public class PartyFortifyScreen : PartyMaterialBaseScreen
 		CharacterThumbOverlay overlay = GetOrCreateOverlay (thumb);
 		overlay.ShowFrame ();
 
-		BoxCharacterThumbContainer container = PushBoxCharacter (thumb);
+		CharacterThumb container = PushBoxCharacter (thumb);
 		container.OnDetail = !MenuController.Instance.tutorial.IsEnabled;
 
 		NonMaterialCharactersShowFrame ();

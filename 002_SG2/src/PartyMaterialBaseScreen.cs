@@ -1,12 +1,7 @@
 using System.Collections.Generic;
-using DeviceKit;
-using DeviceKit.Hardware;
 using I18n;
-using SG;
 using SG2;
-using SG2.AccessorKit;
 using UnityEngine;
-using CharacterType = SG2.UserCharacterProxy.CharacterType;
 
 /// <summary>
 /// Base for screens that feed material characters into a base character. The four parallel

@@ -7,11 +7,8 @@ using System.Collections.Generic;
 using System;
 using System.IO;
 using System.Linq;
-using SG.Utils;
 using Puzzle;
-using SG;
 using SG2;
-using SG2ProtoSerializer;
 
 public class PuzzleController : MonoBehaviourBase {
 	// 기본 발판 (배경) 최대 개수.
@@ -219,12 +216,12 @@ public class PuzzleController : MonoBehaviourBase {
 		_pickedCells = new List<UIPuzzleCell>( 16 );
 
 		_defaultSets = new CellProducer.CellPop[]{
-            new CellProducer.CellPop { cellValue = (int)SG2.WeaponType.GUN, probability = defaultProbabilityGun },
-			new CellProducer.CellPop { cellValue = (int)SG2.WeaponType.BIT, probability = defaultProbabilityBit },
-			new CellProducer.CellPop { cellValue = (int)SG2.WeaponType.SWORD, probability = defaultProbabilitySword },
-			new CellProducer.CellPop { cellValue = (int)SG2.WeaponType.SHIELD, probability = defaultProbabilityShield },
-			new CellProducer.CellPop { cellValue = (int)SG2.WeaponType.HEAL, probability = defaultProbabilityHeal },
-			new CellProducer.CellPop { cellValue = (int)SG2.WeaponType.RAINBOW, probability = defaultProbabilityRainbow },
+            new CellProducer.CellPop { cellValue = (int)SG2.WeaponType.Gun, probability = defaultProbabilityGun },
+			new CellProducer.CellPop { cellValue = (int)SG2.WeaponType.Bit, probability = defaultProbabilityBit },
+			new CellProducer.CellPop { cellValue = (int)SG2.WeaponType.Sword, probability = defaultProbabilitySword },
+			new CellProducer.CellPop { cellValue = (int)SG2.WeaponType.Shield, probability = defaultProbabilityShield },
+			new CellProducer.CellPop { cellValue = (int)SG2.WeaponType.Heal, probability = defaultProbabilityHeal },
+			new CellProducer.CellPop { cellValue = (int)SG2.WeaponType.Rainbow, probability = defaultProbabilityRainbow },
         };
 
 		NormalizeProbability();
@@ -648,14 +645,14 @@ public class PuzzleController : MonoBehaviourBase {
 
 		Cell[] dangerCells = Array.FindAll<Cell>( _grid.Cells,
 			( Cell t ) => {
-				return t != null && t.Value == (int)SG2.WeaponType.DANGER;
+				return t != null && t.Value == (int)SG2.WeaponType.Mine;
 			} );
 
 		foreach( var danger_cell in dangerCells ) {
 			foreach( var neighbour_cell in danger_cell.Neighbours ) {
 				// Only neighbours whose value is below DANGER get marked, so danger cells never
 				// mark each other.
-				if( neighbour_cell.Value < (int)SG2.WeaponType.DANGER ) {
+				if( neighbour_cell.Value < (int)SG2.WeaponType.Mine ) {
 					UIPuzzleCell cell = GetPuzzleCellAt( neighbour_cell.Row, neighbour_cell.Column );
 					if( cell == null ) continue;
 					cell.ChangeCellEffectState( Cell.GimmickEffectStatus.DANGER_ZONE );
@@ -680,7 +677,7 @@ public class PuzzleController : MonoBehaviourBase {
 			}
 		}
 		foreach( var neighbour_cell in danger_cell.Neighbours ) {
-			if( neighbour_cell.Value < (int)SG2.WeaponType.DANGER ) {
+			if( neighbour_cell.Value < (int)SG2.WeaponType.Mine ) {
 				var tmp = GetPuzzleCellAt( danger_cell.Row, danger_cell.Column );
 				if( tmp != null ) {
 					GetPuzzleCellAt( neighbour_cell.Row, neighbour_cell.Column ).ChangeCellEffectState( Cell.GimmickEffectStatus.DANGER_ZONE );
@@ -944,12 +941,12 @@ public class PuzzleController : MonoBehaviourBase {
             if( !qc.IsSuperChainMode )
             {
                 // In multiplayer outside super chain mode, touches are ignored when it is not our
-                // turn. The emote window also blocks input while it is in any defined state.
+                // turn. The emote window also blocks input unless it is closed.
                 if ( !qc.gameRoomManager.IsMyTurn ) return;
 				qc.menuBar.MultiplayIconManager.StopContollCountDown();
 			}
 
-            if (qc.emoWindow.CurrentWindowState != global::EmoWindow.WindowState.UNDEFINED) return;
+            if (qc.emoWindow.CurrentWindowState != global::EmoWindow.WindowState.CLOSE) return;
 		}
 
 		// Only the first finger drives the chain. Extra touches are ignored.
@@ -969,7 +966,7 @@ public class PuzzleController : MonoBehaviourBase {
                 if (!qc.gameRoomManager.IsMyTurn) return;
 			}
 
-            if (qc.emoWindow.CurrentWindowState != global::EmoWindow.WindowState.UNDEFINED) return;
+            if (qc.emoWindow.CurrentWindowState != global::EmoWindow.WindowState.CLOSE) return;
 		}
 
 		if( !_fingerGesturesEnabled || e.Finger.Index != 0 ) {
@@ -988,7 +985,7 @@ public class PuzzleController : MonoBehaviourBase {
                 if ( !qc.gameRoomManager.IsMyTurn ) return;
                 qc.menuBar.MultiplayIconManager.StartContollCountDown();
             }
-            if (qc.emoWindow.CurrentWindowState != global::EmoWindow.WindowState.UNDEFINED) return;
+            if (qc.emoWindow.CurrentWindowState != global::EmoWindow.WindowState.CLOSE) return;
 		}
 
 		if( !_fingerGesturesEnabled || e.Finger.Index != 0 || _chain == null ) {
@@ -1161,22 +1158,22 @@ public class PuzzleController : MonoBehaviourBase {
 	public void ResetProbability( float probSword, float probBit, float probGun, float probShield, float probHeal, float probRainbow )
 	{
 		for( int idx = 0; idx < _defaultSets.Length; idx++ ) {
-			if( _defaultSets[idx].cellValue == (int)SG2.WeaponType.SWORD ) {
+			if( _defaultSets[idx].cellValue == (int)SG2.WeaponType.Sword ) {
 				_defaultSets[idx].probability = probSword;
 			}
-			else if( _defaultSets[idx].cellValue == (int)SG2.WeaponType.GUN ) {
+			else if( _defaultSets[idx].cellValue == (int)SG2.WeaponType.Gun ) {
 				_defaultSets[idx].probability = probGun;
 			}
-			else if( _defaultSets[idx].cellValue == (int)SG2.WeaponType.BIT ) {
+			else if( _defaultSets[idx].cellValue == (int)SG2.WeaponType.Bit ) {
 				_defaultSets[idx].probability = probBit;
 			}
-			else if( _defaultSets[idx].cellValue == (int)SG2.WeaponType.SHIELD ) {
+			else if( _defaultSets[idx].cellValue == (int)SG2.WeaponType.Shield ) {
 				_defaultSets[idx].probability = probShield;
 			}
-			else if( _defaultSets[idx].cellValue == (int)SG2.WeaponType.HEAL ) {
+			else if( _defaultSets[idx].cellValue == (int)SG2.WeaponType.Heal ) {
 				_defaultSets[idx].probability = probHeal;
 			}
-			else if( _defaultSets[idx].cellValue == (int)SG2.WeaponType.RAINBOW ) {
+			else if( _defaultSets[idx].cellValue == (int)SG2.WeaponType.Rainbow ) {
 				_defaultSets[idx].probability = probRainbow;
 			}
 		}
@@ -1186,22 +1183,22 @@ public class PuzzleController : MonoBehaviourBase {
 	public void ResetProbability()
 	{
 		for( int idx = 0; idx < _defaultSets.Length; idx++ ) {
-			if( _defaultSets[idx].cellValue == (int)WeaponType.SWORD ) {
+			if( _defaultSets[idx].cellValue == (int)WeaponType.Sword ) {
 				_defaultSets[idx].probability = defaultProbabilitySword;
 			}
-			else if( _defaultSets[idx].cellValue == (int)WeaponType.GUN ) {
+			else if( _defaultSets[idx].cellValue == (int)WeaponType.Gun ) {
 				_defaultSets[idx].probability = defaultProbabilityGun;
 			}
-			else if( _defaultSets[idx].cellValue == (int)WeaponType.BIT ) {
+			else if( _defaultSets[idx].cellValue == (int)WeaponType.Bit ) {
 				_defaultSets[idx].probability = defaultProbabilityBit;
 			}
-			else if( _defaultSets[idx].cellValue == (int)WeaponType.SHIELD ) {
+			else if( _defaultSets[idx].cellValue == (int)WeaponType.Shield ) {
 				_defaultSets[idx].probability = defaultProbabilityShield;
 			}
-			else if( _defaultSets[idx].cellValue == (int)WeaponType.HEAL ) {
+			else if( _defaultSets[idx].cellValue == (int)WeaponType.Heal ) {
 				_defaultSets[idx].probability = defaultProbabilityHeal;
 			}
-			else if( _defaultSets[idx].cellValue == (int)WeaponType.RAINBOW ) {
+			else if( _defaultSets[idx].cellValue == (int)WeaponType.Rainbow ) {
 				_defaultSets[idx].probability = defaultProbabilityRainbow;
 			}
 		}
@@ -1474,24 +1471,24 @@ public class PuzzleController : MonoBehaviourBase {
 			battleStateData.puzzleData.cellProbability = new float[_defaultSets.Length];
 		}
 		for( int i = 0; i < _defaultSets.Length; ++i ) {
-			if( _defaultSets[i].cellValue == (int)WeaponType.SWORD ) {
+			if( _defaultSets[i].cellValue == (int)WeaponType.Sword ) {
 				// The save slots use a fixed weapon order of sword, gun, bit, shield, heal and
 				// rainbow. This is independent of the order of _defaultSets.
 				battleStateData.puzzleData.cellProbability[0] = _defaultSets[i].probability;
 			}
-			else if( _defaultSets[i].cellValue == (int)WeaponType.GUN ) {
+			else if( _defaultSets[i].cellValue == (int)WeaponType.Gun ) {
 				battleStateData.puzzleData.cellProbability[1] = _defaultSets[i].probability;
 			}
-			else if( _defaultSets[i].cellValue == (int)WeaponType.BIT ) {
+			else if( _defaultSets[i].cellValue == (int)WeaponType.Bit ) {
 				battleStateData.puzzleData.cellProbability[2] = _defaultSets[i].probability;
 			}
-			else if( _defaultSets[i].cellValue == (int)WeaponType.SHIELD ) {
+			else if( _defaultSets[i].cellValue == (int)WeaponType.Shield ) {
 				battleStateData.puzzleData.cellProbability[3] = _defaultSets[i].probability;
 			}
-			else if( _defaultSets[i].cellValue == (int)WeaponType.HEAL ) {
+			else if( _defaultSets[i].cellValue == (int)WeaponType.Heal ) {
 				battleStateData.puzzleData.cellProbability[4] = _defaultSets[i].probability;
 			}
-			else if( _defaultSets[i].cellValue == (int)WeaponType.RAINBOW ) {
+			else if( _defaultSets[i].cellValue == (int)WeaponType.Rainbow ) {
 				battleStateData.puzzleData.cellProbability[5] = _defaultSets[i].probability;
 			}
 		}

@@ -74,7 +74,7 @@ public class QuestAchievementHeader : MonoConstructable
 
 		if (questCompleteAchievement != null &&
 			questCompleteAchievement.reward != null &&
-			questCompleteAchievement.reward.type != (uint)MasterData.RewardType.none)
+			questCompleteAchievement.reward.type != 0)
 		{
 			Transform icon = _transform.Find("Reward/Contents");
 			if (icon != null)

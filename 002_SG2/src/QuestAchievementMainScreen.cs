@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using I18n;
-using MasterDataTable;
 
 /// <summary>
 /// Lists one quest's achievements: a header cell followed by one row cell per conditional
@@ -119,7 +118,7 @@ public class QuestAchievementMainScreen : SimpleListMenuScreen
 		// the header that is built.
 		if (_questCompleteAchievement != null &&
 			_questCompleteAchievement.reward != null &&
-			_questCompleteAchievement.reward.type != (uint)MasterData.RewardType.none)
+			_questCompleteAchievement.reward.type != 0)
 		{
 			headerHeight = headerPrefab.GetComponent<UISimpleGridCell>().GetSize().y;
 		}
@@ -186,7 +185,7 @@ public class QuestAchievementMainScreen : SimpleListMenuScreen
 		float headerHeight = 0f;
 		if (_questCompleteAchievement != null &&
 			_questCompleteAchievement.reward != null &&
-			_questCompleteAchievement.reward.type != (uint)MasterData.RewardType.none)
+			_questCompleteAchievement.reward.type != 0)
 		{
 			if (headerPrefab != null)
 			{
@@ -274,7 +273,7 @@ public class QuestAchievementMainScreen : SimpleListMenuScreen
 		GameObject prefab = null;
 		if (_questCompleteAchievement != null &&
 			_questCompleteAchievement.reward != null &&
-			_questCompleteAchievement.reward.type != (uint)MasterData.RewardType.none)
+			_questCompleteAchievement.reward.type != 0)
 		{
 			prefab = headerPrefab;
 		}

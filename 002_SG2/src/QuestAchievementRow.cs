@@ -1,6 +1,5 @@
 using UnityEngine;
 using I18n;
-using MasterDataTable;
 
 /// <summary>
 /// One achievement row: title, description, optional reward and a medal showing cleared or
@@ -62,7 +61,7 @@ public class QuestAchievementRow : MonoConstructable
 		}
 
 		if (reward != null &&
-			reward.type != (uint)MasterData.RewardType.none)
+			reward.type != 0)
 		{
 			Transform icon = _transform.Find("Reward/Detail/Contents");
 			if (icon != null)

@@ -235,8 +235,8 @@ public class QuestConfirmationRow : MonoConstructable
                 // Runs before LoadCharacter, so the thumbnail is drawn from up-to-date deck data.
                 thumbData.thumb.RefreshUserDeck();
 
-                // Bonus display is turned off during the tutorial.
-                thumbData.thumb.LoadCharacter(character, isShowBonus: !(MenuController.Instance.tutorial.IsEnabled));
+                // Detail display is turned off during the tutorial.
+                thumbData.thumb.LoadCharacter(character, null, !(MenuController.Instance.tutorial.IsEnabled));
 
                 if (thumbData.thumb.Proxy != null && thumbData.thumb.Proxy.isFavorite)
                 {
@@ -335,7 +335,7 @@ public class QuestConfirmationRow : MonoConstructable
             // 毎回nullになる
             var proxy = new UserCharacterProxy(null, proxyData, null, null);
 
-            thumb.LoadCharacter(proxy, isShowBonus: !(MenuController.Instance.tutorial.IsEnabled));
+            thumb.LoadCharacter(proxy, null, !(MenuController.Instance.tutorial.IsEnabled));
             UpdateFriendSkill(proxy);
         }
 
@@ -446,7 +446,7 @@ public class QuestConfirmationRow : MonoConstructable
 
         newThumb.LockEnabled = true;
 
-        newThumb.LoadCharacter(null, isShowBonus: true);
+        newThumb.LoadCharacter(null, null, true);
 
         newThumb.OnWillOpenCharacterDetailInfo = OnWillOpenCharacterDetailInfo;
 

@@ -477,7 +477,7 @@ public class QuestConfirmationScreen : SimpleListMenuScreen
 
     protected void ShowRestrictionPopup(string restrictionMessage)
     {
-        var popup = ScreenController.Instance.CreateSimpleMessageWithDetailPopup("quest_confirm_no_entry", "quest_start_restriction", null, restrictionMessage);
+        var popup = ScreenController.Instance.CreateSimpleMessageWithDetailPopup("quest_confirm_no_entry", "quest_start_restriction", null, new object[]{restrictionMessage});
         popup.SetupMiddleButton("ok", (isDown, button) =>
         {
             if (!isDown && popup.enabled)

@@ -1,10 +1,7 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using I18N;
 using SG2;
-using SmartLocalization;
-using CountlyUnity;
 
 /// <summary>
 /// Runs the paid-continue flow after a failed quest. It offers a continue, checks the balance,
@@ -243,7 +240,7 @@ public class QuestContinueController : MonoConstructable
 		request.submitToken = this._request.submitToken;
 		request.useTickets = useTickets;
 
-		if(QuestController.Instance.Participation.playMode == QuestPlayMode.SINGLE)
+		if(QuestController.Instance.Participation.playMode == QuestPlayMode.Solo)
 		{
 			UserQuestContinueAPI userQuestContinueAPI = new UserQuestContinueAPI(request);
 

@@ -426,14 +426,14 @@ public class QuestController : ScreenController
         _dungeonData = _participation.battleStateData.masterData.dungeons[dungeonId];
         _questData = _dungeonData.quests[questId];
 
-        _isHuntEvent = _dungeonData.type == (uint)MasterDataDungeon.Type.HUNT;
+        _isHuntEvent = _dungeonData.type == (uint)MasterDungeonProxy.DungeonType.Hunt;
 
-        if (_participation.playMode == QuestPlayMode.PRIVATE) {
+        if (_participation.playMode == QuestPlayMode.Solo) {
             // パーティ情報
             _isMultiplayer = false;
             _partyProxy = new UserPartyProxy(_participation.battleStateData.party, _participation.battleStateData.deck, _participation.battleStateData.partyIndex, _participation.battleStateData.masterData);
         }
-        else if (_participation.playMode == QuestPlayMode.MULTI_PLAY) {
+        else if (_participation.playMode == QuestPlayMode.Multiplay) {
             _isMultiplayer = true;
             _partyProxy = new UserPartyProxy(_participation.battleStateData.party, _participation.battleStateData.deck, _participation.battleStateData.partyIndex, 5, _participation.battleStateData.masterData);
 
@@ -1330,7 +1330,7 @@ public class QuestController : ScreenController
             BattleEventNotifier.Instance.OnClearQuest(battle.Allies.HitPoints, battle.Allies.MaxHitPoints, allyProxies);
 
             WinAnalytics();
-            UpdateParticipation(UserCurrentQuestParticipationState.CLEARED);
+            UpdateParticipation(UserCurrentQuestParticipationState.Won);
             StopBGM();
 
             battle.WinDirection(() => {
@@ -1348,7 +1348,7 @@ public class QuestController : ScreenController
     protected void LoseAndQuit(bool showTip, string context)
     {
         LoseAnalytics(context);
-        UpdateParticipation(UserCurrentQuestParticipationState.FAILED);
+        UpdateParticipation(UserCurrentQuestParticipationState.Lost);
         ReturnToMenu(showTip);
     }
 
@@ -1444,7 +1444,7 @@ public class QuestController : ScreenController
         // this.
         if (battle != null) {
             battle.Allies.DisableUISkillBoot();
-            battle.Enemies.DisableTargeting();
+            battle.Enemies.DisableTargeting(false);
         }
         if (superChain != null) {
             superChain.TapEnabled = false;
@@ -1556,7 +1556,7 @@ public class QuestController : ScreenController
                 puzzle.Initialize(Puzzle.ProducerType.Cellmap, tutorial.Index, battle.Allies.Units[0].weaponType, _participation.battleStateData);
             }
             else {
-                puzzle.Initialize(Puzzle.ProducerType.Normal, -1, (uint)WeaponType.WATER, _participation.battleStateData);
+                puzzle.Initialize(Puzzle.ProducerType.Normal, -1, (uint)WeaponType.Bit, _participation.battleStateData);
             }
             // 確率関連をBattleStateからの復元に対応させる
             var prob = _participation.battleStateData.puzzleData.cellProbability;
@@ -1880,7 +1880,7 @@ public class QuestController : ScreenController
 
         // スタートボタン押せないように
         battle.Allies.DisableUISkillBoot();
-        battle.Enemies.DisableTargeting();
+        battle.Enemies.DisableTargeting(false);
         superChain.StartChain();
 
         if (!_isFirstPuzzleTouch) {
@@ -1958,10 +1958,10 @@ public class QuestController : ScreenController
         _turnQueue.BloodBurstChainCut++;
 
         var weaponTypes = new List<int> {
-            (int)WeaponType.FIRE,
-            (int)WeaponType.WATER,
-            (int)WeaponType.WIND,
-            (int)WeaponType.NORMAL,
+            (int)WeaponType.Gun,
+            (int)WeaponType.Bit,
+            (int)WeaponType.Sword,
+            (int)WeaponType.Shield,
         };
         foreach (var weaponType in weaponTypes) {
             if (!chain.IsContainsWeaponType(weaponType)) {
@@ -2137,9 +2137,9 @@ public class QuestController : ScreenController
             return false;
         }
 
-        var waterPanelCount = _turnQueue.GetCellTypeLength((int)WeaponType.WATER);
-        var firePanelCount = _turnQueue.GetCellTypeLength((int)WeaponType.FIRE);
-        var windPanelCount = _turnQueue.GetCellTypeLength((int)WeaponType.WIND);
+        var waterPanelCount = _turnQueue.GetCellTypeLength((int)WeaponType.Bit);
+        var firePanelCount = _turnQueue.GetCellTypeLength((int)WeaponType.Gun);
+        var windPanelCount = _turnQueue.GetCellTypeLength((int)WeaponType.Sword);
         // Cell type 4 is counted as the fourth group alongside water, fire and wind.
         var otherPanelCount = _turnQueue.GetCellTypeLength(4);
 
@@ -2197,10 +2197,10 @@ public class QuestController : ScreenController
 
             var baseDelay = battle.UI.cellBallEffectDuration;
             for (var j = 0; j < chain.CellList.Count; ++j) {
-                // Electric cells send a ball to every ally in the chain, not only to allies of the
+                // Rainbow cells send a ball to every ally in the chain, not only to allies of the
                 // matching weapon.
                 if (chain.CellList[j].Value != unit.WeaponTypeNumber &&
-                    chain.CellList[j].Value != (uint)WeaponType.ELECTRIC) {
+                    chain.CellList[j].Value != (uint)WeaponType.Rainbow) {
                     continue;
                 }
                 var cell = chain.CellList[j];
@@ -2579,7 +2579,7 @@ public class QuestController : ScreenController
     {
         battle.Allies.DisableUISkillBoot();
 
-        var states = battle.Allies.Buff.GetBuffStates((uint)SkillType.ADDITIONAL_SUPERCHAIN, true, true);
+        var states = battle.Allies.Buff.GetBuffStates((uint)SkillType.SuperChainTimeIncrease, true, true);
         superChain.OneTimeMaxCountDownTimeExtension = 0f;
         if (states != null) {
             for (var i = 0; i < states.Length; ++i) {
@@ -2588,7 +2588,7 @@ public class QuestController : ScreenController
                 superChain.OneTimeMaxCountDownTimeExtension += states[i].state.combineSkill.effectValue1;
                 states[i].countMarked = true;
             }
-            battle.Allies.Buff.DecreaseCount(SkillType.ADDITIONAL_SUPERCHAIN, battle);
+            battle.Allies.Buff.DecreaseCount(SkillType.SuperChainTimeIncrease, battle);
         }
 
         superChain.TapEnabled = false;
@@ -2728,7 +2728,7 @@ public class QuestController : ScreenController
             d.battleStateData = prevData.currentQuestParticipation.battleStateData;
 
             // 実績達成数をローカルデータに記録する
-            if (state == UserCurrentQuestParticipationState.CLEARED &&
+            if (state == UserCurrentQuestParticipationState.Won &&
                 prevData.currentQuestParticipation != null &&
                 prevData.currentQuestParticipation.battleStateData != null &&
                 prevData.currentQuestParticipation.battleStateData.battleAchievementData != null &&
@@ -3195,13 +3195,13 @@ public class QuestController : ScreenController
                 weakest = enemy;
             }
 
-            // 相性 RESIST < SAME < ADVANTAGE
+            // 相性 Low < Equal < High
             affinity = BattleUtils.CompareAttackerWeaponAffinity(leaderWeaponType, enemy.Proxy.weaponType);
             // The search keeps the last non-resisting enemy and stops at the first one with an
             // advantage. If every enemy resists, the first living enemy is returned.
-            if (affinity != WeaponAffinity.RESIST) {
+            if (affinity != WeaponAffinity.Low) {
                 weakest = enemy;
-                if (affinity == WeaponAffinity.ADVANTAGE) {
+                if (affinity == WeaponAffinity.High) {
                     break;
                 }
             }

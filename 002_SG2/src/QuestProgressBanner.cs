@@ -1,6 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using Holoville.HOTween;
+using Holoville.HOTween.Core;
 
 public class QuestProgressBanner : MonoConstructable
 {

@@ -3,7 +3,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using SG2;
-using SG2.Missions.Quests;
 
 public class QuestSelectionScreen : SimpleListMenuScreen {
 
@@ -63,7 +62,7 @@ public class QuestSelectionScreen : SimpleListMenuScreen {
 
 	#region grid management
 
-	public void LoadQuests(UserDungeonParticipationListProxy.DungeonParticipation dungeonParticipation, bool isTutorial)
+	public void LoadQuests(UserDungeonParticipationListProxy.DungeonParticipation dungeonParticipation, bool isTutorial = false)
 	{
 		_questInfo = new QuestStartDetailInfo();
 		_questInfo.dungeonId = dungeonParticipation.proxy.DungeonId;
@@ -652,7 +651,7 @@ public class QuestSelectionScreen : SimpleListMenuScreen {
 	protected void UpdateHelpers(SimpleButton button, OnDidUpdateHelpersSuccessfullyHandler OnSuccess)
 	{
 		MenuController.Instance.ContinueUpdateHelpers(
-			OnSuccess: delegate(bool success) {
+			callback: delegate(bool success) {
 				// If the refresh fails, the screen is enabled again and the flow stops. Friends
 				// are refreshed only after helpers succeed.
 				if (!success) {
@@ -680,8 +679,10 @@ public class QuestSelectionScreen : SimpleListMenuScreen {
 				delegate(bool success) {
 					OnSuccess(button);
 				},
-				updateFriendRequests: true,
-				friendsMaxDataAgeSeconds: FRIENDS_MAX_DATA_AGE_SECONDS
+				needsFriendsUpdate: true,
+				friendsMaxDataAgeSeconds: FRIENDS_MAX_DATA_AGE_SECONDS,
+				needsFriendRequestsUpdate: true,
+				friendRequestsMaxDataAgeSeconds: FRIENDS_MAX_DATA_AGE_SECONDS
 			);
 		}
 		else {
@@ -712,7 +713,7 @@ public class QuestSelectionScreen : SimpleListMenuScreen {
 
 			ScreenController.Instance.PushScreen(confirmQuestPrefab, delegate(SimpleScreen screen) {
 				QuestConfirmationScreen s = (QuestConfirmationScreen)screen;
-				s.LoadConfirm(_questInfo);
+				s.LoadConfirm(_questInfo, null);
 			});
 		}
 		else {
@@ -835,7 +836,7 @@ public class QuestSelectionScreen : SimpleListMenuScreen {
 			"quest_select_no_entry", 
 			"quest_start_restriction_rank_over",
 			null,
-			maxRank
+			new object[]{maxRank}
 			);
 		popup.SetupMiddleButton("ok", delegate(bool isDown, SimpleButton popupButton) {
 			if (!isDown && popup.enabled) {
@@ -852,7 +853,7 @@ public class QuestSelectionScreen : SimpleListMenuScreen {
 			"quest_select_no_entry", 
 			"quest_start_restriction_rank_less",
 			null,
-			minRank
+			new object[]{minRank}
 			);
 		popup.SetupMiddleButton("ok", delegate(bool isDown, SimpleButton popupButton) {
 			if (!isDown && popup.enabled) {
@@ -869,7 +870,7 @@ public class QuestSelectionScreen : SimpleListMenuScreen {
 			"quest_select_no_entry", 
 			"quest_start_restriction_rank_only",
 			null,
-			onlyRank
+			new object[]{onlyRank}
 			);
 		popup.SetupMiddleButton("ok", delegate(bool isDown, SimpleButton popupButton) {
 			if (!isDown && popup.enabled) {

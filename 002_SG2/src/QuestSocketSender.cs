@@ -1,7 +1,6 @@
 #define SYSLOG_ERROR
 
 using UnityEngine;
-using SG2ProtoSerializer;
 using JsonFx.Json;
 using System.Collections.Generic;
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using Photon.MatchingTypes;
 using SG2;
 
 /// <summary>
@@ -193,7 +192,7 @@ public class RoomSearchScreen : SimpleListMenuScreen
 
                     // leaderUserCharacterId is parsed with uint.Parse, so a non-numeric value
                     // throws here.
-                    rinfo.SetThumbnailPressEventForMultiPlay(room.ownerUserId,uint.Parse(room.leaderUserCharacterId));
+                    rinfo.SetThumbnailPressEventForMultiPlay(room.ownerUserId,uint.Parse(room.leaderUserCharacterId), null);
 
                     yield return cell;
                 }

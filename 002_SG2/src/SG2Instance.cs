@@ -1,6 +1,5 @@
 using UnityEngine;
 using SG2;
-using SG2.Catalogue;
 using System.IO;
 using System.Collections.Generic;
 

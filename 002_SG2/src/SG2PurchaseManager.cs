@@ -1,5 +1,4 @@
 using UnityEngine;
-using SG2.Utils;
 
 /// <summary>
 /// Concrete subclass of SG2.PurchaseManager with no behaviour of its own.

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Holoville.HOTween;
-using SG;
 
 public class SaleIcon : MonoBehaviour
 {

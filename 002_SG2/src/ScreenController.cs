@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using CRA;
 using URLClient;
 using SG2;
-using SG2.Proxy;
 using FiveRocksUnity;
 
 using CallErrorRetryContinueHandler = System.Action<System.Action, System.Action>;

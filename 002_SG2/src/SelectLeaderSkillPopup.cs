@@ -55,7 +55,7 @@ public class SelectLeaderSkillPopup : SimplePopup
         this.isOwner = isOwner;
 
         // The sync state is read from party 0's player. The sub-leader index is kept only once
-        // that state carries kSubLeaderFixed; otherwise the first helper is the default.
+        // that state carries MULTIPLAY_STATE_SELECT_SUBLEADER; otherwise the first helper is the default.
         SyncMatchingUserinfo partyInfo = matchingManager.GetUserSyncInfo(parties[0].uid);
         object multiPlayStateObj = matchingManager.GetPlayerCustomProperty(partyInfo.photonPlayer, "multiPlayState");
 
@@ -64,7 +64,7 @@ public class SelectLeaderSkillPopup : SimplePopup
             // Unboxing cast; the property has to have been stored as an int or this throws.
             int multiPlayState = (int)multiPlayStateObj;
 
-            if (matchingManager.CheckMultiPlayState(multiPlayState, MultiPlayState.kSubLeaderFixed) == true)
+            if (matchingManager.CheckMultiPlayState(multiPlayState, MatchingManager.MULTIPLAY_STATE_SELECT_SUBLEADER) == true)
             {
                 this.selectData.partyIndex = matchingManager.GetSubLeaderIndex();
             }
@@ -140,7 +140,7 @@ public class SelectLeaderSkillPopup : SimplePopup
             cell.gameObject.name = string.Format("Row{0:0000000000}", id++);
 
             // grid에 붙인다.
-            _grid.AddCell(cell);
+            _grid.AddCell(cell, true);
         }
 
         if (_grid.Cells != null)

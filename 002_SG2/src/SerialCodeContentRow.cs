@@ -8,7 +8,7 @@ public class SerialCodeContentRow : MonoConstructable {
 
 	public void Load( string resourceId) {
 		Construct();
-		texture.Load( resourceId, false);
+		texture.Load( resourceId, false, true);
 		
 
 		SimpleButton	btn = transform.Find( "Button/Background").GetComponent< SimpleButton>();

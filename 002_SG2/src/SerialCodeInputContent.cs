@@ -1,5 +1,4 @@
 using UnityEngine;
-using Network;
 
 /// <summary>
 /// Serial code input screen. Both the submit key and the OK button are gated on enabled, so only

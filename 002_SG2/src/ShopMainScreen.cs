@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using AppDataUtility;
 using SG2;
 
 /// <summary>
@@ -209,7 +208,7 @@ public class ShopMainScreen : StandardListMenuScreen
 					return true;
 				}
 
-				ScreenController.Instance.RecoverStaminaAnalytics(request, _context);
+				ScreenController.Instance.RecoverStaminaAnalytics(request, _context, null);
 
 				OnDidRecoverStaminaSuccessfully();
 				return true;

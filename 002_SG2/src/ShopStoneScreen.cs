@@ -83,7 +83,7 @@ public class ShopStoneScreen : ShopStonePurchaseScreen
         // Footer is yielded before cleanup starts, so the screen is only re-enabled once every
         // cell exists.
         yield return this.CreateFooter(t, "menu.shop.footer.basic_view", "menu.shop.header.detail", "http://www.shop-rules.example/marketpolicy/market.html");
-        this.StartCleanUpAndRecoverPurchase(() => (base.enabled = true));
+        this.StartCleanUpAndRecoverPurchase(() => base.enabled = true);
     }
 
     protected UISimpleGridCell CreateHeader(Transform t)

@@ -442,15 +442,15 @@ public class SkillAlliesPlan
             //正しくないけどことでDPが違えば耐性に関係なく何かが起きたのでそれっぽい感じにとうろくする
             if (damageInfo.damagePointsOriginal < damageInfo.damagePoints)
             {
-                attckerAffinity = SG2.WeaponAffinity.EFFECTIVE;
+                attckerAffinity = SG2.WeaponAffinity.High;
             }
             else if (damageInfo.damagePointsOriginal > damageInfo.damagePoints)
             {
-                attckerAffinity = SG2.WeaponAffinity.BAN;
+                attckerAffinity = SG2.WeaponAffinity.Low;
             }
             else
             {
-                attckerAffinity = SG2.WeaponAffinity.NORMAL;
+                attckerAffinity = SG2.WeaponAffinity.Equal;
             }
             damageInfo.attckerAffinity = attckerAffinity;
 
@@ -622,7 +622,7 @@ public class SkillAlliesPlan
             }
 
             WeaponAffinity affinity = enemy.CompareAttackerWeaponAffinity(ally.weaponType);
-            if (affinity == WeaponAffinity.EFFECTIVE) {
+            if (affinity == WeaponAffinity.High) {
                 orderedEnemies.Add(enemy);
             }
         }
@@ -686,15 +686,15 @@ public class SkillAlliesPlan
             //正しくないけどことでDPが違えば耐性に関係なく何かが起きたのでそれっぽい感じにとうろくする
             if (damagePointsOriginal < damagePoints)
             {
-                attckerAffinity = SG2.WeaponAffinity.EFFECTIVE;
+                attckerAffinity = SG2.WeaponAffinity.High;
             }
             else if (damagePointsOriginal > damagePoints)
             {
-                attckerAffinity = SG2.WeaponAffinity.BAN;
+                attckerAffinity = SG2.WeaponAffinity.Low;
             }
             else
             {
-                attckerAffinity = SG2.WeaponAffinity.NORMAL;
+                attckerAffinity = SG2.WeaponAffinity.Equal;
             }
             totalDamageCausedForSingleEnemy += damagePoints;
 
@@ -758,15 +758,15 @@ public class SkillAlliesPlan
             //正しくないけどことでDPが違えば耐性に関係なく何かが起きたのでそれっぽい感じにとうろくする
             if (damagePointsOriginal < damagePoints)
             {
-                attckerAffinity = SG2.WeaponAffinity.EFFECTIVE;
+                attckerAffinity = SG2.WeaponAffinity.High;
             }
             else if (damagePointsOriginal > damagePoints)
             {
-                attckerAffinity = SG2.WeaponAffinity.BAN;
+                attckerAffinity = SG2.WeaponAffinity.Low;
             }
             else
             {
-                attckerAffinity = SG2.WeaponAffinity.NORMAL;
+                attckerAffinity = SG2.WeaponAffinity.Equal;
             }
 
             // ダメージ情報
@@ -815,10 +815,10 @@ public class SkillAlliesPlan
             damagePoints = BattleUtils.CalculateAffinityDamagePoints(ally, damagePoints, attckerAffinity, false);
             SkillBuffData buffData = enemy.EnemySkillBuff.GetCombineSkillBuff();
             // Fixed damage skips enemy defence, and only an invincible buff overrides it, which
-            // forces zero damage and BAN.
+            // forces zero damage and Low.
             if (null != buffData && buffData.isInvincible) {
                 damagePoints = 0;
-                attckerAffinity = WeaponAffinity.BAN;
+                attckerAffinity = WeaponAffinity.Low;
             }
 
             // ダメージ情報
@@ -867,13 +867,13 @@ public class SkillAlliesPlan
             uint damagePoints = (uint)((double)enemy.HitPoints * (double)permyriadAfterSkill);
             damageInfo.damagePoints = (uint)damagePoints;
             damageInfo.damagePointsOriginal = (uint)damagePoints;
-            damageInfo.attckerAffinity = SG2.WeaponAffinity.NORMAL;
+            damageInfo.attckerAffinity = SG2.WeaponAffinity.Equal;
             SkillBuffData buffData = enemy.EnemySkillBuff.GetCombineSkillBuff();
             // An invincible enemy takes zero damage, but damagePointsOriginal keeps the computed
             // value so the difference can still be shown.
             if (null != buffData && buffData.isInvincible) {
                 damageInfo.damagePoints = 0;
-                damageInfo.attckerAffinity = WeaponAffinity.BAN;
+                damageInfo.attckerAffinity = WeaponAffinity.Low;
             }
             damageInfo.damageCount = 1;
             damageInfo.multiplier = 1;
@@ -982,7 +982,7 @@ public class SkillAlliesPlan
         BattleController.DamageInformation damageInfo = new BattleController.DamageInformation();
         damageInfo.attackWeaponType = ally.weaponType;
         damageInfo.enemy = enemy;
-        damageInfo.attckerAffinity = SG2.WeaponAffinity.NORMAL;
+        damageInfo.attckerAffinity = SG2.WeaponAffinity.Equal;
         damageInfo.damageCount = 1;
         damageInfo.multiplier = 1;
         damageInfo.continuous = 1;

@@ -1,4 +1,3 @@
-using Effect;
 using SG2;
 using UnityEngine;
 

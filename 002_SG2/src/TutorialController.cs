@@ -3,6 +3,14 @@ using System.Collections.Generic;
 
 public class TutorialController : MonoConstructable
 {
+	// Index (チュートリアルクエストのクリア数) ごとの段階
+	public enum State
+	{
+		STORY = 0,
+		MATERIAL = 1,
+		NICKNAME = 2,
+	}
+
 	//==============================================================================
 	// メンバ変数
 	//==============================================================================

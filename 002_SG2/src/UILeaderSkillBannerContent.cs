@@ -1,7 +1,6 @@
 using UnityEngine;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
-using Engine.Utility;
 using SG2;
 
 /// <summary>

@@ -30,7 +30,7 @@ public class UISimpleGridCell : MonoBehaviourBase
 		}
 	}
 	
-	public Vector2 GetSize(bool update)
+	public Vector2 GetSize(bool update = false)
 	{
 		if (stretch != null)
 		{

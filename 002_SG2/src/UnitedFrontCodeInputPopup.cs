@@ -1,5 +1,4 @@
 using UnityEngine;
-using Photon.MatchingTypes;
 
 /// <summary>
 /// Share code entry popup; the participation handler gets the popup so it can read the code.

@@ -1,4 +1,4 @@
-namespace JALNORO
+namespace SG2
 {
     using ProtoBuf;
 

@@ -1,6 +1,6 @@
 using ProtoBuf;
 
-namespace JALNORO
+namespace SG2
 {
     /// <summary>
     /// Tagged IsRequired, these members are written even when zero, so a level of 0 is still

@@ -1,6 +1,6 @@
 using ProtoBuf;
 
-namespace JALNORO
+namespace SG2
 {
     /// <summary>
     /// Every payload field is IsRequired and is always written; a null string here would fail

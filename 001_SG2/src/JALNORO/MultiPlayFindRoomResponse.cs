@@ -1,6 +1,6 @@
 using ProtoBuf;
 
-namespace JALNORO
+namespace SG2
 {
     /// <summary>
     /// roomId is required, so an empty room must still be sent as a string.

@@ -1,6 +1,6 @@
 using ProtoBuf;
 
-namespace JALNORO
+namespace SG2
 {
 	/// <summary>
 	/// Continue call; shares the field layout of the lose request.

@@ -1,6 +1,6 @@
 using ProtoBuf;
 
-namespace JALNORO
+namespace SG2
 {
 	/// <summary>
 	/// stones is optional and may be null when absent.

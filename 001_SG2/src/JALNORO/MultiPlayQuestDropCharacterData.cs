@@ -1,6 +1,6 @@
 using ProtoBuf;
 
-namespace JALNORO
+namespace SG2
 {
 	/// <summary>
 	/// userId is numeric here, while request userId is a string.

@@ -1,6 +1,6 @@
 using ProtoBuf;
 
-namespace JALNORO
+namespace SG2
 {
 	/// <summary>
 	/// Same payload tags as the continue request; the call type is set by the class, not the

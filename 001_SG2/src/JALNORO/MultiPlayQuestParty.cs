@@ -1,6 +1,6 @@
 using ProtoBuf;
 
-namespace JALNORO
+namespace SG2
 {
 	/// <summary>
 	/// Party member data; dataType is not a ProtoMember, so it never goes on the wire.

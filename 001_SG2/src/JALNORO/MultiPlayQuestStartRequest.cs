@@ -1,6 +1,6 @@
 using ProtoBuf;
 
-namespace JALNORO
+namespace SG2
 {
     /// <summary>
     /// Tags 1 to 6 are payload, and 240 onward stay reserved for the envelope.

@@ -1,6 +1,6 @@
 using ProtoBuf;
 
-namespace JALNORO
+namespace SG2
 {
     /// <summary>
     /// Start results; every reference-type member can be null when it was not sent.

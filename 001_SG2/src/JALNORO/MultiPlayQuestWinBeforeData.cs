@@ -1,6 +1,6 @@
 using ProtoBuf;
 
-namespace JALNORO
+namespace SG2
 {
 	/// <summary>
 	/// Snapshot data; each part is optional and logged through ObjectToString so nulls still

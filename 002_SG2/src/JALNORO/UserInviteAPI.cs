@@ -1,11 +1,10 @@
 #define SYSLOG_ERROR
 
 using System;
-using SyslogLoggerNamespace;
 
 #pragma warning disable 108
 
-namespace JALNORO
+namespace SG2
 {
 	/// <summary>
 	/// API: 招待コードの入力
@@ -69,7 +68,7 @@ namespace JALNORO
 				// エラーの場合
 				if (e != null)
 				{
-					Dbg.Error("JALNORO.UserInviteAPI: " + e);
+					Dbg.Error("SG2.UserInviteAPI: " + e);
 				}
 
 				// This tests the server error, not e, so a failed merge never triggers this second

@@ -1,11 +1,10 @@
 #define SYSLOG_ERROR
 
 using System;
-using SyslogLoggerNamespace;
 
 #pragma warning disable 108
 
-namespace JALNORO
+namespace SG2
 {
 	/// <summary>
 	/// API: プロフィール情報の登録または更新
@@ -71,7 +70,7 @@ namespace JALNORO
 				// エラーの場合
 				if (e != null)
 				{
-					Dbg.Error("JALNORO.UserNickNameAPI: " + e);
+					Dbg.Error("SG2.UserNickNameAPI: " + e);
 				}
 
 				// 終了コールバックを呼び出す

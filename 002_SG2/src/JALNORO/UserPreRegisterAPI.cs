@@ -2,11 +2,10 @@
 
 using System;
 using System.Security.Cryptography;
-using SyslogLoggerNamespace;
 
 #pragma warning disable 108
 
-namespace JALNORO
+namespace SG2
 {
 	/// <summary>
 	/// プレユーザーの登録
@@ -89,7 +88,7 @@ namespace JALNORO
 				// エラーの場合
 				else
 				{
-					Dbg.Error("JALNORO.UserPreRegisterAPI: " + e);
+					Dbg.Error("SG2.UserPreRegisterAPI: " + e);
 				}
 
 				// 終了コールバックを呼び出す

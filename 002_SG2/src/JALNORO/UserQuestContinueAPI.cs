@@ -1,11 +1,10 @@
 #define SYSLOG_ERROR
 
 using System;
-using SyslogLoggerNamespace;
 
 #pragma warning disable 108
 
-namespace JALNORO
+namespace SG2
 {
 	/// <summary>
 	/// クエストをコンティニューする
@@ -58,7 +57,7 @@ namespace JALNORO
 				// エラーの場合
 				else
 				{
-					Dbg.Error("JALNORO.UserQuestContinueAPI: " + e);
+					Dbg.Error("SG2.UserQuestContinueAPI: " + e);
 				}
 
 				// 終了コールバックを呼び出す

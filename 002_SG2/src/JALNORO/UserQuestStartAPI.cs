@@ -1,11 +1,10 @@
 #define SYSLOG_ERROR
 
 using System;
-using SyslogLoggerNamespace;
 
 #pragma warning disable 108
 
-namespace JALNORO
+namespace SG2
 {
 	/// <summary>
 	/// クエストを開始する
@@ -76,7 +75,7 @@ namespace JALNORO
 				// エラーの場合
 				else
 				{
-					Dbg.Error("JALNORO.UserQuestStartAPI: " + e);
+					Dbg.Error("SG2.UserQuestStartAPI: " + e);
 				}
 
 				// 終了コールバックを呼び出す

@@ -1,11 +1,10 @@
 #define SYSLOG_ERROR
 
 using System;
-using SyslogLoggerNamespace;
 
 #pragma warning disable 108
 
-namespace JALNORO
+namespace SG2
 {
 	/// <summary>
 	/// クエストをクリアする
@@ -73,7 +72,7 @@ namespace JALNORO
 				// エラーの場合
 				else
 				{
-					Dbg.Error("JALNORO.UserQuestWinAPI: " + e);
+					Dbg.Error("SG2.UserQuestWinAPI: " + e);
 				}
 
 				// 終了コールバックを呼び出す

@@ -1,11 +1,10 @@
 #define SYSLOG_ERROR
 
 using System;
-using SyslogLoggerNamespace;
 
 #pragma warning disable 108
 
-namespace JALNORO
+namespace SG2
 {
 	/// <summary>
 	/// ユーザーを登録
@@ -45,7 +44,7 @@ namespace JALNORO
 				// エラーの場合
 				if (e != null)
 				{
-					Dbg.Error("JALNORO.UserRegisterAPI: " + e);
+					Dbg.Error("SG2.UserRegisterAPI: " + e);
 				}
 
 				// 終了コールバックを呼び出す

@@ -1,11 +1,10 @@
 #define SYSLOG_ERROR
 
 using System;
-using SyslogLoggerNamespace;
 
 #pragma warning disable 108
 
-namespace JALNORO
+namespace SG2
 {
 	/// <summary>
 	/// ユーザーを検索
@@ -61,7 +60,7 @@ namespace JALNORO
 				// エラーの場合
 				if (e != null)
 				{
-					Dbg.Error("JALNORO.UserSearchAPI: " + e);
+					Dbg.Error("SG2.UserSearchAPI: " + e);
 				}
 
 				// 終了コールバックを呼び出す

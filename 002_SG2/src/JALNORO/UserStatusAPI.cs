@@ -4,11 +4,10 @@
 #pragma warning disable 168 // The variable 'xxx' is declared but never used
 
 using System;
-using SyslogLoggerNamespace;
 
 #pragma warning disable 108
 
-namespace JALNORO
+namespace SG2
 {
 	/// <summary>
 	/// API: ステータスの取得
@@ -323,7 +322,7 @@ namespace JALNORO
 				// エラーの場合
 				else
 				{
-					Dbg.Error("JALNORO.UserStatusAPI: " + e);
+					Dbg.Error("SG2.UserStatusAPI: " + e);
 				}
 
 				// 終了コールバックを呼び出す

@@ -191,11 +191,11 @@ namespace Puzzle
 						if (nei.Value == 7L)
 						{
 							this._grid.ConsumeCell(nei);
-							if (!gimmickList.ContainsKey(SG2.WeaponType.GIMMICK_BOMB))
+							if (!gimmickList.ContainsKey(SG2.WeaponType.Mine))
 							{
-								gimmickList.Add(SG2.WeaponType.GIMMICK_BOMB, new CellList(6));
+								gimmickList.Add(SG2.WeaponType.Mine, new CellList(6));
 							}
-							gimmickList[SG2.WeaponType.GIMMICK_BOMB].Add(nei);
+							gimmickList[SG2.WeaponType.Mine].Add(nei);
 						}
 					}
 				}
@@ -264,11 +264,11 @@ namespace Puzzle
 						if (nei.Value == 7L)
 						{
 							this._grid.ConsumeCell(nei);
-							if (!gimmickList.ContainsKey(SG2.WeaponType.GIMMICK_BOMB))
+							if (!gimmickList.ContainsKey(SG2.WeaponType.Mine))
 							{
-								gimmickList.Add(SG2.WeaponType.GIMMICK_BOMB, new CellList(6));
+								gimmickList.Add(SG2.WeaponType.Mine, new CellList(6));
 							}
-							gimmickList[SG2.WeaponType.GIMMICK_BOMB].Add(nei);
+							gimmickList[SG2.WeaponType.Mine].Add(nei);
 						}
 					}
 				}

@@ -3,9 +3,7 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 
-using AESCrypt = global::AESCrypt;
-using SecureFile = global::SecureFile;
-using DataUtils = global::DataUtils;
+using SecureFile = SG2.SecureFile;
 
 
 namespace SG2{

@@ -75,6 +75,14 @@ namespace SG2 {
             After = 3,         //パブリッシュ終了後
         }
 
+        /// <summary>ダンジョンタイプ (type の値)</summary>
+        public enum DungeonType
+        {
+            Normal = 0,         //通常
+            SpecialMission = 1, //スペシャル
+            Hunt = 3,           //ハント
+        }
+
         protected bool _initialzedDungeonEventTime = false;
         protected uint _dungeonStartDate = default(uint);
         protected uint _dungeonEndDate = default(uint);
@@ -103,7 +111,7 @@ namespace SG2 {
         public uint number { get { return _data.number; } }    
         
         /// <summary>ダンジョン名 </summary>
-        public global::TranslatedString name { get { return _data.name; } }
+        public TranslatedString name { get { return _data.name; } }
         
         /// <summary>ダンジョンタイプ </summary>
         public uint type { get { return _data.type; } }

@@ -294,14 +294,14 @@ namespace SG2
                     UserPurchaseDataList userPurchases = curData.userPurchases[userId];
                     if(userPurchases != null)
                     {
-                        // Entries left by an earlier run (null or NOT_FOUND) are removed first.
+                        // Entries left by an earlier run (null or RecoverCreateTransaction) are removed first.
                         // Repeated calls therefore rebuild the recovery list instead of piling up
                         // duplicates.
                         userPurchases.RemoveAll((item) =>
                         {
                             return 
                                 item == null ||
-                                item.state == (uint)UserPurchaseData.State.NOT_FOUND;
+                                item.state == (uint)UserPurchaseData.State.RecoverCreateTransaction;
                         });
                     }
                 }
@@ -330,9 +330,9 @@ namespace SG2
                     UserPurchaseData newUserPurchase = new UserPurchaseData();
                     newUserPurchase.userId = userId;
                     newUserPurchase.productId = purchase.productIdentifier;
-                    // New recovery entries start in NOT_FOUND, the same state the cleanup at 279
+                    // New recovery entries start in RecoverCreateTransaction, the same state the cleanup at 279
                     // removes on the next call.
-                    newUserPurchase.state = (uint)UserPurchaseData.State.NOT_FOUND;
+                    newUserPurchase.state = (uint)UserPurchaseData.State.RecoverCreateTransaction;
                     curData.AddUserPurchase(userId, newUserPurchase);
                     createCount++;
                 }
@@ -547,9 +547,9 @@ namespace SG2
                 return;
             }
             
-            // When the state is not TRANSACTION_CREATED, this returns without any completion
+            // When the state is not CreateTransaction, this returns without any completion
             // callback. The pending handler stays set.
-            if ((UserPurchaseData.State)userPurchase.state != UserPurchaseData.State.TRANSACTION_CREATED) {
+            if ((UserPurchaseData.State)userPurchase.state != UserPurchaseData.State.CreateTransaction) {
                 Dbg.Warning("PurchaseManager: OnPurchaseSuccessful state error state=" + userPurchase.state);
                 return;
             }
@@ -557,7 +557,7 @@ namespace SG2
             this.UpdatePurchaseHistoryData(
                 userPurchase,
                 (PurchaseHistoryData curData) => { 
-                    userPurchase.state = (uint)UserPurchaseData.State.RECEIVED;
+                    userPurchase.state = (uint)UserPurchaseData.State.CreateReceiptData;
                     
                     // The receipt moves out of the shared purchases list into this user entry. A
                     // later GetPurchase for the same product will then not hand the same receipt
@@ -599,9 +599,9 @@ namespace SG2
                 return;
             }
             
-            // As in OnPurchaseSuccessful, a state other than TRANSACTION_CREATED returns without
+            // As in OnPurchaseSuccessful, a state other than CreateTransaction returns without
             // completing.
-            if ((UserPurchaseData.State)userPurchase.state != UserPurchaseData.State.TRANSACTION_CREATED) {
+            if ((UserPurchaseData.State)userPurchase.state != UserPurchaseData.State.CreateTransaction) {
                 Dbg.Warning("PurchaseManager: OnPurchaseFailed state error state=" + userPurchase.state);
                 return;
             }
@@ -626,7 +626,7 @@ namespace SG2
                 return; // NOTE: リトライ中にキャンセルしてしまった場合、このルートがあるらしく... その時はApp再起動時にやる
             }
             
-            if (_androidPurchaseData.State != (uint)UserPurchaseData.State.TRANSACTION_CREATED) {
+            if (_androidPurchaseData.State != (uint)UserPurchaseData.State.CreateTransaction) {
                 Dbg.Warning("PurchaseManager: OnPurchaseFailed state error state=" + _androidPurchaseData.State);
                 return;
             }
@@ -655,7 +655,7 @@ namespace SG2
                 return;
             }
             
-            if ((UserPurchaseData.State)userPurchase.state != UserPurchaseData.State.TRANSACTION_CREATED) {
+            if ((UserPurchaseData.State)userPurchase.state != UserPurchaseData.State.CreateTransaction) {
                 Dbg.Warning("PurchaseManager: OnPurchaseCancelled state error state=" + userPurchase.state);
                 return;
             }
@@ -678,7 +678,7 @@ namespace SG2
                 return; // NOTE: リトライ中にキャンセルしてしまった場合、このルートがあるらしく... その時はApp再起動時にやる
             }
 
-            if (_androidPurchaseData.State != (uint)UserPurchaseData.State.TRANSACTION_CREATED) {
+            if (_androidPurchaseData.State != (uint)UserPurchaseData.State.CreateTransaction) {
                 Dbg.Warning("PurchaseManager: OnPurchaseCancelled state error state=" + _androidPurchaseData.State);
                 return;
             }
@@ -743,9 +743,9 @@ namespace SG2
                 
                 PurchaseData purchase = this._database.Data.GetPurchase(userPurchase.productId);
                 // If a receipt for this product is already stored locally, the store purchase is
-                // skipped and the flow goes straight to processing as RECEIVED. Otherwise the
-                // state is TRANSACTION_CREATED and the store purchase is started after the save.
-                UserPurchaseData.State nextState = (purchase == null) ? UserPurchaseData.State.TRANSACTION_CREATED : UserPurchaseData.State.RECEIVED;
+                // skipped and the flow goes straight to processing as CreateReceiptData. Otherwise the
+                // state is CreateTransaction and the store purchase is started after the save.
+                UserPurchaseData.State nextState = (purchase == null) ? UserPurchaseData.State.CreateTransaction : UserPurchaseData.State.CreateReceiptData;
                 
                 this.UpdatePurchaseHistoryData(userPurchase, 
                     (PurchaseHistoryData curData) => { 
@@ -753,13 +753,13 @@ namespace SG2
                         userPurchase.state = (uint)nextState;
                         userPurchase.transactionId = res.transactionId;
                         userPurchase.creditId = res.creditId;
-                        if (nextState == UserPurchaseData.State.RECEIVED) {
+                        if (nextState == UserPurchaseData.State.CreateReceiptData) {
                             userPurchase.purchaseData = curData.GetAndRemovePurchase(userPurchase.productId); // NOTE: purchasesからuserPurshaseに移動させる.
                         }
                     }, 
                     () => { // onSuccess
                         Dbg.Warning("ShopStoneCreateTransaction: UpdatePurchaseHistoryData onSuccess");
-                        if (nextState == UserPurchaseData.State.TRANSACTION_CREATED) {
+                        if (nextState == UserPurchaseData.State.CreateTransaction) {
                             // In recovery mode, finding no stored receipt means there is nothing
                             // to redeem. The server transaction is removed and the result is
                             // "receipt_invalid", marked cancelled only when the server delete
@@ -991,22 +991,22 @@ namespace SG2
                 ShopStoneFunc nextFunc = null;
                 UserPurchaseData.State nextState;
                 // A provisionId in the response means another process step is needed. The state
-                // becomes RECEIVED, and the next call sends the provisionId in place of the
+                // becomes CreateReceiptData, and the next call sends the provisionId in place of the
                 // receipt (see the branch at 878). Without a provisionId the state becomes
-                // PROCESSED and the transaction is deleted.
+                // CleanUp and the transaction is deleted.
                 if (!string.IsNullOrEmpty(res.provisionId)) {
-                    nextState = UserPurchaseData.State.RECEIVED;
+                    nextState = UserPurchaseData.State.CreateReceiptData;
                     nextFunc = this.ShopStoneProcess;
                 }
                 else {
-                    nextState = UserPurchaseData.State.PROCESSED;
+                    nextState = UserPurchaseData.State.CleanUp;
                     nextFunc = this.ShopStoneDelete;
                 }
                 
                 this.UpdatePurchaseHistoryData(userPurchase, 
                     (PurchaseHistoryData curData) => { 
                         Dbg.Warning("ShopStoneProcess: UpdatePurchaseHistoryData onProcess");
-                        if (nextState == UserPurchaseData.State.RECEIVED) {
+                        if (nextState == UserPurchaseData.State.CreateReceiptData) {
                             userPurchase.provisionId = res.provisionId;
                         }
                         userPurchase.state = (uint)nextState;
@@ -1077,7 +1077,7 @@ namespace SG2
                 this.UpdatePurchaseHistoryData(userPurchase, 
                     (PurchaseHistoryData curData) => { 
                         Dbg.Warning("ShopStoneDelete: UpdatePurchaseHistoryData onProcess");
-                        userPurchase.state = (uint)UserPurchaseData.State.PROCESSED;
+                        userPurchase.state = (uint)UserPurchaseData.State.CleanUp;
                         if (error == null) {
                             curData.RemoveUserPurchase(userPurchase);
                         }
@@ -1201,7 +1201,7 @@ namespace SG2
                         // again.
                         curData.purchases.Add(userPurchase.purchaseData);
                         userPurchase.purchaseData = null;
-                        userPurchase.state = (uint)UserPurchaseData.State.PROCESSED;
+                        userPurchase.state = (uint)UserPurchaseData.State.CleanUp;
                         if (error == null) {
                             curData.RemoveUserPurchase(userPurchase);
                         }
@@ -1238,7 +1238,7 @@ namespace SG2
             this.RemoveTransactionAndUserPurchase(userPurchase, 
                 () => { // onSuccess
                     Dbg.Warning("RecoverCreateTransaction: RemoveTransactionAndUserPurchase onSuccess");
-                    // A leftover TRANSACTION_CREATED entry is closed and reported as cancelled,
+                    // A leftover CreateTransaction entry is closed and reported as cancelled,
                     // unless saving fails.
                     onComplete(false, true, null);
                 }, 
@@ -1253,10 +1253,10 @@ namespace SG2
                 );
         }
         
-        // MEMO: RECEIVED状態のリカバリーの処理
+        // MEMO: CreateReceiptData状態のリカバリーの処理
         protected void RecoverCreateReceiptData(UserPurchaseData userPurchase, OnPurchaseCompleteDelegate onComplete)
         {
-            // A RECEIVED entry needs a stored receipt. Without one the transaction is removed as
+            // A CreateReceiptData entry needs a stored receipt. Without one the transaction is removed as
             // cancelled; with one, the receipt is attached and processing resumes.
             PurchaseData purchase = this._database.Data.GetPurchase(userPurchase.productId);
             if (purchase == null) {
@@ -1282,7 +1282,7 @@ namespace SG2
                 (PurchaseHistoryData curData) => { 
                     Dbg.Warning("RecoverCreateReceiptData: UpdatePurchaseHistoryData onProcess");
                     userPurchase.purchaseData = curData.GetAndRemovePurchase(userPurchase.productId); // NOTE: purchasesからuserPurshaseに移動させる.
-                    userPurchase.state = (uint)UserPurchaseData.State.RECEIVED;
+                    userPurchase.state = (uint)UserPurchaseData.State.CreateReceiptData;
                 }, 
                 () => { // onSuccess
                     Dbg.Warning("RecoverCreateReceiptData: UpdatePurchaseHistoryData onSuccess");
@@ -1322,12 +1322,12 @@ namespace SG2
                 return;
             }
 
-            // PROCESSED is saved locally before the server delete is sent. If the app stops during
+            // CleanUp is saved locally before the server delete is sent. If the app stops during
             // the delete, the record still shows the transaction was already being closed.
             this.UpdatePurchaseHistoryData(userPurchase, 
                 (PurchaseHistoryData curData) => { 
                     Dbg.Warning("RemoveTransactionAndUserPurchase: UpdatePurchaseHistoryData onProcess");
-                    userPurchase.state = (uint)UserPurchaseData.State.PROCESSED;
+                    userPurchase.state = (uint)UserPurchaseData.State.CleanUp;
                 }, 
                 () => { // onSuccess
                     Dbg.Warning("RemoveTransactionAndUserPurchase: UpdatePurchaseHistoryData onSuccess");
@@ -1338,12 +1338,12 @@ namespace SG2
                 );
 
             // The entry is dropped from the history only when the delete returns no error. On
-            // error it stays in PROCESSED and onFail runs instead of onSuccess.
+            // error it stays in CleanUp and onFail runs instead of onSuccess.
             ShopStoneDelete(userPurchase.transactionId, (req, res, error) => {
                 this.UpdatePurchaseHistoryData(userPurchase, 
                     (PurchaseHistoryData curData) => { 
                         Dbg.Warning("RemoveTransactionAndUserPurchase:ShopStoneDelete UpdatePurchaseHistoryData onProcess");
-                        userPurchase.state = (uint)UserPurchaseData.State.PROCESSED;
+                        userPurchase.state = (uint)UserPurchaseData.State.CleanUp;
                         if (error == null) {
                             curData.RemoveUserPurchase(userPurchase);
                         }
@@ -1962,9 +1962,9 @@ namespace SG2
                 // null until assigned.
                 this._provisionId = string.Empty;
                 // State has no setter and is set only here, so it always stays
-                // TRANSACTION_CREATED. The state checks in the Android failure and cancel handlers
+                // CreateTransaction. The state checks in the Android failure and cancel handlers
                 // always pass for a non-null object.
-                this._state = (uint)UserPurchaseData.State.TRANSACTION_CREATED;
+                this._state = (uint)UserPurchaseData.State.CreateTransaction;
                 this._signature = string.Empty;
                 this._productId = string.Empty;
             }

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Master = SG2Instance.Master;
-using User = SG2Instance.User;
+using static SG2Instance;
 
 namespace SG2
 {
@@ -24,7 +23,7 @@ namespace SG2
         public void InstantiateBattleState()
         {
             UserCurrentQuestBattleStateData battleStateData = new UserCurrentQuestBattleStateData();
-            _participation.playMode = QuestPlayMode.ONE_PLAY;
+            _participation.playMode = QuestPlayMode.Solo;
             _participation.battleStateData = battleStateData;
             battleStateData.version = UserCurrentQuestBattleStateData.VERSION;
             battleStateData.tutorialData = CreateTutorialData();

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Master = SG2Instance.Master;
+using static SG2Instance;
 
 namespace SG2
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
-using Master = SG2Instance.Master;
-using User = SG2Instance.User;
+using static SG2Instance;
 
 namespace SG2
 {
@@ -22,7 +21,7 @@ namespace SG2
         public void InstantiateBattleState( MatchingManager matchingManager )
         {
             UserCurrentQuestBattleStateData battleStateData = new UserCurrentQuestBattleStateData();
-            _participation.playMode = QuestPlayMode.MULTY_PLAY;
+            _participation.playMode = QuestPlayMode.Multiplay;
             _participation.battleStateData = battleStateData;
             battleStateData.version = UserCurrentQuestBattleStateData.VERSION;
             battleStateData.tutorialData = CreateTutorialData();

@@ -1,7 +1,6 @@
 #define SYSLOG_WARNING
 
 using UnityEngine;
-using MemoryDatabase;
 
 namespace SG2
 {
@@ -33,7 +32,7 @@ namespace SG2
 			string path = BuildPathToDatabase("vde33jlz5dch5axo");
 			_database = new SecureProtoBufDatabase<UserData>("User", path, crypt);
 		}
-		public APIError UpdateData(UserDataUpdateHandler callback, bool save) {
+		public APIError UpdateData(UserDataUpdateHandler callback, bool save = true) {
 			UserData prevData = Data;
 			// Edits go to a copy so a failed check or a failed save leaves Data exactly as it was.
 			UserData curData = new UserData(prevData);
@@ -84,7 +83,7 @@ namespace SG2
 		/// Applies the same checks as the real manager but only keeps data in memory, and Save
 		/// always reports success.
 		/// </summary>
-		public APIError UpdateData(UserDataUpdateHandler callback, bool save) {
+		public APIError UpdateData(UserDataUpdateHandler callback, bool save = true) {
 			UserData prevData = Data;
 			UserData curData = new UserData(prevData);
 			APIError error = UserDataManagerUtils.UpdateData(prevData, curData, callback);

@@ -1,0 +1,9 @@
+namespace SG2
+{
+    /// <summary>
+    /// Read side of MasterEnemySkillDataMap, as the game reads it.
+    /// </summary>
+    public partial interface IMasterEnemySkillDataMap
+    {
+    }
+}

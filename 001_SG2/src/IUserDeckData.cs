@@ -1,0 +1,13 @@
+using System.Collections.Generic;
+
+namespace SG2
+{
+    /// <summary>
+    /// Read side of UserDeckData, as the game reads it.
+    /// </summary>
+    public partial interface IUserDeckData
+    {
+        UserCharacterData this[string index] { get; }
+        bool ContainsKey(string key);
+    }
+}

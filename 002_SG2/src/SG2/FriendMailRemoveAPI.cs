@@ -1,0 +1,85 @@
+#define SYSLOG_ERROR
+
+using System;
+
+#pragma warning disable 108
+
+namespace SG2
+{
+	/// <summary>
+	/// API: フレンドメールの削除
+	/// </summary>
+	public class FriendMailRemoveAPI : ClientAPI<FriendMailRemoveRequest, FriendMailRemoveResponse>
+	{
+		/// <summary>
+		/// リクエストデータ
+		/// </summary>
+		protected FriendMailRemoveRequest	_request;
+
+		/// <summary>
+		/// コンストラクタ
+		/// </summary>
+		/// <param name="request">リクエストデータ</param>
+		public FriendMailRemoveAPI(FriendMailRemoveRequest request)
+		{
+			_request = request;
+		}
+
+		/// <summary>
+		/// API 呼び出しの実行
+		/// </summary>
+		/// <param name="OnFinished">成功時、失敗時を問わず、呼びだされるコールバック</param>
+		public override void Execute(Action<APIError> OnFinished)
+		{
+			_CallAPI("friends/mails/remove", _request, delegate(APICall<FriendMailRemoveRequest, FriendMailRemoveResponse> apiCall)
+			{
+				APIError e = apiCall.Error;
+
+				// エラーなしの場合
+				if (e == null)
+				{
+					// レスポンスオブジェクトを取得する
+					FriendMailRemoveResponse response = apiCall.Response;
+
+					// ユーザーデータを更新する
+					e = User.UpdateData
+					(
+						delegate(UserData prevData, UserData curData, uint now)
+						{
+							return ReadUserData(response, curData, now);
+						}
+					);
+				}
+
+				// エラーの場合
+				if (e != null)
+				{
+					Dbg.Error("SG2.FriendMailRemoveAPI: " + e);
+				}
+
+				// 終了コールバックを呼び出す
+				OnFinished(e);
+			});
+		}
+
+		/// <summary>
+		/// レスポンスデータを、ユーザーデータに結合する
+		/// </summary>
+		/// <param name="response">レスポンスデータ</param>
+		/// <param name="curData">アクセス対象のユーザーデータ</param>
+		/// <param name="now">現在時刻</param>
+		/// <returns>成功したかどうかを返す</returns>
+		public static bool ReadUserData(FriendMailRemoveResponse response, UserData curData, uint now)
+		{
+			// The senders' profiles are not in this response; the ones held are kept. A new list
+			// object is made so the previous data is left untouched.
+			UserFriendMailListData mails = new UserFriendMailListData();
+			mails.mails = response.mails;
+			if (curData.friendMails != null)
+			{
+				mails.profiles = curData.friendMails.profiles;
+			}
+			return curData.ReadFriendMails(mails, now);
+		}
+	}
+}

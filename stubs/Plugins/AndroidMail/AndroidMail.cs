@@ -1,0 +1,10 @@
+// Stand-in for the Android mail plug-in: there is no mail app here, so the mail is logged.
+using UnityEngine;
+
+public static class AndroidMail
+{
+	public static void showMailComposerWithAttachment(string attachmentPath, string toAddress, string subject, string body, string chooserTitle, string mimeType)
+	{
+		Debug.Log("AndroidMail: to " + toAddress + ", subject " + subject + (attachmentPath == null ? string.Empty : ", attachment " + attachmentPath + " (" + mimeType + ")"));
+	}
+}
