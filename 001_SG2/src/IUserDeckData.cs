@@ -9,5 +9,7 @@ namespace SG2
     {
         UserCharacterData this[string index] { get; }
         bool ContainsKey(string key);
+        int Count { get; }
+        Dictionary<string, UserCharacterData>.KeyCollection Keys { get; }
     }
 }

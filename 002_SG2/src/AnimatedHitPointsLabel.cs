@@ -1,6 +1,7 @@
 using UnityEngine;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
+using Holoville.HOTween.Plugins;
 
 /// <summary>
 /// Label that counts a hit-point number up through HOTween tweens on HitPoints; Construct must run

@@ -1,6 +1,7 @@
 using UnityEngine;
 using Holoville.HOTween;
 using Holoville.HOTween.Core;
+using Holoville.HOTween.Plugins;
 
 /// <summary>
 /// Hunt-point popup: the background and icon grow in, the "P" label appears, it holds, then

@@ -1,3 +1,4 @@
+using SG2;
 using UnityEngine;
 
 /// <summary>

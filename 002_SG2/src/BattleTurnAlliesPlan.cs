@@ -998,7 +998,7 @@ public class BattleTurnAlliesPlan
 			
 			if( QuestController.Instance.IsSuperChainMode )
 			{
-				battle.UI.ShowChargeCounter(chargeCount);
+				battle.UI.ShowChargeCounter(chargeCount, null);
 			}
 
 			++chargeCount;

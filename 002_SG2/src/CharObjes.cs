@@ -478,7 +478,7 @@ public class CharObjes : MonoBehaviour
             // Cancels the -650 applied in GetFieldPositionForBattle.
             targetPos.x += 650;  // 強制的に逆走指せる
 
-            allies[i].WinPose(targetPos);
+            allies[i].WinPose(targetPos, null);
         }
     }
 

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using Holoville.HOTween.Core;
 using JsonFx.Json;
+using SG2;
 using TweenCallback = Holoville.HOTween.Core.TweenDelegate.TweenCallback;
 
 public class EnemySkillInvincibleCancel : AbstractEnemySkill

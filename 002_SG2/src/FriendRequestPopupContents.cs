@@ -116,7 +116,7 @@ public class FriendRequestPopupContents : SimpleMessagePopup
 			if(transAbilityHeader != null && transAbilityNoneText != null)
 			{
 				var parent = this.GetComponent<UISimpleGrid>();
-				UIPartsCreator.Instance.CreateAbilityIcon(transAbilityHeader,helperProxy.Leader,parent,transAbilityNoneText);
+				UIPartsCreator.Instance.CreateAbilityIcon(transAbilityHeader,helperProxy.Leader,parent,transAbilityNoneText,true,true);
 			}
         }
     }

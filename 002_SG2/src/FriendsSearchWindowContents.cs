@@ -283,7 +283,9 @@ public class FriendsSearchWindowContents : MonoConstructable
                     transAbilityHeader,
                     leaderUserCharacter,
                     uiSimpleGrid,
-                    transAbilityNoneText
+                    transAbilityNoneText,
+                    true,
+                    true
                 );
             }
         }

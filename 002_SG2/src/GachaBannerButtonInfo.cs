@@ -147,7 +147,7 @@ public class GachaBannerButtonInfo : BannerSlider.IBannerButtonInfo
         isPremium = _gachaData.IsPremiumGacha;
         if(_gachaData.isFirstFree == true)
         {
-            GachaHistoryData historyData = GachaCommon.GetGachaHistoryData(_gachaId);
+            IUserGachaHistoryData historyData = GachaCommon.GetGachaHistoryData(_gachaId);
             if(historyData == null)
             {
                 isFirstTime = true;

@@ -74,7 +74,7 @@ public class GachaBannerSlider : BannerSlider
     /// </summary>
     public void IsFirstFreeBanner()
     {
-        GachaHistoryData gachaHistoryData = null;
+        IUserGachaHistoryData gachaHistoryData = null;
         if (this._data.isFirstFree == true)
         {
             gachaHistoryData = GachaCommon.GetGachaHistoryData(_gachaId);

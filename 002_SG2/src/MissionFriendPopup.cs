@@ -116,7 +116,7 @@ public class MissionFriendPopup : SimpleMessagePopup
 			// assigned.
 			if( transAbilityHeader != null && transAbilityNoneText != null )
 			{
-				UIPartsCreator.Instance.CreateAbilityIcon( transAbilityHeader, helperProxy.Leader, null, transAbilityNoneText );
+				UIPartsCreator.Instance.CreateAbilityIcon( transAbilityHeader, helperProxy.Leader, null, transAbilityNoneText, true, true );
 			}
 		}
 	}

@@ -146,7 +146,7 @@ public class MultiPlayPartySelectRow : MonoConstructable
 		// Adds one slider cell per party, in order, so an index into _partiesThumbs is the same
 		// party index that UpdateParty and the slider use.
 		foreach (List<SG2.UserCharacterProxy> party in _userPartyProxy.Parties) {
-			GameObject slots = slider.CreateCell(slotsPrefab);
+			GameObject slots = slider.CreateCell(slotsPrefab, null);
 			CreatePartySlot(slots.transform, party);
 		}
 		

@@ -4,8 +4,10 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+	// Length of the state's clip; no clips are written here, so 0.
 	public class AnimationState
 	{
+		public float length { get; internal set; }
 	}
 
 	// Clips are art that is not written here: an Animation holds none, so a clip looked up by name is null.

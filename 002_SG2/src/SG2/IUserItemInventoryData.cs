@@ -1,0 +1,9 @@
+namespace SG2
+{
+    /// <summary>
+    /// Read side of UserItemInventoryData.
+    /// </summary>
+    public interface IUserItemInventoryData
+    {
+    }
+}
