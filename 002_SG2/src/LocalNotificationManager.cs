@@ -139,6 +139,7 @@ public class LocalNotificationManager : MonoBehaviourBase {
         return new NotificationPrefData {
             isStaminaRecovery = true,
             isCumulativeLogin = true,
+            version = NotificationPrefData.VERSION,
         };
     }
 

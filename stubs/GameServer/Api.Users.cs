@@ -32,8 +32,8 @@ namespace GameServer
 				UserProfileData profile = c.Account.Data.profile;
 				if (string.IsNullOrWhiteSpace(q.nickName)) throw new Refusal("syntax_invalid");
 				if (profile.status < 2) throw new Refusal("status_invalid");
+				// The status stays 2: ServiceMailOpenAPI reads stones and tickets only at status 2.
 				profile.nickName = q.nickName.Trim();
-				profile.status = 3;
 				return new UserNickNameResponse { profile = profile };
 			});
 			On<UserDeviceUpdateRequest, UserDeviceUpdateResponse>("users/device", (c, q) => {
@@ -53,7 +53,9 @@ namespace GameServer
 			});
 			On<UserInviteRequest, UserInviteResponse>("invites/input", (c, q) => {
 				Invited(q.inviteId, c.Account);
-				if (!c.Account.Data.isInviteInputAvailable) throw new Refusal("already_executed");
+				// UserInviteAPI reads the mails and the flag from this refusal too.
+				if (!c.Account.Data.isInviteInputAvailable)
+					throw new Refusal("already_executed", 400, new UserInviteResponse { serviceMails = c.Account.Data.serviceMails, isInviteInputAvailable = false });
 				c.Account.Data.isInviteInputAvailable = false;
 				Mail(c.Account, Reward(master.Own.inviteReward), "Invitation reward", c.Now);
 				return new UserInviteResponse { serviceMails = c.Account.Data.serviceMails, isInviteInputAvailable = false };
@@ -77,7 +79,6 @@ namespace GameServer
 			Account helper = NewAccount(2, Client.CLIENT_VERSION, Now);
 			Register(helper, master.Data.initialCharacterGroupGrants.Keys.First(), Now);
 			helper.Data.profile.nickName = "Helper";
-			helper.Data.profile.status = 3;
 		}
 
 		Account NewAccount(uint platform, uint client, uint now)

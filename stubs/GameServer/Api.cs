@@ -27,10 +27,12 @@ namespace GameServer
 		class Refusal : Exception
 		{
 			public readonly int Status;
+			public readonly ITokenizedResponse Answer;   // what a refusal still carries, if anything
 
-			public Refusal(string code, int status = 400) : base(code)
+			public Refusal(string code, int status = 400, ITokenizedResponse answer = null) : base(code)
 			{
 				Status = status;
+				Answer = answer;
 			}
 		}
 
@@ -82,7 +84,7 @@ namespace GameServer
 			Route route;
 			if (!routes.TryGetValue(path, out route)) return Answer.Text(404, "no such API: " + path);
 			if (string.IsNullOrEmpty(token)) return Answer.Text(400, "no token");
-			AESCrypt crypt = Cipher(token);
+			AESCrypt crypt = path == "inheriting/perform" ? Keys.Perform(token) : Cipher(token);
 			byte[] plain = crypt.DecryptBytes(body);
 			if (plain == null) return Answer.Text(400, "the body does not decrypt");
 			ITokenizedRequest request;
@@ -107,7 +109,7 @@ namespace GameServer
 				}
 				catch (Refusal refusal)
 				{
-					response = (ITokenizedResponse)Activator.CreateInstance(route.Response);
+					response = refusal.Answer ?? (ITokenizedResponse)Activator.CreateInstance(route.Response);
 					response.error = refusal.Message;
 					status = refusal.Status;
 				}

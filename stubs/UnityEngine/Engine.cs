@@ -269,6 +269,9 @@ namespace UnityEngine
 			if (go != null)
 			{
 				foreach (Transform child in go.transform.children.ToArray()) DestroyNow(child.gameObject);
+				// As in Unity, every behaviour is disabled while its siblings still exist, then destroyed.
+				foreach (Component c in go.components.ToArray())
+					if (c is MonoBehaviour) Disable((MonoBehaviour)c);
 				foreach (Component c in go.components.ToArray())
 					if (!(c is Transform)) DestroyComponent(c);
 				Transform parent = go.transform.parent;

@@ -77,7 +77,7 @@ namespace SG2
 				{
 					User.UpdateData(delegate(UserData prevData, UserData curData, uint now)
 					{
-						return ReadUserData(_response, curData, now);
+						return ReadUserData(apiCall.Response, curData, now);
 					});
 				}
 

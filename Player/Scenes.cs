@@ -1,0 +1,153 @@
+// The scenes the game loads by name, as the Unity player would build them: the root objects and components that
+// the game's code finds by name or by type. No art, no layout: a prefab or field the code needs gets a blank object
+// carrying only the components and named children the code reads from it.
+using System;
+using UnityEngine;
+using SG2;
+
+namespace Player
+{
+	public static class Scenes
+	{
+		public static void Register()
+		{
+			Engine.RegisterScene("Entrance", Entrance);
+			Engine.RegisterScene("Menu", Menu);
+			Engine.RegisterScene("Quest", Quest);
+		}
+
+		// The objects the first scene carries and the game keeps across loads (DontDestroyOnLoad): made once.
+		static void Managers()
+		{
+			if (GameObject.Find("SG2Instance") != null) return;
+			GameObject instance = new GameObject("SG2Instance", typeof(SG2Instance), typeof(SG2Client), typeof(ClientResourceManager), typeof(PurchaseManager), typeof(UserHelperHistoryManager));
+			// The header the API server reads the auth token from (a field set in the scene).
+			instance.GetComponent<SG2Client>().authHeaderName = "X-Auth-Token";
+			new GameObject("UserDeckManager", typeof(UserDeckManager));
+			new GameObject("UserDeckSettingsManager", typeof(UserDeckSettingsManager));
+		}
+
+		static void Entrance()
+		{
+			Managers();
+			Transform prefabs = Prefabs();
+			EntranceController controller = Controller<EntranceController>("Entrance", prefabs);
+			controller.entrancePrefab = EntranceScreen(prefabs);
+		}
+
+		static void Menu()
+		{
+			Managers();
+			MenuController controller = Controller<MenuController>("Menu", Prefabs());
+			Transform t = controller.gameObject.transform;
+			controller.backgroundTexture = Node(t, "Background", typeof(UITexture), typeof(UIStretchEx), typeof(BackgroundTexture)).GetComponent<BackgroundTexture>();
+			controller.tutorial = Part<MenuTutorialController>(t, "Tutorial");
+		}
+
+		static void Quest()
+		{
+			Managers();
+			Transform prefabs = Prefabs();
+			QuestController controller = Controller<QuestController>("Quest", prefabs);
+			Transform t = controller.gameObject.transform;
+			// CharObjes finds the battle by path: UIRoot/Battle with its controllers, and the stage's middle layer.
+			GameObject battle = Node(t.root, "Battle", typeof(BattleController), typeof(AlliesController), typeof(EnemiesController));
+			Node(Node(Node(battle.transform, "BottomRight").transform, "Stage").transform, "MiddleLayer");
+			GameObject fade = Node(prefabs, "ScaleFade", typeof(UIPanel), typeof(UISprite), typeof(ScaleFade));
+			fade.GetComponent<ScaleFade>().panel = fade.GetComponent<UIPanel>();
+			fade.GetComponent<ScaleFade>().sprite = fade.GetComponent<UISprite>();
+			controller.scaleFadePrefab = fade;
+			controller.battle = battle.GetComponent<BattleController>();
+			controller.tutorial = Part<QuestTutorialController>(t, "Tutorial");
+			controller.continueController = Part<QuestContinueController>(t, "Continue");
+			controller.menuBar = Part<QuestMenuBarController>(t, "MenuBar");
+			controller.puzzle = Part<PuzzleController>(t, "Puzzle");
+			controller.gimmick = Part<GimmickController>(t, "Gimmick");
+			controller.gameRoomManager = Part<GameRoomManager>(t, "GameRoomManager");
+			controller.battleAchievement = Part<BattleAchievementController>(t, "BattleAchievement");
+			controller.superChain = Part<SuperChainController>(t, "SuperChain");
+			controller.stageCam = Part<StageCamera>(t, "StageCamera");
+			controller.chabanController = Part<ChabanController>(t, "Chaban");
+			controller.emoWindow = Part<EmoWindow>(t, "EmoWindow");
+			controller.elementsAffinityGuide = Node(t, "ElementsAffinityGuide", typeof(UISprite), typeof(TweenAlpha)).GetComponent<UISprite>();
+			controller.topPanel = Node(t, "TopPanel").transform;
+			controller.bannerAnchor = Node(t, "BannerAnchor").transform;
+			controller.superChainBannerAnchor = Node(t, "SuperChainBannerAnchor").transform;
+			controller.bannerProgressAnchor = Node(t, "BannerProgressAnchor").transform;
+			controller.progressAnchor = Node(t, "ProgressAnchor").transform;
+			controller.gameOverAnchor = Node(t, "GameOverAnchor").transform;
+			controller.bottomPopupAnchor = Node(t, "BottomPopupAnchor").transform;
+		}
+
+		// UIRoot/Camera/<name>: the scene's ScreenController with its main and popup containers.
+		static T Controller<T>(string name, Transform prefabs) where T : ScreenController
+		{
+			GameObject root = new GameObject("UIRoot", typeof(UIRoot));
+			GameObject camera = Node(root.transform, "Camera", typeof(Camera), typeof(UICamera));
+			camera.tag = "MainCamera";
+			T controller = Part<T>(camera.transform, name);
+			// (MonoBehaviourBase.transform is set at Awake: the GameObject's is used here.)
+			controller.mainContainer = Node(controller.gameObject.transform, "Main").transform;
+			controller.topPopupContainer = Node(controller.gameObject.transform, "TopPopup").transform;
+			Node(controller.topPopupContainer, "Shade", typeof(UISprite));
+			controller.communicationsPrefab = Node(prefabs, "Communications", typeof(UIPanel), typeof(UIPanelAlphaEx), typeof(SimplePopup));
+			return controller;
+		}
+
+		// Prefabs are assets: kept under an inactive object, so only their copies wake.
+		static Transform Prefabs()
+		{
+			GameObject prefabs = new GameObject("Prefabs");
+			prefabs.SetActive(false);
+			return prefabs.transform;
+		}
+
+		static GameObject EntranceScreen(Transform prefabs)
+		{
+			GameObject go = Node(prefabs, "EntranceScreen");
+			Transform t = go.transform;
+			EntranceScreen screen = go.AddComponent<EntranceScreen>();
+			Node(t, "MiddlePanel");
+			screen.topShade = Part<UISprite>(t, "TopShade");
+			screen.logoSprite = Node(t, "Logo", typeof(UISprite), typeof(UIStretchEx)).GetComponent<UISprite>();
+			screen.logoTarget = Part<UIAnchorEx>(t, "LogoTarget");
+			screen.backgroundTexture = Node(t, "Background", typeof(UITexture), typeof(ResourceUITexture), typeof(TweenColor), typeof(UIAnchorEx), typeof(UIStretchEx)).GetComponent<ResourceUITexture>();
+			screen.optionsButtonTarget = Part<UIAnchorEx>(t, "OptionsTarget");
+			screen.loginButtonTarget = Part<UIAnchorEx>(t, "LoginTarget");
+			screen.appVersionLabel = Node(t, "AppVersion", typeof(UILabel), typeof(TweenAlpha)).GetComponent<UILabel>();
+			screen.appVersionTween = screen.appVersionLabel.GetComponent<TweenAlpha>();
+
+			GameObject touch = Node(prefabs, "TouchToStart");
+			GameObject panel = Node(touch.transform, "Panel", typeof(TweenAlpha));
+			Node(panel.transform, "BG", typeof(UISprite));
+			Node(panel.transform, "Word", typeof(UISprite));
+			touch.AddComponent<TouchToStart>().button = Button(touch.transform);
+			screen.touchToStartPrefab = touch;
+
+			screen.optionsButtonPrefab = Node(prefabs, "OptionsButton");
+			Button(screen.optionsButtonPrefab.transform);
+			screen.loginButtonPrefab = Node(prefabs, "LoginButton");
+			Button(screen.loginButtonPrefab.transform);
+			Node(screen.loginButtonPrefab.transform, "Label", typeof(UISysFontLabel));
+			return go;
+		}
+
+		static SimpleButton Button(Transform parent)
+		{
+			return Node(parent, "Button", typeof(BoxCollider), typeof(UISprite), typeof(SimpleButton)).GetComponent<SimpleButton>();
+		}
+
+		static T Part<T>(Transform parent, string name) where T : Component
+		{
+			return Node(parent, name, typeof(T)).GetComponent<T>();
+		}
+
+		static GameObject Node(Transform parent, string name, params Type[] components)
+		{
+			GameObject go = new GameObject(name);
+			go.transform.parent = parent;
+			foreach (Type t in components) go.AddComponent(t);
+			return go;
+		}
+	}
+}

@@ -1,0 +1,80 @@
+using Xunit;
+
+namespace SG2.Tests
+{
+	// Job 14: search, friend requests sent and answered, delete, invite code.
+	[Collection("GameServer")]
+	public class FriendTests
+	{
+		readonly GameServer.Server server;
+
+		public FriendTests(GameServerFixture fixture)
+		{
+			server = fixture.Server;
+		}
+
+		// An empty map comes back from the server as none.
+		static bool Has<T>(System.Collections.Generic.IDictionary<string, T> map, string userId)
+		{
+			return map != null && map.ContainsKey(userId);
+		}
+
+		[Fact]
+		public void FriendIsFoundAskedAcceptedAndDeleted()
+		{
+			Phone.Start(server);
+			string first = Phone.Register();
+			UserRegistryData firstRegistry = SG2Instance.User.Data.registry;
+			Phone.Start(server);
+			string second = Phone.Register();
+			UserRegistryData secondRegistry = SG2Instance.User.Data.registry;
+
+			// FriendsSearchContents: an unknown invite id is refused; a known one gives its user.
+			var search = new UserSearchAPI(new UserSearchRequest { inviteId = "unknown0" });
+			Assert.Equal("not_found", Phone.Execute(search, "users_search").Code);
+			search = new UserSearchAPI(new UserSearchRequest { inviteId = firstRegistry.inviteId });
+			Assert.Null(Phone.Execute(search, "users_search"));
+			Assert.Equal(firstRegistry.userId, search.Response.userId);
+
+			// FriendRequestPopupContents.SendFriendRequest: a request already sent is refused.
+			var request = new FriendRequestSendRequest { userId = search.Response.userId, needsAsync = false };
+			Assert.Null(Phone.Execute(new FriendRequestSendAPI(request), "friends_requests_send"));
+			Assert.Equal("already_executed", Phone.Execute(new FriendRequestSendAPI(request), "friends_requests_send").Code);
+
+			// The first user's sync brings the request (UserAccountManager asks friends/update); FriendsRequestsScreen accepts it.
+			Phone.SignIn(first);
+			Assert.True(SG2Instance.User.Data.friendRequests.profiles.ContainsKey(secondRegistry.userId));
+			var accept = new FriendRequestProcessRequest { userId = secondRegistry.userId, accept = true, reject = false };
+			Assert.Null(Phone.Execute(new FriendRequestProcessAPI(accept), "friends_requests_process"));
+			Assert.True(SG2Instance.User.Data.friends.ContainsKey(secondRegistry.userId));
+			Assert.False(Has(SG2Instance.User.Data.friendRequests.profiles, secondRegistry.userId));
+
+			// FriendsDeleteScreen: gone from both lists; deleting again is refused.
+			var delete = new FriendDeleteRequest { userId = secondRegistry.userId };
+			Assert.Null(Phone.Execute(new FriendDeleteAPI(delete), "friends_delete"));
+			Assert.False(Has(SG2Instance.User.Data.friends, secondRegistry.userId));
+			Assert.Equal("not_found", Phone.Execute(new FriendDeleteAPI(delete), "friends_delete").Code);
+			Phone.SignIn(second);
+			Assert.False(Has(SG2Instance.User.Data.friends, firstRegistry.userId));
+		}
+
+		[Fact]
+		public void InviteCodeGivesTheRewardMailOnce()
+		{
+			Phone.Start(server);
+			Phone.Register();
+			string inviteId = SG2Instance.User.Data.registry.inviteId;
+			Phone.Start(server);
+			Phone.Register();
+			int mails = SG2Instance.User.Data.serviceMails.Count;
+
+			// InviteUsersCodeInputScreen.CheckCode
+			var invite = new UserInviteRequest { inviteId = inviteId };
+			Assert.Null(Phone.Execute(new UserInviteAPI(invite), "invite_input"));
+			Assert.Equal(mails + 1, SG2Instance.User.Data.serviceMails.Count);
+			Assert.False(SG2Instance.User.Data.isInviteInputAvailable);
+			Assert.Equal("already_executed", Phone.Execute(new UserInviteAPI(invite), "invite_input").Code);
+			Assert.Equal(mails + 1, SG2Instance.User.Data.serviceMails.Count);
+		}
+	}
+}

@@ -1,0 +1,90 @@
+using System.Collections.Generic;
+using System.Linq;
+using Xunit;
+
+namespace SG2.Tests
+{
+	// Jobs 15 and 16 and the serial code of job 22: friend mail, service mail, serial code.
+	[Collection("GameServer")]
+	public class MailTests
+	{
+		readonly GameServer.Server server;
+
+		public MailTests(GameServerFixture fixture)
+		{
+			server = fixture.Server;
+		}
+
+		[Fact]
+		public void FriendMailIsSentReadAndRemoved()
+		{
+			Phone.Start(server);
+			string first = Phone.Register("First");
+			string firstId = SG2Instance.User.Data.registry.userId;
+			Phone.Start(server);
+			string second = Phone.Register("Second");
+			string secondId = SG2Instance.User.Data.registry.userId;
+
+			// FriendsMailSendScreen.SendMail: to friends only.
+			var send = new FriendMailSendRequest { userId = firstId, message = "Hello" };
+			Assert.Equal("not_friend", Phone.Execute(new FriendMailSendAPI(send), "friends_mails_send").Code);
+			Assert.Null(Phone.Execute(new FriendRequestSendAPI(new FriendRequestSendRequest { userId = firstId }), "friends_requests_send"));
+			Phone.SignIn(first);
+			Assert.Null(Phone.Execute(new FriendRequestProcessAPI(new FriendRequestProcessRequest { userId = secondId, accept = true }), "friends_requests_process"));
+			Phone.SignIn(second);
+			Assert.Null(Phone.Execute(new FriendMailSendAPI(send), "friends_mails_send"));
+
+			// The inbox (FriendsMailInboxScreen) lists the synced mails with their senders' profiles.
+			Phone.SignIn(first);
+			UserFriendMailListData inbox = SG2Instance.User.Data.friendMails;
+			string mailId = inbox.mails.Keys.Single();
+			Assert.Equal(secondId, inbox.mails[mailId].userId);
+			Assert.Equal("Hello", inbox.mails[mailId].message);
+			Assert.True(inbox.mails[mailId].IsNew);
+			Assert.True(inbox.profiles[secondId].IsValid);
+
+			// Opened (FriendsMailInboxScreen.OpenFriendMail), then removed (FriendsMailPreviewScreen.DeleteFriendMail).
+			Assert.Null(Phone.Execute(new FriendMailOpenAPI(new FriendMailOpenRequest { friendMailId = mailId }), "friends_mails_open"));
+			Assert.False(SG2Instance.User.Data.friendMails.mails[mailId].IsNew);
+			var remove = new FriendMailRemoveRequest { friendMailId = mailId };
+			Assert.Null(Phone.Execute(new FriendMailRemoveAPI(remove), "friends_mails_remove"));
+			Assert.True(SG2Instance.User.Data.friendMails.mails == null || !SG2Instance.User.Data.friendMails.mails.ContainsKey(mailId));
+			Assert.Equal("not_found", Phone.Execute(new FriendMailRemoveAPI(remove), "friends_mails_remove").Code);
+		}
+
+		static HashSet<string> MailIds()
+		{
+			UserServiceMailDataMap mails = SG2Instance.User.Data.serviceMails;
+			return mails == null ? new HashSet<string>() : new HashSet<string>(mails.Keys);
+		}
+
+		[Fact]
+		public void SerialCodeMailIsOpenedForItsRewardAndRemoved()
+		{
+			Phone.Start(server);
+			Phone.Register("Hero");
+
+			// SerialCodeInputContent.CheckSerialCode: a code of 12; an unknown one is refused, a second input is a duplicate.
+			Assert.Equal("serial_code_invalid", Phone.Execute(new UserSerialCodeAPI(new UserSerialCodeRequest { serialCode = "NOSUCHCODE00" }), "serial_code").Code);
+			HashSet<string> before = MailIds();
+			var serial = new UserSerialCodeAPI(new UserSerialCodeRequest { serialCode = "WELCOMESTONE" });
+			Assert.Null(Phone.Execute(serial, "serial_code"));
+			Assert.False(serial.Response.isDuplicate);
+			string mailId = MailIds().Except(before).Single();
+			serial = new UserSerialCodeAPI(new UserSerialCodeRequest { serialCode = "WELCOMESTONE" });
+			Assert.Null(Phone.Execute(serial, "serial_code"));
+			Assert.True(serial.Response.isDuplicate);
+			Assert.Equal(before.Count + 1, MailIds().Count);
+
+			// ServiceMailPreviewScreen: opening takes the reward in; the mail is then removed.
+			uint stones = SG2Instance.User.Data.stones.provision;
+			var open = new ServiceMailOpenRequest { uniqueMailId = mailId };
+			Assert.Null(Phone.Execute(new ServiceMailOpenAPI(open), "service_mails_open"));
+			Assert.Equal(stones + 3, SG2Instance.User.Data.stones.provision);
+			Assert.Equal(2u, SG2Instance.User.Data.serviceMails[mailId][0].status);
+			Assert.Equal("already_opened", Phone.Execute(new ServiceMailOpenAPI(open), "service_mails_open").Code);
+			Assert.Null(Phone.Execute(new ServiceMailRemoveAPI(new ServiceMailRemoveRequest { uniqueMailId = mailId }), "service_mails_remove"));
+			Assert.DoesNotContain(mailId, MailIds());
+		}
+	}
+}

@@ -1,0 +1,164 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using UnityEngine;
+using Xunit;
+
+namespace SG2.Tests
+{
+	// Job 24: a quest started, resumed after a relaunch, won, continued and lost through the game's own API classes.
+	[Collection("GameServer")]
+	public class QuestPlayTests
+	{
+		readonly GameServer.Server server;
+
+		public QuestPlayTests(GameServerFixture fixture)
+		{
+			server = fixture.Server;
+		}
+
+		// The SG2Instance object of the Entrance scene, on a fresh persistent data path or on the one given (a relaunch).
+		internal static string Boot(GameServer.Server server, string dataPath = null)
+		{
+			Engine.Reset();
+			dataPath = dataPath ?? Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+			Engine.SetPersistentDataPath(dataPath);
+			var instance = new GameObject("SG2Instance");
+			instance.AddComponent<SG2Client>().authHeaderName = server.AuthHeader;
+			instance.AddComponent<ClientResourceManager>();
+			instance.AddComponent<SG2PurchaseManager>();
+			instance.AddComponent<UserHelperHistoryManager>();
+			instance.AddComponent<SG2Instance>();
+			return dataPath;
+		}
+
+		// The Menu scene's controller, kept inactive so that its Start does not load the user on its own.
+		internal static MenuController Menu()
+		{
+			new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+			var popups = new GameObject("TopPopupContainer");
+			var shade = new GameObject("Shade");
+			shade.AddComponent<UISprite>();
+			shade.transform.parent = popups.transform;
+			var menu = new GameObject("MenuController");
+			menu.SetActive(false);
+			var controller = menu.AddComponent<MenuController>();
+			controller.tutorial = menu.AddComponent<MenuTutorialController>();
+			controller.topPopupContainer = popups.transform;
+			MenuController.Instance = controller;
+			return MenuController.Instance;
+		}
+
+		// Steps the engine until the call's callback has run.
+		internal static APIError Run(IClientAPI api)
+		{
+			bool done = false;
+			APIError error = null;
+			api.Execute(e => { error = e; done = true; });
+			for (var clock = Stopwatch.StartNew(); !done && clock.Elapsed.TotalSeconds < 20; Thread.Sleep(1))
+				Engine.Step(1f / 30f);
+			Assert.True(done);
+			return error;
+		}
+
+		// As UserAccountManager.ContinueUpdateData: status calls until no part is left to fetch.
+		internal static void Status()
+		{
+			for (int i = 0; i < 5; i++)
+			{
+				var api = new UserStatusAPI();
+				api.Request.balloons = false;
+				if (!api.Request.IsValid) return;
+				Assert.Null(Run(api));
+			}
+			Assert.Fail("users/status keeps asking");
+		}
+
+		// As MenuController does: pre-register, status, register with the first party (values forgotten), status. Gives the auth token.
+		internal static string Register()
+		{
+			var preregister = new UserPreRegisterAPI();
+			Assert.Null(Run(preregister));
+			SG2Instance.UserAccount.SetGuestAuthToken(preregister.Response.authToken);
+			Status();
+			SG2Instance.User.Data.ForgetValuesUpdateTimes();
+			Assert.Null(Run(new UserRegisterAPI(new UserRegisterRequest { party = 1 })));
+			Status();
+			return preregister.Response.authToken;
+		}
+
+		[Fact]
+		public void StartResumeAndWinMergeRewardsRankAndDropsIntoTheUserData()
+		{
+			string dataPath = Boot(server);
+			Register();
+			UserData user = SG2Instance.User.Data;
+			Assert.Equal(2u, user.profile.status);
+			Assert.Equal(3, user.deck.Count);
+			Assert.Equal(20u, user.stamina.lastUpdatedStamina);
+
+			// As MenuController.StartQuest: the start, then the participation with its battle state, saved.
+			Menu();
+			var request = new UserQuestStartRequest { dungeonId = 1, questId = 1 };
+			var start = new UserQuestStartAPI(request);
+			Assert.Null(Run(start));
+			var participation = new UserCurrentQuestParticipationData { state = UserCurrentQuestParticipationState.Undecided, request = request, response = start.Response };
+			new UserCurrentQuestParticipationDataUtils(participation).InstantiateBattleState();
+			Assert.Null(SG2Instance.User.UpdateData((prev, cur, now) => { cur.currentQuestParticipation = participation; return true; }, true));
+			Assert.Equal(17u, SG2Instance.User.Data.stamina.lastUpdatedStamina);
+			Assert.Equal(3, participation.battleStateData.allyData.Count);
+
+			// Relaunched (MenuController.ProcessCurrentQuestParticipation): the saved quest is back, a state of an older
+			// version is migrated, one of a newer version refused, and what the battle loads is on the asset list.
+			Boot(server, dataPath);
+			participation = SG2Instance.User.Data.currentQuestParticipation;
+			Assert.True(participation.IsUndecided);
+			UserCurrentQuestBattleStateData state = participation.battleStateData;
+			state.version = 0;
+			Assert.Same(state, MigrateUserCurrentQuestBattleState.Migrate(state));
+			Assert.Equal(UserCurrentQuestBattleStateData.VERSION, state.version);
+			state.version = UserCurrentQuestBattleStateData.VERSION + 1;
+			Assert.Null(MigrateUserCurrentQuestBattleState.Migrate(state));
+			var resources = new UserCurrentQuestParticipationDataUtils(participation).GetResourceIds();
+			Assert.Contains("enemies/2/battle.u3d", resources);
+			Assert.Contains("characters/101/battle.u3d", resources);
+			Assert.All(resources, id => Assert.True(id == null || SG2Instance.ClientResource.IsValidResourceId(id), id));
+
+			// Won (QuestController.UpdateParticipation), then sent as MenuController.WinQuestParticipation does.
+			participation.state = UserCurrentQuestParticipationState.Won;
+			var win = new UserQuestWinAPI(new UserQuestWinRequest { questId = participation.request.questId,
+				dungeonEventId = participation.response.dungeonEventId, achievements = participation.clearedAchievements });
+			Assert.Null(Run(win));
+			Assert.True(win.Response.isFirstClear);
+			user = SG2Instance.User.Data;
+			Assert.Equal(2u, user.profile.rank);                   // its 10 experience points fill rank 1
+			Assert.Equal(25u, user.stamina.lastUpdatedStamina);    // and rank 2 starts full
+			Assert.Equal(1040u, user.score.coins);                 // the battles' 40 coins
+			Assert.Equal(4, user.deck.Count);                      // the dropped character
+			Assert.True(user.questParticipations[1].isCleared);
+			Assert.Equal("not_found", Run(new UserQuestWinAPI(new UserQuestWinRequest { questId = 1 })).Code);
+			Assert.Equal(4, SG2Instance.User.Data.deck.Count);
+		}
+
+		[Fact]
+		public void ContinuePaysAStoneLoseClearsNothingAndAStartWithoutStaminaIsRefused()
+		{
+			Boot(server);
+			string token = Register();
+			Assert.Null(Run(new UserQuestStartAPI(new UserQuestStartRequest { dungeonId = 1, questId = 2 })));
+			Assert.Null(Run(new UserQuestContinueAPI(new UserQuestContinueRequest { questId = 2 })));
+			Assert.Equal(9u, SG2Instance.User.Data.stones.provision);
+			Assert.Null(Run(new UserQuestLoseAPI(new UserQuestLoseRequest { questId = 2 })));
+			Assert.Null(SG2Instance.User.Data.questParticipations?[2]);   // an empty map comes as none
+			Assert.Equal("not_found", Run(new UserQuestContinueAPI(new UserQuestContinueRequest { questId = 2 })).Code);
+			Assert.Equal(9u, SG2Instance.User.Data.stones.provision);
+
+			server.Api.User(token).stamina = new UserStaminaData { lastUpdatedStamina = 2, lastUpdatedStaminaAt = GameServer.Api.Now };
+			var refused = new UserQuestStartAPI(new UserQuestStartRequest { dungeonId = 1, questId = 1 });
+			Assert.Equal("stamina_insufficient", Run(refused).Code);
+			Assert.Null(refused.Response);
+			Assert.Equal(16u, SG2Instance.User.Data.stamina.lastUpdatedStamina);
+		}
+	}
+}
