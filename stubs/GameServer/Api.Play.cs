@@ -62,7 +62,8 @@ namespace GameServer
 					experiencePoints = p.Experience, friendPointsGrant = p.FriendPoints, submitToken = q.submitToken };
 			});
 			On<MultiPlayQuestValidateRequest, MultiPlayQuestValidateResponse>("multiplay/quest/validate", (c, q) => {
-				if (c.Account.Playing == null || c.Account.Playing.RoomId != q.roomId) throw new Refusal("not_found", 404);
+				// A guest asks it before joining the room (RoomSearchScreen): the room must be there.
+				if (!rooms.ContainsKey(q.roomId ?? "")) throw new Refusal("not_found", 404);
 				return new MultiPlayQuestValidateResponse();
 			});
 			On<MultiPlayQuestContinueRequest, MultiPlayQuestContinueResponse>("multiplay/quest/continue", (c, q) => {
@@ -151,7 +152,8 @@ namespace GameServer
 				if (!master.Data.dungeons.TryGetValue(q.dungeonId, out dungeon) || dungeon.hunt == null || !dungeon.hunt.trophyExchange.TryGetValue(q.trophyRewardId, out exchange))
 					throw new Refusal("not_found", 404);
 				UserData d = c.Account.Data;
-				uint times = Math.Max(q.times, 1);
+				// One exchange a call: times carries how many the user has made already (HuntTrophyExchangeScreen).
+				const uint times = 1;
 				UserHuntTrophyExchangeHistoryData history;
 				if (!d.huntTrophyExchangeHistory.TryGetValue(q.trophyRewardId, out history)) history = new UserHuntTrophyExchangeHistoryData();
 				if (exchange.maxTimes > 0 && history.count + times > exchange.maxTimes) throw new Refusal("max_times_restriction");
