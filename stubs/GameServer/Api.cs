@@ -46,10 +46,6 @@ namespace GameServer
 		// Store purchases stay unpaid; a test that sets this makes the next one paid.
 		public bool PayNextPurchase;
 
-		// The cipher of a call, from the token it came with: the game's own (Keys.User) unless a test that
-		// passes its own cipher to SG2.Client.CallAPI sets the same here.
-		public Func<string, AESCrypt> Cipher = Keys.User;
-
 		public Api(Master master)
 		{
 			this.master = master;
@@ -84,7 +80,7 @@ namespace GameServer
 			Route route;
 			if (!routes.TryGetValue(path, out route)) return Answer.Text(404, "no such API: " + path);
 			if (string.IsNullOrEmpty(token)) return Answer.Text(400, "no token");
-			AESCrypt crypt = path == "inheriting/perform" ? Keys.Perform(token) : Cipher(token);
+			AESCrypt crypt = path == "inheriting/perform" ? Keys.Perform(token) : Keys.User(token);
 			byte[] plain = crypt.DecryptBytes(body);
 			if (plain == null) return Answer.Text(400, "the body does not decrypt");
 			ITokenizedRequest request;
