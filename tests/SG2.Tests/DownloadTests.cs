@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Text;
 using System.Threading;
 using UnityEngine;
@@ -82,6 +84,54 @@ namespace SG2.Tests
 			Assert.Equal("response_read", error.Code);
 			Assert.Equal(416L, error.Extra);
 			Assert.Equal("resource_not_found", Get("scenarios/nothing.u3d").Code);
+		}
+
+		// Job 4: no byte of a cut run is reused (the download is kept in memory and written whole); what such a run
+		// leaves under resources/ (a half file with no record, a .tmp) is fetched again whole, as the download popup counts it.
+		[Fact]
+		public void LeftoversOfACutRunAreFetchedAgainWholeAndThePopupReachesTheEnd()
+		{
+			string dataPath = QuestPlayTests.Boot(server);
+			var preregister = new UserPreRegisterAPI();
+			Assert.Null(QuestPlayTests.Run(preregister));
+			SG2Instance.UserAccount.SetGuestAuthToken(preregister.Response.authToken);
+			QuestPlayTests.Status();
+			string id = "scenarios/1.u3d", path = Path.Combine(dataPath, "resources", MD5.Hash(id));
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			File.WriteAllText(path, "placeholder sce");
+			File.WriteAllText(path + ".tmp", new string('x', 100));
+			Assert.False(SG2Instance.ClientResource.HasResource(id));
+
+			// The popup as ScreenController opens it: a blank prefab carrying the widgets it sets.
+			var prefabs = new GameObject("Prefabs");
+			prefabs.SetActive(false);
+			GameObject go = Phone.Child(prefabs, "Download");
+			Phone.Child(go, "Panel").AddComponent<UIPanelAlphaEx>();
+			DownloadPopup prefab = go.AddComponent<DownloadPopup>();
+			prefab.fadeInTime = prefab.fadeOutTime = 0f;
+			prefab.loadingLabel = Phone.Child(go, "Loading").AddComponent<UILabel>();
+			prefab.percentLabel = Phone.Child(go, "Percent").AddComponent<UILabel>();
+			prefab.progressBar = Phone.Child(go, "Bar").AddComponent<UISprite>();
+			prefab.balloon = Phone.Child(go, "Balloon");
+			prefab.localizedTime = Phone.Child(go, "Balloon/Time").AddComponent<LocalizedUILabelHelper>();
+			prefab.localizedProgressCounter = Phone.Child(go, "Percent").AddComponent<LocalizedUILabelHelper>();
+			prefab.localizedProgressCounter.I18nKey = "popup.detail.download.progress_counter";
+			MenuController controller = QuestPlayTests.Menu();
+			controller.downloadPrefab = go;
+
+			DownloadPopup popup = null;
+			ClientResourceError error = new ClientResourceError("not_done", 0);
+			Assert.False(controller.DownloadResourcesWithPopup(new List<string> { id }, true, true, (e, states, p) => { error = e; popup = p; }));
+			StepUntil(() => popup != null);
+			Assert.Null(error);
+			Assert.Equal("placeholder " + id, File.ReadAllText(path));
+			Assert.False(File.Exists(path + ".tmp"));
+			Assert.True(SG2Instance.ClientResource.HasResource(id));
+			Assert.Equal((int)SG2Instance.ClientResource.GetResourceSize(id), popup.TotalBytes);
+			Assert.Equal(popup.TotalBytes, popup.CurrentBytes);
+			Assert.Equal(1, popup.CurrentFiles);
+			Assert.Equal(1f, popup.progressBar.fillAmount);
+			Assert.Equal(100, popup.localizedProgressCounter.I18nParameters[0]);
 		}
 	}
 }
