@@ -5,6 +5,6 @@ public static class AndroidMail
 {
 	public static void showMailComposerWithAttachment(string attachmentPath, string toAddress, string subject, string body, string chooserTitle, string mimeType)
 	{
-		Debug.Log("AndroidMail: to " + toAddress + ", subject " + subject + (attachmentPath == null ? string.Empty : ", attachment " + attachmentPath + " (" + mimeType + ")"));
+		Debug.Log("AndroidMail: to " + toAddress + ", subject " + subject + ", body " + body + (attachmentPath == null ? string.Empty : ", attachment " + attachmentPath + " (" + mimeType + ")"));
 	}
 }
