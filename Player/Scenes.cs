@@ -17,10 +17,11 @@ namespace Player
 		}
 
 		// The objects the first scene carries and the game keeps across loads (DontDestroyOnLoad): made once.
-		static void Managers()
+		// SG2Instance goes last: its Awake looks up the others.
+		public static void Managers()
 		{
 			if (GameObject.Find("SG2Instance") != null) return;
-			GameObject instance = new GameObject("SG2Instance", typeof(SG2Instance), typeof(SG2Client), typeof(ClientResourceManager), typeof(PurchaseManager), typeof(UserHelperHistoryManager));
+			GameObject instance = new GameObject("SG2Instance", typeof(SG2Client), typeof(ClientResourceManager), typeof(PurchaseManager), typeof(UserHelperHistoryManager), typeof(SG2Instance));
 			// The header the API server reads the auth token from (a field set in the scene).
 			instance.GetComponent<SG2Client>().authHeaderName = "X-Auth-Token";
 			new GameObject("UserDeckManager", typeof(UserDeckManager));

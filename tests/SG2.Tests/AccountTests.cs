@@ -16,18 +16,13 @@ namespace SG2.Tests
 		public static string DataPath;
 
 		// A new phone, or the same one started again (its saved files kept) when dataPath is given.
-		public static void Start(GameServer.Server server, string dataPath = null)
+		public static void Start(string dataPath = null)
 		{
 			Engine.Reset();
 			DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
 			Engine.SetPersistentDataPath(DataPath);
 			Engine.RegisterScene("Entrance", () => {
-				var instance = new GameObject("SG2Instance");
-				instance.AddComponent<SG2Instance>();
-				instance.AddComponent<Client>().authHeaderName = server.AuthHeader;
-				instance.AddComponent<ClientResourceManager>();
-				instance.AddComponent<PurchaseManager>();
-				instance.AddComponent<UserHelperHistoryManager>();
+				Player.Scenes.Managers();
 				new GameObject("AgeAuthenticationManager").AddComponent<AgeAuthenticationManager>();
 				var popups = new GameObject("TopPopupContainer");
 				Child(popups, "Shade").AddComponent<UISprite>();
@@ -166,7 +161,7 @@ namespace SG2.Tests
 		[Fact]
 		public void NewUserPreRegistersRegistersAndTakesANickname()
 		{
-			Phone.Start(server);
+			Phone.Start();
 			// A new phone has no token: the menu pre-registers.
 			Assert.False(Phone.LoadUser());
 			string token = Phone.Register();
@@ -183,13 +178,13 @@ namespace SG2.Tests
 		[Fact]
 		public void LogInSyncsStatusAndDeviceAndKeepsTheUserOnThePhone()
 		{
-			Phone.Start(server);
+			Phone.Start();
 			string token = Phone.Register();
 			string userId = SG2Instance.User.Data.registry.userId;
 
 			// Started again, the phone reads its user back from the encrypted file. Its new client is
 			// refused once with token_invalid and sends the status again.
-			Phone.Start(server, Phone.DataPath);
+			Phone.Start(Phone.DataPath);
 			Assert.True(Phone.LoadUser());
 			Assert.Equal(userId, SG2Instance.User.Data.registry.userId);
 			server.Api.User(token).score.coins += 7;
@@ -230,7 +225,7 @@ namespace SG2.Tests
 		[Fact]
 		public void AgeAuthenticationCapsTheMonthsSpendingUnderTwenty()
 		{
-			Phone.Start(server);
+			Phone.Start();
 			Phone.Register();
 			AgeAuthenticationManager age = AgeAuthenticationManager.Instance;
 			Assert.True(age.IsNeedAgeAuthentication());
@@ -272,7 +267,7 @@ namespace SG2.Tests
 		[Fact]
 		public void DataTransferMovesTheUserToAnotherPhone()
 		{
-			Phone.Start(server);
+			Phone.Start();
 			string token = Phone.Register();
 			string userId = SG2Instance.User.Data.registry.userId;
 			// As DataTranserPanel: a password gives the transfer code.
@@ -281,7 +276,7 @@ namespace SG2.Tests
 			string code = prepare.Response.inheritingCode;
 			Assert.False(string.IsNullOrEmpty(code));
 
-			Phone.Start(server);
+			Phone.Start();
 			SimpleButton ok = TransferInput(code, "pass0000");
 			ok.OnPressDelegate(false, ok);
 			Phone.Wait(() => Phone.Message() == "popup.main.datatrans.perform_error");
@@ -295,7 +290,7 @@ namespace SG2.Tests
 			Assert.Equal(2u, SG2Instance.User.Data.profile.status);
 
 			// The moved user is what the phone keeps.
-			Phone.Start(server, Phone.DataPath);
+			Phone.Start(Phone.DataPath);
 			Assert.True(Phone.LoadUser());
 			Assert.Equal(userId, SG2Instance.User.Data.registry.userId);
 		}

@@ -41,14 +41,14 @@ namespace SG2.Tests
 		[Fact]
 		public void ListsAreKeptAndAssetsDownloadDecryptAndLoad()
 		{
-			string dataPath = QuestPlayTests.Boot(server);
+			string dataPath = QuestPlayTests.Boot();
 			var preregister = new UserPreRegisterAPI();
 			Assert.Null(QuestPlayTests.Run(preregister));
 			SG2Instance.UserAccount.SetGuestAuthToken(preregister.Response.authToken);
 			QuestPlayTests.Status();
 
 			// Relaunched: both lists load back from their encrypted files, and a later status sends their versions.
-			QuestPlayTests.Boot(server, dataPath);
+			QuestPlayTests.Boot(dataPath);
 			Assert.Equal("Gunner", SG2Instance.Master.Data.characters[101].name["en"]);
 			Assert.Equal(server.Master.Assets.files.Count, SG2Instance.MasterAsset.Data.files.Count);
 			SG2Instance.User.Data.ForgetValuesUpdateTimes();
@@ -91,7 +91,7 @@ namespace SG2.Tests
 		[Fact]
 		public void LeftoversOfACutRunAreFetchedAgainWholeAndThePopupReachesTheEnd()
 		{
-			string dataPath = QuestPlayTests.Boot(server);
+			string dataPath = QuestPlayTests.Boot();
 			var preregister = new UserPreRegisterAPI();
 			Assert.Null(QuestPlayTests.Run(preregister));
 			SG2Instance.UserAccount.SetGuestAuthToken(preregister.Response.authToken);

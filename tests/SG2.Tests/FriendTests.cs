@@ -22,10 +22,10 @@ namespace SG2.Tests
 		[Fact]
 		public void FriendIsFoundAskedAcceptedAndDeleted()
 		{
-			Phone.Start(server);
+			Phone.Start();
 			string first = Phone.Register();
 			UserRegistryData firstRegistry = SG2Instance.User.Data.registry;
-			Phone.Start(server);
+			Phone.Start();
 			string second = Phone.Register();
 			UserRegistryData secondRegistry = SG2Instance.User.Data.registry;
 
@@ -61,10 +61,10 @@ namespace SG2.Tests
 		[Fact]
 		public void InviteCodeGivesTheRewardMailOnce()
 		{
-			Phone.Start(server);
+			Phone.Start();
 			Phone.Register();
 			string inviteId = SG2Instance.User.Data.registry.inviteId;
-			Phone.Start(server);
+			Phone.Start();
 			Phone.Register();
 			int mails = SG2Instance.User.Data.serviceMails.Count;
 

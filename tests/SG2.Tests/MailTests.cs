@@ -18,10 +18,10 @@ namespace SG2.Tests
 		[Fact]
 		public void FriendMailIsSentReadAndRemoved()
 		{
-			Phone.Start(server);
+			Phone.Start();
 			string first = Phone.Register("First");
 			string firstId = SG2Instance.User.Data.registry.userId;
-			Phone.Start(server);
+			Phone.Start();
 			string second = Phone.Register("Second");
 			string secondId = SG2Instance.User.Data.registry.userId;
 
@@ -61,7 +61,7 @@ namespace SG2.Tests
 		[Fact]
 		public void SerialCodeMailIsOpenedForItsRewardAndRemoved()
 		{
-			Phone.Start(server);
+			Phone.Start();
 			Phone.Register("Hero");
 
 			// SerialCodeInputContent.CheckSerialCode: a code of 12; an unknown one is refused, a second input is a duplicate.

@@ -16,12 +16,7 @@ namespace SG2.Tests
 		{
 			Engine.Reset();
 			Engine.SetPersistentDataPath(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")));
-			var go = new GameObject("SG2Instance");
-			go.AddComponent<Client>();
-			go.AddComponent<ClientResourceManager>();
-			go.AddComponent<PurchaseManager>();
-			go.AddComponent<UserHelperHistoryManager>();
-			go.AddComponent<SG2Instance>();
+			Player.Scenes.Managers();
 			SG2Instance.Master.Data = master;
 			SG2Instance.User.Data = user;
 		}

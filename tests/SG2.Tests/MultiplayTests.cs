@@ -38,7 +38,7 @@ namespace SG2.Tests
 		// A registered user with four in the first party, as MultiPlayPartySelectScreen asks: the first free rare spin adds one.
 		static void FullParty(GameServer.Server server)
 		{
-			QuestPlayTests.Boot(server);
+			QuestPlayTests.Boot();
 			QuestPlayTests.Register();
 			var spin = new GachaSpinAPI(new GachaSpinRequest { gachaId = 2, times = 1 });
 			Assert.Null(QuestPlayTests.Run(spin));

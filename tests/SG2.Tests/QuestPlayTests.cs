@@ -19,17 +19,12 @@ namespace SG2.Tests
 		}
 
 		// The SG2Instance object of the Entrance scene, on a fresh persistent data path or on the one given (a relaunch).
-		internal static string Boot(GameServer.Server server, string dataPath = null)
+		internal static string Boot(string dataPath = null)
 		{
 			Engine.Reset();
 			dataPath = dataPath ?? Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
 			Engine.SetPersistentDataPath(dataPath);
-			var instance = new GameObject("SG2Instance");
-			instance.AddComponent<SG2Client>().authHeaderName = server.AuthHeader;
-			instance.AddComponent<ClientResourceManager>();
-			instance.AddComponent<SG2PurchaseManager>();
-			instance.AddComponent<UserHelperHistoryManager>();
-			instance.AddComponent<SG2Instance>();
+			Player.Scenes.Managers();
 			return dataPath;
 		}
 
@@ -91,7 +86,7 @@ namespace SG2.Tests
 		[Fact]
 		public void StartResumeAndWinMergeRewardsRankAndDropsIntoTheUserData()
 		{
-			string dataPath = Boot(server);
+			string dataPath = Boot();
 			Register();
 			UserData user = SG2Instance.User.Data;
 			Assert.Equal(2u, user.profile.status);
@@ -111,7 +106,7 @@ namespace SG2.Tests
 
 			// Relaunched (MenuController.ProcessCurrentQuestParticipation): the saved quest is back, a state of an older
 			// version is migrated, one of a newer version refused, and what the battle loads is on the asset list.
-			Boot(server, dataPath);
+			Boot(dataPath);
 			participation = SG2Instance.User.Data.currentQuestParticipation;
 			Assert.True(participation.IsUndecided);
 			UserCurrentQuestBattleStateData state = participation.battleStateData;
@@ -144,7 +139,7 @@ namespace SG2.Tests
 		[Fact]
 		public void ContinuePaysAStoneLoseClearsNothingAndAStartWithoutStaminaIsRefused()
 		{
-			Boot(server);
+			Boot();
 			string token = Register();
 			Assert.Null(Run(new UserQuestStartAPI(new UserQuestStartRequest { dungeonId = 1, questId = 2 })));
 			Assert.Null(Run(new UserQuestContinueAPI(new UserQuestContinueRequest { questId = 2 })));

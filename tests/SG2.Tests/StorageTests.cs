@@ -19,12 +19,7 @@ namespace SG2.Tests
 
 		public static void Boot()
 		{
-			var go = new GameObject("SG2Instance");
-			go.AddComponent<Client>();
-			go.AddComponent<ClientResourceManager>();
-			go.AddComponent<PurchaseManager>();
-			go.AddComponent<UserHelperHistoryManager>();
-			go.AddComponent<global::SG2Instance>();
+			Player.Scenes.Managers();
 		}
 
 		// The next run of the game on the same device: the engine starts anew, the files stay.
