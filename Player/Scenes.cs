@@ -32,6 +32,7 @@ namespace Player
 		{
 			Managers();
 			Transform prefabs = Prefabs();
+			Singletons(prefabs);
 			EntranceController controller = Controller<EntranceController>("Entrance", prefabs);
 			controller.entrancePrefab = EntranceScreen(prefabs);
 		}
@@ -39,16 +40,21 @@ namespace Player
 		static void Menu()
 		{
 			Managers();
-			MenuController controller = Controller<MenuController>("Menu", Prefabs());
+			Transform prefabs = Prefabs();
+			Singletons(prefabs);
+			MenuController controller = Controller<MenuController>("Menu", prefabs);
 			Transform t = controller.gameObject.transform;
 			controller.backgroundTexture = Node(t, "Background", typeof(UITexture), typeof(UIStretchEx), typeof(BackgroundTexture)).GetComponent<BackgroundTexture>();
 			controller.tutorial = Part<MenuTutorialController>(t, "Tutorial");
+			controller.headerPrefab = HeaderPrefab(prefabs);
+			controller.footerPrefab = FooterPrefab(prefabs);
 		}
 
 		static void Quest()
 		{
 			Managers();
 			Transform prefabs = Prefabs();
+			Singletons(prefabs);
 			QuestController controller = Controller<QuestController>("Quest", prefabs);
 			Transform t = controller.gameObject.transform;
 			// CharObjes finds the battle by path: UIRoot/Battle with its controllers, and the stage's middle layer.
@@ -78,6 +84,24 @@ namespace Player
 			controller.progressAnchor = Node(t, "ProgressAnchor").transform;
 			controller.gameOverAnchor = Node(t, "GameOverAnchor").transform;
 			controller.bottomPopupAnchor = Node(t, "BottomPopupAnchor").transform;
+		}
+
+		// Each scene carries a SingletonInstantiator; the first one makes the services the game finds by name.
+		static void Singletons(Transform prefabs)
+		{
+			SingletonInstantiator instantiator = new GameObject("SingletonInstantiator").AddComponent<SingletonInstantiator>();
+			instantiator.prefabs = new GameObject[] {
+				Node(prefabs, "UIPartsCreator", typeof(UIPartsCreator)),
+				Node(prefabs, "TextureResourceManager", typeof(TextureResourceManager)),
+				Node(prefabs, "AssetBundleManager", typeof(AssetBundleManager)),
+				Node(prefabs, "ResourceLoader", typeof(ResourceLoader)),
+				Node(prefabs, "LocalNotificationManager", typeof(LocalNotificationManager)),
+				Node(prefabs, "IABManager", typeof(IABManager)),
+				Node(prefabs, "BadgeCountManager", typeof(BadgeCountManager)),
+				Node(prefabs, "AgeAuthenticationManager", typeof(AgeAuthenticationManager)),
+				Node(prefabs, "AGPManager", typeof(AGPManager)),
+				Node(prefabs, "FiveRocks", typeof(FiveRocksContentController)),
+			};
 		}
 
 		// UIRoot/Camera/<name>: the scene's ScreenController with its main and popup containers.
@@ -131,6 +155,48 @@ namespace Player
 			Button(screen.loginButtonPrefab.transform);
 			Node(screen.loginButtonPrefab.transform, "Label", typeof(UISysFontLabel));
 			return go;
+		}
+
+		// The menu's header and footer prefabs: blank objects carrying what their controllers find.
+		public static GameObject HeaderPrefab(Transform prefabs)
+		{
+			GameObject go = Node(prefabs, "Header");
+			var header = go.AddComponent<HeaderController>();
+			header.navigation = Navigation(go, "Other");
+			header.localizedRank = Label(go.transform, "Rank");
+			header.localizedCosmos = Label(go.transform, "Coins");
+			header.localizedTickets = Label(go.transform, "Stones");
+			header.experienceGauge = Part<UISprite>(go.transform, "Experience");
+			header.experienceGaugeMinAmount = 0.1f;
+			header.experienceGaugeMaxAmount = 0.9f;
+			return go;
+		}
+
+		public static GameObject FooterPrefab(Transform prefabs)
+		{
+			GameObject go = Node(prefabs, "Footer");
+			var footer = go.AddComponent<FooterController>();
+			footer.navigation = Navigation(go, "Quest", "Party", "Shop", "Gacha", "Friends");
+			footer.localizedStaminaTime = Label(go.transform, "StaminaTime");
+			footer.localizedStamina = Label(go.transform, "Stamina");
+			footer.localizedStaminaMax = Label(go.transform, "StaminaMax");
+			footer.staminaGauge = Node(go.transform, "StaminaGauge", typeof(UISprite), typeof(ChangingFilledSprite)).GetComponent<ChangingFilledSprite>();
+			return go;
+		}
+
+		static Transform Navigation(GameObject bar, params string[] buttons)
+		{
+			Transform navigation = Node(bar.transform, "Navigation").transform;
+			foreach (string name in buttons)
+				Node(Node(navigation, name, typeof(UIAnchorEx)).transform, "Background", typeof(BoxCollider), typeof(SimpleButton));
+			bar.AddComponent<UIAnchorEx>();
+			bar.AddComponent<UIAnchorExAnimator>();
+			return navigation;
+		}
+
+		static LocalizedUILabelHelper Label(Transform parent, string name)
+		{
+			return Node(parent, name, typeof(UILabel), typeof(LocalizedUILabelHelper)).GetComponent<LocalizedUILabelHelper>();
 		}
 
 		static SimpleButton Button(Transform parent)

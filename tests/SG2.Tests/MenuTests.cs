@@ -108,53 +108,6 @@ namespace SG2.Tests
 			}
 		}
 
-		// Header and footer prefabs as blank objects carrying what their controllers find.
-		static GameObject Navigation(GameObject bar, params string[] buttons)
-		{
-			GameObject navigation = Child(bar, "Navigation");
-			foreach (string name in buttons)
-			{
-				GameObject button = Child(navigation, name);
-				button.AddComponent<UIAnchorEx>();
-				GameObject background = Child(button, "Background");
-				background.AddComponent<BoxCollider>();
-				background.AddComponent<SimpleButton>();
-			}
-			bar.AddComponent<UIAnchorEx>();
-			bar.AddComponent<UIAnchorExAnimator>();
-			return navigation;
-		}
-
-		static GameObject HeaderPrefab(GameObject prefabs)
-		{
-			GameObject go = Child(prefabs, "Header");
-			Transform navigation = Navigation(go, "Other").transform;
-			var header = go.AddComponent<HeaderController>();
-			header.navigation = navigation;
-			header.localizedRank = Label(go, "Rank");
-			header.localizedCosmos = Label(go, "Coins");
-			header.localizedTickets = Label(go, "Stones");
-			header.experienceGauge = Child(go, "Experience").AddComponent<UISprite>();
-			header.experienceGaugeMinAmount = 0.1f;
-			header.experienceGaugeMaxAmount = 0.9f;
-			return go;
-		}
-
-		static GameObject FooterPrefab(GameObject prefabs)
-		{
-			GameObject go = Child(prefabs, "Footer");
-			Transform navigation = Navigation(go, "Quest", "Party", "Shop", "Gacha", "Friends").transform;
-			var footer = go.AddComponent<FooterController>();
-			footer.navigation = navigation;
-			footer.localizedStaminaTime = Label(go, "StaminaTime");
-			footer.localizedStamina = Label(go, "Stamina");
-			footer.localizedStaminaMax = Label(go, "StaminaMax");
-			GameObject gauge = Child(go, "StaminaGauge");
-			gauge.AddComponent<UISprite>();
-			footer.staminaGauge = gauge.AddComponent<ChangingFilledSprite>();
-			return go;
-		}
-
 		[Fact]
 		public void MenuShowsTheUsersValuesAndItsButtonsChangeScreenAndScene()
 		{
@@ -171,8 +124,8 @@ namespace SG2.Tests
 				menu.topPopupContainer = Child(menu.gameObject, "Popups").transform;
 				Child(menu.topPopupContainer.gameObject, "Shade").AddComponent<UISprite>();
 				menu.tutorial = Child(menu.gameObject, "Tutorial").AddComponent<MenuTutorialController>();
-				menu.headerPrefab = HeaderPrefab(prefabs);
-				menu.footerPrefab = FooterPrefab(prefabs);
+				menu.headerPrefab = Player.Scenes.HeaderPrefab(prefabs.transform);
+				menu.footerPrefab = Player.Scenes.FooterPrefab(prefabs.transform);
 				partyPrefab = Child(prefabs, "Party");
 				partyPrefab.AddComponent<SimpleScreen>();
 				menu.partyPrefab = partyPrefab;
