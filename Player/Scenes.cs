@@ -48,6 +48,11 @@ namespace Player
 			controller.tutorial = Part<MenuTutorialController>(t, "Tutorial");
 			controller.headerPrefab = HeaderPrefab(prefabs);
 			controller.footerPrefab = FooterPrefab(prefabs);
+			controller.initialPartyPrefab = InitialPartyScreen(prefabs);
+			controller.downloadPrefab = DownloadPopup(prefabs);
+			SimpleMessageWithDetailPopup detail = MessagePopup<SimpleMessageWithDetailPopup>(prefabs, "SimpleMessageWithDetail");
+			detail.localizedDetail = Label(detail.gameObject.transform, "Detail");
+			controller.simpleMessageWithDetailPrefab = detail.gameObject;
 		}
 
 		static void Quest()
@@ -89,6 +94,8 @@ namespace Player
 		// Each scene carries a SingletonInstantiator; the first one makes the services the game finds by name.
 		static void Singletons(Transform prefabs)
 		{
+			// The unscaled clock the screens' real-time waits count on.
+			new GameObject("RealTimeManager", typeof(RealTimeManager));
 			SingletonInstantiator instantiator = new GameObject("SingletonInstantiator").AddComponent<SingletonInstantiator>();
 			instantiator.prefabs = new GameObject[] {
 				Node(prefabs, "UIPartsCreator", typeof(UIPartsCreator)),
@@ -184,6 +191,97 @@ namespace Player
 			return go;
 		}
 
+		// The new user's party choice: a list of leader rows, then the chosen leader's detail screen.
+		static GameObject InitialPartyScreen(Transform prefabs)
+		{
+			GameObject go = Node(prefabs, "InitialPartySelection");
+			InitialPartySelectionScreen screen = go.AddComponent<InitialPartySelectionScreen>();
+			screen.showHeader = screen.showFooter = false;
+			screen.listPrefab = ListPrefab(prefabs);
+			GameObject row = Node(prefabs, "InitialPartyRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
+			Transform t = row.transform;
+			InitialPartySelectionRowContents contents = row.AddComponent<InitialPartySelectionRowContents>();
+			contents.texture = Node(t, "Texture", typeof(UITexture), typeof(InitialPartyTexture)).GetComponent<InitialPartyTexture>();
+			contents.backgroundSprite = Part<UISprite>(t, "Background");
+			contents.weaponSprite = Part<UISprite>(t, "Weapon");
+			contents.nameLabel = Part<UISysFontLabel>(t, "Name");
+			contents.localizedDescription = Label(t, "Description");
+			contents.localizedWeaponType = SysFontLabel(t, "WeaponType");
+			contents.button = Button(t);
+			screen.rowPrefab = row;
+			screen.infoPrefab = CharacterDetailScreen(prefabs);
+			return go;
+		}
+
+		// A list screen's contents: the header label and the grid the rows go in.
+		static GameObject ListPrefab(Transform prefabs)
+		{
+			GameObject go = Node(prefabs, "List");
+			Label(Node(Node(Node(go.transform, "TopPanel").transform, "Bar").transform, "Caption").transform, "Label");
+			Transform list = Node(Node(go.transform, "MiddlePanel").transform, "List").transform;
+			Node(Node(list, "Container").transform, "Grid", typeof(UIPanel), typeof(UISimpleGrid));
+			return go;
+		}
+
+		static GameObject CharacterDetailScreen(Transform prefabs)
+		{
+			GameObject go = Node(prefabs, "CharacterDetail");
+			Transform t = go.transform;
+			CharacterDetailSliderScreen screen = go.AddComponent<CharacterDetailSliderScreen>();
+			screen.showHeader = screen.showFooter = false;
+			Transform top = Node(t, "TopPanel").transform;
+			screen.backButton = Node(Node(top, "BackButton", typeof(UIAnchorExAnimator)).transform, "Button", typeof(BoxCollider), typeof(SimpleButton)).GetComponent<SimpleButton>();
+			Node(top, "BannerContainer");
+			Node(top, "LowBannerContainer");
+			Transform bottom = Node(t, "BottomPanel", typeof(UIAnchorExAnimator)).transform;
+			Node(Node(bottom, "DraggablePanel", typeof(UIPanel), typeof(UIDraggablePanel)).transform, "Grid", typeof(UIGrid), typeof(UICenterOnChild));
+			Node(bottom, "Outline", typeof(UIStretchEx));
+			Node(t, "MiddlePanel");
+			screen.prevButton = Node(t, "Prev", typeof(BoxCollider), typeof(SimpleButton), typeof(TweenPosition)).GetComponent<SimpleButton>();
+			screen.prevButtonTweenPos = screen.prevButton.GetComponent<TweenPosition>();
+			screen.nextButton = Node(t, "Next", typeof(BoxCollider), typeof(SimpleButton), typeof(TweenPosition)).GetComponent<SimpleButton>();
+			screen.nextButtonTweenPos = screen.nextButton.GetComponent<TweenPosition>();
+			screen.openInfoButton = Button(Node(t, "OpenInfo").transform);
+			screen.actionButtonContainer = Node(t, "Action").transform;
+			screen.actionButton = Button(screen.actionButtonContainer);
+			screen.localizedActionButton = Label(screen.actionButtonContainer, "Label");
+			screen.texturePrefab = Node(prefabs, "CharacterDetailTexture", typeof(CharacterDetailTexture));
+			Node(screen.texturePrefab.transform, "Texture", typeof(UITexture), typeof(UIStretchEx), typeof(UIAnchorEx), typeof(UIAnchorExAnimator));
+			return go;
+		}
+
+		static GameObject DownloadPopup(Transform prefabs)
+		{
+			GameObject go = Node(prefabs, "Download");
+			Node(go.transform, "Panel", typeof(UIPanel), typeof(UIPanelAlphaEx));
+			DownloadPopup popup = go.AddComponent<DownloadPopup>();
+			popup.loadingLabel = Part<UILabel>(go.transform, "Loading");
+			popup.percentLabel = Part<UILabel>(go.transform, "Percent");
+			popup.progressBar = Part<UISprite>(go.transform, "Bar");
+			popup.balloon = Node(go.transform, "Balloon");
+			popup.localizedTime = Label(popup.balloon.transform, "Time");
+			popup.localizedProgressCounter = popup.percentLabel.gameObject.AddComponent<LocalizedUILabelHelper>();
+			return go;
+		}
+
+		// A message popup with its message label and the three buttons (each a label and a button).
+		static T MessagePopup<T>(Transform prefabs, string name) where T : SimpleMessagePopup
+		{
+			GameObject go = Node(prefabs, name);
+			Node(go.transform, "Panel", typeof(UIPanel), typeof(UIPanelAlphaEx));
+			T popup = go.AddComponent<T>();
+			popup.localizedMessage = Label(go.transform, "Message");
+			popup.leftButton = Node(go.transform, "Left");
+			popup.middleButton = Node(go.transform, "Middle");
+			popup.rightButton = Node(go.transform, "Right");
+			foreach (GameObject b in new GameObject[] { popup.leftButton, popup.middleButton, popup.rightButton })
+			{
+				Label(b.transform, "Label");
+				Button(b.transform);
+			}
+			return popup;
+		}
+
 		static Transform Navigation(GameObject bar, params string[] buttons)
 		{
 			Transform navigation = Node(bar.transform, "Navigation").transform;
@@ -197,6 +295,11 @@ namespace Player
 		static LocalizedUILabelHelper Label(Transform parent, string name)
 		{
 			return Node(parent, name, typeof(UILabel), typeof(LocalizedUILabelHelper)).GetComponent<LocalizedUILabelHelper>();
+		}
+
+		static LocalizedUISysFontLabelHelper SysFontLabel(Transform parent, string name)
+		{
+			return Node(parent, name, typeof(UISysFontLabel), typeof(LocalizedUISysFontLabelHelper)).GetComponent<LocalizedUISysFontLabelHelper>();
 		}
 
 		static SimpleButton Button(Transform parent)

@@ -57,6 +57,7 @@ namespace SG2.Tests
 			Assert.NotNull(server.Api.User(token));   // preregistered on the server stand-in
 			Assert.Equal(1u, SG2Instance.User.Data.profile.status);   // users/status read back: the party is still to choose
 			Assert.True(File.Exists(Path.Combine(data, "t7lndlzttpjgl0qbtpnqdi7ka")));   // guest keychain backup
+			Assert.True(StepUntil(() => server.Api.User(token).profile.status == 2));   // the finger chose a party: users/register
 
 			Boot(data);
 			Assert.True(StepUntil(() => SG2Instance.User.Data != null && SG2Instance.User.Data.registry != null));
