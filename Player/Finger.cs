@@ -1,6 +1,6 @@
 // The person at the screen: taps through the first run, each button once it shows and takes touches, as UICamera
 // passes a touch (OnPress down, then up): "touch to start", then the new user's party choice (the first leader,
-// the detail screen's action, "yes" on the confirmation).
+// the detail screen's action, "yes" on the confirmation), then the story's skip (the scroll ends) and its "tap to next".
 using UnityEngine;
 
 namespace Player
@@ -43,6 +43,10 @@ namespace Player
 			case 3:
 				SimpleMessageWithDetailPopup popup = ScreenController.Instance == null ? null : ScreenController.Instance.TopPopup as SimpleMessageWithDetailPopup;
 				return popup == null || popup is DownloadPopup || !popup.enabled || popup.rightButton == null ? null : popup.rightButton.GetComponentInChildren<SimpleButton>();
+			case 4:
+			case 5:
+				TutorialStoryScreen story = (TutorialStoryScreen)FindObjectOfType(typeof(TutorialStoryScreen));
+				return story == null || story.tapToNext.activeSelf != (step == 5) ? null : story.skipButton;
 			}
 			return null;
 		}

@@ -46,6 +46,7 @@ namespace Player
 			Transform t = controller.gameObject.transform;
 			controller.backgroundTexture = Node(t, "Background", typeof(UITexture), typeof(UIStretchEx), typeof(BackgroundTexture)).GetComponent<BackgroundTexture>();
 			controller.tutorial = Part<MenuTutorialController>(t, "Tutorial");
+			controller.tutorial.storyPrefab = StoryScreen(prefabs);
 			controller.headerPrefab = HeaderPrefab(prefabs);
 			controller.footerPrefab = FooterPrefab(prefabs);
 			controller.initialPartyPrefab = InitialPartyScreen(prefabs);
@@ -247,6 +248,21 @@ namespace Player
 			screen.localizedActionButton = Label(screen.actionButtonContainer, "Label");
 			screen.texturePrefab = Node(prefabs, "CharacterDetailTexture", typeof(CharacterDetailTexture));
 			Node(screen.texturePrefab.transform, "Texture", typeof(UITexture), typeof(UIStretchEx), typeof(UIAnchorEx), typeof(UIAnchorExAnimator));
+			return go;
+		}
+
+		// The opening story: the clipped text panel, the skip button over the whole screen and the "tap to next" mark.
+		static GameObject StoryScreen(Transform prefabs)
+		{
+			GameObject go = Node(prefabs, "TutorialStory");
+			TutorialStoryScreen screen = go.AddComponent<TutorialStoryScreen>();
+			screen.showHeader = screen.showFooter = false;
+			screen.storyTextPanel = Part<UIPanel>(go.transform, "StoryPanel");
+			GameObject text = Node(screen.storyTextPanel.transform, "Text", typeof(UILabel), typeof(LocalizedUILabelHelper), typeof(UIStretchEx));
+			screen.localizedStoryText = text.GetComponent<LocalizedUILabelHelper>();
+			screen.storyTextStretch = text.GetComponent<UIStretchEx>();
+			screen.skipButton = Button(go.transform);
+			screen.tapToNext = Node(go.transform, "TapToNext", typeof(UISprite));
 			return go;
 		}
 

@@ -58,6 +58,7 @@ namespace SG2.Tests
 			Assert.Equal(1u, SG2Instance.User.Data.profile.status);   // users/status read back: the party is still to choose
 			Assert.True(File.Exists(Path.Combine(data, "t7lndlzttpjgl0qbtpnqdi7ka")));   // guest keychain backup
 			Assert.True(StepUntil(() => server.Api.User(token).profile.status == 2));   // the finger chose a party: users/register
+			Assert.True(StepUntil(() => Application.loadedLevelName == "Quest"));   // the story skipped and tapped on: quests/start
 
 			Boot(data);
 			Assert.True(StepUntil(() => SG2Instance.User.Data != null && SG2Instance.User.Data.registry != null));
