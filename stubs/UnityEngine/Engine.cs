@@ -268,12 +268,12 @@ namespace UnityEngine
 			GameObject go = obj as GameObject;
 			if (go != null)
 			{
-				foreach (Transform child in go.transform.children.ToArray()) DestroyNow(child.gameObject);
-				// As in Unity, every behaviour is disabled while its siblings still exist, then destroyed.
-				foreach (Component c in go.components.ToArray())
-					if (c is MonoBehaviour) Disable((MonoBehaviour)c);
+				// As in Unity, the whole tree is disabled first; then each object's behaviours get OnDestroy
+				// while its children still exist, and the children go after it.
+				DisableTree(go);
 				foreach (Component c in go.components.ToArray())
 					if (!(c is Transform)) DestroyComponent(c);
+				foreach (Transform child in go.transform.children.ToArray()) DestroyNow(child.gameObject);
 				Transform parent = go.transform.parent;
 				if (parent != null) parent.children.Remove(go.transform);
 				go.transform.destroyed = true;
@@ -293,6 +293,13 @@ namespace UnityEngine
 				return;
 			}
 			obj.destroyed = true;
+		}
+
+		static void DisableTree(GameObject go)
+		{
+			foreach (Component c in go.components.ToArray())
+				if (c is MonoBehaviour) Disable((MonoBehaviour)c);
+			foreach (Transform child in go.transform.children.ToArray()) DisableTree(child.gameObject);
 		}
 
 		static void DestroyComponent(Component c)
