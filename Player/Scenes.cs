@@ -61,28 +61,64 @@ namespace Player
 			Managers();
 			Transform prefabs = Prefabs();
 			Singletons(prefabs);
-			QuestController controller = Controller<QuestController>("Quest", prefabs);
-			Transform t = controller.gameObject.transform;
-			// CharObjes finds the battle by path: UIRoot/Battle with its controllers, and the stage's middle layer.
-			GameObject battle = Node(t.root, "Battle", typeof(BattleController), typeof(AlliesController), typeof(EnemiesController));
-			Node(Node(Node(battle.transform, "BottomRight").transform, "Stage").transform, "MiddleLayer");
+			// The parts wake before the controller: its Awake sets them up.
+			Transform t = Screen("Quest");
+			new GameObject("BattleEventNotifier", typeof(BattleEventNotifier));
+			// CharObjes finds the battle by path: UIRoot/Battle with its controllers, and the stage's layers.
+			GameObject battle = Node(t.root, "Battle", typeof(BattleController), typeof(BattleUIController), typeof(AlliesController), typeof(EnemiesController));
+			foreach (string anchor in new string[] { "TopLeft", "BottomRight", "MiddleCenter", "ScreenTopLeft", "ScreenBottomRight" })
+				Node(battle.transform, anchor, typeof(UIAnchorEx));
+			Transform stage = Node(battle.transform.Find("BottomRight"), "Stage").transform;
+			foreach (string layer in new string[] { "BottomLayer", "MiddleLayer", "TopLayer", "UILayer", "ScreenLeft" })
+				Node(stage, layer);
 			GameObject fade = Node(prefabs, "ScaleFade", typeof(UIPanel), typeof(UISprite), typeof(ScaleFade));
-			fade.GetComponent<ScaleFade>().panel = fade.GetComponent<UIPanel>();
-			fade.GetComponent<ScaleFade>().sprite = fade.GetComponent<UISprite>();
+			ScaleFade scaleFade = fade.GetComponent<ScaleFade>();
+			scaleFade.panel = fade.GetComponent<UIPanel>();
+			scaleFade.sprite = fade.GetComponent<UISprite>();
+			scaleFade.fadeIn = new ScaleFade.Parameters();
+			scaleFade.fadeOut = new ScaleFade.Parameters();
+			QuestMenuBarController menuBar = MenuBar(t);
+			PuzzleController puzzle = Puzzle(t, prefabs, battle.GetComponent<BattleController>());
+			SuperChainController superChain = SuperChain(t);
+			ChabanController chaban = Part<ChabanController>(t, "Chaban");
+			chaban.questMenuBarCtrl = menuBar;
+			chaban.battleCtrl = battle.GetComponent<BattleController>();
+			chaban.battleUICtrl = battle.GetComponent<BattleUIController>();
+			chaban.cameraObject = t.parent.gameObject;
+			chaban.characterTalkPrefab = Node(prefabs, "CharacterTalk");
+			chaban.nextButton = Button(Node(chaban.transform, "Next").transform);
+			chaban.skipChabanButton = Button(Node(chaban.transform, "Skip").transform);
+			EmoWindow emo = Node(t, "EmoWindow", typeof(UIAnchorEx), typeof(UIAnchorExAnimator), typeof(EmoWindow)).GetComponent<EmoWindow>();
+			emo.openButton = Button(emo.transform);
+			emo.emoRoot = Node(emo.transform, "Emo");
+			emo.balloonRoot = Node(emo.transform, "Balloon");
+			emo.windowIconPrefab = Node(prefabs, "EmoWindowIcon");
+			emo.balloonIconPrefab = Node(prefabs, "EmoBalloonIcon");
+
+			QuestTutorialController tutorial = Part<QuestTutorialController>(t, "Tutorial");
+			QuestContinueController continueController = Part<QuestContinueController>(t, "Continue");
+			GimmickController gimmick = Part<GimmickController>(t, "Gimmick");
+			GameRoomManager gameRoomManager = Part<GameRoomManager>(t, "GameRoomManager");
+			BattleAchievementController battleAchievement = Part<BattleAchievementController>(t, "BattleAchievement");
+			StageCamera stageCam = Part<StageCamera>(t, "StageCamera");
+			UISprite guide = Node(t, "ElementsAffinityGuide", typeof(UISprite), typeof(TweenAlpha)).GetComponent<UISprite>();
+
+			QuestController controller = Controller<QuestController>(t, prefabs);
+			chaban.questCtrl = controller;
 			controller.scaleFadePrefab = fade;
 			controller.battle = battle.GetComponent<BattleController>();
-			controller.tutorial = Part<QuestTutorialController>(t, "Tutorial");
-			controller.continueController = Part<QuestContinueController>(t, "Continue");
-			controller.menuBar = Part<QuestMenuBarController>(t, "MenuBar");
-			controller.puzzle = Part<PuzzleController>(t, "Puzzle");
-			controller.gimmick = Part<GimmickController>(t, "Gimmick");
-			controller.gameRoomManager = Part<GameRoomManager>(t, "GameRoomManager");
-			controller.battleAchievement = Part<BattleAchievementController>(t, "BattleAchievement");
-			controller.superChain = Part<SuperChainController>(t, "SuperChain");
-			controller.stageCam = Part<StageCamera>(t, "StageCamera");
-			controller.chabanController = Part<ChabanController>(t, "Chaban");
-			controller.emoWindow = Part<EmoWindow>(t, "EmoWindow");
-			controller.elementsAffinityGuide = Node(t, "ElementsAffinityGuide", typeof(UISprite), typeof(TweenAlpha)).GetComponent<UISprite>();
+			controller.menuBar = menuBar;
+			controller.puzzle = puzzle;
+			controller.superChain = superChain;
+			controller.chabanController = chaban;
+			controller.emoWindow = emo;
+			controller.tutorial = tutorial;
+			controller.continueController = continueController;
+			controller.gimmick = gimmick;
+			controller.gameRoomManager = gameRoomManager;
+			controller.battleAchievement = battleAchievement;
+			controller.stageCam = stageCam;
+			controller.elementsAffinityGuide = guide;
 			controller.topPanel = Node(t, "TopPanel").transform;
 			controller.bannerAnchor = Node(t, "BannerAnchor").transform;
 			controller.superChainBannerAnchor = Node(t, "SuperChainBannerAnchor").transform;
@@ -90,6 +126,52 @@ namespace Player
 			controller.progressAnchor = Node(t, "ProgressAnchor").transform;
 			controller.gameOverAnchor = Node(t, "GameOverAnchor").transform;
 			controller.bottomPopupAnchor = Node(t, "BottomPopupAnchor").transform;
+		}
+
+		// The quest's menu bar: the children its set-up finds by path, and the multiplayer icons' root.
+		static QuestMenuBarController MenuBar(Transform parent)
+		{
+			GameObject go = Node(parent, "MenuBar");
+			Transform t = go.transform;
+			Node(t, "Background", typeof(UIAnchorExAnimator));
+			Node(Node(t, "Button").transform, "Background", typeof(BoxCollider), typeof(SimpleButton));
+			foreach (string name in new string[] { "Characters", "Coins", "Achievements", "Hunts" })
+				Node(Node(t, name).transform, "Label", typeof(UILabel), typeof(ChangingNumberLabel));
+			Node(t.Find("Characters"), "Icon");
+			Label(Node(t, "BattleCount").transform, "Label");
+			QuestMenuBarController bar = go.AddComponent<QuestMenuBarController>();
+			bar.multiplayRoot = Node(t, "Multiplay", typeof(UIPanel));
+			Node(bar.multiplayRoot.transform, "back", typeof(UISprite));
+			bar.multiplayRoot.AddComponent<MultiplayerIconManager>().lblActivity = Part<UISysFontLabel>(bar.multiplayRoot.transform, "Activity");
+			return bar;
+		}
+
+		// The board: the grid the cells go in, a cell prefab and the chain counter's.
+		static PuzzleController Puzzle(Transform parent, Transform prefabs, BattleController battle)
+		{
+			GameObject go = Node(parent, "Puzzle");
+			PuzzleController puzzle = go.AddComponent<PuzzleController>();
+			puzzle.gridContainer = Node(go.transform, "Grid").transform;
+			puzzle.cellPrefab = Node(prefabs, "Cell", typeof(UISprite), typeof(BoxCollider), typeof(UIPuzzleCell));
+			puzzle.chainCountPrefab = Node(prefabs, "ChainCount", typeof(UIPuzzleChainCount));
+			puzzle.cellOverlayLOD = new UIPuzzleCellOverlayLOD[0];
+			puzzle.battle = battle;
+			return puzzle;
+		}
+
+		static SuperChainController SuperChain(Transform parent)
+		{
+			GameObject go = Node(parent, "SuperChain");
+			SuperChainController chain = go.AddComponent<SuperChainController>();
+			chain.gaugeSprite = Part<UISprite>(go.transform, "Gauge");
+			chain.chargePointsLabel = Part<UILabel>(go.transform, "ChargePoints");
+			chain.tapSprite = Part<UISprite>(go.transform, "Tap");
+			chain.lightSprite = Part<UISprite>(go.transform, "Light");
+			chain.shiningGaugeSprite = Node(go.transform, "ShiningGauge", typeof(UISprite), typeof(TweenAlpha)).GetComponent<UISprite>();
+			chain.shiningGaugeTween = chain.shiningGaugeSprite.GetComponent<TweenAlpha>();
+			chain.tapButton = Button(go.transform);
+			chain.maxGaugeSpriteFillAmount = 1f;
+			return chain;
 		}
 
 		// Each scene carries a SingletonInstantiator; the first one makes the services the game finds by name.
@@ -115,10 +197,20 @@ namespace Player
 		// UIRoot/Camera/<name>: the scene's ScreenController with its main and popup containers.
 		static T Controller<T>(string name, Transform prefabs) where T : ScreenController
 		{
+			return Controller<T>(Screen(name), prefabs);
+		}
+
+		static Transform Screen(string name)
+		{
 			GameObject root = new GameObject("UIRoot", typeof(UIRoot));
 			GameObject camera = Node(root.transform, "Camera", typeof(Camera), typeof(UICamera));
 			camera.tag = "MainCamera";
-			T controller = Part<T>(camera.transform, name);
+			return Node(camera.transform, name).transform;
+		}
+
+		static T Controller<T>(Transform screen, Transform prefabs) where T : ScreenController
+		{
+			T controller = screen.gameObject.AddComponent<T>();
 			// (MonoBehaviourBase.transform is set at Awake: the GameObject's is used here.)
 			controller.mainContainer = Node(controller.gameObject.transform, "Main").transform;
 			controller.topPopupContainer = Node(controller.gameObject.transform, "TopPopup").transform;
