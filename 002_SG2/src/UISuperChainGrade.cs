@@ -12,12 +12,18 @@ public class UISuperChainGrade : MonoBehaviour
 
 	public void StartUI(int value, Action onComplete)
 	{
+		Show(value.ToString(), onComplete);
+	}
+
+	// 文字を出し、displayTime 後に隠して onComplete を呼ぶ（UISuperChainTotalLabel も使う）
+	protected void Show(string text, Action onComplete)
+	{
 		gameObject.SetActive(true);
 		if (label == null) {
 			label = GetComponentInChildren<UILabel>();
 		}
 		if (label != null) {
-			label.text = value.ToString();
+			label.text = text;
 		}
 		StopAllCoroutines();
 		// 親が非表示ならコルーチンを動かせないので、待たずに終える

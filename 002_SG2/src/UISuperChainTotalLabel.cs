@@ -1,42 +1,14 @@
 using System;
-using System.Collections;
-using UnityEngine;
 
 /// <summary>
 /// スーパーチェインの合計ダメージを表示し、displayTime 後に隠して onComplete を呼ぶ
 /// </summary>
-public class UISuperChainTotalLabel : MonoBehaviour
+public class UISuperChainTotalLabel : UISuperChainGrade
 {
-	public UILabel label;
 	public string format = "{0:#,0}";
-	public float displayTime = 1.2f;
 
 	public void StartUI(uint value, Action onComplete)
 	{
-		gameObject.SetActive(true);
-		if (label == null) {
-			label = GetComponentInChildren<UILabel>();
-		}
-		if (label != null) {
-			label.text = string.Format(format, value);
-		}
-		StopAllCoroutines();
-		// 親が非表示ならコルーチンを動かせないので、待たずに終える
-		if (!gameObject.activeInHierarchy) {
-			if (onComplete != null) {
-				onComplete();
-			}
-			return;
-		}
-		StartCoroutine(Hide(onComplete));
-	}
-
-	protected IEnumerator Hide(Action onComplete)
-	{
-		yield return new WaitForSeconds(displayTime);
-		gameObject.SetActive(false);
-		if (onComplete != null) {
-			onComplete();
-		}
+		Show(string.Format(format, value), onComplete);
 	}
 }
