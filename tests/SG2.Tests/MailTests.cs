@@ -52,6 +52,47 @@ namespace SG2.Tests
 			Assert.Equal("not_found", Phone.Execute(new FriendMailRemoveAPI(remove), "friends_mails_remove").Code);
 		}
 
+		// The inbox's own list (FriendsMailInboxScreen.AppendFriendMails) of the mails the user holds.
+		class Inbox : FriendsMailInboxScreen
+		{
+			public List<MailData> Mails()
+			{
+				_mails = new List<MailData>();
+				AppendFriendMails(SG2Instance.User.Data.friendMails);
+				return _mails;
+			}
+		}
+
+		[Fact]
+		public void MailFromASenderNotYetHeldComesWithAnOpenAndIsOpened()
+		{
+			Phone.Start();
+			Phone.Register("Second");
+			string secondId = SG2Instance.User.Data.registry.userId;
+			Phone.Start();
+			Phone.Register("Third");
+			string thirdId = SG2Instance.User.Data.registry.userId;
+			Phone.Start();
+			string first = Phone.Register("First");
+
+			// Mails land in the box as friends/mails/send leaves them: one before the inbox's sync, one after it.
+			UserFriendMailDataMap box = server.Api.User(first).friendMails.mails;
+			box["fromsecond00"] = new UserFriendMailData { userId = secondId, message = "Hello", sentAt = 1, status = 1 };
+			SG2Instance.User.Data.ForgetValuesUpdateTimes();
+			Assert.True(Phone.Sync());
+			var inbox = new UnityEngine.GameObject("FriendsMailInbox").AddComponent<Inbox>();
+			Assert.Single(inbox.Mails());
+			box["fromthird000"] = new UserFriendMailData { userId = thirdId, message = "Hi", sentAt = 2, status = 1 };
+
+			// FriendsMailInboxScreen.OpenFriendMail: the answer brings the new mail and its sender's profile.
+			Assert.Null(Phone.Execute(new FriendMailOpenAPI(new FriendMailOpenRequest { friendMailId = "fromsecond00" }), "friends_mails_open"));
+			MailData third = inbox.Mails().Single(m => m.mailId == "fromthird000");
+			Assert.Equal("Third", third.friendMail.nickName);
+			Assert.True(third.friendMail.IsNew);
+			Assert.Null(Phone.Execute(new FriendMailOpenAPI(new FriendMailOpenRequest { friendMailId = third.mailId }), "friends_mails_open"));
+			Assert.All(inbox.Mails(), m => Assert.False(m.friendMail.IsNew));
+		}
+
 		static HashSet<string> MailIds()
 		{
 			UserServiceMailDataMap mails = SG2Instance.User.Data.serviceMails;

@@ -71,14 +71,11 @@ namespace SG2
 		/// <returns>成功したかどうかを返す</returns>
 		public static bool ReadUserData(FriendMailRemoveResponse response, UserData curData, uint now)
 		{
-			// The senders' profiles are not in this response; the ones held are kept. A new list
-			// object is made so the previous data is left untouched.
+			// The response carries the senders' profiles with the mails. A new list object is made
+			// so the previous data is left untouched.
 			UserFriendMailListData mails = new UserFriendMailListData();
 			mails.mails = response.mails;
-			if (curData.friendMails != null)
-			{
-				mails.profiles = curData.friendMails.profiles;
-			}
+			mails.profiles = response.profiles;
 			return curData.ReadFriendMails(mails, now);
 		}
 	}
