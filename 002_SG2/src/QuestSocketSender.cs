@@ -114,7 +114,7 @@ public class QuestSocketSender : MonoBehaviour {
 				turn
 				,healPoint
 				,afterHealpoint
-				,healPoint
+				,healCount
 			}
 		);
 	}
