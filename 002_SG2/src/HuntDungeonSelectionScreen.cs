@@ -126,7 +126,7 @@ public class HuntDungeonSelectionScreen : SimpleListMenuScreen {
 		_type = (uint)MasterDungeonProxy.DungeonType.Hunt;
 
 		_detail = new DungeonDetailInfo();
-		// With no current event, _detail keeps zeros and the PRIVATE-or-unmatched branch of
+		// With no current event, _detail keeps zeros and the OutSide branch of
 		// CreateBannerResourceList decides the banners.
 		UserDungeonParticipationListProxy proxyNew = new UserDungeonParticipationListProxy(_type, tutorialCheckOnly:false);
 		_proxy = proxyNew.GetCurrentPublishHuntEvent();
@@ -323,7 +323,7 @@ public class HuntDungeonSelectionScreen : SimpleListMenuScreen {
 	{
 		if (enabled && !isDown)
 		{
-			// Point rewards and trophy exchange stay open after the event ends (PUBLISH_END),
+			// Point rewards and trophy exchange stay open after the event ends (After),
 			// unlike starting quests.
 			if (!OnPressExchangePublishingCheck(_proxy))
 			{
@@ -592,7 +592,7 @@ public class HuntDungeonSelectionScreen : SimpleListMenuScreen {
 
 	/// <summary>
 	/// Both checks read _proxy, not the participation argument. The exchange check accepts
-	/// PUBLISH_NOW and PUBLISH_END; the quest check accepts only PUBLISH_NOW. A term-end popup
+	/// Publishing and After; the quest check accepts only Publishing. A term-end popup
 	/// appears only for the statuses listed.
 	/// </summary>
 	protected bool OnPressExchangePublishingCheck(UserDungeonParticipationListProxy.DungeonParticipation participation)

@@ -359,7 +359,7 @@ public class MatchingSyncDownloadPopup : SimpleMessageWithDetailPopup
 		foreach (PhotonPlayer player in PhotonNetwork.playerList)
 		{
 			int multiPlayState = (int)matchingManager.GetPlayerCustomProperty(player, "multiPlayState");
-			// Players who have left the room are skipped, as are ids not in the list.
+			// Players marked MULTIPLAY_STATE_KICKED are skipped, as are ids not in the list.
 			if (matchingManager.CheckMultiPlayState(multiPlayState,(int)MatchingManager.MULTIPLAY_STATE_KICKED))
 			{
 				continue;
@@ -379,7 +379,7 @@ public class MatchingSyncDownloadPopup : SimpleMessageWithDetailPopup
 		int progress = matchingManager.GetDownloadProgress(player);
 		string userId = (string)player.customProperties["userId"];
 		int multiPlayState = (int)matchingManager.GetPlayerCustomProperty(player, "multiPlayState");
-		// A player marked as having left is hidden and the sync info is refreshed. The progress
+		// A player marked MULTIPLAY_STATE_KICKED is hidden and the sync info is refreshed. The progress
 		// handling below is skipped.
 		if (matchingManager.CheckMultiPlayState(multiPlayState, (int)MatchingManager.MULTIPLAY_STATE_KICKED))
 		{

@@ -650,7 +650,7 @@ public class PuzzleController : MonoBehaviourBase {
 
 		foreach( var danger_cell in dangerCells ) {
 			foreach( var neighbour_cell in danger_cell.Neighbours ) {
-				// Only neighbours whose value is below DANGER get marked, so danger cells never
+				// Only neighbours whose value is below Mine get marked, so danger cells never
 				// mark each other.
 				if( neighbour_cell.Value < (int)SG2.WeaponType.Mine ) {
 					UIPuzzleCell cell = GetPuzzleCellAt( neighbour_cell.Row, neighbour_cell.Column );

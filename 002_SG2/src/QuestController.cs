@@ -1325,7 +1325,7 @@ public class QuestController : ScreenController
                     allyProxies.Add(unit.Proxy);
                 }
             }
-            // The achievement event is sent before the participation is marked CLEARED.
+            // The achievement event is sent before the participation is marked Won.
             // UpdateParticipation then reads the cleared achievements from the previous data.
             BattleEventNotifier.Instance.OnClearQuest(battle.Allies.HitPoints, battle.Allies.MaxHitPoints, allyProxies);
 
