@@ -147,10 +147,10 @@ namespace UnityEngine
 				if (ahead > 0) System.Threading.Thread.Sleep(ahead);
 				Step(deltaTime);
 			}
-			if (!Application.quitRequested) return false;
+			// The run ends as the application does, whether the game quit or not.
 			foreach (MonoBehaviour mb in behaviours.ToArray())
 				if (!mb.destroyed) Message(mb, "OnApplicationQuit");
-			return true;
+			return Application.quitRequested;
 		}
 
 		public static void Reset()
