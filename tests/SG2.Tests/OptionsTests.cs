@@ -4,6 +4,7 @@ using Xunit;
 namespace SG2.Tests
 {
 	// Options and notifications (job 21): the rows the option screens build, saved when they close, read at the next start.
+	[Collection("GameServer")]
 	public class OptionsTests
 	{
 		// A row as its prefab holds it: for each option a radio of two buttons, On (0) and Off (1).
@@ -98,6 +99,35 @@ namespace SG2.Tests
 			GameStart.Reboot();
 			Assert.False(LocalNotificationManager.ReadPreferences().isStaminaRecovery);
 			Assert.False(LocalNotificationManager.ReadPreferences().isCumulativeLogin);
+		}
+
+		// The scene's notification manager, then a run of the game that ends (OnApplicationQuit).
+		static void RunAndEnd()
+		{
+			new GameObject("LocalNotificationManager").AddComponent<LocalNotificationManager>();
+			Engine.Run(0.1f);
+		}
+
+		[Fact]
+		public void ARunEndsWithTheNotificationsTheOptionsAllowScheduled()
+		{
+			Phone.Start();
+			Phone.Register();
+			// A quest start spends stamina (MenuController.StartQuest); the run's end schedules the wait for it.
+			Assert.Null(Phone.Execute(new UserQuestStartAPI(new UserQuestStartRequest { dungeonId = 1, questId = 1 }), "quests_start"));
+			RunAndEnd();
+			EtceteraAndroid.Notification stamina = Assert.Single(EtceteraAndroid.Scheduled.Values);
+			uint full = new UserProxy().StaminaFullTimeRemaining;
+			Assert.InRange(stamina.seconds, full, full + 1);
+
+			// The next start cancels them; with stamina recovery turned off, the end schedules none.
+			Phone.Start(Phone.DataPath);
+			Assert.True(Phone.LoadUser());
+			var row = Row<NotificationOptionsPanel>("StaminaRecovery", "CumulativeLogin");
+			Tap(row, "StaminaRecovery/Off");
+			Close(row);
+			RunAndEnd();
+			Assert.Empty(EtceteraAndroid.Scheduled);
 		}
 	}
 }
