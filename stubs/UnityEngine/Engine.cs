@@ -147,9 +147,9 @@ namespace UnityEngine
 				if (ahead > 0) System.Threading.Thread.Sleep(ahead);
 				Step(deltaTime);
 			}
-			// The run ends as the application does, whether the game quit or not.
+			// The run ends as the application does, whether the game quit or not; prefabs kept inactive get no message.
 			foreach (MonoBehaviour mb in behaviours.ToArray())
-				if (!mb.destroyed) Message(mb, "OnApplicationQuit");
+				if (!mb.destroyed && mb.m_gameObject.activeInHierarchy) Message(mb, "OnApplicationQuit");
 			return Application.quitRequested;
 		}
 
