@@ -1,10 +1,11 @@
 using System.IO;
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 namespace SG2.Tests
 {
-	// The data layer the screens read: parties (job 8), hunt rewards (job 20), the local stores beneath them.
+	// The data layer the screens read: parties (job 8), the hunt row's next reward (job 20), the local stores beneath them.
 	public class DataLayerTests
 	{
 		[Fact]
@@ -32,20 +33,40 @@ namespace SG2.Tests
 			Assert.Null(party.GetLeaderUserCharacterFromPartyIndex(2));
 		}
 
-		[Fact]
-		public void HuntRewardListGivesTheNextTierAboveThePoints()
+		// A row of HuntDungeonSelectionScreen with the parts it sets; the hunt dungeon of the server's master data has
+		// rewards at 50 and 150 points.
+		static HuntDungeonSelectionRow HuntRow()
 		{
-			var map = new MasterHuntPointRewardDataMap();
-			map[1] = new MasterHuntPointRewardData { points = 150, reward = new MasterRewardData { type = 1, stones = 2 } };
-			map[2] = new MasterHuntPointRewardData { points = 50, reward = new MasterRewardData { type = 2, coins = 500 } };
-			map[3] = new MasterHuntPointRewardData { points = 100 };   // no reward: no tier
-			var list = new MasterHuntPointRewardListProxy(map);
+			var row = new GameObject("Row").AddComponent<HuntDungeonSelectionRow>();
+			row.rewardListButton = Phone.Button(row.gameObject, "Reward/Background");
+			row.exchangeListButton = Phone.Button(row.gameObject, "Exchange/Background");
+			row.userHuntPointLabel = Phone.Child(row.gameObject, "Points").AddComponent<LocalizedUILabelHelper>();
+			row.userHuntTrophiesLabel = Phone.Child(row.gameObject, "Trophies").AddComponent<LocalizedUILabelHelper>();
+			row.nextRewardMessage = Phone.Child(row.gameObject, "Next").AddComponent<LocalizedUISysFontLabelHelper>();
+			return row;
+		}
 
-			Assert.Equal(2u, list.NextPointReward(0).RewardId);
-			Assert.Equal(1u, list.NextPointReward(50).RewardId);   // a tier reached is no longer next
-			Assert.Null(list.NextPointReward(150));
-			Assert.Equal(new uint[] { 150, 50 }, list.All(-1).Select(r => r.points));
-			Assert.Empty(new MasterHuntPointRewardListProxy(null).All(0));
+		[Fact]
+		public void HuntRowTellsThePointsToTheNextRewardOrThatNoneIsLeft()
+		{
+			GameStart.NewData();
+			GameStart.Boot();
+			global::SG2Instance.Master.Data = new GameServer.Master(GameServer.Master.BuiltIn()).Data;
+			UserData user = MenuWorld.User();
+			user.huntDungeonId = 3;
+			user.huntScore = new UserHuntScoreData { points = 60 };
+			global::SG2Instance.User.Data = user;
+			var hunt = new UserDungeonParticipationListProxy((uint)MasterDungeonProxy.DungeonType.Hunt).Participations.Single();
+
+			HuntDungeonSelectionRow row = HuntRow();
+			row.Load(hunt);
+			Assert.Equal("menu.hunt_event.next_reward", row.nextRewardMessage.I18nKey);
+			Assert.Equal(90, row.nextRewardMessage.I18nParameters[0]);   // a tier reached is no longer next
+			Assert.Equal(60u, row.userHuntPointLabel.I18nParameters[0]);
+
+			user.huntScore.points = 150;
+			row.UpdateUserHuntScore();
+			Assert.Equal("menu.hunt_event.reward_end", row.nextRewardMessage.I18nKey);
 		}
 
 		[Fact]

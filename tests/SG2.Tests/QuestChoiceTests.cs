@@ -112,16 +112,12 @@ namespace SG2.Tests
 			Assert.Same(list.Participations[0], list.GetCurrentPublishHuntEvent());
 		}
 
+		// The stamina QuestConfirmationScreen.OnConfirmPressed compares with the quest's: read from UserProxy, as the
+		// screen's list and confirmation row (LoadConfirm) come from a prefab not built here.
 		[Fact]
-		public void ConfirmationComparesTheRecoveredStaminaUpToTheRankMaximum()
+		public void StaminaRecoversUpToTheRankMaximumAndKeepsWhatIsAbove()
 		{
 			MenuWorld.Start(MenuWorld.User(), MenuWorld.Master());
-			var quest = new QuestStartDetailInfo { quest = new MasterQuestData { staminaRequired = 5 } };
-			var proxy = new UserProxy();
-			Assert.False(proxy.Stamina < quest.requiredStamina);   // 3 plus two 300 s ticks
-			quest.quest.staminaRequired = 6;
-			Assert.True(proxy.Stamina < quest.requiredStamina);
-
 			uint now = MenuWorld.Now;
 			SG2Instance.User.Data.stamina = new UserStaminaData { lastUpdatedStamina = 10, lastUpdatedStaminaAt = now - 3000 };
 			Assert.Equal(12u, new UserProxy().Stamina);   // rank 2's maximum

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using UnityEngine;
 using Xunit;
@@ -89,35 +90,39 @@ namespace SG2.Tests
 			Assert.Null(global::SG2Instance.UserAccount.GuestKeyValueManager.Data);
 		}
 
-		class Unit
+		// An enemy as EnemyController.Create leaves it once its bundle is in (its art, and so its Awake, left out here),
+		// registered with the quest's checksum by InitializeState.
+		static EnemyController Enemy(UserQuestEnemyStateData state, MasterData master)
 		{
-			public uint hitPoints = 100, turnsLeft = 2;
-			public void OnChecksumable(Checksumable checker)
-			{
-				checker.Check(hitPoints);
-				checker.Check(turnsLeft);
-			}
+			var go = new GameObject("Enemy");
+			go.SetActive(false);
+			var enemy = go.AddComponent<EnemyController>();
+			typeof(EnemyController).GetField("_state", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(enemy, state);
+			typeof(EnemyController).GetField("_proxy", BindingFlags.Instance | BindingFlags.NonPublic)
+				.SetValue(enemy, new UserBattleEnemyProxy(new UserBattleEnemyData { enemyId = 9, level = 1 }, master));
+			enemy.InitializeState(null);
+			return enemy;
 		}
 
 		[Fact]
-		public void ChecksumCatchesAValueChangedBehindItsBackAndStaysFailed()
+		public void ChecksumCatchesAnEnemyValueChangedBehindItsBackAndStaysFailed()
 		{
-			var manager = new ChecksumableManager();
-			var enemy = new Unit();
-			var ally = new Unit();
-			manager.Add(new Checksumable(enemy.OnChecksumable, "enemy"));
-			manager.Add(new Checksumable(ally.OnChecksumable, "ally"));
-			manager.UpdateCheckSum();
+			QuestController quest = PuzzleTests.Quest();
+			MasterData master = new GameServer.Master(GameServer.Master.BuiltIn()).Data;
+			var first = new UserQuestEnemyStateData { hitPoints = 100, maxHitPoints = 100, turnsLeft = 2 };
+			var second = new UserQuestEnemyStateData { hitPoints = 100, maxHitPoints = 100, turnsLeft = 2 };
+			EnemyController enemy = Enemy(first, master);
+			Enemy(second, master);
 
-			enemy.hitPoints = 40;   // a legal write, followed by the update as the controllers do
-			manager.UpdateCheckSum();
-			Assert.True(manager.CheckSum());
+			enemy.InflictDamage(60);   // a legal write, bracketed by the check and the update
+			Assert.Equal(40u, enemy.HitPoints);
+			Assert.True(quest.ChecksumableManager.CheckSum());
 
-			ally.hitPoints = 2;     // behind its back: the two values swapped, their plain sum the same
-			ally.turnsLeft = 100;
-			Assert.False(manager.CheckSum());
-			manager.UpdateCheckSum();
-			Assert.False(manager.CheckSum());
+			second.hitPoints = 2;      // behind its back: two values swapped, their plain sum the same
+			second.turnsLeft = 100;
+			Assert.False(quest.ChecksumableManager.CheckSum());
+			quest.ChecksumableManager.UpdateCheckSum();
+			Assert.False(quest.ChecksumableManager.CheckSum());
 		}
 
 		[Fact]
