@@ -28,7 +28,7 @@ namespace SG2.Tests
 			return dataPath;
 		}
 
-		// The Menu scene's controller, kept inactive so that its Start does not load the user on its own.
+		// The Menu scene's controller without its own start (OtherMenuController), so that it does not load the user on its own.
 		internal static MenuController Menu()
 		{
 			new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
@@ -38,9 +38,27 @@ namespace SG2.Tests
 			shade.transform.parent = popups.transform;
 			var menu = new GameObject("MenuController");
 			menu.SetActive(false);
-			var controller = menu.AddComponent<MenuController>();
+			var controller = menu.AddComponent<OtherMenuController>();
 			controller.tutorial = menu.AddComponent<MenuTutorialController>();
 			controller.topPopupContainer = popups.transform;
+			// The loading and download popups the menu shows while a quest starts: blank, with the parts they set.
+			var prefabs = new GameObject("Prefabs");
+			prefabs.SetActive(false);
+			controller.communicationsPrefab = Phone.Child(prefabs, "Communications");
+			Phone.Child(controller.communicationsPrefab, "Panel").AddComponent<UIPanelAlphaEx>();
+			controller.communicationsPrefab.AddComponent<SimplePopup>().fadeInTime = 0f;
+			GameObject go = Phone.Child(prefabs, "Download");
+			Phone.Child(go, "Panel").AddComponent<UIPanelAlphaEx>();
+			DownloadPopup download = go.AddComponent<DownloadPopup>();
+			download.fadeInTime = download.fadeOutTime = 0f;
+			download.loadingLabel = Phone.Child(go, "Loading").AddComponent<UILabel>();
+			download.percentLabel = Phone.Child(go, "Percent").AddComponent<UILabel>();
+			download.progressBar = Phone.Child(go, "Bar").AddComponent<UISprite>();
+			download.balloon = Phone.Child(go, "Balloon");
+			download.localizedTime = Phone.Child(go, "Balloon/Time").AddComponent<LocalizedUILabelHelper>();
+			download.localizedProgressCounter = Phone.Child(go, "Percent").AddComponent<LocalizedUILabelHelper>();
+			controller.downloadPrefab = go;
+			menu.SetActive(true);
 			MenuController.Instance = controller;
 			return MenuController.Instance;
 		}
@@ -93,16 +111,21 @@ namespace SG2.Tests
 			Assert.Equal(3, user.deck.Count);
 			Assert.Equal(20u, user.stamina.lastUpdatedStamina);
 
-			// As MenuController.StartQuest: the start, then the participation with its battle state, saved.
+			// Started from the confirmation screen: the start, the participation with its battle state saved, what the
+			// battle loads downloaded, then the Quest scene.
 			Menu();
-			var request = new UserQuestStartRequest { dungeonId = 1, questId = 1 };
-			var start = new UserQuestStartAPI(request);
-			Assert.Null(Run(start));
-			var participation = new UserCurrentQuestParticipationData { state = UserCurrentQuestParticipationState.Undecided, request = request, response = start.Response };
-			new UserCurrentQuestParticipationDataUtils(participation).InstantiateBattleState();
-			Assert.Null(SG2Instance.User.UpdateData((prev, cur, now) => { cur.currentQuestParticipation = participation; return true; }, true));
+			Engine.RegisterScene("Quest", () => new GameObject("Quest"));
+			object[] started = null;
+			MenuController.Instance.StartQuest(new QuestStartDetailInfo { dungeonId = 1, questId = 1 }, null, null,
+				(apiError, resourceError) => started = new object[] { apiError, resourceError });
+			for (var clock = Stopwatch.StartNew(); Application.loadedLevelName != "Quest" && clock.Elapsed.TotalSeconds < 20; Thread.Sleep(1))
+				Engine.Step(1f / 30f);
+			Assert.Equal(new object[] { null, null }, started);
+			Assert.Equal("Quest", Application.loadedLevelName);
+			var participation = SG2Instance.User.Data.currentQuestParticipation;
 			Assert.Equal(17u, SG2Instance.User.Data.stamina.lastUpdatedStamina);
 			Assert.Equal(3, participation.battleStateData.allyData.Count);
+			Assert.True(SG2Instance.ClientResource.HasResource("enemies/2/battle.u3d"));
 
 			// Relaunched (MenuController.ProcessCurrentQuestParticipation): the saved quest is back, a state of an older
 			// version is migrated, one of a newer version refused, and what the battle loads is on the asset list.
