@@ -3,14 +3,24 @@ using Xunit;
 
 namespace SG2.Tests
 {
-	// The Menu scene's controller as PurchaseManager finds it (ScreenController.Instance): the popup container and the
-	// blank communications popup that ExecuteClientAPI shows while a call runs. No art.
+	// The Menu scene's controller as PurchaseManager and the shop's screen find it (ScreenController.Instance): the popup
+	// container, the blank communications popup that ExecuteClientAPI shows while a call runs and the message popups. No art.
 	class ShopSceneController : ScreenController
 	{
 		protected override bool OnConstruct()
 		{
 			_instance = this;
 			return base.OnConstruct();
+		}
+
+		static T Message<T>(Transform prefabs, string name) where T : SimpleMessagePopup
+		{
+			var message = Phone.Child(prefabs.gameObject, name).AddComponent<T>();
+			message.fadeInTime = message.fadeOutTime = 0f;
+			Phone.Child(message.gameObject, "Panel").AddComponent<UIPanelAlphaEx>();
+			message.localizedMessage = Phone.Child(message.gameObject, "Message").AddComponent<LocalizedUILabelHelper>();
+			message.middleButton = Phone.Button(message.gameObject, "Middle/Background").gameObject;
+			return message;
 		}
 
 		public static void Build(Transform prefabs)
@@ -24,6 +34,10 @@ namespace SG2.Tests
 			popup.fadeInTime = popup.fadeOutTime = 0f;
 			new GameObject("Panel", typeof(UIPanelAlphaEx)).transform.parent = popup.gameObject.transform;
 			controller.communicationsPrefab = popup.gameObject;
+			controller.simpleMessagePrefab = Message<SimpleMessagePopup>(prefabs, "SimpleMessage").gameObject;
+			var detail = Message<SimpleMessageWithDetailPopup>(prefabs, "SimpleMessageWithDetail");
+			detail.localizedDetail = Phone.Child(detail.gameObject, "Detail").AddComponent<LocalizedUILabelHelper>();
+			controller.simpleMessageWithDetailPrefab = detail.gameObject;
 			new GameObject("IABManager", typeof(IABManager));
 			new GameObject("AgeAuthenticationManager", typeof(AgeAuthenticationManager));
 		}
@@ -80,25 +94,33 @@ namespace SG2.Tests
 			Assert.Equal(16u, user.GetDeviceCurrencyAmount());
 		}
 
-		// ShopMainScreen.ExtendCharacters: the request as the screen fills it from the profile and master data.
-		static ShopExpandBoxAPI ExpandBox()
+		// The shop's main screen, kept inactive (its list prefab is not built here); its box expansion (ExtendCharacters)
+		// runs as the spend popup's "yes" starts it.
+		class ShopScreen : ShopMainScreen
 		{
-			MasterCommonDefinitionsData common = SG2Instance.Master.Data.commonDefinitions;
-			return new ShopExpandBoxAPI(new ShopExpandBoxRequest { maxCharacters = MenuUser.Data.profile.maxCharacters,
-				boxExpandAdditionalSize = common.boxExpandAdditionalSize, boxExpandPrice = common.boxExpandPrice });
+			public void ExpandBox()
+			{
+				ExtendCharacters(false).MoveNext();
+			}
 		}
 
 		[Fact]
 		public void ExpandBoxAddsRoomForAStoneAndIsRefusedWithoutOne()
 		{
-			MenuUser.Start(server, null, user => user.stones.provision = 1);
+			MenuUser.Start(server, ShopSceneController.Build, user => user.stones.provision = 1);
 			uint size = new UserProxy().maxCharacters;
+			var go = new GameObject("ShopMain");
+			go.SetActive(false);
+			ShopScreen shop = go.AddComponent<ShopScreen>();
 
-			Assert.Null(MenuUser.Run(ExpandBox()));
+			shop.ExpandBox();
+			MenuUser.Until(() => Phone.Message() == "popup.main.extend_characters");
 			Assert.Equal(size + SG2Instance.Master.Data.commonDefinitions.boxExpandAdditionalSize, new UserProxy().maxCharacters);
 			Assert.Equal(0u, new UserProxy().GetDeviceCurrencyAmount());
 
-			Assert.Equal("stones_insufficient", MenuUser.Run(ExpandBox()).Code);
+			shop.ExpandBox();
+			MenuUser.Until(() => ScreenController.Instance.TopPopup is SimpleMessageWithDetailPopup);
+			Assert.Equal("popup.main.communications_failed", Phone.Message());
 			Assert.Equal(size + 5, new UserProxy().maxCharacters);
 		}
 
