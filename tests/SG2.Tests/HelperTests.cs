@@ -1,10 +1,11 @@
 using System.Collections.Generic;
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 namespace SG2.Tests
 {
-	// Job 7's helpers: the list HelperSelectionScreen.LoadHelpers builds and the help history MenuController.StartQuest counts.
+	// Job 7's helpers: the list HelperSelectionScreen.LoadHelpers shows and the help history MenuController.StartQuest counts.
 	public class HelperTests
 	{
 		static UserPublicProfileData Profile(uint characterId, uint secondsAgo, string nickName = "Player")
@@ -49,19 +50,33 @@ namespace SG2.Tests
 				allowGunCharacter = true, allowBitCharacter = true, allowShieldCharacter = true } };
 		}
 
-		// As HelperSelectionScreen.LoadHelpers: the quest's restriction filters the players and the NPC helpers.
-		static List<UserPublicProfileProxy> Shown(MasterQuestData quest)
+		// HelperSelectionScreen with the parts LoadHelpers sets up (header, grid, sort button). Its row prefab is blank
+		// here: the screen's OnWillAddHelper hook takes each helper the grid would show, in order, and leaves its row out.
+		static HelperSelectionScreen Screen(List<UserPublicProfileProxy> rows)
 		{
-			var helpers = new UserHelperListProxy();
-			helpers.OnWillRestriction = helper => MissionUtils.UserCharacterRestriction(helper.Leader, quest.restriction);
-			if (quest.npcHelpers != null)
-			{
-				var npcs = new UserNpcHelperListProxy(quest.npcHelpers);
-				npcs.OnWillRestriction = helper => MissionUtils.UserCharacterRestriction(helper.Leader, quest.restriction);
-				helpers.NpcHelpers = npcs;
-			}
-			MissionUtils.BuildQuestRestrictionMessage(quest.restriction);   // the screen's text, made before its grid reads the list
-			return helpers.All;
+			var go = new GameObject("HelperSelection");
+			go.SetActive(false);
+			Phone.Child(go, "Contents/TopPanel/Bar/Caption/Label").AddComponent<LocalizedUILabelHelper>();
+			Phone.Child(go, "Contents/TopPanel/Bar/Caption/Background").AddComponent<UIWidget>();
+			GameObject grid = Phone.Child(go, "Contents/MiddlePanel/List/Container/Grid");
+			grid.AddComponent<UIPanel>();
+			grid.AddComponent<UISimpleGrid>();
+			var screen = go.AddComponent<HelperSelectionScreen>();
+			var prefabs = new GameObject("Prefabs");
+			prefabs.SetActive(false);
+			screen.sortButtonPrefab = Phone.Child(prefabs, "SortButton");
+			screen.sortButtonPrefab.AddComponent<UIAnchorEx>();
+			Phone.Button(screen.sortButtonPrefab, "Button");
+			Phone.Child(screen.sortButtonPrefab, "TextLabel").AddComponent<LocalizedUILabelHelper>();
+			screen.rowPrefab = Phone.Child(prefabs, "Row");
+			screen.rowPrefab.AddComponent<UISimpleGridCell>();
+			screen.descriptionRowPrefab = Phone.Child(prefabs, "Description");
+			screen.descriptionRowPrefab.AddComponent<UISimpleGridCell>();
+			screen.descriptionRowPrefab.AddComponent<UIAnchorExAnimator>();
+			Phone.Child(screen.descriptionRowPrefab, "Label").AddComponent<LocalizedUILabelHelper>();
+			screen.OnWillAddHelper = helper => { rows.Add(helper); return null; };
+			go.SetActive(true);
+			return screen;
 		}
 
 		static string[] Ids(List<UserPublicProfileProxy> list) { return list.Select(h => h.userId).ToArray(); }
@@ -78,7 +93,10 @@ namespace SG2.Tests
 			SG2Instance.UserHelperHistory.AddHelperCount("f3");
 
 			MasterQuestData quest = Quest();
-			List<UserPublicProfileProxy> shown = Shown(quest);
+			var shown = new List<UserPublicProfileProxy>();
+			HelperSelectionScreen screen = Screen(shown);
+			screen.LoadHelpers(new QuestStartDetailInfo { quest = quest });
+			Assert.Equal(Ids(screen.Helpers), Ids(shown));
 			// f3 has used its help, f4 is out of time, h2 and NPC 8 carry swords, "bad" has no name; one other fills the three.
 			Assert.Equal(new[] { "7", "h1", "f1", "f2" }, Ids(shown));
 			Assert.True(shown[0].IsNpc);
@@ -100,7 +118,7 @@ namespace SG2.Tests
 			history.AddHelperCount("old");
 			history.AddHelperCount("nobody");   // not a helper nor a friend: not counted
 			Assert.Equal(0u, history.GetHelpCount("nobody"));
-			Assert.Empty(Shown(new MasterQuestData()));
+			Assert.Empty(new UserHelperListProxy().All);
 
 			// The next run of the game reads the counts back.
 			GameStart.Reboot();
@@ -112,7 +130,7 @@ namespace SG2.Tests
 			// A status brings f1's newer access: its count starts over; the week-old entry is dropped.
 			UserPublicProfileDataMap friends = new UserPublicProfileDataMap { { "f1", Profile(101, 10) }, { "old", user.friends["old"] } };
 			Assert.Null(SG2Instance.User.UpdateData((prev, cur, now) => cur.ReadFriends(friends, now)));
-			Assert.Equal(new[] { "f1" }, Ids(Shown(new MasterQuestData())));
+			Assert.Equal(new[] { "f1" }, Ids(new UserHelperListProxy().All));
 			Assert.Equal(0u, history.GetHelpCount("f1"));
 			Assert.Equal(0u, history.GetHelpCount("old"));
 		}
