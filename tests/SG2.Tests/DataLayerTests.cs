@@ -1,5 +1,7 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text;
 using UnityEngine;
 using Xunit;
 
@@ -40,12 +42,29 @@ namespace SG2.Tests
 			var row = new GameObject("Row").AddComponent<HuntDungeonSelectionRow>();
 			row.rewardListButton = Phone.Button(row.gameObject, "Reward/Background");
 			row.exchangeListButton = Phone.Button(row.gameObject, "Exchange/Background");
-			row.userHuntPointLabel = Phone.Child(row.gameObject, "Points").AddComponent<LocalizedUILabelHelper>();
+			GameObject points = Phone.Child(row.gameObject, "Points");
+			points.AddComponent<UILabel>();
+			row.userHuntPointLabel = points.AddComponent<LocalizedUILabelHelper>();
+			row.userHuntPointLabel.I18nKey = "menu.hunt_event.points";
 			row.userHuntTrophiesLabel = Phone.Child(row.gameObject, "Trophies").AddComponent<LocalizedUILabelHelper>();
-			row.nextRewardMessage = Phone.Child(row.gameObject, "Next").AddComponent<LocalizedUISysFontLabelHelper>();
+			GameObject next = Phone.Child(row.gameObject, "Next");
+			next.AddComponent<UISysFontLabel>();
+			row.nextRewardMessage = next.AddComponent<LocalizedUISysFontLabelHelper>();
 			return row;
 		}
 
+		// The translator keeps the tables it has read for the whole run, as the game runs once: a test that reads its own
+		// tables starts it anew, before and after.
+		class Translator : I18nInstance
+		{
+			public static void Restart()
+			{
+				_instance = new I18nInstance();
+				TranslatedString.sharedTranslator = _instance;
+			}
+		}
+
+		// The row's texts on an English device: its own language first, then Japanese, then the key.
 		[Fact]
 		public void HuntRowTellsThePointsToTheNextRewardOrThatNoneIsLeft()
 		{
@@ -57,16 +76,27 @@ namespace SG2.Tests
 			user.huntScore = new UserHuntScoreData { points = 60 };
 			global::SG2Instance.User.Data = user;
 			var hunt = new UserDungeonParticipationListProxy((uint)MasterDungeonProxy.DungeonType.Hunt).Participations.Single();
+			Engine.RegisterResource("I18n/ja", new TextAsset(Encoding.UTF8.GetBytes("menu.hunt_event.points: {0} pt\nmenu.hunt_event.next_reward: 次の報酬まで {0} pt\n")));
+			Engine.RegisterResource("I18n/en", new TextAsset(Encoding.UTF8.GetBytes("menu.hunt_event.next_reward: {0} pt to the next reward\n")));
+			CultureInfo culture = CultureInfo.CurrentUICulture;
+			Translator.Restart();
+			try
+			{
+				CultureInfo.CurrentUICulture = new CultureInfo("en-US");
+				HuntDungeonSelectionRow row = HuntRow();
+				row.Load(hunt);
+				Assert.Equal("90 pt to the next reward", row.nextRewardMessage.Label.Text);   // a tier reached is no longer next
+				Assert.Equal("60 pt", row.userHuntPointLabel.Label.text);
 
-			HuntDungeonSelectionRow row = HuntRow();
-			row.Load(hunt);
-			Assert.Equal("menu.hunt_event.next_reward", row.nextRewardMessage.I18nKey);
-			Assert.Equal(90, row.nextRewardMessage.I18nParameters[0]);   // a tier reached is no longer next
-			Assert.Equal(60u, row.userHuntPointLabel.I18nParameters[0]);
-
-			user.huntScore.points = 150;
-			row.UpdateUserHuntScore();
-			Assert.Equal("menu.hunt_event.reward_end", row.nextRewardMessage.I18nKey);
+				user.huntScore.points = 150;
+				row.UpdateUserHuntScore();
+				Assert.Equal("menu.hunt_event.reward_end", row.nextRewardMessage.Label.Text);
+			}
+			finally
+			{
+				CultureInfo.CurrentUICulture = culture;
+				Translator.Restart();
+			}
 		}
 
 		[Fact]
