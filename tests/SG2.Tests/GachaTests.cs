@@ -24,7 +24,8 @@ namespace SG2.Tests
 			go.SetActive(false);
 			spin = go.AddComponent<GachaSpin>();
 			spin.animationPrefab = Phone.Child(prefabs.gameObject, "GachaPodAnimation");
-			spin.animationPrefab.AddComponent<GachaPodAnimationScreen>();
+			var animation = spin.animationPrefab.AddComponent<GachaPodAnimationScreen>();
+			animation.showHeader = animation.showFooter = false;
 		}
 
 		[Fact]
