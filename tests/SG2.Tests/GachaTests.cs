@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -36,11 +37,15 @@ namespace SG2.Tests
 			Assert.Equal(10u, new UserProxy().GetDeviceCurrencyAmount());
 			Assert.Equal(3u, GachaCommon.GetNextStepUpPrice(stepUp, 3));
 
+			var log = new List<string>();
+			Application.RegisterLogCallback((text, stackTrace, type) => log.Add(text));
+
 			spin.SpinGacha(new UserProxy(), 3, stepUp, false, false, 1, 0, false);
 			MenuUser.Until(() => MenuController.Instance.Screens.Count > 0);
 			Assert.IsType<GachaPodAnimationScreen>(MenuController.Instance.Screens.Peek());
 			Assert.Equal(7u, new UserProxy().GetDeviceCurrencyAmount());
 			Assert.Equal(4, MenuUser.Data.deck.Count);
+			Assert.Contains(log, line => line.StartsWith("Countly: gacha_3.spend_coins count=1 sum=3 "));   // the price the request carried
 			// The next step's price comes from the participation the spin brought back.
 			Assert.Equal(5u, GachaCommon.GetNextStepUpPrice(stepUp, 3));
 			Assert.Equal(1u, GachaCommon.GetStepUpRemainCount(stepUp, 3));
