@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -112,9 +113,14 @@ namespace SG2.Tests
 			var go = new GameObject("ShopMain");
 			go.SetActive(false);
 			ShopScreen shop = go.AddComponent<ShopScreen>();
+			var log = new List<string>();
+			Application.RegisterLogCallback((text, stackTrace, type) => log.Add(text));
 
 			shop.ExpandBox();
 			MenuUser.Until(() => Phone.Message() == "popup.main.extend_characters");
+			// The size and price the request carried, as the game reports them (the server stand-in takes its own).
+			Assert.Contains(log, line => line.StartsWith("Countly: spend.coins count=1 sum=" + SG2Instance.Master.Data.commonDefinitions.boxExpandPrice + " ")
+				&& line.Contains("target=max_" + size));
 			Assert.Equal(size + SG2Instance.Master.Data.commonDefinitions.boxExpandAdditionalSize, new UserProxy().maxCharacters);
 			Assert.Equal(0u, new UserProxy().GetDeviceCurrencyAmount());
 
