@@ -1,10 +1,13 @@
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text;
+using UnityEngine;
 using Xunit;
 
 namespace SG2.Tests
 {
-	// The data layer the screens read: parties (job 8), hunt rewards (job 20), the local stores beneath them.
+	// The data layer the screens read: parties (job 8), the hunt row's next reward (job 20), the local stores beneath them.
 	public class DataLayerTests
 	{
 		[Fact]
@@ -32,20 +35,68 @@ namespace SG2.Tests
 			Assert.Null(party.GetLeaderUserCharacterFromPartyIndex(2));
 		}
 
-		[Fact]
-		public void HuntRewardListGivesTheNextTierAboveThePoints()
+		// A row of HuntDungeonSelectionScreen with the parts it sets; the hunt dungeon of the server's master data has
+		// rewards at 50 and 150 points.
+		static HuntDungeonSelectionRow HuntRow()
 		{
-			var map = new MasterHuntPointRewardDataMap();
-			map[1] = new MasterHuntPointRewardData { points = 150, reward = new MasterRewardData { type = 1, stones = 2 } };
-			map[2] = new MasterHuntPointRewardData { points = 50, reward = new MasterRewardData { type = 2, coins = 500 } };
-			map[3] = new MasterHuntPointRewardData { points = 100 };   // no reward: no tier
-			var list = new MasterHuntPointRewardListProxy(map);
+			var row = new GameObject("Row").AddComponent<HuntDungeonSelectionRow>();
+			row.rewardListButton = Phone.Button(row.gameObject, "Reward/Background");
+			row.exchangeListButton = Phone.Button(row.gameObject, "Exchange/Background");
+			GameObject points = Phone.Child(row.gameObject, "Points");
+			points.AddComponent<UILabel>();
+			row.userHuntPointLabel = points.AddComponent<LocalizedUILabelHelper>();
+			row.userHuntPointLabel.I18nKey = "menu.hunt_event.points";
+			row.userHuntTrophiesLabel = Phone.Child(row.gameObject, "Trophies").AddComponent<LocalizedUILabelHelper>();
+			GameObject next = Phone.Child(row.gameObject, "Next");
+			next.AddComponent<UISysFontLabel>();
+			row.nextRewardMessage = next.AddComponent<LocalizedUISysFontLabelHelper>();
+			return row;
+		}
 
-			Assert.Equal(2u, list.NextPointReward(0).RewardId);
-			Assert.Equal(1u, list.NextPointReward(50).RewardId);   // a tier reached is no longer next
-			Assert.Null(list.NextPointReward(150));
-			Assert.Equal(new uint[] { 150, 50 }, list.All(-1).Select(r => r.points));
-			Assert.Empty(new MasterHuntPointRewardListProxy(null).All(0));
+		// The translator keeps the tables it has read for the whole run, as the game runs once: a test that reads its own
+		// tables starts it anew, before and after.
+		class Translator : I18nInstance
+		{
+			public static void Restart()
+			{
+				_instance = new I18nInstance();
+				TranslatedString.sharedTranslator = _instance;
+			}
+		}
+
+		// The row's texts on an English device: its own language first, then Japanese, then the key.
+		[Fact]
+		public void HuntRowTellsThePointsToTheNextRewardOrThatNoneIsLeft()
+		{
+			GameStart.NewData();
+			GameStart.Boot();
+			global::SG2Instance.Master.Data = new GameServer.Master(GameServer.Master.BuiltIn()).Data;
+			UserData user = MenuWorld.User();
+			user.huntDungeonId = 3;
+			user.huntScore = new UserHuntScoreData { points = 60 };
+			global::SG2Instance.User.Data = user;
+			var hunt = new UserDungeonParticipationListProxy((uint)MasterDungeonProxy.DungeonType.Hunt).Participations.Single();
+			Engine.RegisterResource("I18n/ja", new TextAsset(Encoding.UTF8.GetBytes("menu.hunt_event.points: {0} pt\nmenu.hunt_event.next_reward: 次の報酬まで {0} pt\n")));
+			Engine.RegisterResource("I18n/en", new TextAsset(Encoding.UTF8.GetBytes("menu.hunt_event.next_reward: {0} pt to the next reward\n")));
+			CultureInfo culture = CultureInfo.CurrentUICulture;
+			Translator.Restart();
+			try
+			{
+				CultureInfo.CurrentUICulture = new CultureInfo("en-US");
+				HuntDungeonSelectionRow row = HuntRow();
+				row.Load(hunt);
+				Assert.Equal("90 pt to the next reward", row.nextRewardMessage.Label.Text);   // a tier reached is no longer next
+				Assert.Equal("60 pt", row.userHuntPointLabel.Label.text);
+
+				user.huntScore.points = 150;
+				row.UpdateUserHuntScore();
+				Assert.Equal("menu.hunt_event.reward_end", row.nextRewardMessage.Label.Text);
+			}
+			finally
+			{
+				CultureInfo.CurrentUICulture = culture;
+				Translator.Restart();
+			}
 		}
 
 		[Fact]

@@ -1,114 +1,62 @@
-using System;
-using System.Globalization;
-using System.Text;
 using UnityEngine;
 using Xunit;
 
 namespace SG2.Tests
 {
-	// The game's own UI helpers: the translator and localized labels, the effects pool.
-	public class UiHelperTests : IDisposable
+	// The effects pool as the battle's UI registers it and hands out its damage labels.
+	public class UiHelperTests
 	{
-		// The translator keeps the tables it has read for the whole run, as the game runs once: each test starts it anew.
-		class Translator : I18nInstance
+		// The quest scene's battle UI with blank effect prefabs; the damage label carries the label its set-up finds.
+		static BattleUIController BattleUI()
 		{
-			public static void Restart()
-			{
-				_instance = new I18nInstance();
-				TranslatedString.sharedTranslator = _instance;
-			}
-		}
-
-		public UiHelperTests() { Translator.Restart(); }
-
-		public void Dispose() { Translator.Restart(); }
-
-		static void RegisterTables()
-		{
-			Engine.RegisterResource("I18n/ja", new TextAsset(Encoding.UTF8.GetBytes(
-				"test.ui.greeting: こんにちは {0}\ntest.ui.only_ja: 日本語だけ\ntest.ui.title: タイトル\ntest.ui.title_android: タイトル (Android)\n")));
-			Engine.RegisterResource("I18n/en", new TextAsset(Encoding.UTF8.GetBytes("test.ui.greeting: \"Hello {0}\"\n")));
+			GameStart.NewData();
+			new GameObject("UI Root", typeof(UIRoot), typeof(UIRootHelper));
+			var go = new GameObject("Battle");
+			go.SetActive(false);
+			foreach (string layer in new string[] { "BottomLayer", "MiddleLayer", "TopLayer", "UILayer", "ScreenLeft" })
+				Phone.Child(go, "BottomRight/Stage/" + layer);
+			var ui = go.AddComponent<BattleUIController>();
+			var prefabs = new GameObject("Prefabs");
+			prefabs.SetActive(false);
+			ui.hitPointsStringPrefab = Phone.Child(prefabs, "HitPointsString");
+			Phone.Child(ui.hitPointsStringPrefab, "Label").AddComponent<UILabel>();
+			ui.hitPointsStringPrefab.AddComponent<AnimatedHitPointsLabel>();
+			ui.huntPointsStringPrefab = Phone.Child(prefabs, "HuntPointsString");
+			ui.huntPointsEffectPrefab = Phone.Child(prefabs, "HuntPointsEffect");
+			ui.coinsGrantPrefab = Phone.Child(prefabs, "CoinsGrant");
+			ui.characterGrantPrefab = Phone.Child(prefabs, "CharacterGrant");
+			ui.podPrefab = Phone.Child(prefabs, "Pod");
+			ui.cellBallEffectPrefab = new CellBallEffectLOD[0];
+			go.SetActive(true);
+			ui.Initialize();
+			return ui;
 		}
 
 		[Fact]
-		public void TranslatorPicksTheUserLanguageThenJapaneseThenTheKey()
+		public void DamageLabelsAreRecycledAfterTheirDelayHandedBackBeforeANewOneAndKeptUpToTheMax()
 		{
-			GameStart.NewData();
-			RegisterTables();
-			CultureInfo culture = CultureInfo.CurrentUICulture;
-			try
-			{
-				CultureInfo.CurrentUICulture = new CultureInfo("en-US");
-				Assert.Equal("Hello Alice", I18nInstance.Translate("test.ui.greeting", "Alice"));
-				Assert.Equal("日本語だけ", I18nInstance.Translate("test.ui.only_ja"));
-				Assert.Equal("test.ui.missing", I18nInstance.Translate("test.ui.missing"));
-				var name = new TranslatedString { { "ja", "ガンナー" }, { "en", "Gunner" } };
-				Assert.Equal("Gunner", (string)name);
+			BattleUIController ui = BattleUI();
+			Assert.Equal(2, ui.UILayer.childCount);       // two hunt point effects made beforehand
+			Assert.Equal(3, ui.MiddleLayer.childCount);   // two pods and a coin effect
 
-				CultureInfo.CurrentUICulture = new CultureInfo("fr-FR");
-				Assert.Equal("こんにちは Alice", I18nInstance.Translate("test.ui.greeting", "Alice"));
-				Assert.Equal("ガンナー", name.ToString());
-				Assert.Equal("Gunner", new TranslatedString { { "en", "Gunner" } }.ToString());
-			}
-			finally
-			{
-				CultureInfo.CurrentUICulture = culture;
-			}
-		}
+			var labels = new AnimatedHitPointsLabel[11];
+			for (int i = 0; i < labels.Length; i++)
+				labels[i] = ui.InstantiateHitPoints(new Vector2(i, 0));
+			Assert.Equal(13, ui.UILayer.childCount);
+			Assert.Equal(new Vector3(3, 0, 0), labels[3].transform.localPosition);
 
-		[Fact]
-		public void LocalizedLabelShowsTheTextOfItsKeyAtStartAndWhenTheScreenChangesIt()
-		{
-			GameStart.NewData();
-			RegisterTables();
-			var go = new GameObject("Title");
-			var label = go.AddComponent<UILabel>();
-			var helper = go.AddComponent<LocalizedUILabelHelper>();
-			helper.i18nKey = "test.ui.title";
+			foreach (AnimatedHitPointsLabel label in labels)
+				ui.RecycleHitPoints(label);
+			Engine.Step(1f);
+			Assert.True(labels[0].gameObject.activeSelf);   // still shown until its delay is over
+			Engine.Step(1f);
 			Engine.Step(0.1f);
-			Assert.Equal("タイトル", label.text);
-
-			helper.needsPlatformLocalize = true;
-			helper.UpdateTranslation();
-			Assert.Equal("タイトル (Android)", label.text);
-
-			helper.needsPlatformLocalize = false;
-			helper.I18nKey = "test.ui.greeting";
-			helper.I18nParameters = new object[] { 3 };
-			helper.UpdateTranslation();
-			Assert.EndsWith(" 3", label.text);
-		}
-
-		[Fact]
-		public void PoolHandsBackARecycledInstanceBeforeMakingANewOneAndKeepsNoMoreThanItsMax()
-		{
-			GameStart.NewData();
-			Transform layer = new GameObject("UILayer").transform;
-			var prefab = new GameObject("HitPointsString");
-			ObjectPool pool = ObjectPool.Instance;
-			pool.Register(prefab, 1, 2, BattleUIController.CreateEffectInstantiator(layer), null);
-			Assert.Equal(1, layer.childCount);   // made beforehand
-
-			GameObject first = pool.Instantiate(prefab, true);
-			GameObject second = pool.Instantiate(prefab, true);
-			Assert.Equal(2, layer.childCount);
-			ObjectPool.SafeRecycle(first);
-			Assert.False(first.activeSelf);
-			Assert.Same(first, pool.Instantiate(prefab, true));
-			Assert.True(first.activeSelf);
-			Assert.Equal(2, layer.childCount);
-
-			GameObject third = pool.Instantiate(prefab, true);
-			ObjectPool.SafeRecycle(first);
-			ObjectPool.SafeRecycle(second);
-			ObjectPool.SafeRecycle(third);   // past the max: destroyed
-			var loose = new GameObject("NotPooled");
-			ObjectPool.SafeRecycle(loose);
-			Engine.Step(0.1f);
-			Assert.True(third == null);
-			Assert.True(loose == null);
-			Assert.False(first == null);
-			ObjectPool.SafeClear(prefab);
+			Assert.False(labels[0].gameObject.activeSelf);
+			Assert.Equal(12, ui.UILayer.childCount);      // ten kept, one past the max destroyed
+			AnimatedHitPointsLabel again = ui.InstantiateHitPoints(Vector2.zero);
+			Assert.Contains(again, labels);
+			Assert.True(again.gameObject.activeSelf);
+			Assert.Equal(12, ui.UILayer.childCount);
 		}
 	}
 }
