@@ -4,7 +4,7 @@
 public enum MenuTutorialEvent
 {
 	WHEN_BACK,
-	OnStoryDidFinish,
+	OnStoryDidFinish = WHEN_BACK,	// the story screen raises it; the story stage waits for WHEN_BACK
 	OnPartyMainScreenDidInitialize,
 	OnPartyFortifyScreenDidInitialize,
 	OnDungeonSelectionScreenDidInitialize,

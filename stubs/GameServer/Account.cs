@@ -16,6 +16,7 @@ namespace GameServer
 		public readonly Dictionary<string, uint> Requests = new Dictionary<string, uint>();   // user id -> when asked
 		public readonly Dictionary<string, Purchase> Purchases = new Dictionary<string, Purchase>();
 		public readonly HashSet<string> Serials = new HashSet<string>();
+		public readonly HashSet<string> Met = new HashSet<string>();   // user ids played with in multiplay
 		public string InheritCode, InheritPassword;
 		public uint LastLoginDay, LoginRepeat, LoginTotal;
 		public uint NextId;

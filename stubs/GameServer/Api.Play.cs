@@ -57,6 +57,7 @@ namespace GameServer
 				UserBattleData[] battles;
 				Account.Quest p = Start(c, q.dungeonId, q.questId, null, out battles);
 				p.RoomId = q.roomId;
+				rooms[q.roomId].Players[c.Account] = q.characterId.ToString();
 				UserData d = c.Account.Data;
 				return new MultiPlayQuestStartResponse { roomId = q.roomId, battles = battles, stamina = d.stamina, score = d.score, coins = p.Coins,
 					experiencePoints = p.Experience, friendPointsGrant = p.FriendPoints, submitToken = q.submitToken };
@@ -71,9 +72,22 @@ namespace GameServer
 				return new MultiPlayQuestContinueResponse { stones = c.Account.Data.stones };
 			});
 			On<MultiPlayQuestWinRequest, MultiPlayQuestWinResponse>("multiplay/quest/win", (c, q) => {
+				Room room;
+				if (c.Account.Playing == null || !rooms.TryGetValue(c.Account.Playing.RoomId ?? "", out room)) throw new Refusal("not_found", 404);
 				Won w = Win(c, q.questId, q.achievements);
 				UserData d = c.Account.Data;
-				return new MultiPlayQuestWinResponse { profile = d.profile, stamina = d.stamina, score = d.score, stones = d.stones, tickets = d.tickets,
+				// Every player of the room with the character they took; the others met here for the first time.
+				var party = new List<MultiPlayQuestParty>();
+				var firstMet = new List<uint>();
+				foreach (KeyValuePair<Account, string> player in room.Players)
+				{
+					UserCharacterData taken;
+					if (!player.Key.Data.deck.TryGetValue(player.Value, out taken)) taken = player.Key.Data.deck[player.Key.Data.party[(int)(player.Key.Data.partyIndex * Common.numPartyCharacters)]];
+					party.Add(new MultiPlayQuestParty { userId = uint.Parse(player.Key.UserId), characterId = taken.characterId, level = taken.level, skillLevel = taken.skillLevel,
+						luck = taken.extendedParameter != null ? taken.extendedParameter.luck : 0 });
+					if (player.Key != c.Account && c.Account.Met.Add(player.Key.UserId)) firstMet.Add(uint.Parse(player.Key.UserId));
+				}
+				return new MultiPlayQuestWinResponse { multiPlayQuestParty = party, firstMeetingBonus = firstMet, profile = d.profile, stamina = d.stamina, score = d.score, stones = d.stones, tickets = d.tickets,
 					questParticipations = d.questParticipations, party = d.party, deck = d.deck, partyIndex = d.partyIndex, characterCollection = d.characterCollection,
 					characterGrants = w.Grants, uniqueMailId = w.MailId, isFirstClear = w.First, achievements = d.achievements, achievementGrants = w.Achieved,
 					beforeMulti = new MultiPlayQuestWinBeforeData { profile = w.Profile, score = w.Score, huntScore = w.Hunt },

@@ -13,6 +13,7 @@ namespace GameServer
 		{
 			public uint DungeonId, QuestId;
 			public string ShareId;
+			public readonly Dictionary<Account, string> Players = new Dictionary<Account, string>();   // who started its quest, with the user character they took
 		}
 
 		readonly Dictionary<string, Room> rooms = new Dictionary<string, Room>();
@@ -143,10 +144,10 @@ namespace GameServer
 			On<MultiPlayCharacterRequest, MultiPlayCharacterResponse>("multiplay/character/find", (c, q) => {
 				Account owner;
 				if (q.userId == null || !byId.TryGetValue(q.userId, out owner)) throw new Refusal("not_found", 404);
-				UserCharacterData best = owner.Data.deck.Values.Where(x => x.characterId == q.characterId).OrderByDescending(x => x.level).FirstOrDefault();
-				if (best == null) throw new Refusal("not_found", 404);
-				return new MultiPlayCharacterResponse { characterId = best.characterId, level = best.level, skillLevel = best.skillLevel,
-					luck = best.extendedParameter != null ? best.extendedParameter.luck : 0 };
+				// The game sends the id of the owner's user character (CharacterThumbRowContents).
+				UserCharacterData character = Character(owner, q.characterId.ToString());
+				return new MultiPlayCharacterResponse { characterId = character.characterId, level = character.level, skillLevel = character.skillLevel,
+					luck = character.extendedParameter != null ? character.extendedParameter.luck : 0 };
 			});
 		}
 

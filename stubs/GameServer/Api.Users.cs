@@ -89,7 +89,7 @@ namespace GameServer
 			string userId = NewNumber(9);
 			while (byId.ContainsKey(userId)) userId = NewNumber(9);
 			d.registry = new UserRegistryData { userId = userId, inviteId = NewToken(8), registeredAt = now };
-			d.profile = new UserProfileData { status = 1, nickName = "", rank = 1, maxCharacters = Common.initialMaxCharacters, lastAccessAt = now };
+			d.profile = new UserProfileData { status = 1, rank = 1, maxCharacters = Common.initialMaxCharacters, lastAccessAt = now };
 			d.environment = new UserEnvironmentData { platform = platform, client = client };
 			SetStamina(a, RankOf(1).maxStamina, now);
 			d.score = new UserScoreData { coins = Common.initialCoins, friendPoints = Common.initialFriendPoints };
