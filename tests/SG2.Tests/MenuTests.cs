@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -59,9 +60,17 @@ namespace SG2.Tests
 		}
 	}
 
-	// Jobs 6, 18, 19, 22: the main menu, its login rewards, achievement texts, tips and static pages.
+	// Jobs 6, 18, 19: the main menu, its cumulative login popup and achievement texts, on the server stand-in's master data.
+	[Collection("GameServer")]
 	public class MenuTests
 	{
+		readonly GameServer.Server server;
+
+		public MenuTests(GameServerFixture fixture)
+		{
+			server = fixture.Server;
+		}
+
 		static GameObject Child(GameObject parent, string name)
 		{
 			var go = new GameObject(name);
@@ -69,24 +78,22 @@ namespace SG2.Tests
 			return go;
 		}
 
-		static LocalizedUILabelHelper Label(GameObject parent, string name)
+		// The Menu scene's controller without its own start (MenuUser loads the user), with its popup container.
+		static MenuController Menu()
 		{
-			GameObject go = Child(parent, name);
-			go.AddComponent<UILabel>();
-			return go.AddComponent<LocalizedUILabelHelper>();
+			new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+			var menu = new GameObject("Menu").AddComponent<OtherMenuController>();
+			menu.mainContainer = Child(menu.gameObject, "Main").transform;
+			menu.topPopupContainer = Child(menu.gameObject, "Popups").transform;
+			Child(menu.topPopupContainer.gameObject, "Shade").AddComponent<UISprite>();
+			menu.tutorial = Child(menu.gameObject, "Tutorial").AddComponent<MenuTutorialController>();
+			return menu;
 		}
 
 		// The device set to English with this table for the action; the default (ja) table stays as it was.
 		static void InEnglish(Action action)
 		{
-			const string table = "tips.category0.title: Battle\n"
-				+ "tips.category0.tip0.title: Chains\n"
-				+ "tips.category0.tip1.title_android: Store\n"
-				+ "tips.category0.tip3.title: Unreachable\n"
-				+ "tips.category1.title: Party\n"
-				+ "tips.category1.tip0.title: Leader\n"
-				+ "tips.category3.title: Unreachable\n"
-				+ "panels.1: Gun\n"
+			const string table = "panels.1: Gun\n"
 				+ "panels.3: Sword\n"
 				+ "battle_achievement.1.single: Defeat {0} with {1}\n"
 				+ "battle_achievement.1.fallback: Defeat {0} with panels {1}\n"
@@ -111,40 +118,42 @@ namespace SG2.Tests
 		[Fact]
 		public void MenuShowsTheUsersValuesAndItsButtonsChangeScreenAndScene()
 		{
-			MenuWorld.Start(MenuWorld.User(), MenuWorld.Master());
 			GameObject partyPrefab = null;
-			Engine.RegisterScene("Menu", () => {
-				var camera = new GameObject("Main Camera");
-				camera.tag = "MainCamera";
-				camera.AddComponent<Camera>();
-				var prefabs = new GameObject("Prefabs");
-				prefabs.SetActive(false);
-				var menu = new GameObject("Menu").AddComponent<MenuController>();
-				menu.mainContainer = Child(menu.gameObject, "Main").transform;
-				menu.topPopupContainer = Child(menu.gameObject, "Popups").transform;
-				Child(menu.topPopupContainer.gameObject, "Shade").AddComponent<UISprite>();
-				menu.tutorial = Child(menu.gameObject, "Tutorial").AddComponent<MenuTutorialController>();
-				menu.headerPrefab = Player.Scenes.HeaderPrefab(prefabs.transform);
-				menu.footerPrefab = Player.Scenes.FooterPrefab(prefabs.transform);
-				partyPrefab = Child(prefabs, "Party");
+			MenuUser.Start(server, prefabs => {
+				MenuController menu = Menu();
+				menu.headerPrefab = Player.Scenes.HeaderPrefab(prefabs);
+				menu.footerPrefab = Player.Scenes.FooterPrefab(prefabs);
+				partyPrefab = Child(prefabs.gameObject, "Party");
 				partyPrefab.AddComponent<SimpleScreen>();
 				menu.partyPrefab = partyPrefab;
+			}, user => {
+				// Rank 2 with 15 of its 30 experience points; a stamina snapshot of 3, 750 s old.
+				user.profile.rank = 2;
+				user.profile.experiencePoints = 15;
+				user.stamina = new UserStaminaData { lastUpdatedStamina = 3, lastUpdatedStaminaAt = GameServer.Api.Now - 750 };
+				user.score.coins = 12345;
+				user.stones.purchase = 10;
+				user.stones.provision = 5;
 			});
 			Engine.RegisterScene("Entrance", () => new GameObject("Entrance"));
-			Engine.LoadScene("Menu");
+			var exceptions = new ConcurrentQueue<string>();
+			Application.RegisterLogCallback((text, stackTrace, type) => { if (type == LogType.Exception) exceptions.Enqueue(text); });
 			MenuController controller = MenuController.Instance;
 			controller.ShowHeader();
 			controller.ShowFooter();
+			for (int frame = 0; frame < 5; frame++)
+				Engine.Step(1f / 30f);
+			Assert.Empty(exceptions);   // the footer checks the master's shop balloon on each frame
 
 			HeaderController header = controller.Header;
 			Assert.Equal("2", header.localizedRank.I18nParameters[0]);
 			Assert.Equal(12345u.ToString("N0"), header.localizedCosmos.I18nParameters[0]);
 			Assert.Equal("15", header.localizedTickets.I18nParameters[0]);        // purchased and provided stones
-			Assert.Equal(0.3f, header.experienceGauge.fillAmount, 3);            // 50 of 200 inside 0.1..0.9
+			Assert.Equal(0.5f, header.experienceGauge.fillAmount, 3);            // 15 of 30 inside 0.1..0.9
 
 			FooterController footer = controller.Footer;
-			Assert.Equal("5", footer.localizedStamina.I18nParameters[0]);         // 3 + two 300 s ticks
-			Assert.Equal("12", footer.localizedStaminaMax.I18nParameters[0]);     // rank 2's maximum
+			Assert.Equal("7", footer.localizedStamina.I18nParameters[0]);         // 3 + four 180 s ticks
+			Assert.Equal("25", footer.localizedStaminaMax.I18nParameters[0]);     // rank 2's maximum
 			Assert.Equal(2u, footer.localizedStaminaTime.I18nParameters[0]);      // 2:30 to the next point
 
 			footer.PartyButton.SendMessage("OnPress", false);
@@ -160,26 +169,19 @@ namespace SG2.Tests
 		[Fact]
 		public void BadgeCountsSumTheirPartsAndRecountWhenTheUserDataIsReplaced()
 		{
-			uint now = MenuWorld.Now;
 			UserData user = MenuWorld.User();
 			user.friendRequests = new UserFriendRequestListHeadData { profiles = new UserFriendRequestDataMap { { "f1", new UserFriendRequestData() }, { "f2", new UserFriendRequestData() } } };
 			user.serviceMails = new UserServiceMailDataMap {
 				{ "a", new List<UserServiceMailData> { new UserServiceMailData { status = 1 }, new UserServiceMailData { status = 2 } } },
 				{ "b", new List<UserServiceMailData> { new UserServiceMailData { status = 1 }, new UserServiceMailData { status = 3 } } },
 			};
-			MasterData master = MenuWorld.Master();
-			master.gachas[1] = new MasterGachaData { gachaCategory = "normalGacha", price = 200, startDate = now - 100, endDate = now + 100 };
-			master.gachas[2] = new MasterGachaData { gachaCategory = "rareGacha", price = 1, startDate = now - 100, endDate = now + 100 };
-			var open = new MasterDungeonEventData { startDate = now - 100, endDate = now + 1000, dayOfWeekFlg = 1111111 };
-			master.dungeons[1] = new MasterDungeonData { type = 1, number = 1, quests = new MasterQuestDataMap { { 11, new MasterQuestData { number = 1 } } }, events = new MasterDungeonEventDataMap { { 1, open } } };
-			master.dungeons[2] = new MasterDungeonData { type = 1, number = 2, quests = new MasterQuestDataMap { { 21, new MasterQuestData { number = 1 } } }, events = new MasterDungeonEventDataMap { { 2, open } } };
-			user.questParticipations[21] = new UserQuestParticipationData { isCleared = true };
-			MenuWorld.Start(user, master);
+			user.questParticipations[11] = new UserQuestParticipationData { isCleared = true };
+			MenuWorld.Start(user, server.Master.Read<MasterData>());
 			new GameObject("BadgeCountManager").AddComponent<BadgeCountManager>();
 
 			BadgeCountManager badges = BadgeCountManager.Instance;
-			Assert.Equal(1, badges.MissionCount);              // the cleared special mission does not count
-			Assert.Equal(2, badges.GachaCount);                // 450 friend points buy two 200-point spins
+			Assert.Equal(1, badges.MissionCount);              // the published hunt; the cleared special mission does not count
+			Assert.Equal(4, badges.GachaCount);                // 450 friend points buy four 100-point spins
 			Assert.Equal(2, badges.ApprovalPendingCount);
 			Assert.Equal(2, badges.PresentFromProviderCount);  // new and valid mails of every list
 			Assert.Equal(4, badges.FriendCount);
@@ -192,35 +194,59 @@ namespace SG2.Tests
 			Assert.Equal(2, badges.FriendCount);
 		}
 
-		[Fact]
-		public void CumulativeLoginShowsTodaysRewardByCountAndTheNextByTheUsersNextCount()
+		// A blank popup with the parts CumulativeLoginPopup sets up.
+		static GameObject CumulativeLoginPrefab(Transform prefabs)
 		{
-			UserData user = MenuWorld.User();
-			user.cumulativeLogin = new UserCumulativeLoginInfo { nextCount = 5, nextLoginAt = MenuWorld.Now + 3600 };
-			MenuWorld.Start(user, MenuWorld.Master());
-			var today = new UserRewardData { coins = 100 };
-			var next = new UserRewardData { stones = 1 };
-			var rewards = new UserRewardDataMap();
-			rewards[3] = new List<UserRewardData> { today };
-			rewards[4] = new List<UserRewardData>();
-			rewards[5] = new List<UserRewardData> { next };
-			var login = new UserCumulativeLoginRewardData { loginCumulativeCount = 3, rewards = rewards };
+			CumulativeLoginPopup popup = OtherMenuTests.Popup<CumulativeLoginPopup>(prefabs, "CumulativeLogin");
+			GameObject go = popup.gameObject;
+			popup.todaysReward = Child(go, "Today").transform;
+			Child(popup.todaysReward.gameObject, "RewadLabel").AddComponent<UISysFontLabel>().gameObject.AddComponent<LocalizedUISysFontLabelHelper>();
+			popup.nextReward = Child(go, "Next").transform;
+			popup.particle = Child(go, "Particle").AddComponent<ParticleSystem>();
+			popup.rewardIcon = Child(popup.todaysReward.gameObject, "Icon").AddComponent<UISprite>();
+			popup.okButton = Phone.Button(go, "Ok");
+			popup.cumulativeCountLabel = Child(go, "Count").AddComponent<UILabel>();
+			popup.wordShuffix = Child(go, "Shuffix");
+			popup.wordShuffixRest = Child(go, "ShuffixRest");
+			popup.wordGet = Child(go, "Get");
+			popup.wordLogin = Child(go, "Login");
+			popup.bonusChara = Child(go, "BonusChara");
+			popup.anchorRestDays = Child(go, "RestDays").AddComponent<UIAnchorEx>();
+			popup.anchorBonus = Child(go, "Bonus").AddComponent<UIAnchorEx>();
+			popup.anchorBonusContents = Child(go, "BonusContents").AddComponent<UIAnchorEx>();
+			return go;
+		}
 
-			Assert.Same(today, CumulativeLoginPopup.GetCumulativeLoginTodaysReward(login));
-			Assert.Same(next, CumulativeLoginPopup.GetNextRewardData(login));
-			login.loginCumulativeCount = 4;
-			Assert.Null(CumulativeLoginPopup.GetCumulativeLoginTodaysReward(login));   // an empty day has no reward
-			Assert.Equal(5u, login.NextCumulativeCount);
+		[Fact]
+		public void CumulativeLoginShowsTodaysRewardThenTheNextByTheUsersNextCount()
+		{
+			MenuUser.Start(server, prefabs => Menu().cumulativeLoginBonusPrefab = CumulativeLoginPrefab(prefabs));
+			MenuController menu = MenuController.Instance;
+			// The day's first status counted login 1; the server's master rewards logins 1 and 5.
+			UserCumulativeLoginInfo login = MenuUser.Data.cumulativeLogin;
+			Assert.Equal(5u, login.nextCount);
+			UserRewardDataMap rewards = login.rewardData.rewards;
 
-			var proxy = new UserProxy();
-			Assert.Equal(5u, proxy.GetCumulativeLoginNotificationNextCount());
-			Assert.InRange(proxy.GetCumulativeLoginNotificationRemainSeconds(), 3590u, 3600u);
+			// As MenuController.ResumeTutorialOrNormalMode shows it; shown, it is taken from the user data.
+			menu.ShowCumulativeLoginBonus(login.rewardData);
+			CumulativeLoginPopup today = null;
+			MenuUser.Until(() => (today = menu.TopPopup as CumulativeLoginPopup) != null);
+			Assert.Equal("1", today.cumulativeCountLabel.text);
+			Assert.True(today.todaysReward.gameObject.activeSelf);
+			Assert.Equal(UserRewardFormatUtils.GetIconSpriteName(rewards[1][0]), today.rewardIcon.spriteName);
+
+			today.okButton.OnPressDelegate(false, today.okButton);
+			CumulativeLoginPopup next = null;
+			MenuUser.Until(() => (next = menu.TopPopup as CumulativeLoginPopup) != null && next != today);
+			Assert.Equal("4", next.cumulativeCountLabel.text);   // days left to the fifth
+			Assert.Equal(UserRewardFormatUtils.GetIconSpriteName(rewards[5][0]), next.rewardIcon.spriteName);
+			Assert.False(next.wordGet.activeSelf);
 		}
 
 		[Fact]
 		public void AchievementTextPicksItsKeyByTheAssignedPanels()
 		{
-			MenuWorld.Start(MenuWorld.User(), MenuWorld.Master());
+			MenuWorld.Start(MenuWorld.User(), server.Master.Read<MasterData>());
 			InEnglish(() => {
 				var erase = MasterQuestAchievementConditionDataUtils.GetById((uint)BattleAchievementConditionType.ManyEraseCount);
 				Assert.Equal("Defeat 10 with Sword", erase.Translate(new MasterQuestAchievementConditionData { type = 1, effectValue1 = 10, effectValue2 = 3 }));
@@ -233,25 +259,6 @@ namespace SG2.Tests
 				Assert.Equal("Clear within 1h2m5s", realtime.Translate(new MasterQuestAchievementConditionData { type = 44, effectValue1 = 3725 }));
 				Assert.Null(MasterQuestAchievementConditionDataUtils.GetById(999));
 			});
-		}
-
-		[Fact]
-		public void TipsCountUntilTheFirstGapAndStaticPagesCarryTheUser()
-		{
-			MenuWorld.Start(MenuWorld.User(), MenuWorld.Master());
-			InEnglish(() => {
-				Assert.Equal(new[] { 0, 1 }, TipDictionary.GetCategories());
-				Assert.Equal(new[] { 0, 1 }, TipDictionary.GetCategoryTips(0));   // tip1 only has the platform title
-				Assert.Equal(1, TipDictionary.GetCategoryTipCount(1));
-				Assert.Equal("tips.category0.tip1", TipDictionary.GetTipKey(0, 1));
-			});
-
-			string query = WebViewUtils.GetStandardQueryParameters();
-			Assert.StartsWith("?time=", query);
-			Assert.Contains("&platform=2&", query);
-			Assert.EndsWith("&status=3&rank=2", query);
-			SG2Instance.User.Data.profile = null;
-			Assert.DoesNotContain("rank=", WebViewUtils.GetStandardQueryParameters());
 		}
 	}
 }

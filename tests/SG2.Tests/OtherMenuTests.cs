@@ -34,7 +34,7 @@ namespace SG2.Tests
 			server = fixture.Server;
 		}
 
-		static T Popup<T>(Transform prefabs, string name) where T : SimplePopup
+		internal static T Popup<T>(Transform prefabs, string name) where T : SimplePopup
 		{
 			GameObject go = Phone.Child(prefabs.gameObject, name);
 			Phone.Child(go, "Panel").AddComponent<UIPanelAlphaEx>();
