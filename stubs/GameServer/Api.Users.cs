@@ -114,7 +114,8 @@ namespace GameServer
 			return a;
 		}
 
-		// The starting characters that the chosen group names, in the first party.
+		// The starting characters that the chosen group names, in the first party; its leader leads the others too:
+		// each party has a leader (MenuTutorialController.CheckIsFortifyDone reads them all).
 		void Register(Account a, uint group, uint now)
 		{
 			MasterInitialCharacterGroupGrantData grant;
@@ -124,6 +125,7 @@ namespace GameServer
 				string id = AddCharacter(a, grant.characterIds[i], 1, null, now);
 				if (i < Common.numPartyCharacters) a.Data.party[i] = id;
 			}
+			for (uint party = 1; party < Common.maxParties; party++) a.Data.party[(int)(party * Common.numPartyCharacters)] = a.Data.party[0];
 			a.Data.profile.status = 2;
 		}
 

@@ -1,29 +1,29 @@
+using System.Collections.Concurrent;
 using UnityEngine;
 using Xunit;
 
 namespace SG2.Tests
 {
-	// Job 23: where the menu and quest tutorials start again and when they are over.
+	// Job 23: where the menu and quest tutorials start again and when they are over, on the server stand-in's tutorial dungeon.
+	[Collection("GameServer")]
 	public class TutorialTests
 	{
-		// The tutorial dungeon of three quests, the first `cleared` of them cleared; the party leader has `experience`.
-		static MenuTutorialController MenuTutorial(string nickName, int cleared, uint experience)
+		readonly GameServer.Server server;
+
+		public TutorialTests(GameServerFixture fixture)
 		{
-			MasterData master = MenuWorld.Master();
-			master.characters[101] = new MasterCharacterData { number = 1, maxLevel = 1 };
-			var dungeon = new MasterDungeonData { type = 0, number = 1, quests = new MasterQuestDataMap(), events = new MasterDungeonEventDataMap() };
-			dungeon.events[1] = new MasterDungeonEventData { startDate = MenuWorld.Now - 100, endDate = MenuWorld.Now + 1000, dayOfWeekFlg = 1111111 };
-			master.dungeons[1] = dungeon;
-			UserData user = MenuWorld.User();
-			user.profile.nickName = nickName;
-			for (uint i = 1; i <= 3; i++)
-			{
-				dungeon.quests[i] = new MasterQuestData { number = i };
-				if (i <= cleared) user.questParticipations[i] = new UserQuestParticipationData { isCleared = true };
-			}
-			user.deck["a"] = new UserCharacterData { characterId = 101, level = 1, experiencePoints = experience };
-			user.party.AddRange(new[] { "a", "", "", "" });
-			MenuWorld.Start(user, master);
+			server = fixture.Server;
+		}
+
+		// A new user of the server with the first `cleared` tutorial quests cleared; the party leader has `experience`.
+		MenuTutorialController MenuTutorial(string nickName, uint cleared, uint experience)
+		{
+			MenuUser.Start(server, null, user => {
+				if (nickName != null) user.profile.nickName = nickName;
+				for (uint questId = 1; questId <= cleared; questId++)
+					user.questParticipations[questId] = new UserQuestParticipationData { isCleared = true };
+				user.deck[user.party[0]].experiencePoints = experience;
+			});
 			var tutorial = new GameObject("Tutorial").AddComponent<MenuTutorialController>();
 			tutorial.Initialize();
 			return tutorial;
@@ -32,16 +32,24 @@ namespace SG2.Tests
 		[Fact]
 		public void MenuTutorialResumesAtTheStageOfTheClearedTutorialQuests()
 		{
+			// A new user has no nickname yet and starts with the story; back from it, the tutorial counts it finished.
 			MenuTutorialController tutorial = MenuTutorial(null, 0, 0);
+			Assert.Null(MenuUser.Data.profile.nickName);
 			Assert.True(tutorial.IsEnabled);
 			Assert.Equal((int)TutorialController.State.STORY, tutorial.Index);
+			var log = new ConcurrentQueue<string>();
+			Application.RegisterLogCallback((text, stackTrace, type) => log.Enqueue(text));
+			tutorial.RaiseEvent(MenuTutorialEvent.OnStoryDidFinish, null);   // as TutorialStoryScreen.StartTutorialQuest raises it
+			Assert.Contains(log, line => line.StartsWith("Countly: tutorial.finish_story "));
 
 			tutorial = MenuTutorial("Tester", 1, 0);
 			Assert.Equal((int)TutorialController.State.MATERIAL, tutorial.Index);
 			Assert.Equal(0u, tutorial.StepIndex);   // the leader is not fortified yet
 			Assert.Equal(1u, MenuTutorial("Tester", 1, 30).StepIndex);
 
-			tutorial = MenuTutorial("Tester", 3, 0);
+			// Both tutorial quests cleared: the nickname is asked while there is none, then the tutorial is over.
+			Assert.Equal((int)TutorialController.State.NICKNAME, MenuTutorial(null, 2, 0).Index);
+			tutorial = MenuTutorial("Tester", 2, 0);
 			Assert.False(tutorial.IsEnabled);
 			Assert.Equal(-1, tutorial.Index);
 			Assert.False(tutorial.Resume());
