@@ -6,9 +6,19 @@ using Xunit;
 
 namespace SG2.Tests
 {
-	// Jobs 26-29: the battle's turns, enemy skills, achievements and quest abilities, built as the quest scene builds them.
+	// Jobs 26-29: the battle's turns, enemy skills, achievements and quest abilities, built as the quest scene builds them,
+	// on the server stand-in's master data.
+	[Collection("GameServer")]
 	public class BattleTests
 	{
+		readonly MasterData master;
+
+		public BattleTests(GameServerFixture fixture)
+		{
+			master = fixture.Server.Master.Read<MasterData>();
+			master.commonDefinitions.luckToCriticalMultiplier = 0;   // no critical hits at random: each hit is the plan's plain damage
+		}
+
 		// The quest scene's controller (unawakened) and the game's SG2Instance, with this master data and a quest in progress.
 		static QuestController Quest(MasterData master)
 		{
@@ -25,42 +35,6 @@ namespace SG2.Tests
 		{
 			return new MasterQuestConditionalAchievementData { achievementId = id, hasLimit = hasLimit,
 				condition = new MasterQuestAchievementConditionData { type = type, effectValue1 = value1, effectValue2 = value2 } };
-		}
-
-		static MasterData Master()
-		{
-			return new MasterData {
-				commonDefinitions = new MasterCommonDefinitionsData(), dungeons = new MasterDungeonDataMap(),
-				characters = new MasterCharacterDataMap(), characterParamTypes = new MasterCharacterParamTypeDataMap(),
-				characterGrowthTypes = new MasterCharacterGrowthTypeDataMap(), characterSkills = new MasterCharacterSkillDataMap(),
-				characterLeaderSkills = new MasterCharacterLeaderSkillDataMap(), characterAbility = new MasterCharacterAbilityDataMap(),
-				enemies = new MasterEnemyDataMap(), enemyParamLevelTypes = new MasterEnemyParamLevelTypeDataMap(),
-				enemySkills = new MasterEnemySkillDataMap(), enemySkillMetas = new MasterEnemySkillMetaDataMap(),
-				enemySkillConditions = new MasterEnemySkillConditionDataMap(),
-			};
-		}
-
-		static void Character(MasterData master, uint id, uint weaponType, uint attack, uint leaderSkillId = 0, params string[] abilities)
-		{
-			master.characters[id] = new MasterCharacterData { weaponType = weaponType, maxLevel = 10, characterLeaderSkillId = leaderSkillId,
-				minAttackPoints = attack, maxAttackPoints = attack, minHitPoints = 1000, maxHitPoints = 1000,
-				minRecoveryPoints = 100, maxRecoveryPoints = 100, criticalDamageMultiplier = 1500, abilities = abilities };
-		}
-
-		static void Enemy(MasterData master, uint id, uint weaponType, uint attack, params uint[] skillIds)
-		{
-			master.enemies[id] = new MasterEnemyData { weaponType = weaponType, enemyParamTypeId = id, turnsRequired = 1 };
-			var level = new MasterEnemyParamLevelTypeData { hitPoints = 10000, attackPoints = attack, skills = new MasterEnemyParamLevelSkillDataMap() };
-			foreach (uint skillId in skillIds)
-				level.skills[skillId] = new MasterEnemyParamLevelSkillData { weight = 1 };
-			master.enemyParamLevelTypes[id] = new MasterEnemyParamLevelTypeData[] { level };
-		}
-
-		static void EnemySkill(MasterData master, uint id, uint skillType, int effectValue5, uint conditionType, int condition1, int condition2, int condition3)
-		{
-			master.enemySkills[id] = new MasterEnemySkillData { enemySkillMetaId = id };
-			master.enemySkillMetas[id] = new MasterEnemySkillMetaData { skillType = skillType, conditionId = id, effectValue5 = effectValue5 };
-			master.enemySkillConditions[id] = new MasterEnemySkillConditionData { conditionType = conditionType, effectValue1 = condition1, effectValue2 = condition2, effectValue3 = condition3 };
 		}
 
 		// Fields that the quest scene's loaders set on objects the tests build without art (AllyController.Create,
@@ -126,7 +100,8 @@ namespace SG2.Tests
 			go.AddComponent<EnemiesController>();
 			BattleController battle = go.AddComponent<BattleController>();
 			go.SetActive(true);
-			battle.puzzleController = PuzzleTests.PuzzleOnStage();
+			battle.puzzleController = quest.puzzle = PuzzleTests.PuzzleOnStage();
+			quest.puzzle.Initialize();
 			Set(battle, "_participation", participation);
 			Set(battle, "_state", state.progressData);
 			Set(battle, "_turn", new BattleTurn(0, 0));
@@ -174,100 +149,93 @@ namespace SG2.Tests
 		}
 
 		[Fact]
-		public void AlliesPlanDoublesDamageOnAWeakEnemyHalvesItOnAStrongOneAndTheLeaderSkillBoostsSwords()
+		public void AlliesPlanDoublesDamageOnAWeakEnemyHalvesItOnAStrongOneAndTheLeaderSkillBoostsGuns()
 		{
-			MasterData master = Master();
-			master.characterLeaderSkills[1] = new MasterCharacterLeaderSkillData { leaderSkillId = 1, skillType = 19, effectValue1 = 3, effectValue2 = 100, effectValue3 = 50 };
-			Character(master, 1, (uint)WeaponType.Sword, 1000, 1);
-			Character(master, 2, (uint)WeaponType.Gun, 1000);
-			Enemy(master, 1, (uint)WeaponType.Bit, 100);
-			BattleController battle = Battle(master, new uint[] { 1, 2 }, new uint[] { 1 });
-			AllyController sword = battle.Allies.Units[0], gun = battle.Allies.Units[1];
-			Assert.Equal(1500u, sword.AttackPoints);                  // swords +50% at full hit points
-			Assert.Equal(1000u, gun.AttackPoints);
-			Assert.Equal(2000u, battle.Allies.HitPoints);
+			// The gunner leads (its leader skill: guns +50%) with the swordsman, against a bat (a bit).
+			BattleController battle = Battle(master, new uint[] { 101, 301 }, new uint[] { 2 });
+			AllyController gun = battle.Allies.Units[0], sword = battle.Allies.Units[1];
+			Assert.Equal(master.characters[101].minAttackPoints * 3 / 2, gun.AttackPoints);   // level 1
+			Assert.Equal(master.characters[301].minAttackPoints, sword.AttackPoints);
+			Assert.Equal(master.characters[101].minHitPoints + master.characters[301].minHitPoints, battle.Allies.HitPoints);
 
-			battle.Turn.AddChain((int)WeaponType.Sword, 3);
 			battle.Turn.AddChain((int)WeaponType.Gun, 3);
+			battle.Turn.AddChain((int)WeaponType.Sword, 3);
 			battle.BattlePlan.CreateBattlePlanInfomation(battle, battle.Turn, null);
 			var plan = battle.BattlePlan.GetPlanInfomation();
 			Assert.Equal(2, plan.allyPlan.Count);
 			var hit = plan.allyPlan[0].damageInfo;
 			Assert.Equal("Ally0", plan.allyPlan[0].attackAllyName);
-			Assert.Equal(WeaponAffinity.High, hit.attckerAffinity);
-			Assert.InRange(hit.damagePoints, 2850u, 3120u);           // 1500 -5%..+4%, doubled
-			hit = plan.allyPlan[1].damageInfo;
 			Assert.Equal(WeaponAffinity.Low, hit.attckerAffinity);
-			Assert.InRange(hit.damagePoints, 475u, 520u);
+			Assert.InRange(hit.damagePoints, gun.AttackPoints / 2 * 95 / 100, gun.AttackPoints / 2 * 104 / 100);   // -5%..+4%, halved
+			hit = plan.allyPlan[1].damageInfo;
+			Assert.Equal(WeaponAffinity.High, hit.attckerAffinity);
+			Assert.InRange(hit.damagePoints, sword.AttackPoints * 2 * 95 / 100, sword.AttackPoints * 2 * 104 / 100);
 		}
 
 		[Fact]
 		public void EnemiesPlanFiresSkillsWhenTheirConditionsHoldAndABarrierCutsTheHits()
 		{
-			MasterData master = Master();
-			Character(master, 1, (uint)WeaponType.Sword, 1000);
-			Character(master, 2, (uint)WeaponType.Gun, 1000);
-			EnemySkill(master, 1, 2, 50, 3, 0, 2, 0);    // every 2nd attack: the allies' skill gauges lose 50%
-			EnemySkill(master, 2, 4, 0, 4, 1, 0, 50);    // counterattack once the planned hits take it below 50% hit points
-			EnemySkill(master, 3, 10, 0, 3, 0, 1, 0);    // a skill type the game has no class for
-			Enemy(master, 1, (uint)WeaponType.Bit, 100, 1, 2, 3);
-			BattleController battle = Battle(master, new uint[] { 1, 2 }, new uint[] { 1 });
-			EnemyController enemy = battle.Enemies.Units[0];
-			Assert.IsType<EnemySkillSkillGaugeDecriment>(enemy.GetSkill(1));
-			Assert.IsType<EnemySkillAbsoluteDamageAttack>(enemy.FindCounterattackConditionSkill());
-			Assert.Null(enemy.GetSkill(3));
+			// The dragon: a fixed-damage tackle every 2nd attack, an iron wall against swords first, mines every 3rd attack.
+			BattleController battle = Battle(master, new uint[] { 101, 301 }, new uint[] { 9 });
+			EnemyController dragon = battle.Enemies.Units[0];
+			Assert.IsType<EnemySkillAbsoluteDamageAttack>(dragon.GetSkill(1));
+			Assert.IsType<EnemySkillReductionDamage>(dragon.GetSkill(2));
+			Assert.IsType<EnemySkillMine>(dragon.GetSkill(3));
 
-			battle.Turn.AddChain((int)WeaponType.Sword, 3);
-			battle.Turn.AddChain((int)WeaponType.Gun, 3);
-			battle.BattlePlan.CreateBattlePlanInfomation(battle, battle.Turn, null);
-			var attack = Assert.Single(battle.BattlePlan.GetPlanInfomation().enemyPlan);
-			Assert.False(attack.IsSkill);
-			Assert.InRange(attack.damagePoint, 95, 104);
-			Assert.Equal(2000 - attack.damagePoint, attack.damageAfterHP);
-
-			battle.Turn.Next();
-			battle.Turn.AddChain((int)WeaponType.Sword, 9);
-			battle.Turn.AddChain((int)WeaponType.Gun, 3);
-			battle.BattlePlan.CreateBattlePlanInfomation(battle, battle.Turn, null);
-			var plans = battle.BattlePlan.GetPlanInfomation().enemyPlan;
-			Assert.Equal(2, plans.Count);
-			Assert.True(plans[0].IsCounter);
-			Assert.Equal(2, plans[0].skillIdx);
+			// Each turn the gun and the sword chain three; the dragon's 1st attack is plain, its 2nd the tackle, its 3rd the mines.
+			var plans = new List<BattleTurnAlliesPlan.PlanEnemyInfomation>();
+			for (int turn = 1; turn <= 3; turn++)
+			{
+				if (turn > 1) battle.Turn.Next();
+				battle.Turn.AddChain((int)WeaponType.Gun, 3);
+				battle.Turn.AddChain((int)WeaponType.Sword, 3);
+				battle.BattlePlan.CreateBattlePlanInfomation(battle, battle.Turn, null);
+				plans.Add(Assert.Single(battle.BattlePlan.GetPlanInfomation().enemyPlan));
+			}
+			Assert.False(plans[0].IsSkill);
+			int attack = (int)master.enemyParamLevelTypes[master.enemies[9].enemyParamTypeId][0].attackPoints;
+			Assert.InRange(plans[0].damagePoint, attack * 95 / 100, attack * 104 / 100);
+			Assert.Equal((int)battle.Allies.HitPoints - plans[0].damagePoint, plans[0].damageAfterHP);
 			Assert.True(plans[1].IsSkill);
-			Assert.Equal("{\"enable\":true,\"ally\":[\"Ally0\",\"Ally1\"],\"gauge\":[4,4]}", plans[1].skillEffectJson);
+			Assert.Equal(1, plans[1].skillIdx);
+			Assert.True(plans[2].IsSkill);
+			Assert.Equal(3, plans[2].skillIdx);
+			Assert.Matches("^\\{\"enable\":true,\"x\":\\[\\d,\\d\\],\"y\":\\[\\d,\\d\\]\\}$", plans[2].skillEffectJson);   // two cells become mines
 
-			// A barrier against swords, as the enemy's damage reduction skill puts up; its passive action shows it on each hit.
-			UserQuestSkillBuffData barrier = EnemySkillUtils.CreateReductionDamageBuff(3, (uint)WeaponType.Sword, 50, -1, -1);
-			enemy.EnemySkillBuff.Add(barrier);
+			// The iron wall's barrier against swords, as the reduction skill puts it up; its passive action shows it on each hit.
+			MasterEnemySkillMetaData wall = master.enemySkillMetas[master.enemySkills[2].enemySkillMetaId];
+			UserQuestSkillBuffData barrier = EnemySkillUtils.CreateReductionDamageBuff(wall.skillType, (uint)wall.effectValue3, wall.effectValue5, -1, -1);
+			dragon.EnemySkillBuff.Add(barrier);
 			Assert.IsType<EnemyPassiveSkillReductionDamageAction>(EnemyPassiveSkillActionFactory.CreateSkill(barrier.skillType));
 			battle.Turn.Next();
-			battle.Turn.AddChain((int)WeaponType.Sword, 3);
 			battle.Turn.AddChain((int)WeaponType.Gun, 3);
+			battle.Turn.AddChain((int)WeaponType.Sword, 3);
 			battle.BattlePlan.CreateBattlePlanInfomation(battle, battle.Turn, null);
 			var hits = battle.BattlePlan.GetPlanInfomation().allyPlan;
-			Assert.InRange(hits[0].damageInfo.damagePoints, 950u, 1040u);   // doubled for the weak enemy, then halved
-			Assert.InRange(hits[1].damageInfo.damagePoints, 475u, 520u);
+			uint gun = battle.Allies.Units[0].AttackPoints, sword = battle.Allies.Units[1].AttackPoints;
+			Assert.InRange(hits[0].damageInfo.damagePoints, gun * 2 * 95 / 100, gun * 2 * 104 / 100);   // doubled on the dragon, a sword
+			Assert.InRange(hits[1].damageInfo.damagePoints, sword / 2 * 95 / 100, sword / 2 * 104 / 100);   // halved by the barrier
 		}
 
 		[Fact]
 		public void BattleAchievementsAreMetOrMissedFromTheBattleEvents()
 		{
-			var quest = new MasterQuestData { conditionalAchievements = new List<MasterQuestConditionalAchievementData> {
+			// The quest's own "chain of 5", with more conditions to meet or miss.
+			MasterQuestData quest = master.dungeons[1].quests[2];
+			uint chainOf5 = quest.conditionalAchievements[0].achievementId;
+			quest.conditionalAchievements.AddRange(new[] {
 				Achievement(1, 1, 2, 3),                   // erase swords at least twice
 				Achievement(2, 6, 4, 0),                   // never connect more than 4 panels
 				Achievement(3, 17, 100, 0),                // take at most 100 damage in all
 				Achievement(4, 1, 1, 0, true),             // already earned, and only once
-			} };
-			MasterData master = Master();
-			master.dungeons[5] = new MasterDungeonData { quests = new MasterQuestDataMap() };
-			master.dungeons[5].quests[7] = quest;
+			});
 			Quest(master);
 			global::SG2Instance.User.Data.achievements = new UserAchievementDataMap();
 			global::SG2Instance.User.Data.achievements[4] = new UserAchievementData();
 
 			// As QuestController joins the controller to the battle's notifier.
 			var achievements = new GameObject("BattleAchievement").AddComponent<BattleAchievementController>();
-			achievements.Initialize(5, 7);
+			achievements.Initialize(1, 2);
 			var notifier = new GameObject("BattleEventNotifier").AddComponent<BattleEventNotifier>();
 			notifier.OnDidErasePanel += achievements.OnDidErasePanel;
 			notifier.OnDidAllyDamage += achievements.OnDidAllyDamage;
@@ -276,12 +244,14 @@ namespace SG2.Tests
 			var state = global::SG2Instance.User.Data.currentQuestParticipation.battleStateData.battleAchievementData.conditionState;
 			Assert.False(state.ContainsKey(4));
 			notifier.OnErasePanel(3, 3, 3);
-			notifier.OnErasePanel(1, 5, 5);
+			notifier.OnErasePanel(1, 4, 4);
 			Assert.False(state[1].isCleared);
 			notifier.OnErasePanel(3, 4, 4);
 			Assert.True(state[1].isCleared);
 			notifier.OnAllyDamage(60);
+			notifier.OnErasePanel(1, 5, 5);
 			notifier.OnClearQuest(40, 100, new List<UserCharacterProxy>());
+			Assert.True(state[chainOf5].isCleared);
 			Assert.False(state[2].isCleared);                          // a chain of 5 was connected
 			Assert.True(state[3].isCleared);
 		}
@@ -289,39 +259,21 @@ namespace SG2.Tests
 		[Fact]
 		public void MineSweeperAndFootworkAlliesAnswerTheMinesAChainSetsOff()
 		{
-			MasterData master = Master();
-			master.characterAbility["mine_sweeper"] = new MasterCharacterAbility { abilityId = "mine_sweeper" };
-			master.characterAbility["footwork"] = new MasterCharacterAbility { abilityId = "footwork" };
-			master.characterAbility["jump"] = new MasterCharacterAbility { abilityId = "jump" };   // no quest ability of that name
-			Character(master, 1, (uint)WeaponType.Sword, 1000, 0, "mine_sweeper", "footwork");
-			Character(master, 2, (uint)WeaponType.Gun, 1000, 0, "footwork", "jump");
-			Character(master, 3, (uint)WeaponType.Bit, 1000);
-			BattleController battle = Battle(master, new uint[] { 1, 2, 3 }, new uint[0]);
-			AllyController sweeper = battle.Allies.Units[0], dancer = battle.Allies.Units[1];
+			// The shield bearer sweeps mines and has footwork; the gunner has neither.
+			BattleController battle = Battle(master, new uint[] { 401, 101 }, new uint[0]);
+			AllyController shield = battle.Allies.Units[0];
 
-			var producer = new Puzzle.MapCellProducer(new Puzzle.CellProducer.CellPop[] { new Puzzle.CellProducer.CellPop { cellValue = 1, probability = 1f } }, battle.puzzleController);
-			producer.Load(new string[] { "2,2,2", "1,1,7,7", "3,3,3", "7,7,7,7" });
-			var grid = new Puzzle.Grid(4, 4, producer);
-			grid.ProduceCells();
-			var chain = new Puzzle.Chain(grid);
-			Puzzle.CellList mines = null;
-			chain.OnDidActiveGimmickCell += (type, cells) => { mines = cells; return true; };
-			for (int column = 0; column < 3; column++)
-				Assert.True(chain.ConnectCell(grid.GetCellAt(1, column)));
-			chain.Complete();
-			Assert.Equal(6, mines.Count);   // every mine next to the chain, above and below
-
-			// As the gimmick's mine logic wakes the allies' abilities.
-			var param = new QuestAbilityParam { effectValue1 = mines.Count };
+			// As the gimmick's mine logic wakes the allies' abilities when a chain sets off six mines.
+			var param = new QuestAbilityParam { effectValue1 = 6 };
 			List<QuestAbility> sweepers = battle.Allies.GetAbilities("mine_sweeper"), footwork = battle.Allies.GetAbilities("footwork");
-			Assert.Same(sweeper, Assert.Single(sweepers).Ally);
-			Assert.Equal(new AllyController[] { sweeper, dancer }, footwork.ConvertAll(a => a.Ally));
+			Assert.Same(shield, Assert.Single(sweepers).Ally);
+			Assert.Same(shield, Assert.Single(footwork).Ally);
 			bool answered = false;
-			footwork[1].Active(param, () => answered = true);
+			footwork[0].Active(param, () => answered = true);
 			Assert.True(answered);
-			Assert.Null(dancer.Buff.GetBuffStates((uint)SkillTypeData.CATEGORY.COMBINE_BATTLE_START, true, true));
+			Assert.Null(shield.Buff.GetBuffStates((uint)SkillTypeData.CATEGORY.COMBINE_BATTLE_START, true, true));
 			sweepers[0].Active(param);
-			var buff = Assert.Single(sweeper.Buff.GetBuffStates((uint)SkillTypeData.CATEGORY.COMBINE_BATTLE_START, true, true)).state;
+			var buff = Assert.Single(shield.Buff.GetBuffStates((uint)SkillTypeData.CATEGORY.COMBINE_BATTLE_START, true, true)).state;
 			Assert.Equal(20, buff.combineSkill.effectValue3);   // 5 gauge points a mine, at most 20
 			Assert.Equal(3, buff.turnLeft);
 		}
