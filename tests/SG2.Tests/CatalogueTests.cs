@@ -1,11 +1,10 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using Xunit;
 
 namespace SG2.Tests
 {
-	// Job 12: the catalogue, the sorting of character lists and the favourites.
+	// Job 12: the catalogue and the sorting of character lists (PartyTests sends the favourites).
 	public class CatalogueTests
 	{
 		// Four characters of ten levels: (id, number, rarity).
@@ -67,25 +66,6 @@ namespace SG2.Tests
 			proxies.Sort(new CompareCharactersByLevelAndExperienceSorter(new UserPartyProxy(), 0, false));
 			Assert.Equal(new[] { "d", "c", "b", "e", "a" }, proxies.Select(p => p.userCharacterId));   // equal ones by id, descending
 			Assert.True(proxies[3].isFavorite);
-		}
-
-		[Fact]
-		public void FavouritesSentToTheServerSurviveTheRequestAndAnUnknownOneIsNot()
-		{
-			// As CharacterDetailSliderScreen.SendUserCharacterFavoriteSet fills the request.
-			var favourites = new UserCharactersFavoriteDataMap();
-			favourites.Add("a", true);
-			favourites.Add("b", false);
-			var serializer = new SG2ProtoSerializer();
-			var stream = new MemoryStream();
-			serializer.Serialize(stream, new UserCharactersFavoriteSetRequest { userCharactersFavorites = favourites });
-			stream.Position = 0;
-			var back = (UserCharactersFavoriteSetRequest)serializer.Deserialize(stream, null, typeof(UserCharactersFavoriteSetRequest));
-
-			Assert.Equal(2, back.userCharactersFavorites.Count);
-			Assert.True(back.userCharactersFavorites["a"]);
-			Assert.False(back.userCharactersFavorites["b"]);
-			Assert.False(back.userCharactersFavorites["z"]);
 		}
 	}
 }

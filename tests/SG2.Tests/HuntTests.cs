@@ -3,7 +3,7 @@ using Xunit;
 
 namespace SG2.Tests
 {
-	// Hunt trophy exchange (job 20) as HuntTrophyExchangeScreen reads the user's hunt and sends ExecuteExchange.
+	// Hunt (job 20): trophies won through hunt quests, exchanged as HuntTrophyExchangeScreen reads the user's hunt and sends ExecuteExchange.
 	[Collection("GameServer")]
 	public class HuntTests
 	{
@@ -33,22 +33,44 @@ namespace SG2.Tests
 		}
 
 		[Fact]
-		public void TrophyExchangeSpendsTrophiesUpToItsMaximumTimes()
+		public void TrophiesWonInTheHuntAreExchangedUpToTheMaximumTimes()
 		{
-			// Trophies the user has from the hunt event (the stand-in's master data gives none through play).
-			MenuUser.Start(server, null, user => { user.huntDungeonId = Hunt; user.huntScore.trophies = 3; });
+			MenuUser.Start(server, prefabs => MenuTests.Menu().communicationsPrefab = OtherMenuTests.Popup<SimplePopup>(prefabs, "Communications").gameObject);
+			Assert.Equal(0u, new UserProxy().GetHuntTrophies(Hunt));
+
+			// Hunt quests won (as MenuController.StartQuest and WinQuestParticipation send them) until the points pass the
+			// tier that pays trophies; its reward comes in a mail, fetched as the menu does before the present box opens.
+			MasterHuntDungeonData hunt = SG2Instance.Master.Data.dungeons[Hunt].hunt;
+			uint tier = hunt.huntReward.First(x => x.Value.reward.huntTrophies > 0).Key;
+			UserQuestWinAPI win;
+			do
+			{
+				Assert.Null(MenuUser.Run(new UserQuestStartAPI(new UserQuestStartRequest { dungeonId = Hunt, questId = 21 })));
+				win = new UserQuestWinAPI(new UserQuestWinRequest { questId = 21 });
+				Assert.Null(MenuUser.Run(win));
+			}
+			while (MenuUser.Data.huntScore.points < hunt.huntReward[tier].points);
+			Assert.Contains(tier, win.Response.huntPointRewardIds);
 			Assert.Equal(Hunt, new UserProxy().HuntDungeonId);
+			bool synced = false;
+			MenuController.Instance.ContinueUpdateFriendMailsAndServiceMails(ok => synced = ok, false, 0, true, 0);
+			MenuUser.Until(() => synced);
+			string mail = MenuUser.Data.serviceMails.First(m => m.Value[0].reward.huntTrophies > 0).Key;
+			Assert.Null(MenuUser.Run(new ServiceMailOpenAPI(new ServiceMailOpenRequest { uniqueMailId = mail })));
+			uint trophies = hunt.huntReward[tier].reward.huntTrophies;
+			Assert.Equal(trophies, new UserProxy().GetHuntTrophies(Hunt));
 			Assert.Equal(0u, new UserProxy().GetHuntTrophies(Hunt + 1));
 
 			MasterHuntTrophyExchangeProxy proxy = Exchange();
 			Assert.Equal(3u, proxy.maxTimes);
+			int deck = MenuUser.Data.deck.Count;
 			for (uint used = 0; used < proxy.maxTimes; used++)
 			{
 				proxy = Exchange();
 				Assert.Equal(used, proxy.LastTimes);
 				Assert.Null(MenuUser.Run(Send(proxy)));
-				Assert.Equal(3 - (used + 1) * proxy.count, new UserProxy().GetHuntTrophies(Hunt));
-				Assert.Equal(4 + (int)used, MenuUser.Data.deck.Count);
+				Assert.Equal(trophies - (used + 1) * proxy.count, new UserProxy().GetHuntTrophies(Hunt));
+				Assert.Equal(deck + 1 + (int)used, MenuUser.Data.deck.Count);
 			}
 			proxy = Exchange();
 			Assert.True(proxy.IsRecieve);
@@ -56,7 +78,7 @@ namespace SG2.Tests
 
 			// One more is refused and changes nothing.
 			Assert.NotNull(MenuUser.Run(Send(proxy)));
-			Assert.Equal(6, MenuUser.Data.deck.Count);
+			Assert.Equal(deck + 3, MenuUser.Data.deck.Count);
 			Assert.Equal(3u, MenuUser.Data.huntTrophyExchangeHistory[proxy.RewardId].count);
 		}
 	}

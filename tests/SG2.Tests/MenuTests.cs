@@ -79,7 +79,7 @@ namespace SG2.Tests
 		}
 
 		// The Menu scene's controller without its own start (MenuUser loads the user), with its popup container.
-		static MenuController Menu()
+		internal static MenuController Menu()
 		{
 			new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
 			var menu = new GameObject("Menu").AddComponent<OtherMenuController>();
