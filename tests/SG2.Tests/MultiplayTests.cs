@@ -165,6 +165,18 @@ namespace SG2.Tests
 			Assert.Equal(1040u, user.score.coins);
 			Assert.Equal(5, user.deck.Count);
 			Assert.True(user.questParticipations[1].isCleared);
+			// The room's players with the character each took, as LuckBonusScreen and FriendRequstScreen list them; met no one new.
+			string leader = user.party[0];
+			MultiPlayQuestParty member = Assert.Single(win.Response.multiPlayQuestParty);
+			Assert.Equal(user.registry.userId, member.userId.ToString());
+			Assert.Equal(user.deck[leader].characterId, member.characterId);
+			Assert.Null(win.Response.firstMeetingBonus);   // an empty list comes as none
+
+			// CharacterThumbRowContents.ShowCharacterDetailAfterGetLuck: a member's character by its user character id.
+			var find = new MultiPlayCharacterAPI(new MultiPlayCharacterRequest { userId = user.registry.userId, characterId = uint.Parse(leader) });
+			Assert.Null(QuestPlayTests.Run(find));
+			Assert.Equal(user.deck[leader].characterId, find.Response.characterId);
+			Assert.Equal(user.deck[leader].extendedParameter.luck, find.Response.luck);
 			Assert.Null(QuestPlayTests.Run(new MultiPlayQuestStartAPI(new MultiPlayQuestStartRequest { dungeonId = 1, questId = 2, roomId = room.roomId, submitToken = 7 })));
 			Assert.Null(QuestPlayTests.Run(new MultiplayQuestLoseAPI(new MultiPlayQuestLoseRequest { roomId = room.roomId, submitToken = 7 })));
 			Assert.Null(SG2Instance.User.Data.questParticipations[2]);
