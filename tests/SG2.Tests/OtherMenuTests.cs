@@ -23,7 +23,7 @@ namespace SG2.Tests
 		}
 	}
 
-	// Job 22: the review request after a first clear, and the support FAQ with its mail to support.
+	// Job 22: the review request after a first clear, the support FAQ with its mail to support, the serial code and invite screens.
 	[Collection("GameServer")]
 	public class OtherMenuTests
 	{
@@ -180,6 +180,48 @@ namespace SG2.Tests
 			Assert.Contains("body " + AppVersion.GetString() + " " + SystemInfo.deviceModel + " ", mail);
 			Assert.Contains(" ID " + MenuUser.Data.registry.inviteId + ", attachment " + attachment, mail);
 			Assert.False(closed);   // only the close button leads on to the support confirmation
+		}
+
+		// The menu's download popup, blank but for the parts it updates.
+		static GameObject Download(Transform prefabs)
+		{
+			DownloadPopup popup = Popup<DownloadPopup>(prefabs, "Download");
+			popup.loadingLabel = Phone.Child(popup.gameObject, "Loading").AddComponent<UILabel>();
+			popup.percentLabel = Phone.Child(popup.gameObject, "Percent").AddComponent<UILabel>();
+			popup.progressBar = Phone.Child(popup.gameObject, "Bar").AddComponent<UISprite>();
+			popup.balloon = Phone.Child(popup.gameObject, "Balloon");
+			popup.localizedTime = Phone.Child(popup.balloon, "Time").AddComponent<LocalizedUILabelHelper>();
+			popup.localizedTime.gameObject.AddComponent<UILabel>();
+			popup.localizedProgressCounter = popup.percentLabel.gameObject.AddComponent<LocalizedUILabelHelper>();
+			return popup.gameObject;
+		}
+
+		[Fact]
+		public void SerialCodeAndInviteScreensOpenOnceTheirImagesAreDownloaded()
+		{
+			GameObject download = null, serial = null, invite = null;
+			MenuUser.Start(server, prefabs => {
+				Scene(prefabs);
+				download = Download(prefabs);
+				serial = Phone.Child(prefabs.gameObject, "SerialCode");
+				serial.AddComponent<SimpleScreen>();
+				invite = Phone.Child(prefabs.gameObject, "Invite");
+				invite.AddComponent<SimpleScreen>();
+			});
+			MenuController menu = MenuController.Instance;
+			menu.downloadPrefab = download;
+			var other = new GameObject("OtherMain").AddComponent<OtherMainScreen>();
+			other.serialCodePrefab = serial;
+			other.inviteUersPrefab = invite;
+
+			// OtherMainScreen's serial code and invite rows: each screen's images first, then the screen.
+			other.TransitionToSerialCodeScreen();
+			MenuUser.Until(() => menu.Screens.Count == 1);
+			Assert.Same(serial, menu.Screens.Peek().Prefab);
+			other.enabled = true;   // back on the list
+			other.TransitionToInviteScreen();
+			MenuUser.Until(() => menu.Screens.Count == 2);
+			Assert.Same(invite, menu.Screens.Peek().Prefab);
 		}
 	}
 }
