@@ -81,8 +81,9 @@ namespace GameServer
 				var firstMet = new List<uint>();
 				foreach (KeyValuePair<Account, string> player in room.Players)
 				{
-					UserCharacterData taken;
-					if (!player.Key.Data.deck.TryGetValue(player.Value, out taken)) taken = player.Key.Data.deck[player.Key.Data.party[(int)(player.Key.Data.partyIndex * Common.numPartyCharacters)]];
+					UserCharacterData taken;   // the one sent at the start, else the party's leader
+					if (!player.Key.Data.deck.TryGetValue(player.Value, out taken))
+						taken = player.Key.Data.deck[player.Key.Data.party[(int)(player.Key.Data.partyIndex * Common.numPartyCharacters)]];
 					party.Add(new MultiPlayQuestParty { userId = uint.Parse(player.Key.UserId), characterId = taken.characterId, level = taken.level, skillLevel = taken.skillLevel,
 						luck = taken.extendedParameter != null ? taken.extendedParameter.luck : 0 });
 					if (player.Key != c.Account && c.Account.Met.Add(player.Key.UserId)) firstMet.Add(uint.Parse(player.Key.UserId));
