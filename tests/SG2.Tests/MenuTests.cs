@@ -60,6 +60,12 @@ namespace SG2.Tests
 		}
 	}
 
+	// The play mode choice's banner list, as the screen builds its slider.
+	class PlayModeBanners : PlayModeSelectScreen
+	{
+		public List<BannerSlider.IBannerInfo> Banners() { return CreateBannerResourceList(0); }
+	}
+
 	// Jobs 6, 18, 19: the main menu, its cumulative login popup and achievement texts, on the server stand-in's master data.
 	[Collection("GameServer")]
 	public class MenuTests
@@ -155,6 +161,9 @@ namespace SG2.Tests
 			Assert.Equal("7", footer.localizedStamina.I18nParameters[0]);         // 3 + four 180 s ticks
 			Assert.Equal("25", footer.localizedStaminaMax.I18nParameters[0]);     // rank 2's maximum
 			Assert.Equal(2u, footer.localizedStaminaTime.I18nParameters[0]);      // 2:30 to the next point
+
+			// The special mission's banner, on the asset list.
+			Assert.Equal("dungeons/banner/2.png", Assert.Single(new GameObject("PlayModeSelect").AddComponent<PlayModeBanners>().Banners()).TextureResourceId);
 
 			footer.PartyButton.SendMessage("OnPress", false);
 			Assert.Same(partyPrefab, controller.Screens.Peek().Prefab);
