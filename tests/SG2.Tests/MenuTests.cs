@@ -231,9 +231,9 @@ namespace SG2.Tests
 		{
 			MenuUser.Start(server, prefabs => Menu().cumulativeLoginBonusPrefab = CumulativeLoginPrefab(prefabs));
 			MenuController menu = MenuController.Instance;
-			// The day's first status counted login 1; the server's master rewards logins 1 and 5.
+			// The day's first status counted login 1; the server's master rewards logins 1, 2, 5 and 10.
 			UserCumulativeLoginInfo login = MenuUser.Data.cumulativeLogin;
-			Assert.Equal(5u, login.nextCount);
+			Assert.Equal(2u, login.nextCount);
 			UserRewardDataMap rewards = login.rewardData.rewards;
 
 			// As MenuController.ResumeTutorialOrNormalMode shows it; shown, it is taken from the user data.
@@ -247,8 +247,8 @@ namespace SG2.Tests
 			today.okButton.OnPressDelegate(false, today.okButton);
 			CumulativeLoginPopup next = null;
 			MenuUser.Until(() => (next = menu.TopPopup as CumulativeLoginPopup) != null && next != today);
-			Assert.Equal("4", next.cumulativeCountLabel.text);   // days left to the fifth
-			Assert.Equal(UserRewardFormatUtils.GetIconSpriteName(rewards[5][0]), next.rewardIcon.spriteName);
+			Assert.Equal("1", next.cumulativeCountLabel.text);   // days left to the second
+			Assert.Equal(UserRewardFormatUtils.GetIconSpriteName(rewards[2][0]), next.rewardIcon.spriteName);
 			Assert.False(next.wordGet.activeSelf);
 		}
 

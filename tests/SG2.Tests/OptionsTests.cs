@@ -116,18 +116,20 @@ namespace SG2.Tests
 			// A quest start spends stamina (MenuController.StartQuest); the run's end schedules the wait for it.
 			Assert.Null(Phone.Execute(new UserQuestStartAPI(new UserQuestStartRequest { dungeonId = 1, questId = 1 }), "quests_start"));
 			RunAndEnd();
-			EtceteraAndroid.Notification stamina = Assert.Single(EtceteraAndroid.Scheduled.Values);
+			// The stamina wait, and the cumulative login a day after this one (the master rewards login 2).
+			Assert.Equal(2, EtceteraAndroid.Scheduled.Count);
 			uint full = new UserProxy().StaminaFullTimeRemaining;
-			Assert.InRange(stamina.seconds, full, full + 1);
+			Assert.Contains(EtceteraAndroid.Scheduled.Values, n => n.seconds >= full && n.seconds <= full + 1);
+			Assert.Contains(EtceteraAndroid.Scheduled.Values, n => n.title == "local_notifications.cumulative_login.title" && n.seconds > 86000 && n.seconds <= 86400);
 
-			// The next start cancels them; with stamina recovery turned off, the end schedules none.
+			// The next start cancels them; with stamina recovery turned off, the end schedules the login one only.
 			Phone.Start(Phone.DataPath);
 			Assert.True(Phone.LoadUser());
 			var row = Row<NotificationOptionsPanel>("StaminaRecovery", "CumulativeLogin");
 			Tap(row, "StaminaRecovery/Off");
 			Close(row);
 			RunAndEnd();
-			Assert.Empty(EtceteraAndroid.Scheduled);
+			Assert.Equal("local_notifications.cumulative_login.title", Assert.Single(EtceteraAndroid.Scheduled.Values).title);
 		}
 	}
 }
