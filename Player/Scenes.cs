@@ -7,7 +7,7 @@ using SG2;
 
 namespace Player
 {
-	public static class Scenes
+	public static partial class Scenes
 	{
 		public static void Register()
 		{
@@ -35,6 +35,7 @@ namespace Player
 			Singletons(prefabs);
 			EntranceController controller = Controller<EntranceController>("Entrance", prefabs);
 			controller.entrancePrefab = EntranceScreen(prefabs);
+			Defaults(controller, prefabs);
 		}
 
 		static void Menu()
@@ -54,6 +55,7 @@ namespace Player
 			SimpleMessageWithDetailPopup detail = MessagePopup<SimpleMessageWithDetailPopup>(prefabs, "SimpleMessageWithDetail");
 			detail.localizedDetail = Label(detail.gameObject.transform, "Detail");
 			controller.simpleMessageWithDetailPrefab = detail.gameObject;
+			Defaults(controller, prefabs);
 		}
 
 		static void Quest()
@@ -126,6 +128,16 @@ namespace Player
 			controller.progressAnchor = Node(t, "ProgressAnchor").transform;
 			controller.gameOverAnchor = Node(t, "GameOverAnchor").transform;
 			controller.bottomPopupAnchor = Node(t, "BottomPopupAnchor").transform;
+			Battle(battle, prefabs, puzzle);
+			Bundles.Register(prefabs);
+			Defaults(controller, prefabs);
+		}
+
+		// Unity's defaults for what the scene and its prefabs serialize (Bundles.Defaults).
+		static void Defaults(Component controller, Transform prefabs)
+		{
+			Bundles.Defaults(controller.gameObject.transform.root.gameObject);
+			Bundles.Defaults(prefabs.gameObject);
 		}
 
 		// The quest's menu bar: the children its set-up finds by path, and the multiplayer icons' root.
@@ -202,7 +214,7 @@ namespace Player
 
 		static Transform Screen(string name)
 		{
-			GameObject root = new GameObject("UIRoot", typeof(UIRoot));
+			GameObject root = new GameObject("UIRoot", typeof(UIRoot), typeof(UIRootHelper));
 			GameObject camera = Node(root.transform, "Camera", typeof(Camera), typeof(UICamera));
 			camera.tag = "MainCamera";
 			return Node(camera.transform, name).transform;
@@ -216,6 +228,7 @@ namespace Player
 			controller.topPopupContainer = Node(controller.gameObject.transform, "TopPopup").transform;
 			Node(controller.topPopupContainer, "Shade", typeof(UISprite));
 			controller.communicationsPrefab = Node(prefabs, "Communications", typeof(UIPanel), typeof(UIPanelAlphaEx), typeof(SimplePopup));
+			controller.simpleMessagePrefab = MessagePopup<SimpleMessagePopup>(prefabs, "SimpleMessage").gameObject;
 			return controller;
 		}
 

@@ -1,0 +1,131 @@
+// The placeholder bundles' contents, as the art would fill them: each bundle on the asset list holds a blank asset of
+// the kind the code loads from it, under the name it asks for. Motions the battle waits on carry their events.
+using System;
+using Object = UnityEngine.Object;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using SG2;
+
+namespace Player
+{
+	public static class Bundles
+	{
+		static readonly string[] AllyAnimations = { "idle", "run", "attack1", "back", "damage", "damaged", "attack_pose", "skill_attack", "ride_on", "ride", "win", "die" };
+
+		// The server stand-in's placeholder file of an asset is its id's text: the bundle made from it holds the blank asset.
+		public static void Register(Transform prefabs)
+		{
+			if (SG2Instance.MasterAsset == null || SG2Instance.MasterAsset.Data == null) return;
+			foreach (string id in SG2Instance.MasterAsset.Data.files.Keys)
+			{
+				Object asset = Blank(id, prefabs);
+				if (asset != null) Engine.RegisterAssetBundle(Encoding.UTF8.GetBytes("placeholder " + id), asset, asset);
+			}
+		}
+
+		static Object Blank(string id, Transform prefabs)
+		{
+			if (id.StartsWith("sounds/bgm/")) return new AudioClip { name = id.EndsWith("_loop.u3d") ? "bgm_loop" : "bgm" };
+			if (id.StartsWith("characters/") && id.EndsWith("/battle.u3d")) return Character(prefabs);
+			if (id.StartsWith("enemies/")) return Enemy(prefabs);
+			if (id.StartsWith("scenarios/")) return Scenario(prefabs);
+			if (id.StartsWith("effects/")) return Node(prefabs, System.IO.Path.GetFileNameWithoutExtension(id), typeof(ParticleController));
+			return null;
+		}
+
+		static GameObject Character(Transform prefabs)
+		{
+			GameObject go = Node(prefabs, "character");
+			Transform body = Unit(go.transform, AllyAnimations);
+			Node(body, "Weapon", typeof(WeaponController));
+			AllyController ally = go.AddComponent<AllyController>();
+			ally.attackMotion = Motion("damage", "complete");
+			return go;
+		}
+
+		static GameObject Enemy(Transform prefabs)
+		{
+			GameObject go = Node(prefabs, "enemy");
+			Transform body = Unit(go.transform, "idle", "attack1", "damage", "damaged", "die");
+			Node(body.parent, "Target", typeof(BoxCollider));
+			Node(go.transform, "Status");
+			EnemyController enemy = go.AddComponent<EnemyController>();
+			enemy.attackMotion = Motion("damage", "complete");
+			enemy.damageMotion = Motion(null, "complete");
+			enemy.dieMotion = Motion(null, "complete");
+			return go;
+		}
+
+		// Base/Body (a sprite and its animations, each a frame) and Base/Shadow; the body is returned.
+		static Transform Unit(Transform parent, params string[] animations)
+		{
+			Transform b = Node(parent, "Base").transform;
+			Node(b, "Shadow", typeof(UISprite));
+			GameObject body = Node(b, "Body", typeof(UISprite), typeof(UISpriteAnimator));
+			UISpriteAnimator animator = body.GetComponent<UISpriteAnimator>();
+			animator.animations = new UISpriteAnimator.Animation[animations.Length];
+			for (int i = 0; i < animations.Length; i++)
+				animator.animations[i] = new UISpriteAnimator.Animation { name = animations[i], loop = animations[i] == "idle" || animations[i] == "run" || animations[i] == "ride", frames = new UISpriteAnimator.AnimationFrame[] { new UISpriteAnimator.AnimationFrame { spriteName = animations[i] } } };
+			return body.transform;
+		}
+
+		static GameObject Scenario(Transform prefabs)
+		{
+			GameObject go = Node(prefabs, "scenario", typeof(ScenarioController));
+			GameObject atlas = Node(prefabs, "ScenarioAtlas", typeof(UIAtlas));
+			UIAtlas a = atlas.GetComponent<UIAtlas>();
+			a.texture = new Texture2D(64, 64);
+			a.spriteList.Add(new UIAtlas.Sprite { name = "ground", inner = new Rect(0f, 0f, 64f, 64f) });
+			ScenarioLayer layer = Node(go.transform, "ScenarioLayer", typeof(ScenarioLayer)).GetComponent<ScenarioLayer>();
+			layer.atlas = atlas;
+			layer.elements = new ScenarioLayer.ScenarioElement[] { new ScenarioLayer.ScenarioElement { spriteName = "ground" } };
+			return go;
+		}
+
+		// A motion of one empty step: its start and its end each send an event (or none).
+		public static HOTMotionSeq Motion(string onStart, string onComplete)
+		{
+			return new HOTMotionSeq { isSequence = true, loops = 1, tweens = new HOTMotionTween[] { new HOTMotionTween { onStart = onStart, onComplete = onComplete, duration = 0.2f } } };
+		}
+
+		public static HOTMotionSeqPattern Pattern(string id, string onStart, string onComplete)
+		{
+			return new HOTMotionSeqPattern { id = id, motion = Motion(onStart, onComplete) };
+		}
+
+		// Unity never leaves a serialized array, string or [Serializable] field null on a scene or prefab object:
+		// each component under root gets those defaults where it has none.
+		public static void Defaults(GameObject root)
+		{
+			foreach (MonoBehaviour mb in root.GetComponentsInChildren<MonoBehaviour>(true))
+				Fill(mb, 0);
+		}
+
+		static void Fill(object o, int depth)
+		{
+			for (Type type = o.GetType(); type != null && type != typeof(MonoBehaviour) && type != typeof(object); type = type.BaseType)
+				foreach (FieldInfo f in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (f.IsInitOnly || f.IsNotSerialized || !(f.IsPublic || f.IsDefined(typeof(SerializeField), false)) || f.GetValue(o) != null) continue;
+					Type t = f.FieldType;
+					if (t.IsArray) f.SetValue(o, Array.CreateInstance(t.GetElementType(), 0));
+					else if (t == typeof(string)) f.SetValue(o, string.Empty);
+					else if (depth < 7 && t.IsClass && !t.IsAbstract && (t.IsDefined(typeof(SerializableAttribute), false) || t.IsGenericType && t.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>)) && !typeof(Object).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null)
+					{
+						object value = Activator.CreateInstance(t);
+						f.SetValue(o, value);
+						Fill(value, depth + 1);
+					}
+				}
+		}
+
+		internal static GameObject Node(Transform parent, string name, params Type[] components)
+		{
+			GameObject go = new GameObject(name);
+			go.transform.parent = parent;
+			foreach (Type t in components) go.AddComponent(t);
+			return go;
+		}
+	}
+}
