@@ -1,6 +1,7 @@
 // The Quest scene's battle parts: the fields BattleUIController, AlliesController and EnemiesController read, each
 // prefab a blank object carrying the components and named children the code finds; positions and motion patterns.
 using System;
+using System.Reflection;
 using UnityEngine;
 
 namespace Player
@@ -34,8 +35,7 @@ namespace Player
 			ui.chargeCounter._parent = charge;
 
 			AlliesController allies = battle.GetComponent<AlliesController>();
-			GameObject status = Node(prefabs, "AllyStatus", typeof(UIAllyStatus));
-			allies.statusPrefab = status;
+			allies.statusPrefab = Parts(Node(prefabs, "AllyStatus", typeof(UIAllyStatus)).GetComponent<UIAllyStatus>());
 			GameObject name = Node(prefabs, "SkillName", typeof(AllySkillName));
 			name.GetComponent<AllySkillName>().goParent = Node(name.transform, "Parent");
 			name.GetComponent<AllySkillName>().spriteBg = Part<UISlicedSprite>(name.transform, "Background");
@@ -71,18 +71,65 @@ namespace Player
 			Team(enemies);
 		}
 
-		// Where a team of n stands (group n-1, n places) and its motion patterns, each a step whose end completes.
+		// The quest's banners, the tutorial's popup, arrow and tip, and the anchors the banners go under.
+		static void QuestPrefabs(QuestController controller, Transform prefabs)
+		{
+			foreach (Transform anchor in new Transform[] { controller.bannerProgressAnchor, controller.progressAnchor }) anchor.gameObject.AddComponent<UIAnchorEx>();
+			controller.questStartBannerPrefab = Banner<QuestStartBanner>(prefabs, "StartBanner");
+			controller.questBossBannerPrefab = Banner<QuestBossBanner>(prefabs, "BossBanner");
+			controller.questClearBannerPrefab = Banner<QuestClearBanner>(prefabs, "ClearBanner");
+			controller.questClearBannerPrefab.GetComponent<QuestClearBanner>().effectPrefab = Node(prefabs, "ClearEffect", typeof(ParticleController));
+			GameObject progress = Node(prefabs, "ProgressBanner", typeof(UIAnchorExAnimator), typeof(QuestProgressBanner));
+			Node(progress.transform, "bg", typeof(UISprite), typeof(UIStretchEx));
+			Node(progress.transform, "fg", typeof(UIFilledSprite), typeof(UIStretchEx));
+			Part<UISprite>(progress.transform, "human");
+			Label(progress.transform, "text");
+			controller.questProgressBannerPrefab = progress;
+
+			TutorialPopup popup = MessagePopup<TutorialPopup>(prefabs, "TutorialPopup");
+			popup.anchor = popup.gameObject.AddComponent<UIAnchorEx>();
+			popup.localizedDetail = Label(popup.gameObject.transform, "Detail");
+			popup.backgroundStretch = Node(popup.gameObject.transform, "Background", typeof(UISprite), typeof(UIStretchEx)).GetComponent<UIStretchEx>();
+			popup.header = Node(popup.gameObject.transform, "Header");
+			controller.tutorialPopupPrefab = popup.gameObject;
+			GameObject arrow = Node(prefabs, "TutorialArrow", typeof(TutorialArrow));
+			arrow.GetComponent<TutorialArrow>().arrowSprite = Node(arrow.transform, "Arrow", typeof(UISprite), typeof(TweenPosition)).GetComponent<UISprite>();
+			arrow.GetComponent<TutorialArrow>().arrowTween = arrow.GetComponent<TutorialArrow>().arrowSprite.GetComponent<TweenPosition>();
+			controller.tutorialArrowPrefab = arrow;
+			TipPopup tip = MessagePopup<TipPopup>(prefabs, "Tip");
+			tip.localizedDetail = Label(tip.gameObject.transform, "Detail");
+			controller.tipPrefab = tip.gameObject;
+		}
+
+		static GameObject Banner<T>(Transform prefabs, string name) where T : QuestStartBanner
+		{
+			GameObject go = Node(prefabs, name, typeof(T));
+			Node(go.transform, "bg", typeof(UISprite));
+			foreach (string line in new string[] { "upline", "downline", "line1", "line2" }) Node(go.transform, line, typeof(UISprite), typeof(UIAnchorEx), typeof(UIAnchorExAnimator));
+			return go;
+		}
+
+		// Where a team of n stands (group n-1; the enemies' places by number in group 0) and its motion patterns, each a step whose end completes.
 		static void Team<T>(TeamController<T> team, params string[] patterns) where T : class, ITeamUnitController
 		{
 			team.teamPositionGroup = new TeamPositionGroup[6];
 			for (int n = 0; n < 6; n++)
 			{
-				team.teamPositionGroup[n] = new TeamPositionGroup { idlePos = new BattleController.Position[n + 1] };
-				for (int i = 0; i <= n; i++) team.teamPositionGroup[n].idlePos[i] = new BattleController.Position { relative = new Vector2(0.5f, 0.5f), pixel = new Vector2(i * 60, 0) };
+				team.teamPositionGroup[n] = new TeamPositionGroup { idlePos = new BattleController.Position[6] };
+				for (int i = 0; i < 6; i++) team.teamPositionGroup[n].idlePos[i] = new BattleController.Position { relative = new Vector2(0.5f, 0.5f), pixel = new Vector2(i * 60, 0) };
 			}
 			team.hitPointsPos = new Vector2[6];
 			team.motionPatterns = new HOTMotionSeqPattern[patterns.Length];
 			for (int i = 0; i < patterns.Length; i++) team.motionPatterns[i] = Bundles.Pattern(patterns[i], null, "complete");
+		}
+
+		// Each widget field of a blank prefab's component gets a child named after it, carrying that widget.
+		static GameObject Parts(Component c)
+		{
+			foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+				if (typeof(UIWidget).IsAssignableFrom(f.FieldType) && f.GetValue(c) == null)
+					f.SetValue(c, Node(c.gameObject.transform, f.Name, f.FieldType).GetComponent(f.FieldType));
+			return c.gameObject;
 		}
 
 		static GameObject[] Blanks(Transform prefabs, string name, int count, params Type[] components)

@@ -129,6 +129,7 @@ namespace Player
 			controller.gameOverAnchor = Node(t, "GameOverAnchor").transform;
 			controller.bottomPopupAnchor = Node(t, "BottomPopupAnchor").transform;
 			Battle(battle, prefabs, puzzle);
+			QuestPrefabs(controller, prefabs);
 			Bundles.Register(prefabs);
 			Defaults(controller, prefabs);
 		}

@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace SG2.Tests
 {
@@ -64,6 +65,28 @@ namespace SG2.Tests
 			Assert.True(StepUntil(() => SG2Instance.User.Data != null && SG2Instance.User.Data.registry != null));
 			Assert.Equal(token, SG2Instance.UserAccount.AuthToken);
 			Assert.Equal("Entrance", Application.loadedLevelName);
+		}
+
+		// Job 24-26 from the start: the finger plays the first tutorial quest, started through the Player's own scenes.
+		[Fact]
+		public void TheFingerPlaysTheFirstTutorialQuestToItsWin()
+		{
+			string data = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(data);
+			Boot(data);
+			new GameObject("Finger").AddComponent<Player.Finger>();
+			Assert.True(StepUntil(() => Application.loadedLevelName == "Quest"));
+			var clock = Stopwatch.StartNew();
+			while (clock.Elapsed.TotalSeconds < 40 && Application.loadedLevelName == "Quest")
+			{
+				Engine.Step(1f / 30f);
+				Thread.Sleep(1);
+			}
+			// DIAG
+			var list = (System.Collections.IList)typeof(Engine).GetField("coroutines", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+			foreach (object c in list) Console.WriteLine("CO " + c.GetType().GetField("routine", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(c));
+			foreach (MonoBehaviour mb in Object.FindObjectsOfType(typeof(MonoBehaviour))) if (mb.GetType().Name.Contains("Popup") || mb.GetType().Name.Contains("Tutorial") || mb.GetType().Name.Contains("Chaban")) Console.WriteLine("MB " + mb.GetType().Name + " " + mb.gameObject.name + " " + mb.gameObject.activeInHierarchy);
+			Assert.Equal("Menu", Application.loadedLevelName);
 		}
 	}
 }
