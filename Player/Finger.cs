@@ -1,6 +1,9 @@
 // The person at the screen: taps through the first run, each button once it shows and takes touches, as UICamera
 // passes a touch (OnPress down, then up): "touch to start", then the new user's party choice (the first leader,
 // the detail screen's action, "yes" on the confirmation), then the story's skip (the scroll ends) and its "tap to next".
+// In a quest it taps the tutorial's popups and the dialogue's "next", and plays the board when it takes touches:
+// down on a cell, over a chain of three neighbouring cells of one weapon, up, through the board's finger events.
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace Player
@@ -16,14 +19,86 @@ namespace Player
 			DontDestroyOnLoad(gameObject);
 		}
 
+		// The touches of the chain being drawn, one a frame.
+		readonly Queue<object> touches = new Queue<object>();
+		public int chains;
+
 		void Update()
 		{
+			if (Application.loadedLevelName == "Quest")
+			{
+				Quest();
+				return;
+			}
+			touches.Clear();
 			SimpleButton button = Next();
 			if (button == null || !button.enabled || !button.gameObject.activeInHierarchy || !button.collider.enabled || button.OnPressDelegate == null) return;
 			button.gameObject.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
 			button.gameObject.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
 			tapped = true;
 			step++;
+		}
+
+		void Tap(SimpleButton button)
+		{
+			if (button == null || !button.enabled || !button.gameObject.activeInHierarchy || !button.collider.enabled || button.OnPressDelegate == null) return;
+			button.gameObject.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+			button.gameObject.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+		}
+
+		void Quest()
+		{
+			PuzzleController puzzle = (PuzzleController)FindObjectOfType(typeof(PuzzleController));
+			if (touches.Count > 0)
+			{
+				object touch = touches.Dequeue();
+				if (touch is FingerDownEvent) puzzle.GetComponent<FingerDownDetector>().Send((FingerDownEvent)touch);
+				else if (touch is FingerMotionEvent) puzzle.GetComponent<FingerMotionDetector>().Send((FingerMotionEvent)touch);
+				else puzzle.GetComponent<FingerUpDetector>().Send((FingerUpEvent)touch);
+				return;
+			}
+			SimpleMessagePopup popup = ScreenController.Instance == null ? null : ScreenController.Instance.TopPopup as SimpleMessagePopup;
+			if (popup != null)
+			{
+				if (popup.enabled && popup.middleButton != null) Tap(popup.middleButton.GetComponentInChildren<SimpleButton>());
+				return;
+			}
+			ChabanController chaban = (ChabanController)FindObjectOfType(typeof(ChabanController));
+			if (chaban != null && chaban.nextButton != null && chaban.nextButton.gameObject.activeInHierarchy)
+			{
+				Tap(chaban.nextButton);
+				return;
+			}
+			if (puzzle == null || !puzzle.IsInitialized || !puzzle.GetComponent<FingerDownDetector>().enabled) return;
+			List<UIPuzzleCell> chain = Chain(puzzle.PuzzleCells);
+			if (chain == null) return;
+			global::Finger finger = new global::Finger();
+			for (int i = 0; i < chain.Count; i++)
+			{
+				Vector3 p = Camera.main.WorldToScreenPoint(chain[i].transform.position);
+				Vector2 position = new Vector2(p.x, p.y);
+				touches.Enqueue(i == 0 ? (object)new FingerDownEvent { Finger = finger, Position = position } : new FingerMotionEvent { Finger = finger, Position = position });
+			}
+			touches.Enqueue(new FingerUpEvent { Finger = finger });
+			chains++;
+		}
+
+		// Three touchable neighbouring cells of one value, each next to the one before.
+		static List<UIPuzzleCell> Chain(UIPuzzleCell[] cells)
+		{
+			if (cells == null) return null;
+			foreach (UIPuzzleCell a in cells)
+				foreach (UIPuzzleCell b in cells)
+					foreach (UIPuzzleCell c in cells)
+						if (Touchable(a) && Touchable(b) && Touchable(c) && a != c && a.Cell.Value == b.Cell.Value && b.Cell.Value == c.Cell.Value
+							&& a.Cell.HasNeighbour(b.Cell) && b.Cell.HasNeighbour(c.Cell))
+							return new List<UIPuzzleCell> { a, b, c };
+			return null;
+		}
+
+		static bool Touchable(UIPuzzleCell cell)
+		{
+			return cell != null && cell.Cell != null && cell.Cell.Value > 0 && cell.collider.enabled && cell.gameObject.activeInHierarchy;
 		}
 
 		SimpleButton Next()

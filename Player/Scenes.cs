@@ -2,6 +2,8 @@
 // the game's code finds by name or by type. No art, no layout: a prefab or field the code needs gets a blank object
 // carrying only the components and named children the code reads from it.
 using System;
+using System.IO;
+using System.Reflection;
 using UnityEngine;
 using SG2;
 
@@ -14,6 +16,15 @@ namespace Player
 			Engine.RegisterScene("Entrance", Entrance);
 			Engine.RegisterScene("Menu", Menu);
 			Engine.RegisterScene("Quest", Quest);
+			// The game's own resources: the tutorial boards (Resources/<path>.txt, shipped inside the Player).
+			Assembly player = typeof(Scenes).Assembly;
+			foreach (string name in player.GetManifestResourceNames())
+				using (Stream stream = player.GetManifestResourceStream(name))
+				using (MemoryStream bytes = new MemoryStream())
+				{
+					stream.CopyTo(bytes);
+					Engine.RegisterResource(name, new TextAsset(bytes.ToArray()));
+				}
 		}
 
 		// The objects the first scene carries and the game keeps across loads (DontDestroyOnLoad): made once.
@@ -162,12 +173,20 @@ namespace Player
 		// The board: the grid the cells go in, a cell prefab and the chain counter's.
 		static PuzzleController Puzzle(Transform parent, Transform prefabs, BattleController battle)
 		{
-			GameObject go = Node(parent, "Puzzle");
+			GameObject go = Node(parent, "Puzzle", typeof(FingerDownDetector), typeof(FingerMotionDetector), typeof(FingerUpDetector));
 			PuzzleController puzzle = go.AddComponent<PuzzleController>();
 			puzzle.gridContainer = Node(go.transform, "Grid").transform;
 			puzzle.cellPrefab = Node(prefabs, "Cell", typeof(UISprite), typeof(BoxCollider), typeof(UIPuzzleCell));
+			UIPuzzleCell cell = puzzle.cellPrefab.GetComponent<UIPuzzleCell>();
+			cell.lineOverlayPrefab = Node(prefabs, "CellLine", typeof(UISprite));
+			cell.hoverOverlayPrefab = Node(prefabs, "CellHover", typeof(UISprite), typeof(TweenAlpha), typeof(UISpriteAnimator), typeof(UIPuzzleCellSync));
+			cell.effectOverlayPrefab = Node(prefabs, "CellEffect", typeof(UISprite), typeof(UIPuzzleCellEffect));
+			cell.clearEffectPrefabs = new GameObject[8];
+			for (int i = 0; i < cell.clearEffectPrefabs.Length; i++) cell.clearEffectPrefabs[i] = Node(prefabs, "CellClear" + i, typeof(ParticleController));
 			puzzle.chainCountPrefab = Node(prefabs, "ChainCount", typeof(UIPuzzleChainCount));
-			puzzle.cellOverlayLOD = new UIPuzzleCellOverlayLOD[0];
+			Node(puzzle.chainCountPrefab.transform, "Label", typeof(UILabel), typeof(LocalizedUILabelHelper), typeof(TweenAlpha));
+			puzzle.disabledCover = Node(go.transform, "DisabledCover", typeof(UISprite));
+			puzzle.cellOverlayLOD = new UIPuzzleCellOverlayLOD[] { new UIPuzzleCellOverlayLOD { levelEffectPrefab = Node(prefabs, "ChainEffect", typeof(UISprite), typeof(UISpriteAnimator)) } };
 			puzzle.battle = battle;
 			return puzzle;
 		}

@@ -1,5 +1,8 @@
 // Stand-in for the Unity engine: colliders, rigid bodies and Physics. No physics world runs: a ray or a
-// sphere finds nothing, as with no collider in view; bodies keep the forces they are given.
+// sphere is tested against each enabled box collider's world box (unrotated), nearest first; bodies keep the
+// forces they are given.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
 	public struct Ray
@@ -32,6 +35,16 @@ namespace UnityEngine
 	{
 		public Vector3 center;
 		public Vector3 size = Vector3.one;
+
+		// The box in world space: its centre placed by the transform, its size scaled.
+		internal Bounds WorldBox
+		{
+			get
+			{
+				Vector3 s = Vector3.Scale(size, transform.lossyScale);
+				return new Bounds(transform.TransformPoint(center), new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z)));
+			}
+		}
 	}
 
 	public class Rigidbody : Component
@@ -55,8 +68,53 @@ namespace UnityEngine
 
 	public static class Physics
 	{
-		public static RaycastHit[] RaycastAll(Ray ray, float distance, int layerMask) { return new RaycastHit[0]; }
+		public static RaycastHit[] RaycastAll(Ray ray, float distance, int layerMask)
+		{
+			var hits = new List<RaycastHit>();
+			foreach (BoxCollider box in Boxes())
+			{
+				if ((layerMask & (1 << box.gameObject.layer)) == 0) continue;
+				Bounds b = box.WorldBox;
+				// The slabs' test: the ray's span inside the box on each axis, intersected.
+				float near = 0f, far = distance;
+				bool inside = true;
+				float[] os = { ray.origin.x, ray.origin.y, ray.origin.z }, ds = { ray.direction.x, ray.direction.y, ray.direction.z };
+				float[] los = { b.min.x, b.min.y, b.min.z }, his = { b.max.x, b.max.y, b.max.z };
+				for (int axis = 0; axis < 3 && inside; axis++)
+				{
+					float o = os[axis], d = ds[axis], lo = los[axis], hi = his[axis];
+					if (Mathf.Abs(d) < 1e-6f) { inside = o >= lo && o <= hi; continue; }
+					float t1 = (lo - o) / d, t2 = (hi - o) / d;
+					near = Mathf.Max(near, Mathf.Min(t1, t2));
+					far = Mathf.Min(far, Mathf.Max(t1, t2));
+					inside = near <= far;
+				}
+				if (inside) hits.Add(new RaycastHit { collider = box, distance = near, point = ray.origin + ray.direction * near });
+			}
+			hits.Sort((a, b) => a.distance.CompareTo(b.distance));
+			return hits.ToArray();
+		}
 
-		public static Collider[] OverlapSphere(Vector3 position, float radius) { return new Collider[0]; }
+		public static Collider[] OverlapSphere(Vector3 position, float radius)
+		{
+			var found = new List<KeyValuePair<float, Collider>>();
+			foreach (BoxCollider box in Boxes())
+			{
+				Bounds b = box.WorldBox;
+				Vector3 nearest = Vector3.Max(b.min, Vector3.Min(b.max, position));
+				float d = (nearest - position).magnitude;
+				if (d <= radius) found.Add(new KeyValuePair<float, Collider>(d, box));
+			}
+			found.Sort((a, b) => a.Key.CompareTo(b.Key));
+			return found.ConvertAll(p => p.Value).ToArray();
+		}
+
+		static IEnumerable<BoxCollider> Boxes()
+		{
+			foreach (GameObject go in Engine.Live())
+				if (!go.destroyed && go.activeInHierarchy)
+					foreach (BoxCollider box in go.GetComponents<BoxCollider>())
+						if (box.enabled) yield return box;
+		}
 	}
 }

@@ -1,5 +1,5 @@
 // Stand-in for FingerGestures (finger down/motion/up detectors and their events): there is no input device
-// here, so no finger event fires.
+// here; a finger event fires when the one standing in for the touch screen sends it to an enabled detector.
 using System;
 using UnityEngine;
 
@@ -28,14 +28,20 @@ public class FingerUpEvent
 public class FingerDownDetector : MonoBehaviour
 {
 	public event Action<FingerDownEvent> OnFingerDown;
+
+	public void Send(FingerDownEvent e) { if (enabled && OnFingerDown != null) OnFingerDown(e); }
 }
 
 public class FingerMotionDetector : MonoBehaviour
 {
 	public event Action<FingerMotionEvent> OnFingerMove;
+
+	public void Send(FingerMotionEvent e) { if (enabled && OnFingerMove != null) OnFingerMove(e); }
 }
 
 public class FingerUpDetector : MonoBehaviour
 {
 	public event Action<FingerUpEvent> OnFingerUp;
+
+	public void Send(FingerUpEvent e) { if (enabled && OnFingerUp != null) OnFingerUp(e); }
 }
