@@ -53,6 +53,7 @@ namespace Player
 			allies.hpLabel = Part<UILabel>(battle.transform, "HitPoints");
 			allies.maxHPLabel = Part<UILabel>(battle.transform, "MaxHitPoints");
 			allies.chargeSE = new SimpleSE { clipName = "charge" };
+			allies.chargeCountTimer = allies.chargeCountTimerSuperChain = new AnimationCurve(new Keyframe(0f, 0.5f));
 			Team(allies, "knock_back", "win_pose", "die", "recover", "dodge", "attack_pose");
 
 			EnemiesController enemies = battle.GetComponent<EnemiesController>();

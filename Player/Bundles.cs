@@ -63,11 +63,16 @@ namespace Player
 			Transform b = Node(parent, "Base").transform;
 			Node(b, "Shadow", typeof(UISprite));
 			GameObject body = Node(b, "Body", typeof(UISprite), typeof(UISpriteAnimator));
-			UISpriteAnimator animator = body.GetComponent<UISpriteAnimator>();
-			animator.animations = new UISpriteAnimator.Animation[animations.Length];
-			for (int i = 0; i < animations.Length; i++)
-				animator.animations[i] = new UISpriteAnimator.Animation { name = animations[i], loop = animations[i] == "idle" || animations[i] == "run" || animations[i] == "ride", frames = new UISpriteAnimator.AnimationFrame[] { new UISpriteAnimator.AnimationFrame { spriteName = animations[i] } } };
+			Animations(body.GetComponent<UISpriteAnimator>(), animations);
 			return body.transform;
+		}
+
+		// The named animations, a frame each; the standing and running ones loop.
+		public static void Animations(UISpriteAnimator animator, params string[] names)
+		{
+			animator.animations = new UISpriteAnimator.Animation[names.Length];
+			for (int i = 0; i < names.Length; i++)
+				animator.animations[i] = new UISpriteAnimator.Animation { name = names[i], loop = names[i] == "idle" || names[i] == "run" || names[i] == "ride", frames = new UISpriteAnimator.AnimationFrame[] { new UISpriteAnimator.AnimationFrame { spriteName = names[i] } } };
 		}
 
 		static GameObject Scenario(Transform prefabs)

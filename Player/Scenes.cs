@@ -182,9 +182,13 @@ namespace Player
 			cell.hoverOverlayPrefab = Node(prefabs, "CellHover", typeof(UISprite), typeof(TweenAlpha), typeof(UISpriteAnimator), typeof(UIPuzzleCellSync));
 			cell.effectOverlayPrefab = Node(prefabs, "CellEffect", typeof(UISprite), typeof(UIPuzzleCellEffect));
 			cell.clearEffectPrefabs = new GameObject[8];
-			for (int i = 0; i < cell.clearEffectPrefabs.Length; i++) cell.clearEffectPrefabs[i] = Node(prefabs, "CellClear" + i, typeof(ParticleController));
+			for (int i = 0; i < cell.clearEffectPrefabs.Length; i++)
+			{
+				cell.clearEffectPrefabs[i] = Node(prefabs, "CellClear" + i, typeof(UISprite), typeof(UISpriteAnimator));
+				Bundles.Animations(cell.clearEffectPrefabs[i].GetComponent<UISpriteAnimator>(), "CellClear" + i);
+			}
 			puzzle.chainCountPrefab = Node(prefabs, "ChainCount", typeof(UIPuzzleChainCount));
-			Node(puzzle.chainCountPrefab.transform, "Label", typeof(UILabel), typeof(LocalizedUILabelHelper), typeof(TweenAlpha));
+			Node(puzzle.chainCountPrefab.transform, "Label", typeof(UILabel), typeof(LocalizedUILabelHelper), typeof(TweenAlpha)).GetComponent<UILabel>().font = Part<UIFont>(prefabs, "Font");
 			puzzle.disabledCover = Node(go.transform, "DisabledCover", typeof(UISprite));
 			puzzle.cellOverlayLOD = new UIPuzzleCellOverlayLOD[] { new UIPuzzleCellOverlayLOD { levelEffectPrefab = Node(prefabs, "ChainEffect", typeof(UISprite), typeof(UISpriteAnimator)) } };
 			puzzle.battle = battle;
