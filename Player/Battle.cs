@@ -45,7 +45,7 @@ namespace Player
 			allies.skillChargePrefabs = Blanks(prefabs, "SkillCharge", 4, typeof(ParticleController));
 			allies.skillBootPrefabs = Blanks(prefabs, "SkillBoot", 4, typeof(ParticleController));
 			allies.trailLineConfigs = new AllyTrailController.Config[4];
-			for (int i = 0; i < 4; i++) allies.trailLineConfigs[i] = new AllyTrailController.Config { lines = 1, prefab = Node(prefabs, "Trail" + i, typeof(UISprite)) };
+			for (int i = 0; i < 4; i++) allies.trailLineConfigs[i] = new AllyTrailController.Config { lines = 1, prefab = Node(prefabs, "Trail" + i, typeof(ParticleController), typeof(AllyTrailLineController)) };
 			allies.hpGauge = Node(battle.transform, "HitPointsGauge", typeof(UISprite), typeof(ChangingFilledSprite)).GetComponent<ChangingFilledSprite>();
 			allies.hitPointsRedAlert = Part<UIAlliesRedAlert>(battle.transform, "RedAlert");
 			allies.hitPointsRedAlert.up = Node(allies.hitPointsRedAlert.transform, "Up", typeof(UISprite), typeof(UIAnchorEx), typeof(UIStretchEx)).transform;

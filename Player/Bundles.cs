@@ -41,6 +41,8 @@ namespace Player
 			Node(body, "Weapon", typeof(WeaponController));
 			AllyController ally = go.AddComponent<AllyController>();
 			ally.attackMotion = Motion("damage", "complete");
+			// The weapon's hit, its second effect and its blood: bundles on the asset list.
+			ally.effects = "99/1/1,99/1/2,99/1/3";
 			return go;
 		}
 
@@ -64,6 +66,10 @@ namespace Player
 			Node(b, "Shadow", typeof(UISprite));
 			GameObject body = Node(b, "Body", typeof(UISprite), typeof(UISpriteAnimator));
 			Animations(body.GetComponent<UISpriteAnimator>(), animations);
+			// The atlas holds a sprite for each frame (the code measures the body by it).
+			UIAtlas atlas = Node(parent.parent, "Atlas", typeof(UIAtlas)).GetComponent<UIAtlas>();
+			foreach (string name in animations) atlas.spriteList.Add(new UIAtlas.Sprite { name = name, inner = new Rect(0f, 0f, 64f, 64f) });
+			body.GetComponent<UISprite>().atlas = atlas;
 			return body.transform;
 		}
 
