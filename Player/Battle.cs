@@ -17,8 +17,8 @@ namespace Player
 			Part<UILabel>(hitPoints.transform, "Label");
 			ui.hitPointsStringPrefab = hitPoints;
 			ui.weakAndReducePrefab = Node(prefabs, "WeakAndReduce", typeof(WeakAndReduce));
-			ui.coinsGrantPrefab = Node(prefabs, "CoinsGrant", typeof(ParticleController));
-			ui.characterGrantPrefab = Node(prefabs, "CharacterGrant", typeof(ParticleController));
+			ui.coinsGrantPrefab = Bundles.Particle(prefabs, "CoinsGrant");
+			ui.characterGrantPrefab = Bundles.Particle(prefabs, "CharacterGrant");
 			GameObject pod = Node(prefabs, "Pod", typeof(Pod));
 			foreach (string part in new string[] { "pod", "Shadow" }) Node(pod.transform, part, typeof(UISprite));
 			Node(pod.transform, "GetTwinkle_UI_B_XX");
@@ -41,11 +41,11 @@ namespace Player
 			name.GetComponent<AllySkillName>().spriteBg = Part<UISlicedSprite>(name.transform, "Background");
 			name.GetComponent<AllySkillName>().labelName = Part<UISysFontLabel>(name.transform, "Name");
 			allies.skillNamePrefab = name;
-			allies.chargePrefabs = Blanks(prefabs, "Charge", 4, typeof(ParticleController));
-			allies.skillChargePrefabs = Blanks(prefabs, "SkillCharge", 4, typeof(ParticleController));
-			allies.skillBootPrefabs = Blanks(prefabs, "SkillBoot", 4, typeof(ParticleController));
+			allies.chargePrefabs = Particles(prefabs, "Charge", 4);
+			allies.skillChargePrefabs = Particles(prefabs, "SkillCharge", 4);
+			allies.skillBootPrefabs = Particles(prefabs, "SkillBoot", 4);
 			allies.trailLineConfigs = new AllyTrailController.Config[4];
-			for (int i = 0; i < 4; i++) allies.trailLineConfigs[i] = new AllyTrailController.Config { lines = 1, prefab = Node(prefabs, "Trail" + i, typeof(ParticleController), typeof(AllyTrailLineController)) };
+			for (int i = 0; i < 4; i++) allies.trailLineConfigs[i] = new AllyTrailController.Config { lines = 1, prefab = Bundles.Particle(prefabs, "Trail" + i, typeof(AllyTrailLineController)) };
 			allies.hpGauge = Node(battle.transform, "HitPointsGauge", typeof(UISprite), typeof(ChangingFilledSprite)).GetComponent<ChangingFilledSprite>();
 			allies.hitPointsRedAlert = Part<UIAlliesRedAlert>(battle.transform, "RedAlert");
 			allies.hitPointsRedAlert.up = Node(allies.hitPointsRedAlert.transform, "Up", typeof(UISprite), typeof(UIAnchorEx), typeof(UIStretchEx)).transform;
@@ -79,7 +79,7 @@ namespace Player
 			controller.questStartBannerPrefab = Banner<QuestStartBanner>(prefabs, "StartBanner");
 			controller.questBossBannerPrefab = Banner<QuestBossBanner>(prefabs, "BossBanner");
 			controller.questClearBannerPrefab = Banner<QuestClearBanner>(prefabs, "ClearBanner");
-			controller.questClearBannerPrefab.GetComponent<QuestClearBanner>().effectPrefab = Node(prefabs, "ClearEffect", typeof(ParticleController));
+			controller.questClearBannerPrefab.GetComponent<QuestClearBanner>().effectPrefab = Bundles.Particle(prefabs, "ClearEffect");
 			GameObject progress = Node(prefabs, "ProgressBanner", typeof(UIAnchorExAnimator), typeof(QuestProgressBanner));
 			Node(progress.transform, "bg", typeof(UISprite), typeof(UIStretchEx));
 			Node(progress.transform, "fg", typeof(UIFilledSprite), typeof(UIStretchEx));
@@ -133,10 +133,10 @@ namespace Player
 			return c.gameObject;
 		}
 
-		static GameObject[] Blanks(Transform prefabs, string name, int count, params Type[] components)
+		static GameObject[] Particles(Transform prefabs, string name, int count)
 		{
 			GameObject[] list = new GameObject[count];
-			for (int i = 0; i < count; i++) list[i] = Node(prefabs, name + i, components);
+			for (int i = 0; i < count; i++) list[i] = Bundles.Particle(prefabs, name + i);
 			return list;
 		}
 	}

@@ -30,7 +30,7 @@ namespace Player
 			if (id.StartsWith("characters/") && id.EndsWith("/battle.u3d")) return Character(prefabs);
 			if (id.StartsWith("enemies/")) return Enemy(prefabs);
 			if (id.StartsWith("scenarios/")) return Scenario(prefabs);
-			if (id.StartsWith("effects/")) return Node(prefabs, System.IO.Path.GetFileNameWithoutExtension(id), typeof(ParticleController));
+			if (id.StartsWith("effects/")) return Particle(prefabs, System.IO.Path.GetFileNameWithoutExtension(id));
 			return null;
 		}
 
@@ -129,6 +129,16 @@ namespace Player
 						Fill(value, depth + 1);
 					}
 				}
+		}
+
+		// An effect: its controller and one particle system that plays once, briefly.
+		internal static GameObject Particle(Transform parent, string name, params Type[] components)
+		{
+			GameObject go = Node(parent, name, typeof(ParticleSystem), typeof(ParticleController));
+			go.GetComponent<ParticleSystem>().loop = false;
+			go.GetComponent<ParticleSystem>().duration = 0.5f;
+			foreach (Type t in components) go.AddComponent(t);
+			return go;
 		}
 
 		internal static GameObject Node(Transform parent, string name, params Type[] components)
