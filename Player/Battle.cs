@@ -1,7 +1,6 @@
 // The Quest scene's battle parts: the fields BattleUIController, AlliesController and EnemiesController read, each
 // prefab a blank object carrying the components and named children the code finds; positions and motion patterns.
 using System;
-using System.Reflection;
 using UnityEngine;
 
 namespace Player
@@ -122,15 +121,6 @@ namespace Player
 			team.hitPointsPos = new Vector2[6];
 			team.motionPatterns = new HOTMotionSeqPattern[patterns.Length];
 			for (int i = 0; i < patterns.Length; i++) team.motionPatterns[i] = Bundles.Pattern(patterns[i], null, "complete");
-		}
-
-		// Each widget field of a blank prefab's component gets a child named after it, carrying that widget.
-		static GameObject Parts(Component c)
-		{
-			foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
-				if (typeof(UIWidget).IsAssignableFrom(f.FieldType) && f.GetValue(c) == null)
-					f.SetValue(c, Node(c.gameObject.transform, f.Name, f.FieldType).GetComponent(f.FieldType));
-			return c.gameObject;
 		}
 
 		static GameObject[] Particles(Transform prefabs, string name, int count)

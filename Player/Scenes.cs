@@ -66,6 +66,7 @@ namespace Player
 			SimpleMessageWithDetailPopup detail = MessagePopup<SimpleMessageWithDetailPopup>(prefabs, "SimpleMessageWithDetail");
 			detail.localizedDetail = Label(detail.gameObject.transform, "Detail");
 			controller.simpleMessageWithDetailPrefab = detail.gameObject;
+			controller.missionClearPrefab = MissionClear(prefabs);
 			Defaults(controller, prefabs);
 		}
 
@@ -168,6 +169,25 @@ namespace Player
 			Node(bar.multiplayRoot.transform, "back", typeof(UISprite));
 			bar.multiplayRoot.AddComponent<MultiplayerIconManager>().lblActivity = Part<UISysFontLabel>(bar.multiplayRoot.transform, "Activity");
 			return bar;
+		}
+
+		// The result of a won quest: the screen, its window (the dungeon, coins, experience, rank, the drop's box) and alerts.
+		static GameObject MissionClear(Transform prefabs)
+		{
+			GameObject go = Node(prefabs, "MissionClear");
+			MissionClearScreen screen = go.AddComponent<MissionClearScreen>();
+			Node(go.transform, "WindowContainer");
+			screen.shadeScreen = Part<UISlicedSprite>(go.transform, "Shade");
+			GameObject window = Node(prefabs, "MissionClearWindow", typeof(UIPanel), typeof(UIAnchorEx), typeof(UIAnchorExAnimator), typeof(MissionClearWindow));
+			MissionClearWindow w = window.GetComponent<MissionClearWindow>();
+			Parts(w);
+			GameObject box = Node(prefabs, "GrantBox", typeof(GrantCharacterBox));
+			box.GetComponent<GrantCharacterBox>().cellPrefab = Node(prefabs, "GrantCell", typeof(GrantCharacterBoxCell));
+			w.grantBoxPrefab = box;
+			w.rankUpPrefab = Parts(Node(prefabs, "RankUp", typeof(MissionClearRankupContents)).GetComponent<MissionClearRankupContents>());
+			w.firstTimePrefab = Parts(Node(prefabs, "FirstTime", typeof(MissionClearFirstTimeContents)).GetComponent<MissionClearFirstTimeContents>());
+			screen.windowPrefab = window;
+			return go;
 		}
 
 		// The board: the grid the cells go in, a cell prefab and the chain counter's.
@@ -435,6 +455,30 @@ namespace Player
 			bar.AddComponent<UIAnchorEx>();
 			bar.AddComponent<UIAnchorExAnimator>();
 			return navigation;
+		}
+
+		// Each part field of a blank prefab's component that has none gets a child named after it: a widget, label, button
+		// or plain object (with the "Background" the code measures); prefab fields are left to the caller.
+		static GameObject Parts(Component c)
+		{
+			Transform t = c.gameObject.transform;
+			foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+			{
+				Type type = f.FieldType;
+				if (f.GetValue(c) != null && !f.GetValue(c).Equals(null)) continue;
+				if (type == typeof(I18n.LocalizableBase) || type == typeof(LocalizedUILabelHelper)) f.SetValue(c, Label(t, f.Name));
+				else if (type == typeof(LocalizedUISysFontLabelHelper)) f.SetValue(c, SysFontLabel(t, f.Name));
+				else if (type == typeof(SimpleButton)) f.SetValue(c, Button(Node(t, f.Name).transform));
+				else if (typeof(UIWidget).IsAssignableFrom(type)) f.SetValue(c, Node(t, f.Name, type).GetComponent(type));
+				else if (type == typeof(Transform)) f.SetValue(c, Node(t, f.Name).transform);
+				else if (type == typeof(GameObject) && !f.Name.EndsWith("Prefab"))
+				{
+					GameObject go = Node(t, f.Name, typeof(UIAnchorEx));
+					Node(go.transform, "Background", typeof(UISprite));
+					f.SetValue(c, go);
+				}
+			}
+			return c.gameObject;
 		}
 
 		static LocalizedUILabelHelper Label(Transform parent, string name)

@@ -77,7 +77,7 @@ namespace SG2.Tests
 			new GameObject("Finger").AddComponent<Player.Finger>();
 			Assert.True(StepUntil(() => Application.loadedLevelName == "Quest"));
 			var clock = Stopwatch.StartNew();
-			while (clock.Elapsed.TotalSeconds < 40 && Application.loadedLevelName == "Quest")
+			while (clock.Elapsed.TotalSeconds < 40 && (Application.loadedLevelName == "Quest" || Object.FindObjectOfType(typeof(MissionClearScreen)) == null))
 			{
 				Engine.Step(1f / 30f);
 				Thread.Sleep(1);
