@@ -67,26 +67,23 @@ namespace SG2.Tests
 			Assert.Equal("Entrance", Application.loadedLevelName);
 		}
 
-		// Job 24-26 from the start: the finger plays the first tutorial quest, started through the Player's own scenes.
+		// Jobs 24-26 from the start: the finger plays the first tutorial quest in the Player's own Quest scene (the board,
+		// its chains, the allies' and enemies' turns) to its win; back in the Menu the win is merged and shown.
 		[Fact]
 		public void TheFingerPlaysTheFirstTutorialQuestToItsWin()
 		{
 			string data = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(data);
 			Boot(data);
-			new GameObject("Finger").AddComponent<Player.Finger>();
+			Player.Finger finger = new GameObject("Finger").AddComponent<Player.Finger>();
 			Assert.True(StepUntil(() => Application.loadedLevelName == "Quest"));
-			var clock = Stopwatch.StartNew();
-			while (clock.Elapsed.TotalSeconds < 40 && (Application.loadedLevelName == "Quest" || Object.FindObjectOfType(typeof(MissionClearScreen)) == null))
-			{
-				Engine.Step(1f / 30f);
-				Thread.Sleep(1);
-			}
-			// DIAG
-			var list = (System.Collections.IList)typeof(Engine).GetField("coroutines", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-			foreach (object c in list) Console.WriteLine("CO " + c.GetType().GetField("routine", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(c));
-			foreach (MonoBehaviour mb in Object.FindObjectsOfType(typeof(MonoBehaviour))) if (mb.GetType().Name.Contains("Popup") || mb.GetType().Name.Contains("Tutorial") || mb.GetType().Name.Contains("Chaban")) Console.WriteLine("MB " + mb.GetType().Name + " " + mb.gameObject.name + " " + mb.gameObject.activeInHierarchy);
-			Assert.Equal("Menu", Application.loadedLevelName);
+			string token = SG2Instance.UserAccount.AuthToken;
+			Assert.True(StepUntil(() => Application.loadedLevelName == "Menu" && Object.FindObjectOfType(typeof(MissionClearWindow)) != null));
+			Assert.True(finger.chains > 0);
+			SG2.UserData server = this.server.Api.User(token);
+			Assert.Contains(server.questParticipations.Values, p => p.isCleared);   // quests/win
+			Assert.Equal(server.score.coins, SG2Instance.User.Data.score.coins);
+			Assert.Equal(server.deck.Count, SG2Instance.User.Data.deck.Count);   // the drop
 		}
 	}
 }
