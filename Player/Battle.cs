@@ -25,6 +25,7 @@ namespace Player
 			ui.podPrefab = pod;
 			ui.allySkillUIPrefab = Node(prefabs, "AllySkill", typeof(UIButtonMessage), typeof(UIAllySkill));
 			GameObject ball = Node(prefabs, "CellBall", typeof(UISprite), typeof(UISpriteAnimator), typeof(CellBallEffect));
+			Bundles.Animations(ball.GetComponent<UISpriteAnimator>(), "sword", "gun", "bit", "shield");
 			ui.cellBallEffectPrefab = new CellBallEffectLOD[] { new CellBallEffectLOD { prefab = ball.GetComponent<CellBallEffect>() } };
 			ui.cellBallEffectColors = new Color[] { Color.white, Color.white, Color.white, Color.white, Color.white, Color.white };
 			GameObject charge = Node(battle.transform, "ChargeCounter", typeof(UIPanelAlphaEx));

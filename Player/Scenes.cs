@@ -182,7 +182,13 @@ namespace Player
 			MissionClearWindow w = window.GetComponent<MissionClearWindow>();
 			Parts(w);
 			GameObject box = Node(prefabs, "GrantBox", typeof(GrantCharacterBox));
-			box.GetComponent<GrantCharacterBox>().cellPrefab = Node(prefabs, "GrantCell", typeof(GrantCharacterBoxCell));
+			GrantCharacterBoxCell cell = Node(prefabs, "GrantCell", typeof(UIAnchorEx), typeof(UIAnchorExAnimator), typeof(GrantCharacterBoxCell)).GetComponent<GrantCharacterBoxCell>();
+			Parts(cell);
+			Node(cell.backContainer, "Back", typeof(UISprite));
+			CharacterThumb thumb = Node(prefabs, "Thumb", typeof(CharacterThumb)).GetComponent<CharacterThumb>();
+			thumb.character = Node(thumb.gameObject.transform, "Character", typeof(UITexture), typeof(ResourceUITexture)).GetComponent<ResourceUITexture>();
+			cell.thumbPrefab = Parts(thumb);
+			box.GetComponent<GrantCharacterBox>().cellPrefab = cell.gameObject;
 			w.grantBoxPrefab = box;
 			w.rankUpPrefab = Parts(Node(prefabs, "RankUp", typeof(MissionClearRankupContents)).GetComponent<MissionClearRankupContents>());
 			w.firstTimePrefab = Parts(Node(prefabs, "FirstTime", typeof(MissionClearFirstTimeContents)).GetComponent<MissionClearFirstTimeContents>());
@@ -200,6 +206,7 @@ namespace Player
 			UIPuzzleCell cell = puzzle.cellPrefab.GetComponent<UIPuzzleCell>();
 			cell.lineOverlayPrefab = Node(prefabs, "CellLine", typeof(UISprite));
 			cell.hoverOverlayPrefab = Node(prefabs, "CellHover", typeof(UISprite), typeof(TweenAlpha), typeof(UISpriteAnimator), typeof(UIPuzzleCellSync));
+			Bundles.Animations(cell.hoverOverlayPrefab.GetComponent<UISpriteAnimator>(), new UIPuzzleCellOverlayLOD().animationName);
 			cell.effectOverlayPrefab = Node(prefabs, "CellEffect", typeof(UISprite), typeof(UIPuzzleCellEffect));
 			cell.clearEffectPrefabs = new GameObject[8];
 			for (int i = 0; i < cell.clearEffectPrefabs.Length; i++)
