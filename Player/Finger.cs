@@ -3,6 +3,7 @@
 // the detail screen's action, "yes" on the confirmation), then the story's skip (the scroll ends) and its "tap to next".
 // In a quest it taps the tutorial's popups and the dialogue's "next", and plays the board when it takes touches:
 // down on a cell, over a chain of three neighbouring cells of one weapon, up, through the board's finger events.
+// Back in the menu it taps the won quest's result on.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -22,6 +23,7 @@ namespace Player
 		// The touches of the chain being drawn, one a frame.
 		readonly Queue<object> touches = new Queue<object>();
 		public int chains;
+		float nextTap;
 
 		void Update()
 		{
@@ -31,6 +33,15 @@ namespace Player
 				return;
 			}
 			touches.Clear();
+			// The result of a won quest: a tap a second moves it on (counts, alerts, close).
+			MissionClearWindow result = (MissionClearWindow)FindObjectOfType(typeof(MissionClearWindow));
+			if (result != null)
+			{
+				if (Time.time < nextTap) return;
+				Tap(result.outlineButton);
+				nextTap = Time.time + 1f;
+				return;
+			}
 			SimpleButton button = Next();
 			if (button == null || !button.enabled || !button.gameObject.activeInHierarchy || !button.collider.enabled || button.OnPressDelegate == null) return;
 			button.gameObject.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);

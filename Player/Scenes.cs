@@ -190,8 +190,16 @@ namespace Player
 			cell.thumbPrefab = Parts(thumb);
 			box.GetComponent<GrantCharacterBox>().cellPrefab = cell.gameObject;
 			w.grantBoxPrefab = box;
-			w.rankUpPrefab = Parts(Node(prefabs, "RankUp", typeof(MissionClearRankupContents)).GetComponent<MissionClearRankupContents>());
-			w.firstTimePrefab = Parts(Node(prefabs, "FirstTime", typeof(MissionClearFirstTimeContents)).GetComponent<MissionClearFirstTimeContents>());
+			// The alerts' rows: an icon and labels.
+			GameObject row = Node(prefabs, "AlertRow");
+			Part<UISprite>(row.transform, "Icon");
+			foreach (string label in new string[] { "Diff", "Result", "Label" }) Label(row.transform, label);
+			MissionClearRankupContents rankUp = Node(prefabs, "RankUp", typeof(UIPanel), typeof(MissionClearRankupContents)).GetComponent<MissionClearRankupContents>();
+			rankUp.rankUpTitleRowPrefab = rankUp.staminaMaxRowPrefab = rankUp.parameterRowPrefab = row;
+			w.rankUpPrefab = Parts(rankUp);
+			MissionClearFirstTimeContents firstTime = Node(prefabs, "FirstTime", typeof(UIPanel), typeof(MissionClearFirstTimeContents)).GetComponent<MissionClearFirstTimeContents>();
+			firstTime.firstTimeTitlePrefab = firstTime.firstTimeBonusRowPrefab = row;
+			w.firstTimePrefab = Parts(firstTime);
 			screen.windowPrefab = window;
 			return go;
 		}
