@@ -1,11 +1,11 @@
 // The placeholder bundles' contents, as the art would fill them: each bundle on the asset list holds a blank asset of
 // the kind the code loads from it, under the name it asks for. Motions the battle waits on carry their events.
 using System;
-using Object = UnityEngine.Object;
 using System.Reflection;
 using System.Text;
 using UnityEngine;
 using SG2;
+using Object = UnityEngine.Object;
 
 namespace Player
 {

@@ -112,7 +112,10 @@ namespace Player
 			QuestTutorialController tutorial = Part<QuestTutorialController>(t, "Tutorial");
 			QuestContinueController continueController = Part<QuestContinueController>(t, "Continue");
 			GimmickController gimmick = Part<GimmickController>(t, "Gimmick");
-			GameRoomManager gameRoomManager = Part<GameRoomManager>(t, "GameRoomManager");
+			GameRoomManager gameRoomManager = Node(t, "GameRoomManager", typeof(PhotonView), typeof(QuestSocketReceiver), typeof(QuestSocketSender), typeof(GameRoomManager)).GetComponent<GameRoomManager>();
+			// Its serialized (private) receiver and sender, as the scene sets them.
+			typeof(GameRoomManager).GetField("_receiver", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(gameRoomManager, gameRoomManager.GetComponent<QuestSocketReceiver>());
+			typeof(GameRoomManager).GetField("_sender", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(gameRoomManager, gameRoomManager.GetComponent<QuestSocketSender>());
 			BattleAchievementController battleAchievement = Part<BattleAchievementController>(t, "BattleAchievement");
 			StageCamera stageCam = Part<StageCamera>(t, "StageCamera");
 			UISprite guide = Node(t, "ElementsAffinityGuide", typeof(UISprite), typeof(TweenAlpha)).GetComponent<UISprite>();
