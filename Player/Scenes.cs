@@ -2,18 +2,29 @@
 // the game's code finds by name or by type. No art, no layout: a prefab or field the code needs gets a blank object
 // carrying only the components and named children the code reads from it.
 using System;
+using System.IO;
+using System.Reflection;
 using UnityEngine;
 using SG2;
 
 namespace Player
 {
-	public static class Scenes
+	public static partial class Scenes
 	{
 		public static void Register()
 		{
 			Engine.RegisterScene("Entrance", Entrance);
 			Engine.RegisterScene("Menu", Menu);
 			Engine.RegisterScene("Quest", Quest);
+			// The game's own resources: the tutorial boards (Resources/<path>.txt, shipped inside the Player).
+			Assembly player = typeof(Scenes).Assembly;
+			foreach (string name in player.GetManifestResourceNames())
+				using (Stream stream = player.GetManifestResourceStream(name))
+				using (MemoryStream bytes = new MemoryStream())
+				{
+					stream.CopyTo(bytes);
+					Engine.RegisterResource(name, new TextAsset(bytes.ToArray()));
+				}
 		}
 
 		// The objects the first scene carries and the game keeps across loads (DontDestroyOnLoad): made once.
@@ -35,6 +46,7 @@ namespace Player
 			Singletons(prefabs);
 			EntranceController controller = Controller<EntranceController>("Entrance", prefabs);
 			controller.entrancePrefab = EntranceScreen(prefabs);
+			Defaults(controller, prefabs);
 		}
 
 		static void Menu()
@@ -54,6 +66,8 @@ namespace Player
 			SimpleMessageWithDetailPopup detail = MessagePopup<SimpleMessageWithDetailPopup>(prefabs, "SimpleMessageWithDetail");
 			detail.localizedDetail = Label(detail.gameObject.transform, "Detail");
 			controller.simpleMessageWithDetailPrefab = detail.gameObject;
+			controller.missionClearPrefab = MissionClear(prefabs);
+			Defaults(controller, prefabs);
 		}
 
 		static void Quest()
@@ -98,7 +112,10 @@ namespace Player
 			QuestTutorialController tutorial = Part<QuestTutorialController>(t, "Tutorial");
 			QuestContinueController continueController = Part<QuestContinueController>(t, "Continue");
 			GimmickController gimmick = Part<GimmickController>(t, "Gimmick");
-			GameRoomManager gameRoomManager = Part<GameRoomManager>(t, "GameRoomManager");
+			GameRoomManager gameRoomManager = Node(t, "GameRoomManager", typeof(PhotonView), typeof(QuestSocketReceiver), typeof(QuestSocketSender), typeof(GameRoomManager)).GetComponent<GameRoomManager>();
+			// Its serialized (private) receiver and sender, as the scene sets them.
+			typeof(GameRoomManager).GetField("_receiver", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(gameRoomManager, gameRoomManager.GetComponent<QuestSocketReceiver>());
+			typeof(GameRoomManager).GetField("_sender", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(gameRoomManager, gameRoomManager.GetComponent<QuestSocketSender>());
 			BattleAchievementController battleAchievement = Part<BattleAchievementController>(t, "BattleAchievement");
 			StageCamera stageCam = Part<StageCamera>(t, "StageCamera");
 			UISprite guide = Node(t, "ElementsAffinityGuide", typeof(UISprite), typeof(TweenAlpha)).GetComponent<UISprite>();
@@ -126,6 +143,17 @@ namespace Player
 			controller.progressAnchor = Node(t, "ProgressAnchor").transform;
 			controller.gameOverAnchor = Node(t, "GameOverAnchor").transform;
 			controller.bottomPopupAnchor = Node(t, "BottomPopupAnchor").transform;
+			Battle(battle, prefabs, puzzle);
+			QuestPrefabs(controller, prefabs);
+			Bundles.Register(prefabs);
+			Defaults(controller, prefabs);
+		}
+
+		// Unity's defaults for what the scene and its prefabs serialize (Bundles.Defaults).
+		static void Defaults(Component controller, Transform prefabs)
+		{
+			Bundles.Defaults(controller.gameObject.transform.root.gameObject);
+			Bundles.Defaults(prefabs.gameObject);
 		}
 
 		// The quest's menu bar: the children its set-up finds by path, and the multiplayer icons' root.
@@ -146,15 +174,61 @@ namespace Player
 			return bar;
 		}
 
+		// The result of a won quest: the screen, its window (the dungeon, coins, experience, rank, the drop's box) and alerts.
+		static GameObject MissionClear(Transform prefabs)
+		{
+			GameObject go = Node(prefabs, "MissionClear");
+			MissionClearScreen screen = go.AddComponent<MissionClearScreen>();
+			Node(go.transform, "WindowContainer");
+			screen.shadeScreen = Part<UISlicedSprite>(go.transform, "Shade");
+			GameObject window = Node(prefabs, "MissionClearWindow", typeof(UIPanel), typeof(UIAnchorEx), typeof(UIAnchorExAnimator), typeof(MissionClearWindow));
+			MissionClearWindow w = window.GetComponent<MissionClearWindow>();
+			Parts(w);
+			GameObject box = Node(prefabs, "GrantBox", typeof(GrantCharacterBox));
+			GrantCharacterBoxCell cell = Node(prefabs, "GrantCell", typeof(UIAnchorEx), typeof(UIAnchorExAnimator), typeof(GrantCharacterBoxCell)).GetComponent<GrantCharacterBoxCell>();
+			Parts(cell);
+			Node(cell.backContainer, "Back", typeof(UISprite));
+			CharacterThumb thumb = Node(prefabs, "Thumb", typeof(CharacterThumb)).GetComponent<CharacterThumb>();
+			thumb.character = Node(thumb.gameObject.transform, "Character", typeof(UITexture), typeof(ResourceUITexture)).GetComponent<ResourceUITexture>();
+			cell.thumbPrefab = Parts(thumb);
+			box.GetComponent<GrantCharacterBox>().cellPrefab = cell.gameObject;
+			w.grantBoxPrefab = box;
+			// The alerts' rows: an icon and labels.
+			GameObject row = Node(prefabs, "AlertRow");
+			Part<UISprite>(row.transform, "Icon");
+			foreach (string label in new string[] { "Diff", "Result", "Label" }) Label(row.transform, label);
+			MissionClearRankupContents rankUp = Node(prefabs, "RankUp", typeof(UIPanel), typeof(MissionClearRankupContents)).GetComponent<MissionClearRankupContents>();
+			rankUp.rankUpTitleRowPrefab = rankUp.staminaMaxRowPrefab = rankUp.parameterRowPrefab = row;
+			w.rankUpPrefab = Parts(rankUp);
+			MissionClearFirstTimeContents firstTime = Node(prefabs, "FirstTime", typeof(UIPanel), typeof(MissionClearFirstTimeContents)).GetComponent<MissionClearFirstTimeContents>();
+			firstTime.firstTimeTitlePrefab = firstTime.firstTimeBonusRowPrefab = row;
+			w.firstTimePrefab = Parts(firstTime);
+			screen.windowPrefab = window;
+			return go;
+		}
+
 		// The board: the grid the cells go in, a cell prefab and the chain counter's.
 		static PuzzleController Puzzle(Transform parent, Transform prefabs, BattleController battle)
 		{
-			GameObject go = Node(parent, "Puzzle");
+			GameObject go = Node(parent, "Puzzle", typeof(FingerDownDetector), typeof(FingerMotionDetector), typeof(FingerUpDetector));
 			PuzzleController puzzle = go.AddComponent<PuzzleController>();
 			puzzle.gridContainer = Node(go.transform, "Grid").transform;
 			puzzle.cellPrefab = Node(prefabs, "Cell", typeof(UISprite), typeof(BoxCollider), typeof(UIPuzzleCell));
+			UIPuzzleCell cell = puzzle.cellPrefab.GetComponent<UIPuzzleCell>();
+			cell.lineOverlayPrefab = Node(prefabs, "CellLine", typeof(UISprite));
+			cell.hoverOverlayPrefab = Node(prefabs, "CellHover", typeof(UISprite), typeof(TweenAlpha), typeof(UISpriteAnimator), typeof(UIPuzzleCellSync));
+			Bundles.Animations(cell.hoverOverlayPrefab.GetComponent<UISpriteAnimator>(), new UIPuzzleCellOverlayLOD().animationName);
+			cell.effectOverlayPrefab = Node(prefabs, "CellEffect", typeof(UISprite), typeof(UIPuzzleCellEffect));
+			cell.clearEffectPrefabs = new GameObject[8];
+			for (int i = 0; i < cell.clearEffectPrefabs.Length; i++)
+			{
+				cell.clearEffectPrefabs[i] = Node(prefabs, "CellClear" + i, typeof(UISprite), typeof(UISpriteAnimator));
+				Bundles.Animations(cell.clearEffectPrefabs[i].GetComponent<UISpriteAnimator>(), "CellClear" + i);
+			}
 			puzzle.chainCountPrefab = Node(prefabs, "ChainCount", typeof(UIPuzzleChainCount));
-			puzzle.cellOverlayLOD = new UIPuzzleCellOverlayLOD[0];
+			Node(puzzle.chainCountPrefab.transform, "Label", typeof(UILabel), typeof(LocalizedUILabelHelper), typeof(TweenAlpha)).GetComponent<UILabel>().font = Part<UIFont>(prefabs, "Font");
+			puzzle.disabledCover = Node(go.transform, "DisabledCover", typeof(UISprite));
+			puzzle.cellOverlayLOD = new UIPuzzleCellOverlayLOD[] { new UIPuzzleCellOverlayLOD { levelEffectPrefab = Node(prefabs, "ChainEffect", typeof(UISprite), typeof(UISpriteAnimator)) } };
 			puzzle.battle = battle;
 			return puzzle;
 		}
@@ -202,7 +276,7 @@ namespace Player
 
 		static Transform Screen(string name)
 		{
-			GameObject root = new GameObject("UIRoot", typeof(UIRoot));
+			GameObject root = new GameObject("UIRoot", typeof(UIRoot), typeof(UIRootHelper));
 			GameObject camera = Node(root.transform, "Camera", typeof(Camera), typeof(UICamera));
 			camera.tag = "MainCamera";
 			return Node(camera.transform, name).transform;
@@ -216,6 +290,7 @@ namespace Player
 			controller.topPopupContainer = Node(controller.gameObject.transform, "TopPopup").transform;
 			Node(controller.topPopupContainer, "Shade", typeof(UISprite));
 			controller.communicationsPrefab = Node(prefabs, "Communications", typeof(UIPanel), typeof(UIPanelAlphaEx), typeof(SimplePopup));
+			controller.simpleMessagePrefab = MessagePopup<SimpleMessagePopup>(prefabs, "SimpleMessage").gameObject;
 			return controller;
 		}
 
@@ -398,6 +473,30 @@ namespace Player
 			bar.AddComponent<UIAnchorEx>();
 			bar.AddComponent<UIAnchorExAnimator>();
 			return navigation;
+		}
+
+		// Each part field of a blank prefab's component that has none gets a child named after it: a widget, label, button
+		// or plain object (with the "Background" the code measures); prefab fields are left to the caller.
+		static GameObject Parts(Component c)
+		{
+			Transform t = c.gameObject.transform;
+			foreach (FieldInfo f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public))
+			{
+				Type type = f.FieldType;
+				if (f.GetValue(c) != null && !f.GetValue(c).Equals(null)) continue;
+				if (type == typeof(I18n.LocalizableBase) || type == typeof(LocalizedUILabelHelper)) f.SetValue(c, Label(t, f.Name));
+				else if (type == typeof(LocalizedUISysFontLabelHelper)) f.SetValue(c, SysFontLabel(t, f.Name));
+				else if (type == typeof(SimpleButton)) f.SetValue(c, Button(Node(t, f.Name).transform));
+				else if (typeof(UIWidget).IsAssignableFrom(type)) f.SetValue(c, Node(t, f.Name, type).GetComponent(type));
+				else if (type == typeof(Transform)) f.SetValue(c, Node(t, f.Name).transform);
+				else if (type == typeof(GameObject) && !f.Name.EndsWith("Prefab"))
+				{
+					GameObject go = Node(t, f.Name, typeof(UIAnchorEx));
+					Node(go.transform, "Background", typeof(UISprite));
+					f.SetValue(c, go);
+				}
+			}
+			return c.gameObject;
 		}
 
 		static LocalizedUILabelHelper Label(Transform parent, string name)

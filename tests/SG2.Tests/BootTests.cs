@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace SG2.Tests
 {
@@ -64,6 +65,25 @@ namespace SG2.Tests
 			Assert.True(StepUntil(() => SG2Instance.User.Data != null && SG2Instance.User.Data.registry != null));
 			Assert.Equal(token, SG2Instance.UserAccount.AuthToken);
 			Assert.Equal("Entrance", Application.loadedLevelName);
+		}
+
+		// Jobs 24-26 from the start: the finger plays the first tutorial quest in the Player's own Quest scene (the board,
+		// its chains, the allies' and enemies' turns) to its win; back in the Menu the win is merged and shown.
+		[Fact]
+		public void TheFingerPlaysTheFirstTutorialQuestToItsWin()
+		{
+			string data = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(data);
+			Boot(data);
+			Player.Finger finger = new GameObject("Finger").AddComponent<Player.Finger>();
+			Assert.True(StepUntil(() => Application.loadedLevelName == "Quest"));
+			string token = SG2Instance.UserAccount.AuthToken;
+			Assert.True(StepUntil(() => Application.loadedLevelName == "Menu" && Object.FindObjectOfType(typeof(MissionClearWindow)) != null));
+			Assert.True(finger.chains > 0);
+			SG2.UserData server = this.server.Api.User(token);
+			Assert.Contains(server.questParticipations.Values, p => p.isCleared);   // quests/win
+			Assert.Equal(server.score.coins, SG2Instance.User.Data.score.coins);
+			Assert.Equal(server.deck.Count, SG2Instance.User.Data.deck.Count);   // the drop
 		}
 	}
 }

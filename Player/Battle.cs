@@ -1,0 +1,134 @@
+// The Quest scene's battle parts: the fields BattleUIController, AlliesController and EnemiesController read, each
+// prefab a blank object carrying the components and named children the code finds; positions and motion patterns.
+using System;
+using UnityEngine;
+
+namespace Player
+{
+	public static partial class Scenes
+	{
+		static void Battle(GameObject battle, Transform prefabs, PuzzleController puzzle)
+		{
+			BattleController controller = battle.GetComponent<BattleController>();
+			controller.puzzleController = puzzle;
+			BattleUIController ui = battle.GetComponent<BattleUIController>();
+			GameObject hitPoints = Node(prefabs, "HitPoints", typeof(AnimatedHitPointsLabel));
+			Part<UILabel>(hitPoints.transform, "Label");
+			ui.hitPointsStringPrefab = hitPoints;
+			ui.weakAndReducePrefab = Node(prefabs, "WeakAndReduce", typeof(WeakAndReduce));
+			ui.coinsGrantPrefab = Bundles.Particle(prefabs, "CoinsGrant");
+			ui.characterGrantPrefab = Bundles.Particle(prefabs, "CharacterGrant");
+			GameObject pod = Node(prefabs, "Pod", typeof(Pod));
+			foreach (string part in new string[] { "pod", "Shadow" }) Node(pod.transform, part, typeof(UISprite));
+			Node(pod.transform, "GetTwinkle_UI_B_XX");
+			Node(pod.transform, "Crash");
+			ui.podPrefab = pod;
+			ui.allySkillUIPrefab = Node(prefabs, "AllySkill", typeof(UIButtonMessage), typeof(UIAllySkill));
+			GameObject ball = Node(prefabs, "CellBall", typeof(UISprite), typeof(UISpriteAnimator), typeof(CellBallEffect));
+			Bundles.Animations(ball.GetComponent<UISpriteAnimator>(), "sword", "gun", "bit", "shield");
+			ui.cellBallEffectPrefab = new CellBallEffectLOD[] { new CellBallEffectLOD { prefab = ball.GetComponent<CellBallEffect>() } };
+			ui.cellBallEffectColors = new Color[] { Color.white, Color.white, Color.white, Color.white, Color.white, Color.white };
+			GameObject charge = Node(battle.transform, "ChargeCounter", typeof(UIPanelAlphaEx));
+			Part<UILabel>(charge.transform, "Counter");
+			Label(charge.transform, "Chain");
+			ui.chargeCounter = charge.AddComponent<UIAlliesChargeCounter>();
+			ui.chargeCounter._parent = charge;
+
+			AlliesController allies = battle.GetComponent<AlliesController>();
+			allies.statusPrefab = Parts(Node(prefabs, "AllyStatus", typeof(UIAllyStatus)).GetComponent<UIAllyStatus>());
+			GameObject name = Node(prefabs, "SkillName", typeof(AllySkillName));
+			name.GetComponent<AllySkillName>().goParent = Node(name.transform, "Parent");
+			name.GetComponent<AllySkillName>().spriteBg = Part<UISlicedSprite>(name.transform, "Background");
+			name.GetComponent<AllySkillName>().labelName = Part<UISysFontLabel>(name.transform, "Name");
+			allies.skillNamePrefab = name;
+			allies.chargePrefabs = Particles(prefabs, "Charge", 4);
+			allies.skillChargePrefabs = Particles(prefabs, "SkillCharge", 4);
+			allies.skillBootPrefabs = Particles(prefabs, "SkillBoot", 4);
+			allies.trailLineConfigs = new AllyTrailController.Config[4];
+			for (int i = 0; i < 4; i++) allies.trailLineConfigs[i] = new AllyTrailController.Config { lines = 1, prefab = Bundles.Particle(prefabs, "Trail" + i, typeof(AllyTrailLineController)) };
+			allies.hpGauge = Node(battle.transform, "HitPointsGauge", typeof(UISprite), typeof(ChangingFilledSprite)).GetComponent<ChangingFilledSprite>();
+			allies.hitPointsRedAlert = Part<UIAlliesRedAlert>(battle.transform, "RedAlert");
+			allies.hitPointsRedAlert.up = Node(allies.hitPointsRedAlert.transform, "Up", typeof(UISprite), typeof(UIAnchorEx), typeof(UIStretchEx)).transform;
+			allies.hitPointsRedAlert.down = Node(allies.hitPointsRedAlert.transform, "Down", typeof(UISprite), typeof(UIAnchorEx), typeof(UIStretchEx)).transform;
+			allies.hpLabel = Part<UILabel>(battle.transform, "HitPoints");
+			allies.maxHPLabel = Part<UILabel>(battle.transform, "MaxHitPoints");
+			allies.chargeSE = new SimpleSE { clipName = "charge" };
+			allies.chargeCountTimer = allies.chargeCountTimerSuperChain = new AnimationCurve(new Keyframe(0f, 0.5f));
+			Team(allies, "knock_back", "win_pose", "die", "recover", "dodge", "attack_pose");
+
+			EnemiesController enemies = battle.GetComponent<EnemiesController>();
+			GameObject enemyStatus = Node(prefabs, "EnemyStatus", typeof(UIEnemyStatus));
+			UIEnemyStatus es = enemyStatus.GetComponent<UIEnemyStatus>();
+			es.hpforeground = Node(enemyStatus.transform, "HitPoints", typeof(UIFilledSprite), typeof(ChangingFilledSprite)).GetComponent<UIFilledSprite>();
+			Transform turns = Node(enemyStatus.transform, "TurnsLeft").transform;
+			Part<UISprite>(turns, "In");
+			Part<UILabel>(turns, "Value");
+			Part<UIEnemyStatusIcon>(enemyStatus.transform, "SkillStatusIcon");
+			enemies.statusPrefab = enemies.bossStatusPrefab = enemyStatus;
+			GameObject targeting = Node(prefabs, "Targeting", typeof(UIEnemyTargeting));
+			targeting.GetComponent<UIEnemyTargeting>().buttonTarget = Node(targeting.transform, "Button", typeof(BoxCollider), typeof(UIButtonMessage)).GetComponent<UIButtonMessage>();
+			targeting.GetComponent<UIEnemyTargeting>().uiTargetRoot = Node(targeting.transform, "Root").transform;
+			enemies.targetingPrefab = targeting;
+			Team(enemies);
+		}
+
+		// The quest's banners, the tutorial's popup, arrow and tip, and the anchors the banners go under.
+		static void QuestPrefabs(QuestController controller, Transform prefabs)
+		{
+			foreach (Transform anchor in new Transform[] { controller.bannerProgressAnchor, controller.progressAnchor }) anchor.gameObject.AddComponent<UIAnchorEx>();
+			controller.questStartBannerPrefab = Banner<QuestStartBanner>(prefabs, "StartBanner");
+			controller.questBossBannerPrefab = Banner<QuestBossBanner>(prefabs, "BossBanner");
+			controller.questClearBannerPrefab = Banner<QuestClearBanner>(prefabs, "ClearBanner");
+			controller.questClearBannerPrefab.GetComponent<QuestClearBanner>().effectPrefab = Bundles.Particle(prefabs, "ClearEffect");
+			GameObject progress = Node(prefabs, "ProgressBanner", typeof(UIAnchorExAnimator), typeof(QuestProgressBanner));
+			Node(progress.transform, "bg", typeof(UISprite), typeof(UIStretchEx));
+			Node(progress.transform, "fg", typeof(UIFilledSprite), typeof(UIStretchEx));
+			Part<UISprite>(progress.transform, "human");
+			Label(progress.transform, "text");
+			controller.questProgressBannerPrefab = progress;
+
+			TutorialPopup popup = MessagePopup<TutorialPopup>(prefabs, "TutorialPopup");
+			popup.anchor = popup.gameObject.AddComponent<UIAnchorEx>();
+			popup.localizedDetail = Label(popup.gameObject.transform, "Detail");
+			popup.backgroundStretch = Node(popup.gameObject.transform, "Background", typeof(UISprite), typeof(UIStretchEx)).GetComponent<UIStretchEx>();
+			popup.header = Node(popup.gameObject.transform, "Header");
+			controller.tutorialPopupPrefab = popup.gameObject;
+			GameObject arrow = Node(prefabs, "TutorialArrow", typeof(TutorialArrow));
+			arrow.GetComponent<TutorialArrow>().arrowSprite = Node(arrow.transform, "Arrow", typeof(UISprite), typeof(TweenPosition)).GetComponent<UISprite>();
+			arrow.GetComponent<TutorialArrow>().arrowTween = arrow.GetComponent<TutorialArrow>().arrowSprite.GetComponent<TweenPosition>();
+			controller.tutorialArrowPrefab = arrow;
+			TipPopup tip = MessagePopup<TipPopup>(prefabs, "Tip");
+			tip.localizedDetail = Label(tip.gameObject.transform, "Detail");
+			controller.tipPrefab = tip.gameObject;
+		}
+
+		static GameObject Banner<T>(Transform prefabs, string name) where T : QuestStartBanner
+		{
+			GameObject go = Node(prefabs, name, typeof(T));
+			Node(go.transform, "bg", typeof(UISprite));
+			foreach (string line in new string[] { "upline", "downline", "line1", "line2" }) Node(go.transform, line, typeof(UISprite), typeof(UIAnchorEx), typeof(UIAnchorExAnimator));
+			return go;
+		}
+
+		// Where a team of n stands (group n-1; the enemies' places by number in group 0) and its motion patterns, each a step whose end completes.
+		static void Team<T>(TeamController<T> team, params string[] patterns) where T : class, ITeamUnitController
+		{
+			team.teamPositionGroup = new TeamPositionGroup[6];
+			for (int n = 0; n < 6; n++)
+			{
+				team.teamPositionGroup[n] = new TeamPositionGroup { idlePos = new BattleController.Position[6] };
+				for (int i = 0; i < 6; i++) team.teamPositionGroup[n].idlePos[i] = new BattleController.Position { relative = new Vector2(0.5f, 0.5f), pixel = new Vector2(i * 60, 0) };
+			}
+			team.hitPointsPos = new Vector2[6];
+			team.motionPatterns = new HOTMotionSeqPattern[patterns.Length];
+			for (int i = 0; i < patterns.Length; i++) team.motionPatterns[i] = Bundles.Pattern(patterns[i], null, "complete");
+		}
+
+		static GameObject[] Particles(Transform prefabs, string name, int count)
+		{
+			GameObject[] list = new GameObject[count];
+			for (int i = 0; i < count; i++) list[i] = Bundles.Particle(prefabs, name + i);
+			return list;
+		}
+	}
+}
