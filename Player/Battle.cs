@@ -33,6 +33,11 @@ namespace Player
 			Label(charge.transform, "Chain");
 			ui.chargeCounter = charge.AddComponent<UIAlliesChargeCounter>();
 			ui.chargeCounter._parent = charge;
+			UIEnemySkillName enemySkillName = Part<UIEnemySkillName>(battle.transform, "EnemySkillName");
+			enemySkillName.goParent = Node(enemySkillName.transform, "Parent");
+			enemySkillName.spriteBg = Part<UISlicedSprite>(enemySkillName.transform, "Background");
+			enemySkillName.labelName = Part<UISysFontLabel>(enemySkillName.transform, "Name");
+			ui.enemySkillName = enemySkillName;
 
 			AlliesController allies = battle.GetComponent<AlliesController>();
 			allies.statusPrefab = Parts(Node(prefabs, "AllyStatus", typeof(UIAllyStatus)).GetComponent<UIAllyStatus>());
@@ -69,6 +74,7 @@ namespace Player
 			targeting.GetComponent<UIEnemyTargeting>().buttonTarget = Node(targeting.transform, "Button", typeof(BoxCollider), typeof(UIButtonMessage)).GetComponent<UIButtonMessage>();
 			targeting.GetComponent<UIEnemyTargeting>().uiTargetRoot = Node(targeting.transform, "Root").transform;
 			enemies.targetingPrefab = targeting;
+			enemies.skillBootPrefabs = Particles(prefabs, "EnemySkillBoot", 4);
 			Team(enemies);
 		}
 

@@ -3,7 +3,7 @@
 // the detail screen's action, "yes" on the confirmation), then the story's skip (the scroll ends) and its "tap to next".
 // In a quest it taps the tutorial's popups and the dialogue's "next", and plays the board when it takes touches:
 // down on a cell, over a chain of three neighbouring cells of one weapon, up, through the board's finger events.
-// Back in the menu it taps the won quest's result on.
+// Back in the menu it taps the won quest's result on, and "later" on the review request.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -40,6 +40,13 @@ namespace Player
 				if (Time.time < nextTap) return;
 				Tap(result.outlineButton);
 				nextTap = Time.time + 1f;
+				return;
+			}
+			// The review request after it: "later".
+			RequestReviewPopup review = (RequestReviewPopup)FindObjectOfType(typeof(RequestReviewPopup));
+			if (review != null)
+			{
+				if (review.enabled) Tap(review.rightButton.GetComponentInChildren<SimpleButton>());
 				return;
 			}
 			SimpleButton button = Next();

@@ -67,6 +67,7 @@ namespace Player
 			detail.localizedDetail = Label(detail.gameObject.transform, "Detail");
 			controller.simpleMessageWithDetailPrefab = detail.gameObject;
 			controller.missionClearPrefab = MissionClear(prefabs);
+			controller.requestReviewPrefab = RequestReview(prefabs);
 			Defaults(controller, prefabs);
 		}
 
@@ -175,6 +176,17 @@ namespace Player
 		}
 
 		// The result of a won quest: the screen, its window (the dungeon, coins, experience, rank, the drop's box) and alerts.
+		// The review request after a dungeon's first clear: its popup with the image and the two buttons.
+		static GameObject RequestReview(Transform prefabs)
+		{
+			GameObject go = Node(prefabs, "RequestReview", typeof(RequestReviewScreen));
+			RequestReviewPopup popup = MessagePopup<RequestReviewPopup>(prefabs, "RequestReviewPopup");
+			Node(Node(popup.gameObject.transform, "Contents").transform, "Background", typeof(UISprite), typeof(UIStretchEx));
+			popup.texture = Node(popup.gameObject.transform, "Image", typeof(UITexture), typeof(ResourceUITexture)).GetComponent<ResourceUITexture>();
+			go.GetComponent<RequestReviewScreen>().contentsPrefab = popup.gameObject;
+			return go;
+		}
+
 		static GameObject MissionClear(Transform prefabs)
 		{
 			GameObject go = Node(prefabs, "MissionClear");
