@@ -102,22 +102,9 @@ namespace SG2.Tests
 			File.WriteAllText(path + ".tmp", new string('x', 100));
 			Assert.False(SG2Instance.ClientResource.HasResource(id));
 
-			// The popup as ScreenController opens it: a blank prefab carrying the widgets it sets.
-			var prefabs = new GameObject("Prefabs");
-			prefabs.SetActive(false);
-			GameObject go = Phone.Child(prefabs, "Download");
-			Phone.Child(go, "Panel").AddComponent<UIPanelAlphaEx>();
-			DownloadPopup prefab = go.AddComponent<DownloadPopup>();
-			prefab.fadeInTime = prefab.fadeOutTime = 0f;
-			prefab.loadingLabel = Phone.Child(go, "Loading").AddComponent<UILabel>();
-			prefab.percentLabel = Phone.Child(go, "Percent").AddComponent<UILabel>();
-			prefab.progressBar = Phone.Child(go, "Bar").AddComponent<UISprite>();
-			prefab.balloon = Phone.Child(go, "Balloon");
-			prefab.localizedTime = Phone.Child(go, "Balloon/Time").AddComponent<LocalizedUILabelHelper>();
-			prefab.localizedProgressCounter = Phone.Child(go, "Percent").AddComponent<LocalizedUILabelHelper>();
-			prefab.localizedProgressCounter.I18nKey = "popup.detail.download.progress_counter";
+			// The popup as ScreenController opens it: the menu's blank prefab carrying the widgets it sets.
 			MenuController controller = QuestPlayTests.Menu();
-			controller.downloadPrefab = go;
+			controller.downloadPrefab.GetComponent<DownloadPopup>().localizedProgressCounter.I18nKey = "popup.detail.download.progress_counter";
 
 			DownloadPopup popup = null;
 			ClientResourceError error = new ClientResourceError("not_done", 0);
