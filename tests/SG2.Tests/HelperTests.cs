@@ -6,48 +6,28 @@ using Xunit;
 namespace SG2.Tests
 {
 	// Job 7's helpers: the list HelperSelectionScreen.LoadHelpers shows and the help history MenuController.StartQuest counts.
+	[Collection("GameServer")]
 	public class HelperTests
 	{
+		readonly GameServer.Server server;
+
+		public HelperTests(GameServerFixture fixture)
+		{
+			server = fixture.Server;
+		}
+
 		static UserPublicProfileData Profile(uint characterId, uint secondsAgo, string nickName = "Player")
 		{
 			return new UserPublicProfileData { nickName = nickName, rank = 2, lastAccessAt = MenuWorld.Now - secondsAgo,
 				leader = new UserPublicLeaderData { characterId = characterId, level = 1 } };
 		}
 
-		// Gun 101, bit 201 and sword 301; two friends drawn, at least three shown, one help per friend; a friend of
-		// the user's rank may help for 24 hours after their last access.
-		static MasterData Master()
+		// The server's master data; its common definitions give a friend no time to help (0 h), so one hour here.
+		MasterData Master()
 		{
-			MasterData master = MenuWorld.Master();
-			for (uint weapon = 1; weapon <= 3; weapon++)
-			{
-				master.characters[weapon * 100 + 1] = new MasterCharacterData { weaponType = weapon, maxLevel = 10 };
-			}
-			MasterCommonDefinitionsData common = master.commonDefinitions;
-			common.maxBattleFriends = 2;
-			common.maxBattleNotFriends = 2;
-			common.minBattleHelperDisplay = 3;
-			common.minBattleNotFriends = 1;
-			common.maxHelpCount = 1;
-			common.remainingTimeMax = 24;
-			common.remainingTimeMin = 1;
-			common.remainingTimeRankMarginMax = 50;
+			MasterData master = server.Master.Read<MasterData>();
+			master.commonDefinitions.remainingTimeMin = 1;
 			return master;
-		}
-
-		// A quest without swords, with a bit and a sword NPC helper.
-		static MasterQuestData Quest()
-		{
-			var npcs = new MasterQuestNpcHelperDataMap();
-			foreach (uint id in new uint[] { 7, 8 })
-			{
-				var name = new TranslatedString();
-				name["ja"] = name["en"] = "Guide" + id;
-				npcs[id] = new MasterQuestNpcHelperData { profile = new MasterQuestNpcHelperProfileData { nickName = name, rank = 10,
-					leader = new UserPublicLeaderData { characterId = id == 7 ? 201u : 301u, level = 1 } } };
-			}
-			return new MasterQuestData { npcHelpers = npcs, restriction = new MasterQuestRestrictionData {
-				allowGunCharacter = true, allowBitCharacter = true, allowShieldCharacter = true } };
 		}
 
 		// HelperSelectionScreen with the parts LoadHelpers sets up (header, grid, sort button). Its row prefab is blank
@@ -84,26 +64,34 @@ namespace SG2.Tests
 		[Fact]
 		public void ListShowsAllowedNpcsThenDrawnFriendsAndOthersByLastAccess()
 		{
+			MasterData master = Master();
 			UserData user = MenuWorld.User();
-			user.helpers = new UserPublicProfileDataMap { { "h1", Profile(101, 50) }, { "h2", Profile(301, 10) }, { "f1", Profile(101, 100) },
-				{ "bad", Profile(101, 5, "") } };
-			user.friends = new UserPublicProfileDataMap { { "f1", Profile(101, 100) }, { "f2", Profile(201, 200) }, { "f3", Profile(101, 150) },
+			user.helpers = new UserPublicProfileDataMap { { "h1", Profile(101, 50) }, { "f1", Profile(101, 100) }, { "bad", Profile(101, 5, "") } };
+			user.friends = new UserPublicProfileDataMap { { "f1", Profile(101, 100) }, { "f2", Profile(301, 200) }, { "f3", Profile(101, 150) },
 				{ "f4", Profile(101, 25 * 3600) } };
-			MenuWorld.Start(user, Master());
-			SG2Instance.UserHelperHistory.AddHelperCount("f3");
+			MenuWorld.Start(user, master);
+			for (uint help = 0; help < master.commonDefinitions.maxHelpCount; help++)
+				SG2Instance.UserHelperHistory.AddHelperCount("f3");
 
-			MasterQuestData quest = Quest();
+			// The tutorial's second quest, with its sword NPC helper.
+			MasterQuestData quest = master.dungeons[1].quests[2];
 			var shown = new List<UserPublicProfileProxy>();
 			HelperSelectionScreen screen = Screen(shown);
 			screen.LoadHelpers(new QuestStartDetailInfo { quest = quest });
 			Assert.Equal(Ids(screen.Helpers), Ids(shown));
-			// f3 has used its help, f4 is out of time, h2 and NPC 8 carry swords, "bad" has no name; one other fills the three.
-			Assert.Equal(new[] { "7", "h1", "f1", "f2" }, Ids(shown));
+			// f3 has used its helps, f4 is out of time, "bad" has no name; h1 is the one other drawn.
+			Assert.Equal(new[] { "1", "h1", "f1", "f2" }, Ids(shown));
 			Assert.True(shown[0].IsNpc);
-			Assert.Equal("Guide7", shown[0].nickName);
-			Assert.Same(quest.npcHelpers[7], ((UserNpcHelperProxy)shown[0]).NpcData);
+			Assert.Equal(quest.npcHelpers[1].profile.nickName.ToString(), shown[0].nickName);
+			Assert.Same(quest.npcHelpers[1], ((UserNpcHelperProxy)shown[0]).NpcData);
 			Assert.True(shown[2].IsFriend);
 			Assert.False(shown[1].IsFriend);
+
+			// A quest without swords leaves out the NPC and f2.
+			quest.restriction.allowSwordCharacter = false;
+			shown.Clear();
+			Screen(shown).LoadHelpers(new QuestStartDetailInfo { quest = quest });
+			Assert.Equal(new[] { "h1", "f1" }, Ids(shown));
 		}
 
 		[Fact]
@@ -114,7 +102,9 @@ namespace SG2.Tests
 			user.friends = new UserPublicProfileDataMap { { "f1", Profile(101, 100) }, { "old", Profile(101, 8 * 24 * 3600) } };
 			MenuWorld.Start(user, master);
 			UserHelperHistoryManager history = SG2Instance.UserHelperHistory;
-			history.AddHelperCount("f1");
+			uint helps = master.commonDefinitions.maxHelpCount;
+			for (uint help = 0; help < helps; help++)
+				history.AddHelperCount("f1");
 			history.AddHelperCount("old");
 			history.AddHelperCount("nobody");   // not a helper nor a friend: not counted
 			Assert.Equal(0u, history.GetHelpCount("nobody"));
@@ -125,7 +115,7 @@ namespace SG2.Tests
 			SG2Instance.Master.Data = master;
 			SG2Instance.User.Data = user;
 			history = SG2Instance.UserHelperHistory;
-			Assert.Equal(1u, history.GetHelpCount("f1"));
+			Assert.Equal(helps, history.GetHelpCount("f1"));
 
 			// A status brings f1's newer access: its count starts over; the week-old entry is dropped.
 			UserPublicProfileDataMap friends = new UserPublicProfileDataMap { { "f1", Profile(101, 10) }, { "old", user.friends["old"] } };
