@@ -22,12 +22,9 @@ namespace SG2.Tests
 				leader = new UserPublicLeaderData { characterId = characterId, level = 1 } };
 		}
 
-		// The server's master data; its common definitions give a friend no time to help (0 h), so one hour here.
 		MasterData Master()
 		{
-			MasterData master = server.Master.Read<MasterData>();
-			master.commonDefinitions.remainingTimeMin = 1;
-			return master;
+			return server.Master.Read<MasterData>();
 		}
 
 		// HelperSelectionScreen with the parts LoadHelpers sets up (header, grid, sort button). Its row prefab is blank
