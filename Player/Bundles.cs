@@ -36,9 +36,9 @@ namespace Player
 
 		static GameObject Character(Transform prefabs)
 		{
-			GameObject go = Node(prefabs, "character");
+			GameObject go = Scenes.Node(prefabs, "character");
 			Transform body = Unit(go.transform, AllyAnimations);
-			Node(body, "Weapon", typeof(WeaponController));
+			Scenes.Node(body, "Weapon", typeof(WeaponController));
 			AllyController ally = go.AddComponent<AllyController>();
 			ally.attackMotion = Motion("damage", "complete");
 			// The weapon's hit, its second effect and its blood: bundles on the asset list.
@@ -48,10 +48,10 @@ namespace Player
 
 		static GameObject Enemy(Transform prefabs)
 		{
-			GameObject go = Node(prefabs, "enemy");
+			GameObject go = Scenes.Node(prefabs, "enemy");
 			Transform body = Unit(go.transform, "idle", "attack1", "damage", "damaged", "die");
-			Node(body.parent, "Target", typeof(BoxCollider));
-			Node(go.transform, "Status");
+			Scenes.Node(body.parent, "Target", typeof(BoxCollider));
+			Scenes.Node(go.transform, "Status");
 			EnemyController enemy = go.AddComponent<EnemyController>();
 			enemy.attackMotion = Motion("damage", "complete");
 			enemy.damageMotion = Motion(null, "complete");
@@ -62,12 +62,12 @@ namespace Player
 		// Base/Body (a sprite and its animations, each a frame) and Base/Shadow; the body is returned.
 		static Transform Unit(Transform parent, params string[] animations)
 		{
-			Transform b = Node(parent, "Base").transform;
-			Node(b, "Shadow", typeof(UISprite));
-			GameObject body = Node(b, "Body", typeof(UISprite), typeof(UISpriteAnimator));
+			Transform b = Scenes.Node(parent, "Base").transform;
+			Scenes.Node(b, "Shadow", typeof(UISprite));
+			GameObject body = Scenes.Node(b, "Body", typeof(UISprite), typeof(UISpriteAnimator));
 			Animations(body.GetComponent<UISpriteAnimator>(), animations);
 			// The atlas holds a sprite for each frame (the code measures the body by it).
-			UIAtlas atlas = Node(parent.parent, "Atlas", typeof(UIAtlas)).GetComponent<UIAtlas>();
+			UIAtlas atlas = Scenes.Node(parent.parent, "Atlas", typeof(UIAtlas)).GetComponent<UIAtlas>();
 			foreach (string name in animations) atlas.spriteList.Add(new UIAtlas.Sprite { name = name, inner = new Rect(0f, 0f, 64f, 64f) });
 			body.GetComponent<UISprite>().atlas = atlas;
 			return body.transform;
@@ -83,12 +83,12 @@ namespace Player
 
 		static GameObject Scenario(Transform prefabs)
 		{
-			GameObject go = Node(prefabs, "scenario", typeof(ScenarioController));
-			GameObject atlas = Node(prefabs, "ScenarioAtlas", typeof(UIAtlas));
+			GameObject go = Scenes.Node(prefabs, "scenario", typeof(ScenarioController));
+			GameObject atlas = Scenes.Node(prefabs, "ScenarioAtlas", typeof(UIAtlas));
 			UIAtlas a = atlas.GetComponent<UIAtlas>();
 			a.texture = new Texture2D(64, 64);
 			a.spriteList.Add(new UIAtlas.Sprite { name = "ground", inner = new Rect(0f, 0f, 64f, 64f) });
-			ScenarioLayer layer = Node(go.transform, "ScenarioLayer", typeof(ScenarioLayer)).GetComponent<ScenarioLayer>();
+			ScenarioLayer layer = Scenes.Node(go.transform, "ScenarioLayer", typeof(ScenarioLayer)).GetComponent<ScenarioLayer>();
 			layer.atlas = atlas;
 			layer.elements = new ScenarioLayer.ScenarioElement[] { new ScenarioLayer.ScenarioElement { spriteName = "ground" } };
 			return go;
@@ -134,17 +134,9 @@ namespace Player
 		// An effect: its controller and one particle system that plays once, briefly.
 		internal static GameObject Particle(Transform parent, string name, params Type[] components)
 		{
-			GameObject go = Node(parent, name, typeof(ParticleSystem), typeof(ParticleController));
+			GameObject go = Scenes.Node(parent, name, typeof(ParticleSystem), typeof(ParticleController));
 			go.GetComponent<ParticleSystem>().loop = false;
 			go.GetComponent<ParticleSystem>().duration = 0.5f;
-			foreach (Type t in components) go.AddComponent(t);
-			return go;
-		}
-
-		internal static GameObject Node(Transform parent, string name, params Type[] components)
-		{
-			GameObject go = new GameObject(name);
-			go.transform.parent = parent;
 			foreach (Type t in components) go.AddComponent(t);
 			return go;
 		}

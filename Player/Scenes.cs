@@ -531,7 +531,7 @@ namespace Player
 			return Node(parent, name, typeof(T)).GetComponent<T>();
 		}
 
-		static GameObject Node(Transform parent, string name, params Type[] components)
+		internal static GameObject Node(Transform parent, string name, params Type[] components)
 		{
 			GameObject go = new GameObject(name);
 			go.transform.parent = parent;
