@@ -166,10 +166,10 @@ namespace SG2.Tests
 			var hit = plan.allyPlan[0].damageInfo;
 			Assert.Equal("Ally0", plan.allyPlan[0].attackAllyName);
 			Assert.Equal(WeaponAffinity.Low, hit.attckerAffinity);
-			Assert.InRange(hit.damagePoints, gun.AttackPoints / 2 * 95 / 100, gun.AttackPoints / 2 * 104 / 100);   // -5%..+4%, halved
+			Assert.InRange(hit.damagePoints, gun.AttackPoints / 2 * 95 / 100 - 1, gun.AttackPoints / 2 * 104 / 100);   // -5%..+4%, halved (the game truncates a float: 140 * 0.95f gives 132)
 			hit = plan.allyPlan[1].damageInfo;
 			Assert.Equal(WeaponAffinity.High, hit.attckerAffinity);
-			Assert.InRange(hit.damagePoints, sword.AttackPoints * 2 * 95 / 100, sword.AttackPoints * 2 * 104 / 100);
+			Assert.InRange(hit.damagePoints, sword.AttackPoints * 2 * 95 / 100 - 1, sword.AttackPoints * 2 * 104 / 100);
 		}
 
 		[Fact]
@@ -194,7 +194,7 @@ namespace SG2.Tests
 			}
 			Assert.False(plans[0].IsSkill);
 			int attack = (int)master.enemyParamLevelTypes[master.enemies[9].enemyParamTypeId][0].attackPoints;
-			Assert.InRange(plans[0].damagePoint, attack * 95 / 100, attack * 104 / 100);
+			Assert.InRange(plans[0].damagePoint, attack * 95 / 100 - 1, attack * 104 / 100);
 			Assert.Equal((int)battle.Allies.HitPoints - plans[0].damagePoint, plans[0].damageAfterHP);
 			Assert.True(plans[1].IsSkill);
 			Assert.Equal(1, plans[1].skillIdx);
@@ -213,8 +213,8 @@ namespace SG2.Tests
 			battle.BattlePlan.CreateBattlePlanInfomation(battle, battle.Turn, null);
 			var hits = battle.BattlePlan.GetPlanInfomation().allyPlan;
 			uint gun = battle.Allies.Units[0].AttackPoints, sword = battle.Allies.Units[1].AttackPoints;
-			Assert.InRange(hits[0].damageInfo.damagePoints, gun * 2 * 95 / 100, gun * 2 * 104 / 100);   // doubled on the dragon, a sword
-			Assert.InRange(hits[1].damageInfo.damagePoints, sword / 2 * 95 / 100, sword / 2 * 104 / 100);   // halved by the barrier
+			Assert.InRange(hits[0].damageInfo.damagePoints, gun * 2 * 95 / 100 - 1, gun * 2 * 104 / 100);   // doubled on the dragon, a sword
+			Assert.InRange(hits[1].damageInfo.damagePoints, sword / 2 * 95 / 100 - 1, sword / 2 * 104 / 100);   // halved by the barrier
 		}
 
 		[Fact]
