@@ -1,6 +1,5 @@
 // The Quest scene's battle parts: the fields BattleUIController, AlliesController and EnemiesController read, each
 // prefab a blank object carrying the components and named children the code finds; positions and motion patterns.
-using System;
 using UnityEngine;
 
 namespace Player

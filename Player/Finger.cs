@@ -49,19 +49,17 @@ namespace Player
 				if (review.enabled) Tap(review.rightButton.GetComponentInChildren<SimpleButton>());
 				return;
 			}
-			SimpleButton button = Next();
-			if (button == null || !button.enabled || !button.gameObject.activeInHierarchy || !button.collider.enabled || button.OnPressDelegate == null) return;
-			button.gameObject.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
-			button.gameObject.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+			if (!Tap(Next())) return;
 			tapped = true;
 			step++;
 		}
 
-		void Tap(SimpleButton button)
+		bool Tap(SimpleButton button)
 		{
-			if (button == null || !button.enabled || !button.gameObject.activeInHierarchy || !button.collider.enabled || button.OnPressDelegate == null) return;
+			if (button == null || !button.enabled || !button.gameObject.activeInHierarchy || !button.collider.enabled || button.OnPressDelegate == null) return false;
 			button.gameObject.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
 			button.gameObject.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+			return true;
 		}
 
 		void Quest()
@@ -88,6 +86,9 @@ namespace Player
 				return;
 			}
 			if (puzzle == null || !puzzle.IsInitialized || !puzzle.GetComponent<FingerDownDetector>().enabled) return;
+			// No chain between battles: only while an enemy lives.
+			BattleController battle = (BattleController)FindObjectOfType(typeof(BattleController));
+			if (battle == null || battle.Enemies == null || !battle.Enemies.IsAlive) return;
 			List<UIPuzzleCell> chain = Chain(puzzle.PuzzleCells);
 			if (chain == null) return;
 			global::Finger finger = new global::Finger();

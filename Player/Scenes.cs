@@ -175,7 +175,6 @@ namespace Player
 			return bar;
 		}
 
-		// The result of a won quest: the screen, its window (the dungeon, coins, experience, rank, the drop's box) and alerts.
 		// The review request after a dungeon's first clear: its popup with the image and the two buttons.
 		static GameObject RequestReview(Transform prefabs)
 		{
@@ -187,6 +186,7 @@ namespace Player
 			return go;
 		}
 
+		// The result of a won quest: the screen, its window (the dungeon, coins, experience, rank, the drop's box) and alerts.
 		static GameObject MissionClear(Transform prefabs)
 		{
 			GameObject go = Node(prefabs, "MissionClear");

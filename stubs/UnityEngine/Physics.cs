@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine: colliders, rigid bodies and Physics. No physics world runs: a ray or a
-// sphere is tested against each enabled box collider's world box (unrotated), nearest first; bodies keep the
+// sphere is tested against each enabled box collider's world box (unrotated); bodies keep the
 // forces they are given.
 using System.Collections.Generic;
 
@@ -91,22 +91,20 @@ namespace UnityEngine
 				}
 				if (inside) hits.Add(new RaycastHit { collider = box, distance = near, point = ray.origin + ray.direction * near });
 			}
-			hits.Sort((a, b) => a.distance.CompareTo(b.distance));
 			return hits.ToArray();
 		}
 
 		public static Collider[] OverlapSphere(Vector3 position, float radius)
 		{
-			var found = new List<KeyValuePair<float, Collider>>();
+			var found = new List<Collider>();
 			foreach (BoxCollider box in Boxes())
 			{
 				Bounds b = box.WorldBox;
 				Vector3 nearest = Vector3.Max(b.min, Vector3.Min(b.max, position));
 				float d = (nearest - position).magnitude;
-				if (d <= radius) found.Add(new KeyValuePair<float, Collider>(d, box));
+				if (d <= radius) found.Add(box);
 			}
-			found.Sort((a, b) => a.Key.CompareTo(b.Key));
-			return found.ConvertAll(p => p.Value).ToArray();
+			return found.ToArray();
 		}
 
 		static IEnumerable<BoxCollider> Boxes()
