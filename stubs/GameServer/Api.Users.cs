@@ -88,7 +88,10 @@ namespace GameServer
 			d.authToken = a.AuthToken;
 			string userId = NewNumber(9);
 			while (byId.ContainsKey(userId)) userId = NewNumber(9);
-			d.registry = new UserRegistryData { userId = userId, inviteId = NewToken(8), registeredAt = now };
+			// Digits only, as many as the search and invite fields take (their validators drop anything else).
+			string inviteId = NewNumber(10);
+			while (byId.Values.Any(x => x.Data.registry.inviteId == inviteId)) inviteId = NewNumber(10);
+			d.registry = new UserRegistryData { userId = userId, inviteId = inviteId, registeredAt = now };
 			d.profile = new UserProfileData { status = 1, rank = 1, maxCharacters = Common.initialMaxCharacters, lastAccessAt = now };
 			d.environment = new UserEnvironmentData { platform = platform, client = client };
 			SetStamina(a, RankOf(1).maxStamina, now);

@@ -19,6 +19,25 @@ namespace SG2.Tests
 			return map != null && map.ContainsKey(userId);
 		}
 
+		// FriendsSearchWindowContents as its prefab holds it: the id is typed into its field a character at a time, as NGUI
+		// sends each to the field (its validator keeps digits, up to the field's length), then the search button submits it.
+		static string TypedSearch(string typed)
+		{
+			var go = new UnityEngine.GameObject("FriendsSearchWindow");
+			Phone.Child(go, "Search/ID/Label").AddComponent<UISysFontLabel>();
+			Phone.Button(go, "Search/ID/Button/Background");
+			SimpleButton search = Phone.Button(go, "Actions/Right/Background");
+			Phone.Button(go, "Review/Review_Button/Background");
+			Phone.Child(go, "Search/Search_Box/Hint");
+			var field = Phone.Child(go, "Search/Search_Box/ID_bg").AddComponent<UIFormattedSysInput>();
+			field.maxChars = 10;
+			string submitted = null;
+			go.AddComponent<FriendsSearchWindowContents>().OnSubmitDelegate = id => submitted = id;
+			foreach (char c in typed) field.SendMessage("OnInput", c.ToString());
+			search.OnPressDelegate(false, search);
+			return submitted;
+		}
+
 		[Fact]
 		public void FriendIsFoundAskedAcceptedAndDeleted()
 		{
@@ -29,10 +48,11 @@ namespace SG2.Tests
 			string second = Phone.Register();
 			UserRegistryData secondRegistry = SG2Instance.User.Data.registry;
 
-			// FriendsSearchContents: an unknown invite id is refused; a known one gives its user.
-			var search = new UserSearchAPI(new UserSearchRequest { inviteId = "unknown0" });
+			// FriendsSearchContents.SearchUser with the typed id: an unknown one is refused; a known one, typed as the other
+			// user's screen shows it (in groups of four), gives its user.
+			var search = new UserSearchAPI(new UserSearchRequest { inviteId = TypedSearch("0000000000") });
 			Assert.Equal("not_found", Phone.Execute(search, "users_search").Code);
-			search = new UserSearchAPI(new UserSearchRequest { inviteId = firstRegistry.inviteId });
+			search = new UserSearchAPI(new UserSearchRequest { inviteId = TypedSearch(FormatString.SeparateInviteIdBySpace(firstRegistry.inviteId)) });
 			Assert.Null(Phone.Execute(search, "users_search"));
 			Assert.Equal(firstRegistry.userId, search.Response.userId);
 

@@ -99,22 +99,61 @@ namespace SG2.Tests
 			return mails == null ? new HashSet<string>() : new HashSet<string>(mails.Keys);
 		}
 
+		// SerialCodeInputContent with its row as the prefab holds it (the field, placeholder, guard, cancel and OK): the code is
+		// typed into the field a character at a time, as NGUI sends each (its validator keeps digits, up to 12), then OK sent.
+		// Gives the key of the message the screen answers with.
+		static string TypedSerialCode(string typed)
+		{
+			var prefabs = new UnityEngine.GameObject("Prefabs");
+			prefabs.SetActive(false);
+			UnityEngine.GameObject row = Phone.Child(prefabs, "SerialCodeRow");
+			Phone.Child(row, "Panel").AddComponent<UIPanelAlphaEx>();
+			Phone.Child(row, "Foreground").AddComponent<UIFormattedSysInput>().maxChars = 12;
+			Phone.Child(row, "Placeholder");
+			Phone.Button(row, "Guard/Background");
+			var contents = row.AddComponent<SerialCodeInputContentRow>();
+			contents.fadeInTime = contents.fadeOutTime = 0f;
+			contents.leftButton = Phone.Button(row, "Left/Background").gameObject;
+			contents.rightButton = Phone.Button(row, "Right/Background").gameObject;
+			UnityEngine.GameObject screen = Phone.Child(prefabs, "SerialCode");
+			screen.AddComponent<SerialCodeInputContent>().codeInputPrefab = row;
+			// The answer's popup, from the scene's message-with-detail prefab.
+			var detail = Phone.Child(prefabs, "SimpleMessageWithDetail").AddComponent<SimpleMessageWithDetailPopup>();
+			detail.fadeInTime = detail.fadeOutTime = 0f;
+			Phone.Child(detail.gameObject, "Panel").AddComponent<UIPanelAlphaEx>();
+			detail.localizedMessage = Phone.Child(detail.gameObject, "Message").AddComponent<LocalizedUILabelHelper>();
+			detail.localizedDetail = Phone.Child(detail.gameObject, "Detail").AddComponent<LocalizedUILabelHelper>();
+			detail.middleButton = Phone.Button(detail.gameObject, "Middle/Background").gameObject;
+			ScreenController.Instance.simpleMessageWithDetailPrefab = detail.gameObject;
+
+			SimpleScreen shown = SimpleScreen.Instantiate(screen, new UnityEngine.GameObject("Main").transform);
+			UIFormattedSysInput field = shown.GetComponentInChildren<UIFormattedSysInput>();
+			foreach (char c in typed) field.SendMessage("OnInput", c.ToString());
+			SimpleButton ok = shown.GetComponentInChildren<SerialCodeInputContentRow>().rightButton.GetComponent<SimpleButton>();
+			ok.OnPressDelegate(false, ok);
+			Phone.Wait(() => ScreenController.Instance.TopPopup is SimpleMessageWithDetailPopup);
+			string message = Phone.Message();
+			// Its OK closes it and goes back.
+			var popup = (SimpleMessagePopup)ScreenController.Instance.TopPopup;
+			SimpleButton close = popup.middleButton.GetComponent<SimpleButton>();
+			close.OnPressDelegate(false, close);
+			Phone.Wait(() => ScreenController.Instance.TopPopup == null);
+			return message;
+		}
+
 		[Fact]
 		public void SerialCodeMailIsOpenedForItsRewardAndRemoved()
 		{
 			Phone.Start();
 			Phone.Register("Hero");
 
-			// SerialCodeInputContent.CheckSerialCode: a code of 12; an unknown one is refused, a second input is a duplicate.
-			Assert.Equal("serial_code_invalid", Phone.Execute(new UserSerialCodeAPI(new UserSerialCodeRequest { serialCode = "NOSUCHCODE00" }), "serial_code").Code);
+			// SerialCodeInputContent.CheckSerialCode: a code of 12, typed as the code is handed out (in groups of four); an
+			// unknown one is refused, a second input is a duplicate.
+			Assert.Equal("serial_code_invalid", Phone.Execute(new UserSerialCodeAPI(new UserSerialCodeRequest { serialCode = "999999999999" }), "serial_code").Code);
 			HashSet<string> before = MailIds();
-			var serial = new UserSerialCodeAPI(new UserSerialCodeRequest { serialCode = "WELCOMESTONE" });
-			Assert.Null(Phone.Execute(serial, "serial_code"));
-			Assert.False(serial.Response.isDuplicate);
+			Assert.Equal("popup.main.serial_code.success", TypedSerialCode("1000  0000  0003"));
 			string mailId = MailIds().Except(before).Single();
-			serial = new UserSerialCodeAPI(new UserSerialCodeRequest { serialCode = "WELCOMESTONE" });
-			Assert.Null(Phone.Execute(serial, "serial_code"));
-			Assert.True(serial.Response.isDuplicate);
+			Assert.Equal("popup.main.serial_code.duplicate", TypedSerialCode("1000  0000  0003"));
 			Assert.Equal(before.Count + 1, MailIds().Count);
 
 			// ServiceMailPreviewScreen: opening takes the reward in; the mail is then removed.

@@ -1,4 +1,6 @@
 using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -77,6 +79,56 @@ namespace SG2.Tests
 			tutorial.Initialize(participation);
 			Assert.False(tutorial.IsEnabled);
 			Assert.Equal(-1, participation.battleStateData.tutorialData.index);
+		}
+
+		// Tutorial 1's super chain (step 4) starts as its quest's last battle starts. Quest 2 is started as the menu starts
+		// it, past step 3 (its skill's popup closed, the first battle not yet won), and played in the Player's Quest scene:
+		// the finger wins the first battle, and the next must be the last one, where step 4 goes on.
+		[Fact]
+		public void SecondTutorialQuestReachesTheSuperChainAtItsLastBattle()
+		{
+			QuestPlayTests.Boot();
+			Player.Scenes.Register();
+			string token = QuestPlayTests.Register();
+			server.Api.User(token).questParticipations[1] = new UserQuestParticipationData { isCleared = true };
+			SG2Instance.User.Data.ForgetValuesUpdateTimes();
+			QuestPlayTests.Status();
+			MenuController menu = QuestPlayTests.Menu();
+			menu.tutorial.Initialize();
+			Assert.Equal(1, menu.tutorial.Index);
+			bool started = false;
+			menu.StartQuest(new QuestStartDetailInfo { dungeonId = 1, questId = 2 }, null, null, (apiError, resourceError) => {
+				Assert.Null(apiError);
+				Assert.Null(resourceError);
+				UserQuestTutorialData state = SG2Instance.User.Data.currentQuestParticipation.battleStateData.tutorialData;
+				Assert.Equal(1, state.index);
+				state.stepIndex = 4;
+				started = true;
+			});
+			var finger = new GameObject("Finger").AddComponent<Player.Finger>();
+			QuestTutorialController tutorial = null;
+			bool weakened = false;
+			for (var clock = Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < 60; Thread.Sleep(1))
+			{
+				Engine.Step(1f / 30f);
+				tutorial = (QuestTutorialController)Object.FindObjectOfType(typeof(QuestTutorialController));
+				// The first battle's enemies left with a hit point each: the finger's first chain wins it.
+				BattleController first = QuestController.Instance == null ? null : QuestController.Instance.battle;
+				if (!weakened && first != null && first.Count == 1 && first.Enemies != null && first.Enemies.Units != null && first.Enemies.Units.Length > 0)
+				{
+					foreach (EnemyController enemy in first.Enemies.Units) if (enemy != null) enemy.ReplaceHitPoint(1);
+					weakened = true;
+				}
+				if (Application.loadedLevelName == "Menu" || (tutorial != null && tutorial.SubStepIndex > 0)) break;
+			}
+			Assert.True(started);
+			Assert.Equal("Quest", Application.loadedLevelName);   // not won at the first battle
+			Assert.True(finger.chains > 0);
+			Assert.Equal(4u, tutorial.StepIndex);
+			Assert.True(tutorial.SubStepIndex > 0);
+			BattleController battle = QuestController.Instance.battle;
+			Assert.Equal(2, battle.Count);
+			Assert.Equal(battle.TotalCount, battle.Count);
 		}
 	}
 }
