@@ -88,7 +88,7 @@ namespace GameServer
 			d.authToken = a.AuthToken;
 			string userId = NewNumber(9);
 			while (byId.ContainsKey(userId)) userId = NewNumber(9);
-			// Digits only, as many as the search and invite fields take (their validators drop anything else).
+			// Digits only (the search and invite fields' validators drop anything else), ten as in FriendsSearchWindowContents.FormatID's example.
 			string inviteId = NewNumber(10);
 			while (byId.Values.Any(x => x.Data.registry.inviteId == inviteId)) inviteId = NewNumber(10);
 			d.registry = new UserRegistryData { userId = userId, inviteId = inviteId, registeredAt = now };

@@ -30,7 +30,7 @@ namespace SG2.Tests
 			Phone.Button(go, "Review/Review_Button/Background");
 			Phone.Child(go, "Search/Search_Box/Hint");
 			var field = Phone.Child(go, "Search/Search_Box/ID_bg").AddComponent<UIFormattedSysInput>();
-			field.maxChars = 10;
+			field.maxChars = 10;   // the ids' length
 			string submitted = null;
 			go.AddComponent<FriendsSearchWindowContents>().OnSubmitDelegate = id => submitted = id;
 			foreach (char c in typed) field.SendMessage("OnInput", c.ToString());

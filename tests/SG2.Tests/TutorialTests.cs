@@ -82,8 +82,8 @@ namespace SG2.Tests
 		}
 
 		// Tutorial 1's super chain (step 4) starts as its quest's last battle starts. Quest 2 is started as the menu starts
-		// it, past step 3 (its skill's popup closed, the first battle not yet won), and played in the Player's Quest scene:
-		// the finger wins the first battle, and the next must be the last one, where step 4 goes on.
+		// it, its tutorial put past step 3 (the skill's popup closed, the first battle not yet won), and played in the Player's
+		// Quest scene: the finger wins the first battle, and the next must be the last one, where step 4 goes on.
 		[Fact]
 		public void SecondTutorialQuestReachesTheSuperChainAtItsLastBattle()
 		{
