@@ -7,7 +7,7 @@ namespace Player
 {
 	public static partial class Scenes
 	{
-		static void Battle(GameObject battle, Transform prefabs, PuzzleController puzzle)
+		public static void Battle(GameObject battle, Transform prefabs, PuzzleController puzzle)
 		{
 			BattleController controller = battle.GetComponent<BattleController>();
 			controller.puzzleController = puzzle;

@@ -220,7 +220,7 @@ namespace Player
 		}
 
 		// The board: the grid the cells go in, a cell prefab and the chain counter's.
-		static PuzzleController Puzzle(Transform parent, Transform prefabs, BattleController battle)
+		public static PuzzleController Puzzle(Transform parent, Transform prefabs, BattleController battle)
 		{
 			GameObject go = Node(parent, "Puzzle", typeof(FingerDownDetector), typeof(FingerMotionDetector), typeof(FingerUpDetector));
 			PuzzleController puzzle = go.AddComponent<PuzzleController>();

@@ -70,15 +70,18 @@ namespace SG2.Tests
 		{
 			var go = new GameObject(name);
 			go.SetActive(false);
-			Child(go.transform, "Base/Body", typeof(UISprite), typeof(UISpriteAnimator));
+			UISprite body = Child(go.transform, "Base/Body", typeof(UISprite), typeof(UISpriteAnimator)).GetComponent<UISprite>();
+			body.atlas = new GameObject("Atlas").AddComponent<UIAtlas>();   // the code measures the body by its sprite
+			body.atlas.spriteList.Add(new UIAtlas.Sprite { name = body.spriteName = "body" });
 			Child(go.transform, "Base/Shadow");
 			T unit = go.AddComponent<T>();
 			go.SetActive(true);
 			return unit;
 		}
 
-		// The quest's battle with its allies (first one leads) and enemies, at the start of the quest.
-		static BattleController Battle(MasterData master, uint[] characters, uint[] enemies)
+		// The quest's battle with its allies (first one leads) and enemies, at the start of the quest (on a saved board if given);
+		// its displays, board and prefabs as the Player's quest scene builds them.
+		static BattleController Battle(MasterData master, uint[] characters, uint[] enemies, UserQuestPuzzleData board = null)
 		{
 			QuestController quest = Quest(master);
 			var participation = global::SG2Instance.User.Data.currentQuestParticipation;
@@ -87,6 +90,7 @@ namespace SG2.Tests
 			state.allyData = new List<UserQuestAllyData>();
 			state.alliesData = new UserQuestAlliesData { alliesStateData = new UserQuestAlliesStateData() };
 			state.progressData = new UserQuestProgressData { isEnableLeaderSkill = true };
+			state.puzzleData = board ?? new UserQuestPuzzleData();
 			Set(quest, "_participation", participation);
 
 			var go = new GameObject("Battle");
@@ -95,23 +99,25 @@ namespace SG2.Tests
 				Child(go.transform, anchor, typeof(UIAnchorEx));
 			foreach (string layer in new string[] { "BottomLayer", "MiddleLayer", "TopLayer", "UILayer", "ScreenLeft" })
 				Child(go.transform, "BottomRight/Stage/" + layer);
+			BattleController battle = go.AddComponent<BattleController>();
 			go.AddComponent<BattleUIController>();
 			go.AddComponent<AlliesController>();
 			go.AddComponent<EnemiesController>();
-			BattleController battle = go.AddComponent<BattleController>();
+			var prefabs = new GameObject("Prefabs");
+			prefabs.SetActive(false);
+			Child(new GameObject("UIRoot", typeof(UIRoot), typeof(UIRootHelper)).transform, "Camera", typeof(Camera), typeof(UICamera));
+			new GameObject("BattleEventNotifier", typeof(BattleEventNotifier));
+			quest.puzzle = Player.Scenes.Puzzle(go.transform, prefabs.transform, battle);
+			Player.Scenes.Battle(go, prefabs.transform, quest.puzzle);
+			Player.Bundles.Defaults(go);
+			Player.Bundles.Defaults(prefabs);
 			go.SetActive(true);
-			battle.puzzleController = quest.puzzle = PuzzleTests.PuzzleOnStage();
-			quest.puzzle.Initialize();
+			quest.puzzle.Initialize(Puzzle.ProducerType.Normal, -1, (uint)WeaponType.Bit, state);
 			Set(battle, "_participation", participation);
 			Set(battle, "_state", state.progressData);
 			Set(battle, "_turn", new BattleTurn(0, 0));
 			quest.battle = battle;
 			quest.gimmick = new GameObject("Gimmick").AddComponent<GimmickController>();
-			// The allies' motions as the prefabs hold them, here without steps.
-			battle.Allies.motionPatterns = new HOTMotionSeqPattern[] {
-				new HOTMotionSeqPattern { id = "knock_back", motion = new HOTMotionSeq { tweens = new HOTMotionTween[0] } },
-				new HOTMotionSeqPattern { id = "dodge", motion = new HOTMotionSeq { tweens = new HOTMotionTween[0] } },
-			};
 
 			var allies = new AllyController[characters.Length];
 			for (int i = 0; i < allies.Length; i++) {
@@ -142,6 +148,7 @@ namespace SG2.Tests
 				Set(units[i], "_enemySkillStates", data.enemySkillStates);
 				units[i].InitializeState(battle);
 				Call(units[i], "InitializeEnemySkill", battle.Enemies);
+				units[i].CreateStatusUI(battle, battle.Enemies.statusPrefab);
 			}
 			Set(battle.Enemies, "_units", units);
 			battle.CreateBattlePlan();
@@ -175,15 +182,23 @@ namespace SG2.Tests
 		[Fact]
 		public void EnemiesPlanFiresSkillsWhenTheirConditionsHoldAndABarrierCutsTheHits()
 		{
-			// The dragon: a fixed-damage tackle every 2nd attack, an iron wall against swords first, mines every 3rd attack.
+			// The dragon: the iron wall against swords before the first turn, a fixed-damage tackle every 2nd attack, mines every 3rd.
 			BattleController battle = Battle(master, new uint[] { 101, 301 }, new uint[] { 9 });
 			EnemyController dragon = battle.Enemies.Units[0];
 			Assert.IsType<EnemySkillAbsoluteDamageAttack>(dragon.GetSkill(1));
-			Assert.IsType<EnemySkillReductionDamage>(dragon.GetSkill(2));
 			Assert.IsType<EnemySkillMine>(dragon.GetSkill(3));
+
+			// As the battle's start plans the preemptive skills and runs them before the allies' first turn.
+			battle.BattlePlan.CreatePreemptivePlanInfomation(battle);
+			Assert.Equal(2, Assert.Single(battle.BattlePlan.GetEnemiesPreemtiveAttack()).skillIdx);
+			bool done = false;
+			battle.Enemies.PreemptiveAttack(battle, () => done = true);
+			for (int i = 0; i < 100 && !done; i++) Engine.Step(1f / 30f);
+			Assert.True(done);
 
 			// Each turn the gun and the sword chain three; the dragon's 1st attack is plain, its 2nd the tackle, its 3rd the mines.
 			var plans = new List<BattleTurnAlliesPlan.PlanEnemyInfomation>();
+			List<BattleTurnAlliesPlan.PlanAllyInfomation> hits = null;
 			for (int turn = 1; turn <= 3; turn++)
 			{
 				if (turn > 1) battle.Turn.Next();
@@ -191,7 +206,11 @@ namespace SG2.Tests
 				battle.Turn.AddChain((int)WeaponType.Sword, 3);
 				battle.BattlePlan.CreateBattlePlanInfomation(battle, battle.Turn, null);
 				plans.Add(Assert.Single(battle.BattlePlan.GetPlanInfomation().enemyPlan));
+				hits = hits ?? battle.BattlePlan.GetPlanInfomation().allyPlan;
 			}
+			uint gun = battle.Allies.Units[0].AttackPoints, sword = battle.Allies.Units[1].AttackPoints;
+			Assert.InRange(hits[0].damageInfo.damagePoints, gun * 2 * 95 / 100 - 1, gun * 2 * 104 / 100);   // doubled on the dragon, a sword
+			Assert.InRange(hits[1].damageInfo.damagePoints, sword / 2 * 95 / 100 - 1, sword / 2 * 104 / 100);   // halved by the barrier
 			Assert.False(plans[0].IsSkill);
 			int attack = (int)master.enemyParamLevelTypes[master.enemies[9].enemyParamTypeId][0].attackPoints;
 			Assert.InRange(plans[0].damagePoint, attack * 95 / 100 - 1, attack * 104 / 100);
@@ -201,20 +220,6 @@ namespace SG2.Tests
 			Assert.True(plans[2].IsSkill);
 			Assert.Equal(3, plans[2].skillIdx);
 			Assert.Matches("^\\{\"enable\":true,\"x\":\\[\\d,\\d\\],\"y\":\\[\\d,\\d\\]\\}$", plans[2].skillEffectJson);   // two cells become mines
-
-			// The iron wall's barrier against swords, as the reduction skill puts it up; its passive action shows it on each hit.
-			MasterEnemySkillMetaData wall = master.enemySkillMetas[master.enemySkills[2].enemySkillMetaId];
-			UserQuestSkillBuffData barrier = EnemySkillUtils.CreateReductionDamageBuff(wall.skillType, (uint)wall.effectValue3, wall.effectValue5, -1, -1);
-			dragon.EnemySkillBuff.Add(barrier);
-			Assert.IsType<EnemyPassiveSkillReductionDamageAction>(EnemyPassiveSkillActionFactory.CreateSkill(barrier.skillType));
-			battle.Turn.Next();
-			battle.Turn.AddChain((int)WeaponType.Gun, 3);
-			battle.Turn.AddChain((int)WeaponType.Sword, 3);
-			battle.BattlePlan.CreateBattlePlanInfomation(battle, battle.Turn, null);
-			var hits = battle.BattlePlan.GetPlanInfomation().allyPlan;
-			uint gun = battle.Allies.Units[0].AttackPoints, sword = battle.Allies.Units[1].AttackPoints;
-			Assert.InRange(hits[0].damageInfo.damagePoints, gun * 2 * 95 / 100 - 1, gun * 2 * 104 / 100);   // doubled on the dragon, a sword
-			Assert.InRange(hits[1].damageInfo.damagePoints, sword / 2 * 95 / 100 - 1, sword / 2 * 104 / 100);   // halved by the barrier
 		}
 
 		[Fact]
@@ -259,23 +264,34 @@ namespace SG2.Tests
 		[Fact]
 		public void MineSweeperAndFootworkAlliesAnswerTheMinesAChainSetsOff()
 		{
-			// The shield bearer sweeps mines and has footwork; the gunner has neither.
-			BattleController battle = Battle(master, new uint[] { 401, 101 }, new uint[0]);
+			// The shield bearer sweeps mines and has footwork; the gunner has neither. Three swords at the end of row 0, two mines
+			// (30 and 50) beside the first of them only; guns elsewhere.
+			var board = new UserQuestPuzzleData { gridCellValue = new int[36], gridCellGimmickValue = new int[36] };
+			for (int i = 0; i < 36; i++) board.gridCellValue[i] = i / 6 % 2 == 1 && i % 6 == 5 ? 0 : i >= 3 && i <= 5 ? 1 : 2;
+			board.gridCellValue[2] = board.gridCellValue[8] = (int)WeaponType.Mine;
+			board.gridCellGimmickValue[2] = 30;
+			board.gridCellGimmickValue[8] = 50;
+			BattleController battle = Battle(master, new uint[] { 401, 101 }, new uint[0], board);
 			AllyController shield = battle.Allies.Units[0];
+			uint hitPoints = battle.Allies.HitPoints;
 
-			// As the gimmick's mine logic wakes the allies' abilities when a chain sets off six mines.
-			var param = new QuestAbilityParam { effectValue1 = 6 };
-			List<QuestAbility> sweepers = battle.Allies.GetAbilities("mine_sweeper"), footwork = battle.Allies.GetAbilities("footwork");
-			Assert.Same(shield, Assert.Single(sweepers).Ally);
-			Assert.Same(shield, Assert.Single(footwork).Ally);
-			bool answered = false;
-			footwork[0].Active(param, () => answered = true);
-			Assert.True(answered);
-			Assert.Null(shield.Buff.GetBuffStates((uint)SkillTypeData.CATEGORY.COMBINE_BATTLE_START, true, true));
-			sweepers[0].Active(param);
+			// As QuestController starts the gimmicks (their effects load through the scene's loaders; none here) and joins the
+			// puzzle's to them; then the finger draws the chain and lifts.
+			QuestController quest = QuestController.Instance;
+			new GameObject("ResourceLoader", typeof(ResourceLoader));
+			new GameObject("AssetBundleManager", typeof(AssetBundleManager));
+			quest.gimmick.Initialize();
+			PuzzleController puzzle = battle.puzzleController;
+			puzzle.OnDidActiveGimmick += (PuzzleController.OnDidActiveGimmickHandler)Delegate.CreateDelegate(typeof(PuzzleController.OnDidActiveGimmickHandler), quest, "OnPuzzleDidActiveGimmick");
+			puzzle.EnableGestures();
+			for (int column = 3; column <= 5; column++) Call(puzzle, "ConnectToChain", puzzle.GetPuzzleCellAt(0, column));
+			Call(puzzle, "OnFingerUp", new FingerUpEvent { Finger = new Finger() });
+
+			// The sweeper takes no damage and gets the gauge buff (5 points a mine); its footwork is not counted again.
 			var buff = Assert.Single(shield.Buff.GetBuffStates((uint)SkillTypeData.CATEGORY.COMBINE_BATTLE_START, true, true)).state;
-			Assert.Equal(20, buff.combineSkill.effectValue3);   // 5 gauge points a mine, at most 20
+			Assert.Equal(10, buff.combineSkill.effectValue3);
 			Assert.Equal(3, buff.turnLeft);
+			Assert.Equal(hitPoints - (30 + 50), battle.Allies.HitPoints);   // the mines' average times their count, on the gunner alone
 		}
 	}
 }
