@@ -35,7 +35,7 @@ namespace SG2.Tests
 		[Fact]
 		public void TrophiesWonInTheHuntAreExchangedUpToTheMaximumTimes()
 		{
-			MenuUser.Start(server, prefabs => MenuTests.Menu().communicationsPrefab = OtherMenuTests.Popup<SimplePopup>(prefabs, "Communications").gameObject);
+			MenuUser.Start(server, prefabs => QuestPlayTests.Menu(prefabs));
 			Assert.Equal(0u, new UserProxy().GetHuntTrophies(Hunt));
 
 			// Hunt quests won (as MenuController.StartQuest and WinQuestParticipation send them) until the points pass the

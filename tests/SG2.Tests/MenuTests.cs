@@ -77,25 +77,6 @@ namespace SG2.Tests
 			server = fixture.Server;
 		}
 
-		static GameObject Child(GameObject parent, string name)
-		{
-			var go = new GameObject(name);
-			go.transform.parent = parent.transform;
-			return go;
-		}
-
-		// The Menu scene's controller without its own start (MenuUser loads the user), with its popup container.
-		internal static MenuController Menu()
-		{
-			new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-			var menu = new GameObject("Menu").AddComponent<OtherMenuController>();
-			menu.mainContainer = Child(menu.gameObject, "Main").transform;
-			menu.topPopupContainer = Child(menu.gameObject, "Popups").transform;
-			Child(menu.topPopupContainer.gameObject, "Shade").AddComponent<UISprite>();
-			menu.tutorial = Child(menu.gameObject, "Tutorial").AddComponent<MenuTutorialController>();
-			return menu;
-		}
-
 		// The device set to English with this table for the action; the default (ja) table stays as it was.
 		static void InEnglish(Action action)
 		{
@@ -126,10 +107,10 @@ namespace SG2.Tests
 		{
 			GameObject partyPrefab = null;
 			MenuUser.Start(server, prefabs => {
-				MenuController menu = Menu();
+				MenuController menu = QuestPlayTests.Menu(prefabs);
 				menu.headerPrefab = Player.Scenes.HeaderPrefab(prefabs);
 				menu.footerPrefab = Player.Scenes.FooterPrefab(prefabs);
-				partyPrefab = Child(prefabs.gameObject, "Party");
+				partyPrefab = Phone.Child(prefabs.gameObject, "Party");
 				partyPrefab.AddComponent<SimpleScreen>();
 				menu.partyPrefab = partyPrefab;
 			}, user => {
@@ -149,7 +130,10 @@ namespace SG2.Tests
 			controller.ShowFooter();
 			for (int frame = 0; frame < 5; frame++)
 				Engine.Step(1f / 30f);
-			Assert.Empty(exceptions);   // the footer checks the master's shop balloon on each frame
+			// The footer checks the master's shop balloon on each frame: its term is over, so it shows none (showing one
+			// would throw, as the game never sets the footer's shop button transform it places the balloon at).
+			Assert.Empty(exceptions);
+			Assert.False(BalloonManager.IsShowBalloon(BalloonManager.BalloonPlaceKind.GlobalNavi, BalloonManager.BalloonIndexKind.Shop));
 
 			HeaderController header = controller.Header;
 			Assert.Equal("2", header.localizedRank.I18nParameters[0]);
@@ -208,28 +192,28 @@ namespace SG2.Tests
 		{
 			CumulativeLoginPopup popup = OtherMenuTests.Popup<CumulativeLoginPopup>(prefabs, "CumulativeLogin");
 			GameObject go = popup.gameObject;
-			popup.todaysReward = Child(go, "Today").transform;
-			Child(popup.todaysReward.gameObject, "RewadLabel").AddComponent<UISysFontLabel>().gameObject.AddComponent<LocalizedUISysFontLabelHelper>();
-			popup.nextReward = Child(go, "Next").transform;
-			popup.particle = Child(go, "Particle").AddComponent<ParticleSystem>();
-			popup.rewardIcon = Child(popup.todaysReward.gameObject, "Icon").AddComponent<UISprite>();
+			popup.todaysReward = Phone.Child(go, "Today").transform;
+			Phone.Child(popup.todaysReward.gameObject, "RewadLabel").AddComponent<UISysFontLabel>().gameObject.AddComponent<LocalizedUISysFontLabelHelper>();
+			popup.nextReward = Phone.Child(go, "Next").transform;
+			popup.particle = Phone.Child(go, "Particle").AddComponent<ParticleSystem>();
+			popup.rewardIcon = Phone.Child(popup.todaysReward.gameObject, "Icon").AddComponent<UISprite>();
 			popup.okButton = Phone.Button(go, "Ok");
-			popup.cumulativeCountLabel = Child(go, "Count").AddComponent<UILabel>();
-			popup.wordShuffix = Child(go, "Shuffix");
-			popup.wordShuffixRest = Child(go, "ShuffixRest");
-			popup.wordGet = Child(go, "Get");
-			popup.wordLogin = Child(go, "Login");
-			popup.bonusChara = Child(go, "BonusChara");
-			popup.anchorRestDays = Child(go, "RestDays").AddComponent<UIAnchorEx>();
-			popup.anchorBonus = Child(go, "Bonus").AddComponent<UIAnchorEx>();
-			popup.anchorBonusContents = Child(go, "BonusContents").AddComponent<UIAnchorEx>();
+			popup.cumulativeCountLabel = Phone.Child(go, "Count").AddComponent<UILabel>();
+			popup.wordShuffix = Phone.Child(go, "Shuffix");
+			popup.wordShuffixRest = Phone.Child(go, "ShuffixRest");
+			popup.wordGet = Phone.Child(go, "Get");
+			popup.wordLogin = Phone.Child(go, "Login");
+			popup.bonusChara = Phone.Child(go, "BonusChara");
+			popup.anchorRestDays = Phone.Child(go, "RestDays").AddComponent<UIAnchorEx>();
+			popup.anchorBonus = Phone.Child(go, "Bonus").AddComponent<UIAnchorEx>();
+			popup.anchorBonusContents = Phone.Child(go, "BonusContents").AddComponent<UIAnchorEx>();
 			return go;
 		}
 
 		[Fact]
 		public void CumulativeLoginShowsTodaysRewardThenTheNextByTheUsersNextCount()
 		{
-			MenuUser.Start(server, prefabs => Menu().cumulativeLoginBonusPrefab = CumulativeLoginPrefab(prefabs));
+			MenuUser.Start(server, prefabs => QuestPlayTests.Menu(prefabs).cumulativeLoginBonusPrefab = CumulativeLoginPrefab(prefabs));
 			MenuController menu = MenuController.Instance;
 			// The day's first status counted login 1; the server's master rewards logins 1, 2, 5 and 10.
 			UserCumulativeLoginInfo login = MenuUser.Data.cumulativeLogin;

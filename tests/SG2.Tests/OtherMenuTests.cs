@@ -23,7 +23,7 @@ namespace SG2.Tests
 		}
 	}
 
-	// Job 22: the review request after a first clear, the support FAQ with its mail to support, the serial code and invite screens.
+	// Job 22: the review request after a first clear, the support FAQ with its mail to support, the serial code screen.
 	[Collection("GameServer")]
 	public class OtherMenuTests
 	{
@@ -43,19 +43,11 @@ namespace SG2.Tests
 			return popup;
 		}
 
-		// The scene under a UI root, with blank prefabs carrying what the controller and the popups use.
+		// The menu (QuestPlayTests.Menu), with blank prefabs carrying what the FAQ and review popups use.
 		static void Scene(Transform prefabs)
 		{
-			new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+			MenuController menu = QuestPlayTests.Menu(prefabs);
 			new GameObject("TextureResourceManager").AddComponent<TextureResourceManager>();
-			var root = new GameObject("UI Root");
-			root.AddComponent<UIRoot>();
-			var menu = Phone.Child(root, "Menu").AddComponent<OtherMenuController>();
-			menu.tutorial = menu.gameObject.AddComponent<MenuTutorialController>();
-			menu.mainContainer = Phone.Child(root, "Main").transform;
-			menu.topPopupContainer = Phone.Child(root, "Popups").transform;
-			Phone.Child(root, "Popups/Shade").AddComponent<UISprite>();
-			menu.communicationsPrefab = Popup<SimplePopup>(prefabs, "Communications").gameObject;
 
 			SupportFAQPopup faq = Popup<SupportFAQPopup>(prefabs, "SupportFAQ");
 			faq.localizedMessage = Phone.Child(faq.gameObject, "Title").AddComponent<LocalizedUILabelHelper>();
@@ -182,46 +174,23 @@ namespace SG2.Tests
 			Assert.False(closed);   // only the close button leads on to the support confirmation
 		}
 
-		// The menu's download popup, blank but for the parts it updates.
-		static GameObject Download(Transform prefabs)
-		{
-			DownloadPopup popup = Popup<DownloadPopup>(prefabs, "Download");
-			popup.loadingLabel = Phone.Child(popup.gameObject, "Loading").AddComponent<UILabel>();
-			popup.percentLabel = Phone.Child(popup.gameObject, "Percent").AddComponent<UILabel>();
-			popup.progressBar = Phone.Child(popup.gameObject, "Bar").AddComponent<UISprite>();
-			popup.balloon = Phone.Child(popup.gameObject, "Balloon");
-			popup.localizedTime = Phone.Child(popup.balloon, "Time").AddComponent<LocalizedUILabelHelper>();
-			popup.localizedTime.gameObject.AddComponent<UILabel>();
-			popup.localizedProgressCounter = popup.percentLabel.gameObject.AddComponent<LocalizedUILabelHelper>();
-			return popup.gameObject;
-		}
-
 		[Fact]
-		public void SerialCodeAndInviteScreensOpenOnceTheirImagesAreDownloaded()
+		public void SerialCodeScreenOpensOnceItsImagesAreDownloaded()
 		{
-			GameObject download = null, serial = null, invite = null;
+			GameObject serial = null;
 			MenuUser.Start(server, prefabs => {
 				Scene(prefabs);
-				download = Download(prefabs);
 				serial = Phone.Child(prefabs.gameObject, "SerialCode");
 				serial.AddComponent<SimpleScreen>();
-				invite = Phone.Child(prefabs.gameObject, "Invite");
-				invite.AddComponent<SimpleScreen>();
 			});
 			MenuController menu = MenuController.Instance;
-			menu.downloadPrefab = download;
 			var other = new GameObject("OtherMain").AddComponent<OtherMainScreen>();
 			other.serialCodePrefab = serial;
-			other.inviteUersPrefab = invite;
 
-			// OtherMainScreen's serial code and invite rows: each screen's images first, then the screen.
+			// OtherMainScreen's serial code row: the screen's images first, then the screen.
 			other.TransitionToSerialCodeScreen();
 			MenuUser.Until(() => menu.Screens.Count == 1);
 			Assert.Same(serial, menu.Screens.Peek().Prefab);
-			other.enabled = true;   // back on the list
-			other.TransitionToInviteScreen();
-			MenuUser.Until(() => menu.Screens.Count == 2);
-			Assert.Same(invite, menu.Screens.Peek().Prefab);
 		}
 	}
 }

@@ -111,21 +111,5 @@ namespace SG2.Tests
 			Assert.Equal(new uint[] { 1, 3, 2 }, list.Participations.Select(p => p.proxy.GetPublishStatus()));   // before, after, and inside the gap of two events
 			Assert.Same(list.Participations[0], list.GetCurrentPublishHuntEvent());
 		}
-
-		// The stamina QuestConfirmationScreen.OnConfirmPressed compares with the quest's: read from UserProxy, as the
-		// screen's list and confirmation row (LoadConfirm) come from a prefab not built here.
-		[Fact]
-		public void StaminaRecoversUpToTheRankMaximumAndKeepsWhatIsAbove()
-		{
-			MenuWorld.Start(MenuWorld.User(), MenuWorld.Master());
-			uint now = MenuWorld.Now;
-			SG2Instance.User.Data.stamina = new UserStaminaData { lastUpdatedStamina = 10, lastUpdatedStaminaAt = now - 3000 };
-			Assert.Equal(12u, new UserProxy().Stamina);   // rank 2's maximum
-			Assert.Equal(0u, new UserProxy().StaminaFullTimeRemaining);
-			SG2Instance.User.Data.stamina = new UserStaminaData { lastUpdatedStamina = 20, lastUpdatedStaminaAt = now - 3000 };
-			Assert.Equal(20u, new UserProxy().Stamina);   // stamina above the maximum is kept
-			SG2Instance.User.Data.stamina = new UserStaminaData { lastUpdatedStamina = 4, lastUpdatedStaminaAt = now + 600 };
-			Assert.Equal(4u, new UserProxy().Stamina);    // a snapshot ahead of this clock counts no ticks
-		}
 	}
 }

@@ -28,39 +28,41 @@ namespace SG2.Tests
 			return dataPath;
 		}
 
-		// The Menu scene's controller without its own start (OtherMenuController), so that it does not load the user on its own.
-		internal static MenuController Menu()
+		// The Menu scene as UIRoot/Camera/Menu, its controller without its own start (OtherMenuController: it does not load
+		// the user on its own), with its screen and popup containers and the loading and download popups it shows while a
+		// call runs or a quest starts: blank, with the parts they set. Its prefabs go under the root given, or one of its own.
+		internal static MenuController Menu(Transform prefabs = null)
 		{
-			new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
-			var popups = new GameObject("TopPopupContainer");
-			var shade = new GameObject("Shade");
-			shade.AddComponent<UISprite>();
-			shade.transform.parent = popups.transform;
-			var menu = new GameObject("MenuController");
+			if (prefabs == null)
+			{
+				prefabs = new GameObject("Prefabs").transform;
+				prefabs.gameObject.SetActive(false);
+			}
+			var root = new GameObject("UIRoot", typeof(UIRoot));
+			GameObject camera = Phone.Child(root, "Camera");
+			camera.AddComponent<Camera>();
+			camera.tag = "MainCamera";
+			GameObject menu = Phone.Child(camera, "Menu");
 			menu.SetActive(false);
 			var controller = menu.AddComponent<OtherMenuController>();
 			controller.tutorial = menu.AddComponent<MenuTutorialController>();
-			controller.topPopupContainer = popups.transform;
-			// The loading and download popups the menu shows while a quest starts: blank, with the parts they set.
-			var prefabs = new GameObject("Prefabs");
-			prefabs.SetActive(false);
-			controller.communicationsPrefab = Phone.Child(prefabs, "Communications");
-			Phone.Child(controller.communicationsPrefab, "Panel").AddComponent<UIPanelAlphaEx>();
-			controller.communicationsPrefab.AddComponent<SimplePopup>().fadeInTime = 0f;
-			GameObject go = Phone.Child(prefabs, "Download");
-			Phone.Child(go, "Panel").AddComponent<UIPanelAlphaEx>();
-			DownloadPopup download = go.AddComponent<DownloadPopup>();
-			download.fadeInTime = download.fadeOutTime = 0f;
+			controller.mainContainer = Phone.Child(menu, "Main").transform;
+			controller.topPopupContainer = Phone.Child(menu, "TopPopup").transform;
+			Phone.Child(menu, "TopPopup/Shade").AddComponent<UISprite>();
+			controller.communicationsPrefab = OtherMenuTests.Popup<SimplePopup>(prefabs, "Communications").gameObject;
+			DownloadPopup download = OtherMenuTests.Popup<DownloadPopup>(prefabs, "Download");
+			GameObject go = download.gameObject;
 			download.loadingLabel = Phone.Child(go, "Loading").AddComponent<UILabel>();
 			download.percentLabel = Phone.Child(go, "Percent").AddComponent<UILabel>();
 			download.progressBar = Phone.Child(go, "Bar").AddComponent<UISprite>();
 			download.balloon = Phone.Child(go, "Balloon");
 			download.localizedTime = Phone.Child(go, "Balloon/Time").AddComponent<LocalizedUILabelHelper>();
+			download.localizedTime.gameObject.AddComponent<UILabel>();
 			download.localizedProgressCounter = Phone.Child(go, "Percent").AddComponent<LocalizedUILabelHelper>();
 			controller.downloadPrefab = go;
 			menu.SetActive(true);
 			MenuController.Instance = controller;
-			return MenuController.Instance;
+			return controller;
 		}
 
 		// Steps the engine until the call's callback has run.

@@ -1,49 +1,10 @@
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
 namespace SG2.Tests
 {
-	// The Menu scene's controller as PurchaseManager and the shop's screen find it (ScreenController.Instance): the popup
-	// container, the blank communications popup that ExecuteClientAPI shows while a call runs and the message popups. No art.
-	class ShopSceneController : ScreenController
-	{
-		protected override bool OnConstruct()
-		{
-			_instance = this;
-			return base.OnConstruct();
-		}
-
-		static T Message<T>(Transform prefabs, string name) where T : SimpleMessagePopup
-		{
-			var message = Phone.Child(prefabs.gameObject, name).AddComponent<T>();
-			message.fadeInTime = message.fadeOutTime = 0f;
-			Phone.Child(message.gameObject, "Panel").AddComponent<UIPanelAlphaEx>();
-			message.localizedMessage = Phone.Child(message.gameObject, "Message").AddComponent<LocalizedUILabelHelper>();
-			message.middleButton = Phone.Button(message.gameObject, "Middle/Background").gameObject;
-			return message;
-		}
-
-		public static void Build(Transform prefabs)
-		{
-			var controller = new GameObject("Menu").AddComponent<ShopSceneController>();
-			controller.topPopupContainer = new GameObject("TopPopup").transform;
-			controller.topPopupContainer.parent = controller.gameObject.transform;
-			new GameObject("Shade", typeof(UISprite)).transform.parent = controller.topPopupContainer;
-			var popup = new GameObject("Communications", typeof(SimplePopup)).GetComponent<SimplePopup>();
-			popup.gameObject.transform.parent = prefabs;
-			popup.fadeInTime = popup.fadeOutTime = 0f;
-			new GameObject("Panel", typeof(UIPanelAlphaEx)).transform.parent = popup.gameObject.transform;
-			controller.communicationsPrefab = popup.gameObject;
-			controller.simpleMessagePrefab = Message<SimpleMessagePopup>(prefabs, "SimpleMessage").gameObject;
-			var detail = Message<SimpleMessageWithDetailPopup>(prefabs, "SimpleMessageWithDetail");
-			detail.localizedDetail = Phone.Child(detail.gameObject, "Detail").AddComponent<LocalizedUILabelHelper>();
-			controller.simpleMessageWithDetailPrefab = detail.gameObject;
-			new GameObject("IABManager", typeof(IABManager));
-			new GameObject("AgeAuthenticationManager", typeof(AgeAuthenticationManager));
-		}
-	}
-
 	// Shop (job 17): stones bought through PurchaseManager, the box expanded and stamina recovered as ShopMainScreen asks.
 	[Collection("GameServer")]
 	public class ShopTests
@@ -53,6 +14,47 @@ namespace SG2.Tests
 		public ShopTests(GameServerFixture fixture)
 		{
 			server = fixture.Server;
+		}
+
+		static T Message<T>(Transform prefabs, string name) where T : SimpleMessagePopup
+		{
+			T message = OtherMenuTests.Popup<T>(prefabs, name);
+			message.localizedMessage = Phone.Child(message.gameObject, "Message").AddComponent<LocalizedUILabelHelper>();
+			message.leftButton = Phone.Button(message.gameObject, "Left/Background").gameObject;
+			message.middleButton = Phone.Button(message.gameObject, "Middle/Background").gameObject;
+			message.rightButton = Phone.Button(message.gameObject, "Right/Background").gameObject;
+			return message;
+		}
+
+		// The menu as PurchaseManager and the shop's screen find it (ScreenController.Instance), with its header, the
+		// message popups and the box expansion's spend popup, blank but for the parts they set; the billing and age
+		// managers. No art.
+		static void Scene(Transform prefabs)
+		{
+			MenuController menu = QuestPlayTests.Menu(prefabs);
+			menu.headerPrefab = Player.Scenes.HeaderPrefab(prefabs);
+			menu.simpleMessagePrefab = Message<SimpleMessagePopup>(prefabs, "SimpleMessage").gameObject;
+			var detail = Message<SimpleMessageWithDetailPopup>(prefabs, "SimpleMessageWithDetail");
+			detail.localizedDetail = Phone.Child(detail.gameObject, "Detail").AddComponent<LocalizedUILabelHelper>();
+			menu.simpleMessageWithDetailPrefab = detail.gameObject;
+			GameObject spend = Message<SpendPopup>(prefabs, "ExtendCharacter").gameObject;
+			foreach (string label in new[] { "Title/Label", "Cost/Value", "Have/Value", "Character/Value" })
+				Phone.Child(spend, label).AddComponent<UILabel>();
+			Phone.Child(spend, "Description").AddComponent<UISysFontLabel>();
+			foreach (string icon in new[] { "Cost/Icon", "Cost/Ticket", "Have/Icon", "Have/Ticket" })
+				Phone.Child(spend, icon);
+			menu.extendCharacterPopupPrefab = spend;
+			new GameObject("IABManager", typeof(IABManager));
+			new GameObject("AgeAuthenticationManager", typeof(AgeAuthenticationManager));
+		}
+
+		// Presses a button of the popup on top once it is a T.
+		static void Press<T>(Func<T, GameObject> button) where T : SimpleMessagePopup
+		{
+			T popup = null;
+			MenuUser.Until(() => (popup = ScreenController.Instance.TopPopup as T) != null);
+			SimpleButton simple = button(popup).GetComponentInChildren<SimpleButton>();
+			simple.OnPressDelegate(false, simple);
 		}
 
 		// ShopStonePurchaseScreen.StartPurchaseForAndroid: billing set up, then PurchaseManager.Purchase; gives (success, cancelled).
@@ -70,7 +72,7 @@ namespace SG2.Tests
 		[Fact]
 		public void StonePurchaseGrantsNothingUnpaidAndItsStonesOncePaid()
 		{
-			MenuUser.Start(server, ShopSceneController.Build);
+			MenuUser.Start(server, Scene);
 			Assert.Contains("stone_6", SG2Instance.Purchase.RequestProducts(false));
 			Assert.Equal(10u, new UserProxy().GetDeviceCurrencyAmount());
 
@@ -95,39 +97,43 @@ namespace SG2.Tests
 			Assert.Equal(16u, user.GetDeviceCurrencyAmount());
 		}
 
-		// The shop's main screen, kept inactive (its list prefab is not built here); its box expansion (ExtendCharacters)
-		// runs as the spend popup's "yes" starts it.
+		// The shop's main screen and its box expansion row, without the list (its prefab is not built here): its Update
+		// walks the list's rows, and does not run, as the row's press disables the screen until its popups are answered.
 		class ShopScreen : ShopMainScreen
 		{
 			public void ExpandBox()
 			{
-				ExtendCharacters(false).MoveNext();
+				OnExtendCharactersPressed(null);
 			}
 		}
 
 		[Fact]
-		public void ExpandBoxAddsRoomForAStoneAndIsRefusedWithoutOne()
+		public void ExpandBoxAddsRoomForAStoneAndOffersTheStoneShopWithoutOne()
 		{
-			MenuUser.Start(server, ShopSceneController.Build, user => user.stones.provision = 1);
+			MenuUser.Start(server, Scene, user => user.stones.provision = 1);
 			uint size = new UserProxy().maxCharacters;
-			var go = new GameObject("ShopMain");
-			go.SetActive(false);
-			ShopScreen shop = go.AddComponent<ShopScreen>();
+			ShopScreen shop = new GameObject("ShopMain").AddComponent<ShopScreen>();
 			var log = new List<string>();
 			Application.RegisterLogCallback((text, stackTrace, type) => log.Add(text));
 
+			// The stones updated, then the spend popup, whose "yes" sends the expansion.
 			shop.ExpandBox();
+			Press<SpendPopup>(popup => popup.rightButton);
 			MenuUser.Until(() => Phone.Message() == "popup.main.extend_characters");
 			// The size and price the request carried, as the game reports them (the server stand-in takes its own).
 			Assert.Contains(log, line => line.StartsWith("Countly: spend.coins count=1 sum=" + SG2Instance.Master.Data.commonDefinitions.boxExpandPrice + " ")
 				&& line.Contains("target=max_" + size));
 			Assert.Equal(size + SG2Instance.Master.Data.commonDefinitions.boxExpandAdditionalSize, new UserProxy().maxCharacters);
 			Assert.Equal(0u, new UserProxy().GetDeviceCurrencyAmount());
+			Press<SimpleMessagePopup>(popup => popup.middleButton);
 
+			// No stone left: "yes" offers the stone shop and sends nothing.
 			shop.ExpandBox();
+			Press<SpendPopup>(popup => popup.rightButton);
 			MenuUser.Until(() => ScreenController.Instance.TopPopup is SimpleMessageWithDetailPopup);
-			Assert.Equal("popup.main.communications_failed", Phone.Message());
+			Assert.Equal("popup.main.shop_stones_insufficient_android", Phone.Message());
 			Assert.Equal(size + 5, new UserProxy().maxCharacters);
+			Assert.Equal(size + 5, server.Api.User(MenuUser.AuthToken).profile.maxCharacters);
 		}
 
 		// ShopMainScreen.RecoverStamina(false): offered while stamina is below the maximum (ConfirmRecoveryStamina).
