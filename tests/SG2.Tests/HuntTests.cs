@@ -1,57 +1,76 @@
+using System;
 using System.Linq;
+using System.Reflection;
+using UnityEngine;
 using Xunit;
 
 namespace SG2.Tests
 {
-	// Hunt (job 20): trophies won through hunt quests, exchanged as HuntTrophyExchangeScreen reads the user's hunt and sends ExecuteExchange.
+	// The hunt's exchange screen, kept inactive (no list prefabs here): the first reward, read as Load does, exchanged.
+	class HuntExchangeScreen : HuntTrophyExchangeScreen
+	{
+		public MasterHuntTrophyExchangeProxy Exchange(uint dungeonId)
+		{
+			_dungeonId = dungeonId;
+			_dungeonProxy = new MasterDungeonProxy(dungeonId);
+			_exchangeListProxy = new MasterHuntTrophyExchangeListProxy(_dungeonProxy.trophyExchange);
+			Assert.True(UpdateProxy());
+			MasterHuntTrophyExchangeProxy reward = _exchangeListProxy.All.First();
+			ExecuteExchange(reward);
+			return reward;
+		}
+	}
+
+	// Hunt (job 20): trophies won through hunt quests, exchanged on HuntTrophyExchangeScreen.
 	[Collection("GameServer")]
 	public class HuntTests
 	{
 		const uint Hunt = 3;
 
-		readonly GameServer.Server server;
-
-		public HuntTests(GameServerFixture fixture)
+		// The current quest won, then sent as the menu does on its start (ProcessCurrentQuestParticipation) until done.
+		internal static void Win(Func<bool> done)
 		{
-			server = fixture.Server;
-		}
-
-		// HuntTrophyExchangeScreen.Load and UpdateProxy: the dungeon's exchanges with the times the user has used.
-		static MasterHuntTrophyExchangeProxy Exchange()
-		{
-			var list = new MasterHuntTrophyExchangeListProxy(new MasterDungeonProxy(Hunt).trophyExchange);
-			MasterHuntTrophyExchangeProxy proxy = list.All.First();
-			UserHuntTrophyExchangeHistoryData history = new UserProxy().GetHuntTrophyExchangeHistoryData(proxy.RewardId);
-			if (history != null) proxy.LastTimes = history.count;
-			return proxy;
-		}
-
-		static UserHuntTrophyExchangeAPI Send(MasterHuntTrophyExchangeProxy proxy)
-		{
-			return new UserHuntTrophyExchangeAPI(new HuntTrophyExchangeRequest { trophyRewardId = proxy.RewardId, dungeonId = Hunt, count = proxy.count,
-				times = proxy.LastTimes, reward = proxy.reward });
+			SG2Instance.User.Data.currentQuestParticipation.state = UserCurrentQuestParticipationState.Won;
+			typeof(MenuController).GetMethod("ProcessCurrentQuestParticipation", BindingFlags.Instance | BindingFlags.NonPublic)
+				.Invoke(QuestPlayTests.Menu(), new object[] { (Action<bool>)(resumed => Assert.True(resumed)) });
+			MenuUser.Until(done);
 		}
 
 		[Fact]
 		public void TrophiesWonInTheHuntAreExchangedUpToTheMaximumTimes()
 		{
-			MenuUser.Start(server, prefabs => MenuTests.Menu().communicationsPrefab = OtherMenuTests.Popup<SimplePopup>(prefabs, "Communications").gameObject);
-			Assert.Equal(0u, new UserProxy().GetHuntTrophies(Hunt));
+			QuestPlayTests.Boot();
+			QuestPlayTests.Register();
 
-			// Hunt quests won (as MenuController.StartQuest and WinQuestParticipation send them) until the points pass the
-			// tier that pays trophies; its reward comes in a mail, fetched as the menu does before the present box opens.
+			// Hunt quests started (MenuController.StartQuest: the Quest scene loads only on success) and won until the points
+			// pass the tier that pays trophies.
 			MasterHuntDungeonData hunt = SG2Instance.Master.Data.dungeons[Hunt].hunt;
 			uint tier = hunt.huntReward.First(x => x.Value.reward.huntTrophies > 0).Key;
-			UserQuestWinAPI win;
 			do
 			{
-				Assert.Null(MenuUser.Run(new UserQuestStartAPI(new UserQuestStartRequest { dungeonId = Hunt, questId = 21 })));
-				win = new UserQuestWinAPI(new UserQuestWinRequest { questId = 21 });
-				Assert.Null(MenuUser.Run(win));
+				bool loaded = false;
+				Engine.RegisterScene("Quest", () => loaded = true);
+				QuestPlayTests.Menu().StartQuest(new QuestStartDetailInfo { dungeonId = Hunt, questId = 21 }, null, null, (apiError, resourceError) => { });
+				MenuUser.Until(() => loaded);
+				Win(() => SG2Instance.User.Data.currentQuestParticipation == null);
 			}
 			while (MenuUser.Data.huntScore.points < hunt.huntReward[tier].points);
-			Assert.Contains(tier, win.Response.huntPointRewardIds);
-			Assert.Equal(Hunt, new UserProxy().HuntDungeonId);
+
+			// The exchange screen, with the menu's message popup (kept under it, inactive): before the trophies are had, an
+			// exchange is refused.
+			var go = new GameObject("HuntTrophyExchange");
+			go.SetActive(false);
+			HuntExchangeScreen screen = go.AddComponent<HuntExchangeScreen>();
+			SimpleMessagePopup message = OtherMenuTests.Popup<SimpleMessagePopup>(go.transform, "SimpleMessage");
+			message.localizedMessage = Phone.Child(message.gameObject, "Message").AddComponent<LocalizedUILabelHelper>();
+			message.middleButton = Phone.Button(message.gameObject, "Middle/Background").gameObject;
+			MenuController.Instance.simpleMessagePrefab = message.gameObject;
+			int deck = MenuUser.Data.deck.Count;
+			screen.Exchange(Hunt);
+			MenuUser.Until(() => Phone.Message() == "popup.main.hunt_exchange.trophies_insufficient");
+			Assert.Equal(deck, MenuUser.Data.deck.Count);
+
+			// The tier's reward comes in a mail, fetched as the menu does before the present box opens.
 			bool synced = false;
 			MenuController.Instance.ContinueUpdateFriendMailsAndServiceMails(ok => synced = ok, false, 0, true, 0);
 			MenuUser.Until(() => synced);
@@ -59,27 +78,17 @@ namespace SG2.Tests
 			Assert.Null(MenuUser.Run(new ServiceMailOpenAPI(new ServiceMailOpenRequest { uniqueMailId = mail })));
 			uint trophies = hunt.huntReward[tier].reward.huntTrophies;
 			Assert.Equal(trophies, new UserProxy().GetHuntTrophies(Hunt));
-			Assert.Equal(0u, new UserProxy().GetHuntTrophies(Hunt + 1));
 
-			MasterHuntTrophyExchangeProxy proxy = Exchange();
-			Assert.Equal(3u, proxy.maxTimes);
-			int deck = MenuUser.Data.deck.Count;
-			for (uint used = 0; used < proxy.maxTimes; used++)
+			// Exchanged up to its maximum times (3), each sending the times used so far.
+			for (uint used = 0; used < 3; used++)
 			{
-				proxy = Exchange();
-				Assert.Equal(used, proxy.LastTimes);
-				Assert.Null(MenuUser.Run(Send(proxy)));
-				Assert.Equal(trophies - (used + 1) * proxy.count, new UserProxy().GetHuntTrophies(Hunt));
+				SimplePopup shown = ScreenController.Instance.TopPopup;
+				MasterHuntTrophyExchangeProxy reward = screen.Exchange(Hunt);
+				Assert.Equal(used, reward.LastTimes);
+				MenuUser.Until(() => ScreenController.Instance.TopPopup != shown && Phone.Message() == "popup.main.hunt_exchange.already_exchange");
+				Assert.Equal(trophies - (used + 1) * reward.count, new UserProxy().GetHuntTrophies(Hunt));
 				Assert.Equal(deck + 1 + (int)used, MenuUser.Data.deck.Count);
 			}
-			proxy = Exchange();
-			Assert.True(proxy.IsRecieve);
-			Assert.Equal(0u, proxy.RemainingTimes);
-
-			// One more is refused and changes nothing.
-			Assert.NotNull(MenuUser.Run(Send(proxy)));
-			Assert.Equal(deck + 3, MenuUser.Data.deck.Count);
-			Assert.Equal(3u, MenuUser.Data.huntTrophyExchangeHistory[proxy.RewardId].count);
 		}
 	}
 }

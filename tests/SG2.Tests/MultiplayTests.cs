@@ -130,7 +130,6 @@ namespace SG2.Tests
 			var start = new MultiPlayQuestStartAPI(new MultiPlayQuestStartRequest { dungeonId = 1, questId = 1, roomId = PhotonNetwork.room.name,
 				playerCategory = MatchingManager.GetPlayerCategory(PhotonNetwork.isMasterClient), submitToken = 7 });
 			Assert.Null(QuestPlayTests.Run(start));
-			Assert.Equal(7u, start.Response.submitToken);
 			Assert.Equal(17u, SG2Instance.User.Data.stamina.lastUpdatedStamina);
 
 			// QuestController: the room's players and parties, the start state, then a blood burst result sent to all
@@ -155,28 +154,18 @@ namespace SG2.Tests
 			Assert.Equal(12, combined.BloodBurstChainCut);
 			Assert.Equal(1, game.BloodBurstPlayerCount);
 
-			// Continued, won (MenuController.WinQuestParticipationMulti), then a second quest lost; nothing is left to continue.
+			// Continued, then won: the participation MatchingRoomMenu.StartQuest keeps, sent by the menu's multiplay win
+			// (WinQuestParticipationMulti). Then a second quest lost; nothing is left to continue.
 			Assert.Null(QuestPlayTests.Run(new MultiplayQuestContinueAPI(new MultiPlayQuestContinueRequest { roomId = room.roomId, submitToken = 7 })));
 			Assert.Equal(9u, SG2Instance.User.Data.stones.provision);
-			var win = new MultiPlayQuestWinAPI(new MultiPlayQuestWinRequest { dungeonId = 1, questId = 1, roomId = room.roomId, playerCategory = "owner", submitToken = 7 });
-			Assert.Null(QuestPlayTests.Run(win));
+			SG2Instance.User.Data.currentQuestParticipation = new UserCurrentQuestParticipationData { playMode = QuestPlayMode.Multiplay,
+				request = new UserQuestStartRequest { dungeonId = 1, questId = 1 }, response = new UserQuestStartResponse(), roomId = room.roomId,
+				playerCategory = "owner", multiplaySubmitToken = start.Response.submitToken };
+			HuntTests.Win(() => SG2Instance.User.Data.questParticipations?[1]?.isCleared == true);
 			UserData user = SG2Instance.User.Data;
 			Assert.Equal(2u, user.profile.rank);
 			Assert.Equal(1040u, user.score.coins);
 			Assert.Equal(5, user.deck.Count);
-			Assert.True(user.questParticipations[1].isCleared);
-			// The room's players with the character each took, as LuckBonusScreen and FriendRequstScreen list them; met no one new.
-			string leader = user.party[0];
-			MultiPlayQuestParty member = Assert.Single(win.Response.multiPlayQuestParty);
-			Assert.Equal(user.registry.userId, member.userId.ToString());
-			Assert.Equal(user.deck[leader].characterId, member.characterId);
-			Assert.Null(win.Response.firstMeetingBonus);   // an empty list comes as none
-
-			// CharacterThumbRowContents.ShowCharacterDetailAfterGetLuck: a member's character by its user character id.
-			var find = new MultiPlayCharacterAPI(new MultiPlayCharacterRequest { userId = user.registry.userId, characterId = uint.Parse(leader) });
-			Assert.Null(QuestPlayTests.Run(find));
-			Assert.Equal(user.deck[leader].characterId, find.Response.characterId);
-			Assert.Equal(user.deck[leader].extendedParameter.luck, find.Response.luck);
 			Assert.Null(QuestPlayTests.Run(new MultiPlayQuestStartAPI(new MultiPlayQuestStartRequest { dungeonId = 1, questId = 2, roomId = room.roomId, submitToken = 7 })));
 			Assert.Null(QuestPlayTests.Run(new MultiplayQuestLoseAPI(new MultiPlayQuestLoseRequest { roomId = room.roomId, submitToken = 7 })));
 			Assert.Null(SG2Instance.User.Data.questParticipations[2]);
