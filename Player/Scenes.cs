@@ -63,9 +63,7 @@ namespace Player
 			controller.footerPrefab = FooterPrefab(prefabs);
 			controller.initialPartyPrefab = InitialPartyScreen(prefabs);
 			controller.downloadPrefab = DownloadPopup(prefabs);
-			SimpleMessageWithDetailPopup detail = MessagePopup<SimpleMessageWithDetailPopup>(prefabs, "SimpleMessageWithDetail");
-			detail.localizedDetail = Label(detail.gameObject.transform, "Detail");
-			controller.simpleMessageWithDetailPrefab = detail.gameObject;
+			controller.simpleMessageWithDetailPrefab = DetailPopup(prefabs);
 			controller.missionClearPrefab = MissionClear(prefabs);
 			controller.requestReviewPrefab = RequestReview(prefabs);
 			Defaults(controller, prefabs);
@@ -445,7 +443,7 @@ namespace Player
 			return go;
 		}
 
-		static GameObject DownloadPopup(Transform prefabs)
+		public static GameObject DownloadPopup(Transform prefabs)
 		{
 			GameObject go = Node(prefabs, "Download");
 			Node(go.transform, "Panel", typeof(UIPanel), typeof(UIPanelAlphaEx));
@@ -460,7 +458,7 @@ namespace Player
 		}
 
 		// A message popup with its message label and the three buttons (each a label and a button).
-		static T MessagePopup<T>(Transform prefabs, string name) where T : SimpleMessagePopup
+		public static T MessagePopup<T>(Transform prefabs, string name) where T : SimpleMessagePopup
 		{
 			GameObject go = Node(prefabs, name);
 			Node(go.transform, "Panel", typeof(UIPanel), typeof(UIPanelAlphaEx));
@@ -475,6 +473,14 @@ namespace Player
 				Button(b.transform);
 			}
 			return popup;
+		}
+
+		// The message popup with a detail label under its message.
+		public static GameObject DetailPopup(Transform prefabs)
+		{
+			SimpleMessageWithDetailPopup detail = MessagePopup<SimpleMessageWithDetailPopup>(prefabs, "SimpleMessageWithDetail");
+			detail.localizedDetail = Label(detail.gameObject.transform, "Detail");
+			return detail.gameObject;
 		}
 
 		static Transform Navigation(GameObject bar, params string[] buttons)

@@ -61,10 +61,7 @@ namespace SG2.Tests
 			var go = new GameObject("HuntTrophyExchange");
 			go.SetActive(false);
 			HuntExchangeScreen screen = go.AddComponent<HuntExchangeScreen>();
-			SimpleMessagePopup message = OtherMenuTests.Popup<SimpleMessagePopup>(go.transform, "SimpleMessage");
-			message.localizedMessage = Phone.Child(message.gameObject, "Message").AddComponent<LocalizedUILabelHelper>();
-			message.middleButton = Phone.Button(message.gameObject, "Middle/Background").gameObject;
-			MenuController.Instance.simpleMessagePrefab = message.gameObject;
+			MenuController.Instance.simpleMessagePrefab = Player.Scenes.MessagePopup<SimpleMessagePopup>(go.transform, "SimpleMessage").gameObject;
 			int deck = MenuUser.Data.deck.Count;
 			screen.Exchange(Hunt);
 			MenuUser.Until(() => Phone.Message() == "popup.main.hunt_exchange.trophies_insufficient");

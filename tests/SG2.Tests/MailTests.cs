@@ -118,13 +118,7 @@ namespace SG2.Tests
 			UnityEngine.GameObject screen = Phone.Child(prefabs, "SerialCode");
 			screen.AddComponent<SerialCodeInputContent>().codeInputPrefab = row;
 			// The answer's popup, from the scene's message-with-detail prefab.
-			var detail = Phone.Child(prefabs, "SimpleMessageWithDetail").AddComponent<SimpleMessageWithDetailPopup>();
-			detail.fadeInTime = detail.fadeOutTime = 0f;
-			Phone.Child(detail.gameObject, "Panel").AddComponent<UIPanelAlphaEx>();
-			detail.localizedMessage = Phone.Child(detail.gameObject, "Message").AddComponent<LocalizedUILabelHelper>();
-			detail.localizedDetail = Phone.Child(detail.gameObject, "Detail").AddComponent<LocalizedUILabelHelper>();
-			detail.middleButton = Phone.Button(detail.gameObject, "Middle/Background").gameObject;
-			ScreenController.Instance.simpleMessageWithDetailPrefab = detail.gameObject;
+			ScreenController.Instance.simpleMessageWithDetailPrefab = Player.Scenes.DetailPopup(prefabs.transform);
 
 			SimpleScreen shown = SimpleScreen.Instantiate(screen, new UnityEngine.GameObject("Main").transform);
 			UIFormattedSysInput field = shown.GetComponentInChildren<UIFormattedSysInput>();
@@ -135,7 +129,7 @@ namespace SG2.Tests
 			string message = Phone.Message();
 			// Its OK closes it and goes back.
 			var popup = (SimpleMessagePopup)ScreenController.Instance.TopPopup;
-			SimpleButton close = popup.middleButton.GetComponent<SimpleButton>();
+			SimpleButton close = popup.middleButton.GetComponentInChildren<SimpleButton>();
 			close.OnPressDelegate(false, close);
 			Phone.Wait(() => ScreenController.Instance.TopPopup == null);
 			return message;

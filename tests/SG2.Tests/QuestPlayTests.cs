@@ -50,16 +50,7 @@ namespace SG2.Tests
 			controller.topPopupContainer = Phone.Child(menu, "TopPopup").transform;
 			Phone.Child(menu, "TopPopup/Shade").AddComponent<UISprite>();
 			controller.communicationsPrefab = OtherMenuTests.Popup<SimplePopup>(prefabs, "Communications").gameObject;
-			DownloadPopup download = OtherMenuTests.Popup<DownloadPopup>(prefabs, "Download");
-			GameObject go = download.gameObject;
-			download.loadingLabel = Phone.Child(go, "Loading").AddComponent<UILabel>();
-			download.percentLabel = Phone.Child(go, "Percent").AddComponent<UILabel>();
-			download.progressBar = Phone.Child(go, "Bar").AddComponent<UISprite>();
-			download.balloon = Phone.Child(go, "Balloon");
-			download.localizedTime = Phone.Child(go, "Balloon/Time").AddComponent<LocalizedUILabelHelper>();
-			download.localizedTime.gameObject.AddComponent<UILabel>();
-			download.localizedProgressCounter = Phone.Child(go, "Percent").AddComponent<LocalizedUILabelHelper>();
-			controller.downloadPrefab = go;
+			controller.downloadPrefab = Player.Scenes.DownloadPopup(prefabs);
 			menu.SetActive(true);
 			MenuController.Instance = controller;
 			return controller;

@@ -16,16 +16,6 @@ namespace SG2.Tests
 			server = fixture.Server;
 		}
 
-		static T Message<T>(Transform prefabs, string name) where T : SimpleMessagePopup
-		{
-			T message = OtherMenuTests.Popup<T>(prefabs, name);
-			message.localizedMessage = Phone.Child(message.gameObject, "Message").AddComponent<LocalizedUILabelHelper>();
-			message.leftButton = Phone.Button(message.gameObject, "Left/Background").gameObject;
-			message.middleButton = Phone.Button(message.gameObject, "Middle/Background").gameObject;
-			message.rightButton = Phone.Button(message.gameObject, "Right/Background").gameObject;
-			return message;
-		}
-
 		// The menu as PurchaseManager and the shop's screen find it (ScreenController.Instance), with its header, the
 		// message popups and the box expansion's spend popup, blank but for the parts they set; the billing and age
 		// managers. No art.
@@ -33,11 +23,9 @@ namespace SG2.Tests
 		{
 			MenuController menu = QuestPlayTests.Menu(prefabs);
 			menu.headerPrefab = Player.Scenes.HeaderPrefab(prefabs);
-			menu.simpleMessagePrefab = Message<SimpleMessagePopup>(prefabs, "SimpleMessage").gameObject;
-			var detail = Message<SimpleMessageWithDetailPopup>(prefabs, "SimpleMessageWithDetail");
-			detail.localizedDetail = Phone.Child(detail.gameObject, "Detail").AddComponent<LocalizedUILabelHelper>();
-			menu.simpleMessageWithDetailPrefab = detail.gameObject;
-			GameObject spend = Message<SpendPopup>(prefabs, "ExtendCharacter").gameObject;
+			menu.simpleMessagePrefab = Player.Scenes.MessagePopup<SimpleMessagePopup>(prefabs, "SimpleMessage").gameObject;
+			menu.simpleMessageWithDetailPrefab = Player.Scenes.DetailPopup(prefabs);
+			GameObject spend = Player.Scenes.MessagePopup<SpendPopup>(prefabs, "ExtendCharacter").gameObject;
 			foreach (string label in new[] { "Title/Label", "Cost/Value", "Have/Value", "Character/Value" })
 				Phone.Child(spend, label).AddComponent<UILabel>();
 			Phone.Child(spend, "Description").AddComponent<UISysFontLabel>();
