@@ -174,7 +174,7 @@ namespace Player
 		}
 
 		// The review request after a dungeon's first clear: its popup with the image and the two buttons.
-		static GameObject RequestReview(Transform prefabs)
+		public static GameObject RequestReview(Transform prefabs)
 		{
 			GameObject go = Node(prefabs, "RequestReview", typeof(RequestReviewScreen));
 			RequestReviewPopup popup = MessagePopup<RequestReviewPopup>(prefabs, "RequestReviewPopup");

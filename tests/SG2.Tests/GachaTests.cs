@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -37,8 +36,7 @@ namespace SG2.Tests
 			Assert.Equal(10u, new UserProxy().GetDeviceCurrencyAmount());
 			Assert.Equal(3u, GachaCommon.GetNextStepUpPrice(stepUp, 3));
 
-			var log = new List<string>();
-			Application.RegisterLogCallback((text, stackTrace, type) => log.Add(text));
+			var log = OtherMenuTests.Log();
 
 			spin.SpinGacha(new UserProxy(), 3, stepUp, false, false, 1, 0, false);
 			MenuUser.Until(() => MenuController.Instance.Screens.Count > 0);

@@ -56,19 +56,11 @@ namespace SG2.Tests
 			faq.webViewField = Phone.Child(faq.gameObject, "WebView").AddComponent<WebViewField>();
 			menu.SupportFAQPopupPrefab = faq.gameObject;
 
-			var review = Phone.Child(prefabs.gameObject, "RequestReview").AddComponent<RequestReviewScreen>();
-			review.showHeader = review.showFooter = false;
-			RequestReviewPopup contents = Popup<RequestReviewPopup>(prefabs, "RequestReviewPopup");
-			Phone.Child(contents.gameObject, "Contents/Background").AddComponent<UIStretchEx>();
-			Phone.Child(contents.gameObject, "Contents/Image").AddComponent<UITexture>();
-			contents.texture = Phone.Child(contents.gameObject, "Contents/Image").AddComponent<ResourceUITexture>();
-			contents.leftButton = Phone.Button(contents.gameObject, "Left/Background").gameObject;
-			contents.rightButton = Phone.Button(contents.gameObject, "Right/Background").gameObject;
-			review.contentsPrefab = contents.gameObject;
-			menu.requestReviewPrefab = review.gameObject;
+			menu.requestReviewPrefab = Player.Scenes.RequestReview(prefabs);
 		}
 
-		static ConcurrentQueue<string> Log()
+		// The log from here on, as the game writes it.
+		internal static ConcurrentQueue<string> Log()
 		{
 			var log = new ConcurrentQueue<string>();
 			Application.RegisterLogCallback((text, stackTrace, type) => log.Enqueue(text));

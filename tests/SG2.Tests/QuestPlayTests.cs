@@ -111,8 +111,7 @@ namespace SG2.Tests
 			object[] started = null;
 			MenuController.Instance.StartQuest(new QuestStartDetailInfo { dungeonId = 1, questId = 1 }, null, null,
 				(apiError, resourceError) => started = new object[] { apiError, resourceError });
-			for (var clock = Stopwatch.StartNew(); Application.loadedLevelName != "Quest" && clock.Elapsed.TotalSeconds < 20; Thread.Sleep(1))
-				Engine.Step(1f / 30f);
+			MenuUser.Until(() => Application.loadedLevelName == "Quest");
 			Assert.Equal(new object[] { null, null }, started);
 			Assert.Equal("Quest", Application.loadedLevelName);
 			var participation = SG2Instance.User.Data.currentQuestParticipation;

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
 
@@ -101,8 +100,7 @@ namespace SG2.Tests
 			MenuUser.Start(server, Scene, user => user.stones.provision = 1);
 			uint size = new UserProxy().maxCharacters;
 			ShopScreen shop = new GameObject("ShopMain").AddComponent<ShopScreen>();
-			var log = new List<string>();
-			Application.RegisterLogCallback((text, stackTrace, type) => log.Add(text));
+			var log = OtherMenuTests.Log();
 
 			// The stones updated, then the spend popup, whose "yes" sends the expansion.
 			shop.ExpandBox();

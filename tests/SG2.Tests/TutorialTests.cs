@@ -1,4 +1,3 @@
-using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Threading;
 using UnityEngine;
@@ -39,8 +38,7 @@ namespace SG2.Tests
 			Assert.Null(MenuUser.Data.profile.nickName);
 			Assert.True(tutorial.IsEnabled);
 			Assert.Equal((int)TutorialController.State.STORY, tutorial.Index);
-			var log = new ConcurrentQueue<string>();
-			Application.RegisterLogCallback((text, stackTrace, type) => log.Enqueue(text));
+			var log = OtherMenuTests.Log();
 			tutorial.RaiseEvent(MenuTutorialEvent.OnStoryDidFinish, null);   // as TutorialStoryScreen.StartTutorialQuest raises it
 			Assert.Contains(log, line => line.StartsWith("Countly: tutorial.finish_story "));
 
