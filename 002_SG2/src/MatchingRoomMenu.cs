@@ -674,9 +674,8 @@ public class MatchingRoomMenu : MonoConstructable
         RoomParty[] roomParties = _matchingManager.GetPartyMember();
         List<string> memberList = new List<string>();
         int j = 0;
-        // Arrays are sized to the full party but filled once per distinct uid, so with repeat
-        // entries the trailing slots stay default. Example: 3 rows for 2 users fill indexes 0 and
-        // 1 and leave index 2 empty.
+        // Arrays are filled once per distinct uid, then cut to the j players found. Example: 3 rows
+        // for 2 users fill indexes 0 and 1 and keep those two.
         string[] multiplayUserIds = new string[roomParties.Length];
         string[] multiplayNicknames = new string[roomParties.Length];
         uint[] multiplayUserRanks = new uint[roomParties.Length];
@@ -701,6 +700,13 @@ public class MatchingRoomMenu : MonoConstructable
                 j++;
             }
         }
+        Array.Resize(ref multiplayUserIds, j);
+        Array.Resize(ref multiplayNicknames, j);
+        Array.Resize(ref multiplayUserRanks, j);
+        Array.Resize(ref multiplayCharacterIds, j);
+        Array.Resize(ref multiplayCharacterLevels, j);
+        Array.Resize(ref multiplayCharacterSkillLevels, j);
+        Array.Resize(ref multiplayUserCharacterIds, j);
         
         // request用のユーザーキャラIDを取得.
         uint characterId = 0;

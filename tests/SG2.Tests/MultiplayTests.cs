@@ -126,17 +126,32 @@ namespace SG2.Tests
 			MultiPlayCreateRoomResponse room;
 			OpenRoom(out room);
 
-			// MatchingRoomMenu: the owner's start, with the room and the submit token.
-			var start = new MultiPlayQuestStartAPI(new MultiPlayQuestStartRequest { dungeonId = 1, questId = 1, roomId = PhotonNetwork.room.name,
-				playerCategory = MatchingManager.GetPlayerCategory(PhotonNetwork.isMasterClient), submitToken = 7 });
-			Assert.Null(QuestPlayTests.Run(start));
+			// MatchingRoomMenu: the owner's start, with the room and the submit token, from the line-up UpdateRoomParties
+			// leaves for the owner alone (four rows) and the sub-leader's fifth slot (a friend spin's character): its rows
+			// repeat one player as they repeat players in a room of two to four. The participation it stores holds the one.
+			Assert.Null(QuestPlayTests.Run(new GachaSpinAPI(new GachaSpinRequest { gachaId = 1, times = 1 })));
+			var matching = new GameObject("MatchingRoomScreen").AddComponent<MatchingManager>();
+			matching.UpdateMemberSyncInfo();
+			RoomParty[] lineUp = matching.UpdateRoomParties();
+			string fifth = SG2Instance.User.Data.deck.Keys.First(id => lineUp.All(row => row.ucid != id));
+			lineUp[4] = new RoomParty { uid = lineUp[0].uid, rank = 1, ucid = fifth, cid = (int)SG2Instance.User.Data.deck[fifth].characterId, plv = 1, slv = 1 };
+			matching.SetRoomCustomProperty("partyInfo", matching.SerializeRoomParty(lineUp), true);
+			var roomMenu = new GameObject("MatchingRoomMenu").AddComponent<MatchingRoomMenu>();
+			typeof(MatchingRoomMenu).GetField("_matchingManager", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(roomMenu, matching);
+			QuestPlayTests.Menu().MultiplaySubmitToken = 7;
+			roomMenu.StartQuest(null, (apiError, resourceError) => Assert.Fail("start failed"));
+			MenuUser.Until(() => SG2Instance.User.Data.currentQuestParticipation != null);
+			UserCurrentQuestParticipationData stored = SG2Instance.User.Data.currentQuestParticipation;
+			Assert.Equal(QuestPlayMode.Multiplay, stored.playMode);
+			Assert.Equal(room.roomId, stored.roomId);
+			Assert.Equal(new[] { SG2Instance.User.Data.registry.userId }, stored.multiplayUserIds);
 			Assert.Equal(17u, SG2Instance.User.Data.stamina.lastUpdatedStamina);
 
 			// QuestController: the room's players and parties, the start state, then a blood burst result sent to all
 			// and combined once every player's has come back.
 			Assert.True(game.Initialize());
 			Assert.Equal(SG2Instance.User.Data.registry.userId, game.UserInfos[0].userId);
-			Assert.Equal(4, game.UserInfos[0].characters.Count);
+			Assert.Equal(5, game.UserInfos[0].characters.Count);
 			game.SetQuestStartState();
 			Assert.Equal(0, game.GetBattleProgressData().eTrn);
 			var turn = new BattleTurn();
@@ -154,18 +169,15 @@ namespace SG2.Tests
 			Assert.Equal(12, combined.BloodBurstChainCut);
 			Assert.Equal(1, game.BloodBurstPlayerCount);
 
-			// Continued, then won: the participation MatchingRoomMenu.StartQuest keeps, sent by the menu's multiplay win
+			// Continued, then won: the participation StartQuest stored, sent by the menu's multiplay win
 			// (WinQuestParticipationMulti). Then a second quest lost; nothing is left to continue.
 			Assert.Null(QuestPlayTests.Run(new MultiplayQuestContinueAPI(new MultiPlayQuestContinueRequest { roomId = room.roomId, submitToken = 7 })));
 			Assert.Equal(9u, SG2Instance.User.Data.stones.provision);
-			SG2Instance.User.Data.currentQuestParticipation = new UserCurrentQuestParticipationData { playMode = QuestPlayMode.Multiplay,
-				request = new UserQuestStartRequest { dungeonId = 1, questId = 1 }, response = new UserQuestStartResponse(), roomId = room.roomId,
-				playerCategory = "owner", multiplaySubmitToken = start.Response.submitToken };
 			HuntTests.Win(() => SG2Instance.User.Data.questParticipations?[1]?.isCleared == true);
 			UserData user = SG2Instance.User.Data;
 			Assert.Equal(2u, user.profile.rank);
 			Assert.Equal(1040u, user.score.coins);
-			Assert.Equal(5, user.deck.Count);
+			Assert.Equal(6, user.deck.Count);
 			Assert.Null(QuestPlayTests.Run(new MultiPlayQuestStartAPI(new MultiPlayQuestStartRequest { dungeonId = 1, questId = 2, roomId = room.roomId, submitToken = 7 })));
 			Assert.Null(QuestPlayTests.Run(new MultiplayQuestLoseAPI(new MultiPlayQuestLoseRequest { roomId = room.roomId, submitToken = 7 })));
 			Assert.Null(SG2Instance.User.Data.questParticipations[2]);
