@@ -1,4 +1,5 @@
 using System.Diagnostics;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -79,11 +80,13 @@ namespace SG2.Tests
 			Assert.Equal(-1, participation.battleStateData.tutorialData.index);
 		}
 
-		// Tutorial 1's super chain (step 4) starts as its quest's last battle starts. Quest 2 is started as the menu starts
-		// it, its tutorial put past step 3 (the skill's popup closed, the first battle not yet won), and played in the Player's
-		// Quest scene: the finger wins the first battle, and the next must be the last one, where step 4 goes on.
+		// Tutorial 1's skill lesson (step 3) and its super chain (step 4), which starts as its quest's last battle starts. Quest 2
+		// is started as the menu starts it, its tutorial put at the lesson's wait for the skill (3.1), and played in the Player's
+		// Quest scene: once the first turn has started, the leader is charged as the lesson charges it and its skill fired as the
+		// skill popup's OK fires it (UIAllySkill.Execute), hitting as many times as the skill's data says; then the finger wins the
+		// first battle (its enemies left a hit point each), and the next must be the last one, where step 4 goes on.
 		[Fact]
-		public void SecondTutorialQuestReachesTheSuperChainAtItsLastBattle()
+		public void SecondTutorialQuestGoesFromTheSkillLessonToTheSuperChainAtItsLastBattle()
 		{
 			QuestPlayTests.Boot();
 			Player.Scenes.Register();
@@ -100,24 +103,30 @@ namespace SG2.Tests
 				Assert.Null(resourceError);
 				UserQuestTutorialData state = SG2Instance.User.Data.currentQuestParticipation.battleStateData.tutorialData;
 				Assert.Equal(1, state.index);
-				state.stepIndex = 4;
+				state.stepIndex = 3;
+				state.subStepIndex = 1;
 				started = true;
 			});
 			var finger = new GameObject("Finger").AddComponent<Player.Finger>();
 			QuestTutorialController tutorial = null;
-			bool weakened = false;
+			bool fired = false, weakened = false;
 			for (var clock = Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < 60; Thread.Sleep(1))
 			{
 				Engine.Step(1f / 30f);
 				tutorial = (QuestTutorialController)Object.FindObjectOfType(typeof(QuestTutorialController));
-				// The first battle's enemies left with a hit point each: the finger's first chain wins it.
-				BattleController first = QuestController.Instance == null ? null : QuestController.Instance.battle;
-				if (!weakened && first != null && first.Count == 1 && first.Enemies != null && first.Enemies.Units != null && first.Enemies.Units.Length > 0)
+				QuestController quest = QuestController.Instance;
+				if (!fired && quest != null && quest.battle != null && quest.Participation.battleStateData.progressData.progressState == UserCurrentQuestBattleStateData.State.PROGRESS)
 				{
-					foreach (EnemyController enemy in first.Enemies.Units) if (enemy != null) enemy.ReplaceHitPoint(1);
+					quest.TutorialChargeAndEnableSkillOnLeaderOnly();
+					typeof(UIAllySkill).GetMethod("Execute", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(quest.battle.Allies.Units[0].UISkill, null);
+					fired = true;
+				}
+				if (!weakened && tutorial != null && tutorial.StepIndex == 4)
+				{
+					foreach (EnemyController enemy in quest.battle.Enemies.Units) if (enemy != null) enemy.ReplaceHitPoint(1);
 					weakened = true;
 				}
-				if (Application.loadedLevelName == "Menu" || (tutorial != null && tutorial.SubStepIndex > 0)) break;
+				if (Application.loadedLevelName == "Menu" || (tutorial != null && tutorial.SubStepIndex > 0 && tutorial.StepIndex == 4)) break;
 			}
 			Assert.True(started);
 			Assert.Equal("Quest", Application.loadedLevelName);   // not won at the first battle
@@ -125,6 +134,9 @@ namespace SG2.Tests
 			Assert.Equal(4u, tutorial.StepIndex);
 			Assert.True(tutorial.SubStepIndex > 0);
 			BattleController battle = QuestController.Instance.battle;
+			BattleController.DamageInformation[] hits = battle.SkillAlliesPlan.PlanInfo.executePlan.damageInfos;
+			Assert.Equal(SG2Instance.Master.Data.characterSkills[1].effectValue2, hits.Length);
+			Assert.All(hits, hit => Assert.Equal(hit.damageCount, hit.attackCount));
 			Assert.Equal(2, battle.Count);
 			Assert.Equal(battle.TotalCount, battle.Count);
 		}
