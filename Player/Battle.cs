@@ -37,6 +37,12 @@ namespace Player
 			enemySkillName.spriteBg = Part<UISlicedSprite>(enemySkillName.transform, "Background");
 			enemySkillName.labelName = Part<UISysFontLabel>(enemySkillName.transform, "Name");
 			ui.enemySkillName = enemySkillName;
+			// The super chain's total and grade (a label each) and the leader skill's banner, which the super chain's controller wraps.
+			ui.superChainTotalLabel = Node(battle.transform, "SuperChainTotal", typeof(UILabel), typeof(UISuperChainTotalLabel)).GetComponent<UISuperChainTotalLabel>();
+			ui.superChainGrade = Node(battle.transform, "SuperChainGrade", typeof(UILabel), typeof(UISuperChainGrade)).GetComponent<UISuperChainGrade>();
+			GameObject leaderSkill = Node(battle.transform, "LeaderSkillBanner", typeof(UILeaderSkillBanner), typeof(SuperChainLeaderSkillController));
+			ui.leaderSkillBanner = leaderSkill.GetComponent<UILeaderSkillBanner>();
+			ui.superChainLeaderSkillBanner = leaderSkill.GetComponent<SuperChainLeaderSkillController>();
 
 			AlliesController allies = battle.GetComponent<AlliesController>();
 			allies.statusPrefab = Parts(Node(prefabs, "AllyStatus", typeof(UIAllyStatus)).GetComponent<UIAllyStatus>());
@@ -57,6 +63,7 @@ namespace Player
 			allies.hpLabel = Part<UILabel>(battle.transform, "HitPoints");
 			allies.maxHPLabel = Part<UILabel>(battle.transform, "MaxHitPoints");
 			allies.chargeSE = new SimpleSE { clipName = "charge" };
+			allies.healPrefab = new AlliesHealPrefabLOD[] { new AlliesHealPrefabLOD { healProbability = 1f, healPrefab = Bundles.Particle(prefabs, "Heal") } };
 			allies.chargeCountTimer = allies.chargeCountTimerSuperChain = new AnimationCurve(new Keyframe(0f, 0.5f));
 			Team(allies, "knock_back", "win_pose", "die", "recover", "dodge", "attack_pose");
 

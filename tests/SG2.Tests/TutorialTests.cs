@@ -83,10 +83,11 @@ namespace SG2.Tests
 		// Tutorial 1's skill lesson (step 3) and its super chain (step 4), which starts as its quest's last battle starts. Quest 2
 		// is started as the menu starts it, its tutorial put at the lesson's wait for the skill (3.1), and played in the Player's
 		// Quest scene: once the first turn has started, the leader is charged as the lesson charges it and its skill fired as the
-		// skill popup's OK fires it (UIAllySkill.Execute), hitting as many times as the skill's data says; then the finger wins the
-		// first battle (its enemies left a hit point each), and the next must be the last one, where step 4 goes on.
+		// skill popup's OK fires it (UIAllySkill.Execute); when the lesson moves on, each of the skill's hits (as many as its data
+		// says) has landed. The finger wins the first battle (its enemies left a hit point each); at the last one step 4 goes on:
+		// the super chain tapped where the lesson points, the finger chaining, to the quest's win and its mission clear.
 		[Fact]
-		public void SecondTutorialQuestGoesFromTheSkillLessonToTheSuperChainAtItsLastBattle()
+		public void SecondTutorialQuestGoesFromTheSkillLessonThroughTheSuperChainToItsWin()
 		{
 			QuestPlayTests.Boot();
 			Player.Scenes.Register();
@@ -108,37 +109,45 @@ namespace SG2.Tests
 				started = true;
 			});
 			var finger = new GameObject("Finger").AddComponent<Player.Finger>();
-			QuestTutorialController tutorial = null;
-			bool fired = false, weakened = false;
-			for (var clock = Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < 60; Thread.Sleep(1))
+			var log = OtherMenuTests.Log();
+			QuestTutorialController tutorial;
+			BattleController.DamageInformation[] hits = null;
+			int superChainBattle = 0;
+			bool fired = false;
+			for (var clock = Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < 90; Thread.Sleep(1))
 			{
 				Engine.Step(1f / 30f);
+				if (Object.FindObjectOfType(typeof(MissionClearAchievementContents)) != null) break;
 				tutorial = (QuestTutorialController)Object.FindObjectOfType(typeof(QuestTutorialController));
 				QuestController quest = QuestController.Instance;
-				if (!fired && quest != null && quest.battle != null && quest.Participation.battleStateData.progressData.progressState == UserCurrentQuestBattleStateData.State.PROGRESS)
+				if (tutorial == null || quest == null || quest.battle == null) continue;
+				if (!fired && quest.Participation.battleStateData.progressData.progressState == UserCurrentQuestBattleStateData.State.PROGRESS)
 				{
 					quest.TutorialChargeAndEnableSkillOnLeaderOnly();
 					typeof(UIAllySkill).GetMethod("Execute", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(quest.battle.Allies.Units[0].UISkill, null);
 					fired = true;
 				}
-				if (!weakened && tutorial != null && tutorial.StepIndex == 4)
+				if (hits == null && tutorial.StepIndex == 4)
 				{
+					hits = quest.battle.SkillAlliesPlan.PlanInfo.executePlan.damageInfos;
+					Assert.All(hits, hit => Assert.Equal(hit.damageCount, hit.attackCount));
 					foreach (EnemyController enemy in quest.battle.Enemies.Units) if (enemy != null) enemy.ReplaceHitPoint(1);
-					weakened = true;
 				}
-				if (Application.loadedLevelName == "Menu" || (tutorial != null && tutorial.SubStepIndex > 0 && tutorial.StepIndex == 4)) break;
+				if (superChainBattle == 0 && tutorial.StepIndex == 4 && tutorial.SubStepIndex > 0)
+				{
+					superChainBattle = quest.battle.Count;
+					Assert.Equal(quest.battle.TotalCount, superChainBattle);
+				}
+				if (quest.superChain.TapEnabled) quest.superChain.tapButton.OnPressDelegate(false, quest.superChain.tapButton);
 			}
 			Assert.True(started);
-			Assert.Equal("Quest", Application.loadedLevelName);   // not won at the first battle
-			Assert.True(finger.chains > 0);
-			Assert.Equal(4u, tutorial.StepIndex);
-			Assert.True(tutorial.SubStepIndex > 0);
-			BattleController battle = QuestController.Instance.battle;
-			BattleController.DamageInformation[] hits = battle.SkillAlliesPlan.PlanInfo.executePlan.damageInfos;
 			Assert.Equal(SG2Instance.Master.Data.characterSkills[1].effectValue2, hits.Length);
-			Assert.All(hits, hit => Assert.Equal(hit.damageCount, hit.attackCount));
-			Assert.Equal(2, battle.Count);
-			Assert.Equal(battle.TotalCount, battle.Count);
+			Assert.Equal(2, superChainBattle);   // not won at the first battle
+			Assert.True(finger.chains > 0);
+			Assert.True(server.Api.User(token).questParticipations[2].isCleared);   // quests/win
+			Assert.Equal("Menu", Application.loadedLevelName);
+			Assert.NotNull(Object.FindObjectOfType(typeof(MissionClearAchievementContents)));
+			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
 		}
 	}
 }
