@@ -30,7 +30,14 @@ namespace Player
 			if (id.StartsWith("characters/") && id.EndsWith("/battle.u3d")) return Character(prefabs);
 			if (id.StartsWith("enemies/")) return Enemy(prefabs);
 			if (id.StartsWith("scenarios/")) return Scenario(prefabs);
-			if (id.StartsWith("effects/")) return Particle(prefabs, System.IO.Path.GetFileNameWithoutExtension(id));
+			if (id.StartsWith("effects/"))
+			{
+				// A unit's effect (a weapon's hit, its blood) outlasts a skill's hits, as the art's does: the enemy ends the skill
+				// at 38% of the first hit's effect (EnemyController.OnDamaged), and the leader's three hits take 0.6 s.
+				GameObject effect = Particle(prefabs, System.IO.Path.GetFileNameWithoutExtension(id));
+				effect.GetComponent<ParticleSystem>().duration = 2f;
+				return effect;
+			}
 			return null;
 		}
 
