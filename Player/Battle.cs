@@ -77,7 +77,7 @@ namespace Player
 			Team(enemies);
 		}
 
-		// The quest's banners, the tutorial's popup, arrow and tip, and the anchors the banners go under.
+		// The quest's banners, the game over's continue offer, the tutorial's popup, arrow and tip, and the anchors the banners go under.
 		static void QuestPrefabs(QuestController controller, Transform prefabs)
 		{
 			foreach (Transform anchor in new Transform[] { controller.bannerProgressAnchor, controller.progressAnchor }) anchor.gameObject.AddComponent<UIAnchorEx>();
@@ -91,6 +91,12 @@ namespace Player
 			Part<UISprite>(progress.transform, "human");
 			Label(progress.transform, "text");
 			controller.questProgressBannerPrefab = progress;
+			// The game over: its banner's appear and disappear motions, each ending with an event, and the continue offer.
+			QuestGameOverBanner gameOver = Part<QuestGameOverBanner>(prefabs, "GameOverBanner");
+			gameOver._gameOverAppearMotion = Bundles.Motion(null, "complete");
+			gameOver._gameOverDisappearMotion = Bundles.Motion(null, "complete");
+			controller.questGameOverBannerPrefab = gameOver.gameObject;
+			controller.spendPopupPrefab = SpendPopupPrefab(prefabs);
 
 			TutorialPopup popup = MessagePopup<TutorialPopup>(prefabs, "TutorialPopup");
 			popup.anchor = popup.gameObject.AddComponent<UIAnchorEx>();
@@ -105,6 +111,26 @@ namespace Player
 			TipPopup tip = MessagePopup<TipPopup>(prefabs, "Tip");
 			tip.localizedDetail = Label(tip.gameObject.transform, "Detail");
 			controller.tipPrefab = tip.gameObject;
+		}
+
+		// The spend popup (the continue offer, the give-up confirmation): a message popup with the title, the cost and the
+		// stones had (a value, and the stone's and the ticket's icons the spend type shows or hides), the description and
+		// the background it anchors.
+		static GameObject SpendPopupPrefab(Transform prefabs)
+		{
+			SpendPopup popup = MessagePopup<SpendPopup>(prefabs, "SpendPopup");
+			Transform t = popup.gameObject.transform;
+			Part<UILabel>(Node(t, "Title").transform, "Label");
+			foreach (string row in new string[] { "Cost", "Have" })
+			{
+				Transform r = Node(t, row).transform;
+				Part<UILabel>(r, "Value");
+				Node(r, "Icon");
+				Node(r, "Ticket");
+			}
+			Part<UISysFontLabel>(t, "Description");
+			Part<UISprite>(t, "Background");
+			return popup.gameObject;
 		}
 
 		static GameObject Banner<T>(Transform prefabs, string name) where T : QuestStartBanner

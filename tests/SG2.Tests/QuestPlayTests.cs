@@ -7,7 +7,8 @@ using Xunit;
 
 namespace SG2.Tests
 {
-	// Job 24: a quest started, resumed after a relaunch, won, continued and lost through the game's own API classes.
+	// Job 24: a quest started, resumed after a relaunch and won through the game's own API classes; continued and lost in the
+	// Player's Quest scene.
 	[Collection("GameServer")]
 	public class QuestPlayTests
 	{
@@ -151,17 +152,66 @@ namespace SG2.Tests
 			Assert.Equal(4, SG2Instance.User.Data.deck.Count);
 		}
 
+		// Waits for the top popup to be a T (the one asked for) taking touches, and presses its button as the finger does.
+		static void Press<T>(Func<T, GameObject> button, Func<T, bool> which = null) where T : SimpleMessagePopup
+		{
+			T popup = null;
+			MenuUser.Until(() => (popup = ScreenController.Instance.TopPopup as T) != null && popup.enabled && (which == null || which(popup)));
+			GameObject simple = button(popup).GetComponentInChildren<SimpleButton>().gameObject;
+			simple.SendMessage("OnPress", true);
+			simple.SendMessage("OnPress", false);
+		}
+
+		// Steps the quest, the finger playing, until the continue offer shows: while the party has more, the game's damage
+		// path leaves it the one hit point the enemies' next attack takes. The game-over banner shows before the offer.
+		static void Lose()
+		{
+			MenuUser.Until(() => {
+				QuestController quest = QuestController.Instance;
+				if (quest != null && quest.battle != null && quest.Participation.battleStateData.progressData.progressState == UserCurrentQuestBattleStateData.State.PROGRESS
+					&& quest.battle.Allies.HitPoints > 1)
+					quest.battle.Allies.InflictDamage(quest.battle.Allies.HitPoints - 1);
+				return ScreenController.Instance.TopPopup is SpendPopup;
+			});
+			Assert.False(QuestController.Instance.battle.Allies.IsAlive);
+			Assert.NotNull(QuestController.Instance.gameOverAnchor.GetComponentInChildren<QuestGameOverBanner>());
+		}
+
+		// Quest 2, started as the menu starts it by a user past the tutorial, lost in the Player's Quest scene: the offer's
+		// continue and the confirmation's yes pay a stone and the battle goes on; lost again, the offer refused and the
+		// give-up confirmed, the menu sends the loss.
 		[Fact]
-		public void ContinuePaysAStoneLoseClearsNothingAndAStartWithoutStaminaIsRefused()
+		public void ALostQuestContinuesForAStoneThenGivesUpToTheMenuAndAStartWithoutStaminaIsRefused()
 		{
 			Boot();
+			Player.Scenes.Register();
 			string token = Register();
-			Assert.Null(Run(new UserQuestStartAPI(new UserQuestStartRequest { dungeonId = 1, questId = 2 })));
-			Assert.Null(Run(new UserQuestContinueAPI(new UserQuestContinueRequest { questId = 2 })));
-			Assert.Equal(9u, SG2Instance.User.Data.stones.provision);
-			Assert.Null(Run(new UserQuestLoseAPI(new UserQuestLoseRequest { questId = 2 })));
-			Assert.Null(SG2Instance.User.Data.questParticipations?[2]);   // an empty map comes as none
-			Assert.Equal("not_found", Run(new UserQuestContinueAPI(new UserQuestContinueRequest { questId = 2 })).Code);
+			server.Api.User(token).profile.nickName = "Tester";
+			foreach (uint questId in new uint[] { 1, 2 }) server.Api.User(token).questParticipations[questId] = new UserQuestParticipationData { isCleared = true };
+			SG2Instance.User.Data.ForgetValuesUpdateTimes();
+			Status();
+			MenuController menu = Menu();
+			menu.tutorial.Initialize();
+			Assert.False(menu.tutorial.IsEnabled);
+			bool started = false;
+			menu.StartQuest(new QuestStartDetailInfo { dungeonId = 1, questId = 2 }, null, null, (apiError, resourceError) => started = apiError == null && resourceError == null);
+			new GameObject("Finger").AddComponent<Player.Finger>();
+
+			Lose();
+			Assert.True(started);
+			Assert.Equal(10u, SG2Instance.User.Data.stones.provision);
+			Press<SpendPopup>(offer => offer.rightButton);   // continue
+			Press<SimpleMessagePopup>(confirm => confirm.rightButton, confirm => !(confirm is SpendPopup));   // yes
+			QuestController quest = QuestController.Instance;
+			MenuUser.Until(() => SG2Instance.User.Data.stones.provision == 9 && quest.gameOverAnchor.GetComponentInChildren<QuestGameOverBanner>() == null);
+			Assert.Equal(9u, server.Api.User(token).stones.provision);
+			Assert.True(quest.battle.Allies.IsAlive);
+
+			Lose();
+			Press<SpendPopup>(offer => offer.leftButton);    // give up
+			Press<SpendPopup>(confirm => confirm.leftButton, confirm => confirm.leftKey == "giveup_end");
+			MenuUser.Until(() => Application.loadedLevelName == "Menu" && SG2Instance.User.Data.currentQuestParticipation == null);
+			Assert.Equal("not_found", Run(new UserQuestContinueAPI(new UserQuestContinueRequest { questId = 2 })).Code);   // quests/lose ended it
 			Assert.Equal(9u, SG2Instance.User.Data.stones.provision);
 
 			server.Api.User(token).stamina = new UserStaminaData { lastUpdatedStamina = 2, lastUpdatedStaminaAt = GameServer.Api.Now };
