@@ -97,6 +97,8 @@ namespace Player
 			gameOver._gameOverDisappearMotion = Bundles.Motion(null, "complete");
 			controller.questGameOverBannerPrefab = gameOver.gameObject;
 			controller.spendPopupPrefab = SpendPopupPrefab(prefabs);
+			// A continue heals the party in full (AlliesController.Heal): its effect, for any amount.
+			controller.battle.GetComponent<AlliesController>().healPrefab = new AlliesHealPrefabLOD[] { new AlliesHealPrefabLOD { healProbability = 1f, healPrefab = Bundles.Particle(prefabs, "Heal") } };
 
 			TutorialPopup popup = MessagePopup<TutorialPopup>(prefabs, "TutorialPopup");
 			popup.anchor = popup.gameObject.AddComponent<UIAnchorEx>();
