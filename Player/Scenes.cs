@@ -213,8 +213,56 @@ namespace Player
 			MissionClearFirstTimeContents firstTime = Node(prefabs, "FirstTime", typeof(UIPanel), typeof(MissionClearFirstTimeContents)).GetComponent<MissionClearFirstTimeContents>();
 			firstTime.firstTimeTitlePrefab = firstTime.firstTimeBonusRowPrefab = row;
 			w.firstTimePrefab = Parts(firstTime);
+			// The achievements' alert, a step a tap: a banner with the goal's detail or the quest's or dungeon's complete
+			// reward, over the quest's goals as medals (the dungeon's count at its last step).
+			MissionClearAchievementContents achievement = Node(prefabs, "Achievement", typeof(UIPanel), typeof(MissionClearAchievementContents)).GetComponent<MissionClearAchievementContents>();
+			achievement.getBunnerPrefab = achievement.completeBunnerPrefab = Node(prefabs, "AchievementBanner");
+			GameObject goal = Node(prefabs, "AchievementGoal", typeof(MissionClearAchievementQuestDetail));
+			Label(Node(goal.transform, "Title").transform, "Label");
+			Label(Node(goal.transform, "Description").transform, "Label");
+			Transform goalReward = Node(goal.transform, "Reward").transform;
+			Reward(goalReward, Node(goalReward, "Detail").transform);
+			achievement.questDetailPrefab = goal;
+			achievement.questRewardPrefab = CompleteReward("QuestReward", typeof(MissionClearAchievementQuestCompleteReward));
+			achievement.dungeonRewardPrefab = CompleteReward("DungeonReward", typeof(MissionClearAchievementDungeonCompleteReward));
+			GameObject medal = Node(prefabs, "AchievementMedal", typeof(MissionClearAchievementQuestIcon));
+			Part<UISprite>(medal.transform, "Background");
+			Part<ParticleSystem>(medal.transform, "Effect");
+			achievement.questIconPrefab = medal;
+			achievement.dungeonIconPrefab = Node(prefabs, "AchievementCount", typeof(MissionClearAchievementDungeonIcon));
+			Label(achievement.dungeonIconPrefab.transform, "Label");
+			w.achievementPrefab = Parts(achievement);
+			// The hunt points' alert: the counters, and a row for each reward tier passed (its icon, text and marks).
+			MissionClearHuntPointRewardContents hunt = Node(prefabs, "HuntPointReward", typeof(UIPanel), typeof(MissionClearHuntPointRewardContents)).GetComponent<MissionClearHuntPointRewardContents>();
+			hunt.rewardGetRowPrefab = Node(prefabs, "HuntRewardBanner");
+			HuntPointRewardRow tier = Node(prefabs, "HuntRewardRow", typeof(HuntPointRewardRow)).GetComponent<HuntPointRewardRow>();
+			tier.rewardIcon = Part<HuntRewardIcon>(tier.gameObject.transform, "rewardIcon");
+			tier.rewardIcon.iconSprite = Part<UISprite>(tier.rewardIcon.gameObject.transform, "iconSprite");
+			tier.rewardIcon.characterSD = Node(tier.rewardIcon.gameObject.transform, "characterSD", typeof(UITexture), typeof(CharacterSDTexture)).GetComponent<CharacterSDTexture>();
+			hunt.rewardRowPrefab = Parts(tier);
+			w.huntPointRewardPrefab = Parts(hunt);
 			screen.windowPrefab = window;
 			return go;
+
+			// A complete reward: the quest's or dungeon's name and its reward.
+			GameObject CompleteReward(string name, Type type)
+			{
+				GameObject complete = Node(prefabs, name, type);
+				Label(Node(complete.transform, "Stage").transform, "Label");
+				Transform reward = Node(complete.transform, "Reward").transform;
+				Reward(reward, reward);
+				return complete;
+			}
+
+			// A reward's icon under "Contents" (a sprite, or a character's picture on its back) and its text, "Reward/Label".
+			void Reward(Transform reward, Transform parent)
+			{
+				AchievementRewardIcon icon = Node(parent, "Contents", typeof(AchievementRewardIcon)).GetComponent<AchievementRewardIcon>();
+				icon.iconSprite = Node(icon.gameObject.transform, "iconSprite", typeof(UISprite));
+				icon.unitIconSprite = Node(icon.gameObject.transform, "unitIconSprite", typeof(UITexture), typeof(CharacterSDTexture));
+				icon.unitIconBgSprite = Node(icon.gameObject.transform, "unitIconBgSprite");
+				Label(reward, "Label").gameObject.AddComponent<AchievementRewardTextHelper>();
+			}
 		}
 
 		// The board: the grid the cells go in, a cell prefab and the chain counter's.
