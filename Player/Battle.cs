@@ -63,7 +63,10 @@ namespace Player
 			allies.hpLabel = Part<UILabel>(battle.transform, "HitPoints");
 			allies.maxHPLabel = Part<UILabel>(battle.transform, "MaxHitPoints");
 			allies.chargeSE = new SimpleSE { clipName = "charge" };
+			// A heal's effect (a party heal, a continue's full heal), for any amount; a critical hit's boot and hit.
 			allies.healPrefab = new AlliesHealPrefabLOD[] { new AlliesHealPrefabLOD { healProbability = 1f, healPrefab = Bundles.Particle(prefabs, "Heal") } };
+			allies.criticalBootPrefab = Bundles.Particle(prefabs, "CriticalBoot");
+			allies.criticalHitPrefab = Bundles.Particle(prefabs, "CriticalHit");
 			allies.chargeCountTimer = allies.chargeCountTimerSuperChain = new AnimationCurve(new Keyframe(0f, 0.5f));
 			Team(allies, "knock_back", "win_pose", "die", "recover", "dodge", "attack_pose");
 
@@ -104,8 +107,6 @@ namespace Player
 			gameOver._gameOverDisappearMotion = Bundles.Motion(null, "complete");
 			controller.questGameOverBannerPrefab = gameOver.gameObject;
 			controller.spendPopupPrefab = SpendPopupPrefab(prefabs);
-			// A continue heals the party in full (AlliesController.Heal): its effect, for any amount.
-			controller.battle.GetComponent<AlliesController>().healPrefab = new AlliesHealPrefabLOD[] { new AlliesHealPrefabLOD { healProbability = 1f, healPrefab = Bundles.Particle(prefabs, "Heal") } };
 
 			TutorialPopup popup = MessagePopup<TutorialPopup>(prefabs, "TutorialPopup");
 			popup.anchor = popup.gameObject.AddComponent<UIAnchorEx>();

@@ -85,7 +85,7 @@ namespace Holoville.HOTween.Core
 				if (killed) return;
 			}
 			float u = t - delay;
-			bool done = loops >= 0 && u >= fullDuration * loops;
+			bool done = loops >= 0 && t >= Span;   // t is clamped to Span: no (delay + d) - delay rounding below d
 			int loop;
 			float pos;
 			if (done)

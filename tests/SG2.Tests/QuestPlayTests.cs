@@ -26,6 +26,9 @@ namespace SG2.Tests
 			dataPath = dataPath ?? Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
 			Engine.SetPersistentDataPath(dataPath);
 			Player.Scenes.Managers();
+			// As the Entrance's start does before any user data is read: the device's language (this sets up the translator
+			// the master data's names are read through; without it a skill has no name, so none).
+			SG2Instance.UserAccount.CreateEnvironmentData();
 			return dataPath;
 		}
 
