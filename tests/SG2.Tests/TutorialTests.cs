@@ -83,8 +83,8 @@ namespace SG2.Tests
 		// Tutorial 1's skill lesson (step 3) and its super chain (step 4), which starts as its quest's last battle starts. Quest 2
 		// is started as the menu starts it, its tutorial put at the lesson's wait for the skill (3.1), and played in the Player's
 		// Quest scene: once the first turn has started, the leader is charged as the lesson charges it and its skill fired as the
-		// skill popup's OK fires it (UIAllySkill.Execute); when the lesson moves on, each of the skill's hits (as many as its data
-		// says) has landed. The finger wins the first battle (its enemies left a hit point each); at the last one step 4 goes on:
+		// skill popup's OK fires it (UIAllySkill.Execute); when the lesson moves on from it (3.2, the skill's end), each of the
+		// skill's hits (as many as its data says) has landed. The finger wins the first battle (its enemies left a hit point each); at the last one step 4 goes on:
 		// the super chain tapped where the lesson points, the finger chaining, to the quest's win and its mission clear.
 		[Fact]
 		public void SecondTutorialQuestGoesFromTheSkillLessonThroughTheSuperChainToItsWin()
@@ -113,7 +113,7 @@ namespace SG2.Tests
 			QuestTutorialController tutorial;
 			BattleController.DamageInformation[] hits = null;
 			int superChainBattle = 0;
-			bool fired = false;
+			bool fired = false, weakened = false;
 			for (var clock = Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < 90; Thread.Sleep(1))
 			{
 				Engine.Step(1f / 30f);
@@ -127,11 +127,15 @@ namespace SG2.Tests
 					typeof(UIAllySkill).GetMethod("Execute", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(quest.battle.Allies.Units[0].UISkill, null);
 					fired = true;
 				}
-				if (hits == null && tutorial.StepIndex == 4)
+				if (hits == null && tutorial.StepIndex == 3 && tutorial.SubStepIndex == 2)
 				{
 					hits = quest.battle.SkillAlliesPlan.PlanInfo.executePlan.damageInfos;
 					Assert.All(hits, hit => Assert.Equal(hit.damageCount, hit.attackCount));
+				}
+				if (!weakened && tutorial.StepIndex == 4)
+				{
 					foreach (EnemyController enemy in quest.battle.Enemies.Units) if (enemy != null) enemy.ReplaceHitPoint(1);
+					weakened = true;
 				}
 				if (superChainBattle == 0 && tutorial.StepIndex == 4 && tutorial.SubStepIndex > 0)
 				{
