@@ -67,7 +67,7 @@ namespace SG2.Tests
 			return log;
 		}
 
-		static void Press(GameObject button)
+		internal static void Press(GameObject button)
 		{
 			SimpleButton simple = button.GetComponentInChildren<SimpleButton>();
 			simple.OnPressDelegate(false, simple);

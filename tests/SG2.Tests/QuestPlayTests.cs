@@ -155,14 +155,12 @@ namespace SG2.Tests
 			Assert.Equal(4, SG2Instance.User.Data.deck.Count);
 		}
 
-		// Waits for the top popup to be a T (the one asked for) taking touches, and presses its button as the finger does.
+		// Waits for the top popup to be a T (the one asked for) taking touches, and presses its button.
 		static void Press<T>(Func<T, GameObject> button, Func<T, bool> which = null) where T : SimpleMessagePopup
 		{
 			T popup = null;
 			MenuUser.Until(() => (popup = ScreenController.Instance.TopPopup as T) != null && popup.enabled && (which == null || which(popup)));
-			GameObject simple = button(popup).GetComponentInChildren<SimpleButton>().gameObject;
-			simple.SendMessage("OnPress", true);
-			simple.SendMessage("OnPress", false);
+			OtherMenuTests.Press(button(popup));
 		}
 
 		// Steps the quest, the finger playing, until the continue offer shows: while the party has more, the game's damage

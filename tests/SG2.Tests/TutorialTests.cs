@@ -84,8 +84,9 @@ namespace SG2.Tests
 		// is started as the menu starts it, its tutorial put at the lesson's wait for the skill (3.1), and played in the Player's
 		// Quest scene: once the first turn has started, the leader is charged as the lesson charges it and its skill fired as the
 		// skill popup's OK fires it (UIAllySkill.Execute); when the lesson moves on from it (3.2, the skill's end), each of the
-		// skill's hits (as many as its data says) has landed. The finger wins the first battle (its enemies left a hit point each); at the last one step 4 goes on:
-		// the super chain tapped where the lesson points, the finger chaining, to the quest's win and its mission clear.
+		// skill's hits (as many as its data says) has landed. The finger wins the first battle (its enemies left a hit point
+		// each); at the last one step 4 goes on: the super chain tapped where the lesson points, the finger chaining, to the
+		// quest's win and its mission clear.
 		[Fact]
 		public void SecondTutorialQuestGoesFromTheSkillLessonThroughTheSuperChainToItsWin()
 		{
@@ -142,7 +143,7 @@ namespace SG2.Tests
 					superChainBattle = quest.battle.Count;
 					Assert.Equal(quest.battle.TotalCount, superChainBattle);
 				}
-				if (quest.superChain.TapEnabled) quest.superChain.tapButton.OnPressDelegate(false, quest.superChain.tapButton);
+				if (quest.superChain.TapEnabled) OtherMenuTests.Press(quest.superChain.tapButton.gameObject);
 			}
 			Assert.True(started);
 			Assert.Equal(SG2Instance.Master.Data.characterSkills[1].effectValue2, hits.Length);
