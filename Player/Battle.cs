@@ -108,16 +108,7 @@ namespace Player
 			controller.questGameOverBannerPrefab = gameOver.gameObject;
 			controller.spendPopupPrefab = SpendPopupPrefab(prefabs);
 
-			TutorialPopup popup = MessagePopup<TutorialPopup>(prefabs, "TutorialPopup");
-			popup.anchor = popup.gameObject.AddComponent<UIAnchorEx>();
-			popup.localizedDetail = Label(popup.gameObject.transform, "Detail");
-			popup.backgroundStretch = Node(popup.gameObject.transform, "Background", typeof(UISprite), typeof(UIStretchEx)).GetComponent<UIStretchEx>();
-			popup.header = Node(popup.gameObject.transform, "Header");
-			controller.tutorialPopupPrefab = popup.gameObject;
-			GameObject arrow = Node(prefabs, "TutorialArrow", typeof(TutorialArrow));
-			arrow.GetComponent<TutorialArrow>().arrowSprite = Node(arrow.transform, "Arrow", typeof(UISprite), typeof(TweenPosition)).GetComponent<UISprite>();
-			arrow.GetComponent<TutorialArrow>().arrowTween = arrow.GetComponent<TutorialArrow>().arrowSprite.GetComponent<TweenPosition>();
-			controller.tutorialArrowPrefab = arrow;
+			Tutorial(controller, prefabs);
 			TipPopup tip = MessagePopup<TipPopup>(prefabs, "Tip");
 			tip.localizedDetail = Label(tip.gameObject.transform, "Detail");
 			controller.tipPrefab = tip.gameObject;

@@ -66,6 +66,7 @@ namespace Player
 			controller.simpleMessageWithDetailPrefab = DetailPopup(prefabs);
 			controller.missionClearPrefab = MissionClear(prefabs);
 			controller.requestReviewPrefab = RequestReview(prefabs);
+			Tutorial(controller, prefabs);
 			Defaults(controller, prefabs);
 		}
 
@@ -529,6 +530,21 @@ namespace Player
 			SimpleMessageWithDetailPopup detail = MessagePopup<SimpleMessageWithDetailPopup>(prefabs, "SimpleMessageWithDetail");
 			detail.localizedDetail = Label(detail.gameObject.transform, "Detail");
 			return detail.gameObject;
+		}
+
+		// The tutorial's popup (a message popup with its detail, header and stretched background) and its arrow.
+		static void Tutorial(ScreenController controller, Transform prefabs)
+		{
+			TutorialPopup popup = MessagePopup<TutorialPopup>(prefabs, "TutorialPopup");
+			popup.anchor = popup.gameObject.AddComponent<UIAnchorEx>();
+			popup.localizedDetail = Label(popup.gameObject.transform, "Detail");
+			popup.backgroundStretch = Node(popup.gameObject.transform, "Background", typeof(UISprite), typeof(UIStretchEx)).GetComponent<UIStretchEx>();
+			popup.header = Node(popup.gameObject.transform, "Header");
+			controller.tutorialPopupPrefab = popup.gameObject;
+			GameObject arrow = Node(prefabs, "TutorialArrow", typeof(TutorialArrow));
+			arrow.GetComponent<TutorialArrow>().arrowSprite = Node(arrow.transform, "Arrow", typeof(UISprite), typeof(TweenPosition)).GetComponent<UISprite>();
+			arrow.GetComponent<TutorialArrow>().arrowTween = arrow.GetComponent<TutorialArrow>().arrowSprite.GetComponent<TweenPosition>();
+			controller.tutorialArrowPrefab = arrow;
 		}
 
 		static Transform Navigation(GameObject bar, params string[] buttons)
