@@ -49,6 +49,13 @@ namespace Player
 				if (review.enabled) Tap(review.rightButton.GetComponentInChildren<SimpleButton>());
 				return;
 			}
+			// The menu tutorial's lessons past the first quest: a tap a half second.
+			SimpleButton lesson = Lesson();
+			if (lesson != null)
+			{
+				if (Time.time >= nextTap && Tap(lesson)) nextTap = Time.time + 0.5f;
+				return;
+			}
 			if (!Tap(Next())) return;
 			tapped = true;
 			step++;
@@ -118,6 +125,46 @@ namespace Player
 		static bool Touchable(UIPuzzleCell cell)
 		{
 			return cell != null && cell.Cell != null && cell.Cell.Value > 0 && cell.collider.enabled && cell.gameObject.activeInHierarchy;
+		}
+
+		// What the menu tutorial's lesson points at: its popup's OK; in the fortify lesson the footer's party button, the
+		// fortify row, the leader (the base), the last of the deck (the material), execute and "yes".
+		SimpleButton Lesson()
+		{
+			MenuController menu = MenuController.Instance;
+			if (menu == null || menu.tutorial == null || !menu.tutorial.IsEnabled || menu.tutorial.Index < 1) return null;
+			SimplePopup top = ScreenController.Instance.TopPopup;
+			if (top is TutorialPopup) return top.enabled ? Middle((TutorialPopup)top) : null;
+			MenuTutorialController tutorial = menu.tutorial;
+			if (tutorial.Index != 1 || tutorial.StepIndex != 0) return null;
+			PartyFortifyScreen fortify = (PartyFortifyScreen)FindObjectOfType(typeof(PartyFortifyScreen));
+			switch (tutorial.SubStepIndex)
+			{
+			case 1:
+				return menu.Footer.PartyButton;
+			case 2:
+				PartyMainScreen party = (PartyMainScreen)FindObjectOfType(typeof(PartyMainScreen));
+				if (party == null || party.Menus == null) return null;
+				foreach (StandardListMenuScreen.Menu row in party.Menus)
+					if (row.titleI18nKey == "party.fortify") return row.button;
+				return null;
+			case 4:
+			case 6:
+				if (fortify == null || !fortify.enabled || top != null) return null;
+				foreach (CharacterThumb thumb in fortify.DeckBox.GetComponentsInChildren<CharacterThumb>())
+					if (thumb.Proxy != null && (tutorial.SubStepIndex == 4 ? fortify.IsPartyCharacterThumb(thumb) && fortify.GetPartyCharacterIndex(thumb.Proxy) == 0 : fortify.IsLastDeckCharacterThumb(thumb)))
+						return thumb.button;
+				return null;
+			case 8:
+				if (top is SimpleMessageWithDetailPopup) return top.enabled ? ((SimpleMessageWithDetailPopup)top).rightButton.GetComponentInChildren<SimpleButton>() : null;
+				return fortify == null || !fortify.enabled ? null : fortify.executeButton;
+			}
+			return null;
+		}
+
+		static SimpleButton Middle(SimpleMessagePopup popup)
+		{
+			return popup.middleButton.GetComponentInChildren<SimpleButton>();
 		}
 
 		SimpleButton Next()

@@ -62,6 +62,8 @@ namespace Player
 			controller.headerPrefab = HeaderPrefab(prefabs);
 			controller.footerPrefab = FooterPrefab(prefabs);
 			controller.initialPartyPrefab = InitialPartyScreen(prefabs);
+			controller.partyPrefab = PartyScreen(prefabs, CharacterDetailScreen(prefabs));
+			controller.scaleFadePrefab = ScaleFade(prefabs);
 			controller.downloadPrefab = DownloadPopup(prefabs);
 			controller.simpleMessageWithDetailPrefab = DetailPopup(prefabs);
 			controller.missionClearPrefab = MissionClear(prefabs);
@@ -85,12 +87,6 @@ namespace Player
 			Transform stage = Node(battle.transform.Find("BottomRight"), "Stage").transform;
 			foreach (string layer in new string[] { "BottomLayer", "MiddleLayer", "TopLayer", "UILayer", "ScreenLeft" })
 				Node(stage, layer);
-			GameObject fade = Node(prefabs, "ScaleFade", typeof(UIPanel), typeof(UISprite), typeof(ScaleFade));
-			ScaleFade scaleFade = fade.GetComponent<ScaleFade>();
-			scaleFade.panel = fade.GetComponent<UIPanel>();
-			scaleFade.sprite = fade.GetComponent<UISprite>();
-			scaleFade.fadeIn = new ScaleFade.Parameters();
-			scaleFade.fadeOut = new ScaleFade.Parameters();
 			QuestMenuBarController menuBar = MenuBar(t);
 			PuzzleController puzzle = Puzzle(t, prefabs, battle.GetComponent<BattleController>());
 			SuperChainController superChain = SuperChain(t);
@@ -122,7 +118,7 @@ namespace Player
 
 			QuestController controller = Controller<QuestController>(t, prefabs);
 			chaban.questCtrl = controller;
-			controller.scaleFadePrefab = fade;
+			controller.scaleFadePrefab = ScaleFade(prefabs);
 			controller.battle = battle.GetComponent<BattleController>();
 			controller.menuBar = menuBar;
 			controller.puzzle = puzzle;
@@ -147,6 +143,18 @@ namespace Player
 			QuestPrefabs(controller, prefabs);
 			Bundles.Register(prefabs);
 			Defaults(controller, prefabs);
+		}
+
+		// The fade between a scene's screens: a panel and its sprite.
+		static GameObject ScaleFade(Transform prefabs)
+		{
+			GameObject fade = Node(prefabs, "ScaleFade", typeof(UIPanel), typeof(UISprite), typeof(ScaleFade));
+			ScaleFade scaleFade = fade.GetComponent<ScaleFade>();
+			scaleFade.panel = fade.GetComponent<UIPanel>();
+			scaleFade.sprite = fade.GetComponent<UISprite>();
+			scaleFade.fadeIn = new ScaleFade.Parameters();
+			scaleFade.fadeOut = new ScaleFade.Parameters();
+			return fade;
 		}
 
 		// Unity's defaults for what the scene and its prefabs serialize (Bundles.Defaults).
