@@ -14,6 +14,12 @@ namespace Player
 			GameObject hitPoints = Node(prefabs, "HitPoints", typeof(AnimatedHitPointsLabel));
 			Part<UILabel>(hitPoints.transform, "Label");
 			ui.hitPointsStringPrefab = hitPoints;
+			// A hunt quest's points as an enemy dies: their label (an icon on a background) and the effects that fly to the menu bar.
+			AnimatedHuntPointsLabel huntPoints = Node(prefabs, "HuntPoints", typeof(AnimatedHuntPointsLabel)).GetComponent<AnimatedHuntPointsLabel>();
+			ui.huntPointsStringPrefab = Parts(huntPoints);
+			huntPoints.labelPoint.font = Part<UIFont>(prefabs, "Font");
+			ui.huntPointsEffectPrefab = Node(prefabs, "HuntPointsEffect", typeof(ParticleSystem), typeof(HuntPointsEffect));
+			ui.huntPointsEffectPrefab.GetComponent<HuntPointsEffect>().particle = ui.huntPointsEffectPrefab.GetComponent<ParticleSystem>();
 			ui.weakAndReducePrefab = Node(prefabs, "WeakAndReduce", typeof(WeakAndReduce));
 			ui.coinsGrantPrefab = Bundles.Particle(prefabs, "CoinsGrant");
 			ui.characterGrantPrefab = Bundles.Particle(prefabs, "CharacterGrant");

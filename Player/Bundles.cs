@@ -32,8 +32,8 @@ namespace Player
 			if (id.StartsWith("scenarios/")) return Scenario(prefabs);
 			if (id.StartsWith("effects/"))
 			{
-				// A unit's effect (a weapon's hit, its blood) outlasts a skill's hits, as the art's does: the enemy ends the skill
-				// at 38% of the first hit's effect (EnemyController.OnDamaged), and the leader's three hits take 0.6 s.
+				// A unit's effect (a weapon's hit, its blood) lasts 2 s so that a skill's three hits (0.6 s) land before the
+				// enemy's hit effect ends the skill, at 38% of it (EnemyController.OnDamaged).
 				GameObject effect = Particle(prefabs, System.IO.Path.GetFileNameWithoutExtension(id));
 				effect.GetComponent<ParticleSystem>().duration = 2f;
 				return effect;

@@ -142,6 +142,12 @@ namespace Player
 			controller.progressAnchor = Node(t, "ProgressAnchor").transform;
 			controller.gameOverAnchor = Node(t, "GameOverAnchor").transform;
 			controller.bottomPopupAnchor = Node(t, "BottomPopupAnchor").transform;
+			// A continue with too few stones: the game's popup saying so, and the buy-stones screen its "yes" opens over the
+			// menu's background (hidden until then).
+			controller.simpleMessageWithDetailPrefab = DetailPopup(prefabs);
+			continueController.buyStonesPrefab = BuyStones(prefabs);
+			continueController.menuBackground = Node(t, "MenuBackground");
+			continueController.menuBackground.SetActive(false);
 			Battle(battle, prefabs, puzzle);
 			QuestPrefabs(controller, prefabs);
 			Bundles.Register(prefabs);
@@ -223,8 +229,8 @@ namespace Player
 			Transform goalReward = Node(goal.transform, "Reward").transform;
 			Reward(goalReward, Node(goalReward, "Detail").transform);
 			achievement.questDetailPrefab = goal;
-			achievement.questRewardPrefab = CompleteReward("QuestReward", typeof(MissionClearAchievementQuestCompleteReward));
-			achievement.dungeonRewardPrefab = CompleteReward("DungeonReward", typeof(MissionClearAchievementDungeonCompleteReward));
+			achievement.questRewardPrefab = CompleteReward(prefabs, "QuestReward", typeof(MissionClearAchievementQuestCompleteReward));
+			achievement.dungeonRewardPrefab = CompleteReward(prefabs, "DungeonReward", typeof(MissionClearAchievementDungeonCompleteReward));
 			GameObject medal = Node(prefabs, "AchievementMedal", typeof(MissionClearAchievementQuestIcon));
 			Part<UISprite>(medal.transform, "Background");
 			Part<ParticleSystem>(medal.transform, "Effect");
@@ -243,26 +249,55 @@ namespace Player
 			w.huntPointRewardPrefab = Parts(hunt);
 			screen.windowPrefab = window;
 			return go;
+		}
 
-			// A complete reward: the quest's or dungeon's name and its reward.
-			GameObject CompleteReward(string name, Type type)
-			{
-				GameObject complete = Node(prefabs, name, type);
-				Label(Node(complete.transform, "Stage").transform, "Label");
-				Transform reward = Node(complete.transform, "Reward").transform;
-				Reward(reward, reward);
-				return complete;
-			}
+		// A complete reward of the achievements' alert: the quest's or dungeon's name and its reward.
+		static GameObject CompleteReward(Transform prefabs, string name, Type type)
+		{
+			GameObject complete = Node(prefabs, name, type);
+			Label(Node(complete.transform, "Stage").transform, "Label");
+			Transform reward = Node(complete.transform, "Reward").transform;
+			Reward(reward, reward);
+			return complete;
+		}
 
-			// A reward's icon under "Contents" (a sprite, or a character's picture on its back) and its text, "Reward/Label".
-			void Reward(Transform reward, Transform parent)
+		// A reward's icon under "Contents" (a sprite, or a character's picture on its back) and its text, "Reward/Label".
+		static void Reward(Transform reward, Transform parent)
+		{
+			AchievementRewardIcon icon = Node(parent, "Contents", typeof(AchievementRewardIcon)).GetComponent<AchievementRewardIcon>();
+			icon.iconSprite = Node(icon.gameObject.transform, "iconSprite", typeof(UISprite));
+			icon.unitIconSprite = Node(icon.gameObject.transform, "unitIconSprite", typeof(UITexture), typeof(CharacterSDTexture));
+			icon.unitIconBgSprite = Node(icon.gameObject.transform, "unitIconBgSprite");
+			Label(reward, "Label").gameObject.AddComponent<AchievementRewardTextHelper>();
+		}
+
+		// The buy-stones screen a continue without enough stones opens: its list (with the back button), a row for each stone
+		// on sale (its counts, and its price on the buy button), the header with the stones had, the footer's two links and
+		// the frame around them.
+		static GameObject BuyStones(Transform prefabs)
+		{
+			GameObject go = Node(prefabs, "BuyStones");
+			ShopStoneScreen screen = go.AddComponent<ShopStoneScreen>();
+			screen.showHeader = screen.showFooter = false;
+			screen.hasBackButton = true;
+			screen.listPrefab = ListPrefab(prefabs);
+			Button(Node(screen.listPrefab.transform.Find("TopPanel/Bar"), "BackButton").transform);
+			screen.rowPrefab = Node(prefabs, "BuyStonesRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
+			Label(Node(screen.rowPrefab.transform, "Bonus").transform, "Label");
+			Label(screen.rowPrefab.transform, "Label");
+			screen.headerPrefab = Node(prefabs, "BuyStonesHeader", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
+			Label(Node(screen.headerPrefab.transform, "Point").transform, "Value");
+			screen.footerPrefab = Node(prefabs, "BuyStonesFooter", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
+			Transform footer = screen.footerPrefab.transform;
+			// A row's buy button and the footer's links: a label and the background that takes the press.
+			foreach (Transform parent in new Transform[] { screen.rowPrefab.transform, Node(footer, "Rule").transform, Node(footer, "Detail").transform })
 			{
-				AchievementRewardIcon icon = Node(parent, "Contents", typeof(AchievementRewardIcon)).GetComponent<AchievementRewardIcon>();
-				icon.iconSprite = Node(icon.gameObject.transform, "iconSprite", typeof(UISprite));
-				icon.unitIconSprite = Node(icon.gameObject.transform, "unitIconSprite", typeof(UITexture), typeof(CharacterSDTexture));
-				icon.unitIconBgSprite = Node(icon.gameObject.transform, "unitIconBgSprite");
-				Label(reward, "Label").gameObject.AddComponent<AchievementRewardTextHelper>();
+				Transform button = Node(parent, "Button").transform;
+				Label(button, "Label");
+				Node(button, "Background", typeof(BoxCollider), typeof(SimpleButton));
 			}
+			screen.framePrefab = Node(prefabs, "BuyStonesFrame", typeof(UISprite), typeof(UIStretchEx));
+			return go;
 		}
 
 		// The board: the grid the cells go in, a cell prefab and the chain counter's.

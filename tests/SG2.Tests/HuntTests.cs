@@ -39,14 +39,35 @@ namespace SG2.Tests
 		[Fact]
 		public void TrophiesWonInTheHuntAreExchangedUpToTheMaximumTimes()
 		{
-			QuestPlayTests.Boot();
+			string dataPath = QuestPlayTests.Boot();
+			Player.Scenes.Register();
 			QuestPlayTests.Register();
-
-			// Hunt quests started (MenuController.StartQuest: the Quest scene loads only on success) and won until the points
-			// pass the tier that pays trophies.
 			MasterHuntDungeonData hunt = SG2Instance.Master.Data.dungeons[Hunt].hunt;
 			uint tier = hunt.huntReward.First(x => x.Value.reward.huntTrophies > 0).Key;
-			do
+
+			// The first hunt quest, started as the menu starts it, played in the Player's Quest scene, the finger chaining and
+			// the dragon left a hit point: as it dies its hunt points show and fly to the menu bar, the win sends them (the
+			// score quests/win answers) and the mission clear shows the hunt point alert.
+			QuestPlayTests.Menu().StartQuest(new QuestStartDetailInfo { dungeonId = Hunt, questId = 21 }, null, null, (apiError, resourceError) => { });
+			new GameObject("Finger").AddComponent<Player.Finger>();
+			AnimatedHuntPointsLabel points = null;
+			MenuUser.Until(() => {
+				QuestController quest = QuestController.Instance;
+				if (quest != null && quest.battle != null && quest.battle.Enemies != null && quest.battle.Enemies.Units != null)
+					foreach (EnemyController enemy in quest.battle.Enemies.Units)
+						if (enemy != null && enemy.HitPoints > 1) enemy.ReplaceHitPoint(1);
+				return (points = (AnimatedHuntPointsLabel)UnityEngine.Object.FindObjectOfType(typeof(AnimatedHuntPointsLabel))) != null;
+			});
+			Assert.Equal("60P", points.labelPoint.text);
+			QuestMenuBarController bar = QuestController.Instance.menuBar;
+			MenuUser.Until(() => bar.Hunts == 60);
+			MenuUser.Until(() => UnityEngine.Object.FindObjectOfType(typeof(MissionClearHuntPointRewardContents)) != null);
+			Assert.Equal(60u, MenuUser.Data.huntScore.points);
+
+			// Relaunched (the Player's scenes left behind), more hunt quests started (MenuController.StartQuest: the Quest scene
+			// loads only on success) and won through the menu's win until the points pass the tier that pays trophies.
+			QuestPlayTests.Boot(dataPath);
+			while (MenuUser.Data.huntScore.points < hunt.huntReward[tier].points)
 			{
 				bool loaded = false;
 				Engine.RegisterScene("Quest", () => loaded = true);
@@ -54,7 +75,6 @@ namespace SG2.Tests
 				MenuUser.Until(() => loaded);
 				Win(() => SG2Instance.User.Data.currentQuestParticipation == null);
 			}
-			while (MenuUser.Data.huntScore.points < hunt.huntReward[tier].points);
 
 			// The exchange screen, with the menu's message popup (kept under it, inactive): before the trophies are had, an
 			// exchange is refused.

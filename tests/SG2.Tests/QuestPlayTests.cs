@@ -179,8 +179,8 @@ namespace SG2.Tests
 		}
 
 		// Quest 2, started as the menu starts it by a user past the tutorial, lost in the Player's Quest scene: the offer's
-		// continue and the confirmation's yes pay a stone and the battle goes on; lost again, the offer refused and the
-		// give-up confirmed, the menu sends the loss.
+		// continue and the confirmation's yes pay a stone and the battle goes on; lost again with no stones, the continue
+		// asks for some, then the offer refused and the give-up confirmed, the menu sends the loss.
 		[Fact]
 		public void ALostQuestContinuesForAStoneThenGivesUpToTheMenuAndAStartWithoutStaminaIsRefused()
 		{
@@ -208,12 +208,24 @@ namespace SG2.Tests
 			Assert.Equal(9u, server.Api.User(token).stones.provision);
 			Assert.True(quest.battle.Allies.IsAlive);
 
+			// Lost again with no stones left: the continue opens the game's popup saying so, whose "yes" opens the buy-stones
+			// screen (a row for each stone on sale, between its header and footer) and its back brings the offer again, as
+			// the popup's "no" does; the offer refused and the give-up confirmed, the menu sends the loss, no stone paid.
+			server.Api.User(token).stones.provision = 0;
 			Lose();
+			Press<SpendPopup>(offer => offer.rightButton);   // continue
+			Press<SimpleMessageWithDetailPopup>(stones => stones.rightButton, stones => stones.localizedMessage.I18nKey == "popup.main.shop_stones_insufficient_android");   // yes
+			ShopStoneScreen shop = null;
+			MenuUser.Until(() => (shop = (ShopStoneScreen)UnityEngine.Object.FindObjectOfType(typeof(ShopStoneScreen))) != null && shop.enabled);
+			Assert.Equal(SG2Instance.Master.Data.stones.Count + 2, shop.GetComponentsInChildren<UISimpleGridCell>().Length);
+			OtherMenuTests.Press(shop.transform.Find("Contents/TopPanel/Bar/BackButton").gameObject);
+			Press<SpendPopup>(offer => offer.rightButton);   // continue
+			Press<SimpleMessageWithDetailPopup>(stones => stones.leftButton);   // no
 			Press<SpendPopup>(offer => offer.leftButton);    // give up
 			Press<SpendPopup>(confirm => confirm.leftButton, confirm => confirm.leftKey == "giveup_end");
 			MenuUser.Until(() => Application.loadedLevelName == "Menu" && SG2Instance.User.Data.currentQuestParticipation == null);
 			Assert.Equal("not_found", Run(new UserQuestContinueAPI(new UserQuestContinueRequest { questId = 2 })).Code);   // quests/lose ended it
-			Assert.Equal(9u, SG2Instance.User.Data.stones.provision);
+			Assert.Equal(0u, server.Api.User(token).stones.provision + server.Api.User(token).stones.purchase);
 
 			server.Api.User(token).stamina = new UserStaminaData { lastUpdatedStamina = 2, lastUpdatedStaminaAt = GameServer.Api.Now };
 			var refused = new UserQuestStartAPI(new UserQuestStartRequest { dungeonId = 1, questId = 1 });
