@@ -49,6 +49,7 @@ namespace Player
 				if (review.enabled) Tap(review.rightButton.GetComponentInChildren<SimpleButton>());
 				return;
 			}
+			if (Tap(QuestChoice())) return;
 			if (!Tap(Next())) return;
 			tapped = true;
 			step++;
@@ -118,6 +119,43 @@ namespace Player
 		static bool Touchable(UIPuzzleCell cell)
 		{
 			return cell != null && cell.Cell != null && cell.Cell.Value > 0 && cell.collider.enabled && cell.gameObject.activeInHierarchy;
+		}
+
+		// The list the finger looked at last: a list just opened is looked at for a frame before its arrow is followed (an
+		// arrow going as it opens is not its own).
+		SimpleScreen list;
+
+		// The helper lesson's choice on the list at the top, each once its arrow shows: the dungeon, the quest and the
+		// helper (the first row of each), then the confirmation's start.
+		SimpleButton QuestChoice()
+		{
+			SimpleScreen top = (SimpleScreen)(FindObjectOfType(typeof(QuestConfirmationScreen)) ?? FindObjectOfType(typeof(HelperSelectionScreen))
+				?? FindObjectOfType(typeof(QuestSelectionScreen)) ?? FindObjectOfType(typeof(DungeonSelectionScreen)));
+			bool seen = top == list;
+			list = top;
+			if (top == null || !seen || !top.enabled || FindObjectOfType(typeof(TutorialArrow)) == null) return null;
+			if (top is QuestConfirmationScreen)
+			{
+				QuestConfirmationRow confirmation = top.GetComponentInChildren<QuestConfirmationRow>();
+				return confirmation == null ? null : confirmation.confirmButton;
+			}
+			if (top is DungeonSelectionScreen)
+			{
+				DungeonSelectionRow dungeon = top.GetComponentInChildren<DungeonSelectionRow>();
+				return dungeon == null ? null : dungeon.button;
+			}
+			return RowButton(top);
+		}
+
+		// The first row's button of a list (its "Background"; a description row has none).
+		static SimpleButton RowButton(SimpleScreen screen)
+		{
+			foreach (UISimpleGridCell row in screen.GetComponentsInChildren<UISimpleGridCell>())
+			{
+				Transform background = row.gameObject.transform.Find("Background");
+				if (background != null) return background.GetComponent<SimpleButton>();
+			}
+			return null;
 		}
 
 		SimpleButton Next()

@@ -66,6 +66,7 @@ namespace Player
 			controller.simpleMessageWithDetailPrefab = DetailPopup(prefabs);
 			controller.missionClearPrefab = MissionClear(prefabs);
 			controller.requestReviewPrefab = RequestReview(prefabs);
+			controller.questPrefab = QuestChoice(prefabs);
 			Tutorial(controller, prefabs);
 			Defaults(controller, prefabs);
 		}

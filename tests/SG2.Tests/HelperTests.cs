@@ -27,32 +27,15 @@ namespace SG2.Tests
 			return server.Master.Read<MasterData>();
 		}
 
-		// HelperSelectionScreen with the parts LoadHelpers sets up (header, grid, sort button). Its row prefab is blank
-		// here: the screen's OnWillAddHelper hook takes each helper the grid would show, in order, and leaves its row out.
+		// The Player's HelperSelectionScreen (its list, rows, description row and sort button), as the quest screen pushes it.
+		// The screen's OnWillAddHelper hook takes each helper the grid would show, in order, and leaves its row out.
 		static HelperSelectionScreen Screen(List<UserPublicProfileProxy> rows)
 		{
-			var go = new GameObject("HelperSelection");
-			go.SetActive(false);
-			Phone.Child(go, "Contents/TopPanel/Bar/Caption/Label").AddComponent<LocalizedUILabelHelper>();
-			Phone.Child(go, "Contents/TopPanel/Bar/Caption/Background").AddComponent<UIWidget>();
-			GameObject grid = Phone.Child(go, "Contents/MiddlePanel/List/Container/Grid");
-			grid.AddComponent<UIPanel>();
-			grid.AddComponent<UISimpleGrid>();
-			var screen = go.AddComponent<HelperSelectionScreen>();
 			var prefabs = new GameObject("Prefabs");
 			prefabs.SetActive(false);
-			screen.sortButtonPrefab = Phone.Child(prefabs, "SortButton");
-			screen.sortButtonPrefab.AddComponent<UIAnchorEx>();
-			Phone.Button(screen.sortButtonPrefab, "Button");
-			Phone.Child(screen.sortButtonPrefab, "TextLabel").AddComponent<LocalizedUILabelHelper>();
-			screen.rowPrefab = Phone.Child(prefabs, "Row");
-			screen.rowPrefab.AddComponent<UISimpleGridCell>();
-			screen.descriptionRowPrefab = Phone.Child(prefabs, "Description");
-			screen.descriptionRowPrefab.AddComponent<UISimpleGridCell>();
-			screen.descriptionRowPrefab.AddComponent<UIAnchorExAnimator>();
-			Phone.Child(screen.descriptionRowPrefab, "Label").AddComponent<LocalizedUILabelHelper>();
+			GameObject quests = Player.Scenes.QuestChoice(prefabs.transform).GetComponent<DungeonSelectionScreen>().selectQuestPrefab;
+			var screen = (HelperSelectionScreen)SimpleScreen.Instantiate(quests.GetComponent<QuestSelectionScreen>().selectHelperPrefab, new GameObject("Main").transform);
 			screen.OnWillAddHelper = helper => { rows.Add(helper); return null; };
-			go.SetActive(true);
 			return screen;
 		}
 
