@@ -49,6 +49,7 @@ namespace Player
 				if (review.enabled) Tap(review.rightButton.GetComponentInChildren<SimpleButton>());
 				return;
 			}
+			if (Tap(QuestChoice())) return;
 			// The menu tutorial's lessons past the first quest: a tap a half second.
 			SimpleButton lesson = Lesson();
 			if (lesson != null)
@@ -128,7 +129,8 @@ namespace Player
 		}
 
 		// What the menu tutorial's lesson points at: its popup's OK; in the fortify lesson the footer's party button, the
-		// fortify row, the leader (the base), the last of the deck (the material), execute and "yes".
+		// fortify row, the leader (the base), the last of the deck (the material), execute and "yes"; the helper lesson's
+		// footer button.
 		SimpleButton Lesson()
 		{
 			MenuController menu = MenuController.Instance;
@@ -136,6 +138,8 @@ namespace Player
 			SimplePopup top = ScreenController.Instance.TopPopup;
 			if (top is TutorialPopup) return top.enabled ? Middle((TutorialPopup)top) : null;
 			MenuTutorialController tutorial = menu.tutorial;
+			// The helper lesson's footer button (its lists: QuestChoice).
+			if (tutorial.Index == 1 && tutorial.StepIndex == 1 && tutorial.SubStepIndex == 1) return menu.Footer.QuestButton;
 			if (tutorial.Index != 1 || tutorial.StepIndex != 0) return null;
 			PartyFortifyScreen fortify = (PartyFortifyScreen)FindObjectOfType(typeof(PartyFortifyScreen));
 			switch (tutorial.SubStepIndex)
@@ -158,6 +162,43 @@ namespace Player
 			case 8:
 				if (top is SimpleMessageWithDetailPopup) return top.enabled ? ((SimpleMessageWithDetailPopup)top).rightButton.GetComponentInChildren<SimpleButton>() : null;
 				return fortify == null || !fortify.enabled ? null : fortify.executeButton;
+			}
+			return null;
+		}
+
+		// The list the finger looked at last: a list just opened is looked at for a frame before its arrow is followed (an
+		// arrow going as it opens is not its own).
+		SimpleScreen list;
+
+		// The helper lesson's choice on the list at the top, each once its arrow shows: the dungeon, the quest and the
+		// helper (the first row of each), then the confirmation's start.
+		SimpleButton QuestChoice()
+		{
+			SimpleScreen top = (SimpleScreen)(FindObjectOfType(typeof(QuestConfirmationScreen)) ?? FindObjectOfType(typeof(HelperSelectionScreen))
+				?? FindObjectOfType(typeof(QuestSelectionScreen)) ?? FindObjectOfType(typeof(DungeonSelectionScreen)));
+			bool seen = top == list;
+			list = top;
+			if (top == null || !seen || !top.enabled || FindObjectOfType(typeof(TutorialArrow)) == null) return null;
+			if (top is QuestConfirmationScreen)
+			{
+				QuestConfirmationRow confirmation = top.GetComponentInChildren<QuestConfirmationRow>();
+				return confirmation == null ? null : confirmation.confirmButton;
+			}
+			if (top is DungeonSelectionScreen)
+			{
+				DungeonSelectionRow dungeon = top.GetComponentInChildren<DungeonSelectionRow>();
+				return dungeon == null ? null : dungeon.button;
+			}
+			return RowButton(top);
+		}
+
+		// The first row's button of a list (its "Background"; a description row has none).
+		static SimpleButton RowButton(SimpleScreen screen)
+		{
+			foreach (UISimpleGridCell row in screen.GetComponentsInChildren<UISimpleGridCell>())
+			{
+				Transform background = row.gameObject.transform.Find("Background");
+				if (background != null) return background.GetComponent<SimpleButton>();
 			}
 			return null;
 		}
