@@ -49,6 +49,7 @@ namespace Player
 				if (review.enabled) Tap(review.rightButton.GetComponentInChildren<SimpleButton>());
 				return;
 			}
+			if (Nickname()) return;
 			if (!Tap(Next())) return;
 			tapped = true;
 			step++;
@@ -59,6 +60,41 @@ namespace Player
 			if (button == null || !button.enabled || !button.gameObject.activeInHierarchy || !button.collider.enabled || button.OnPressDelegate == null) return false;
 			button.gameObject.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
 			button.gameObject.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+			return true;
+		}
+
+		// The nickname lesson after tutorial quest 2: the OK of its popups (tutorial 2) and of the free gacha lesson's after
+		// it (tutorial 3), the name typed into the input as a user types it (the field selected, its text replaced) and the
+		// input's OK, the OK of a refused name's message; after the tutorial, the notice popup's close. With emptyNickname
+		// the first OK goes with the field empty (the game refuses it), then the name.
+		public string nickname = "Mika";
+		public bool emptyNickname;
+
+		bool Nickname()
+		{
+			if (ScreenController.Instance == null) return false;
+			SimpleMessagePopup popup = ScreenController.Instance.TopPopup as SimpleMessagePopup;
+			if (popup != null)
+			{
+				string key = popup is TutorialPopup ? ((TutorialPopup)popup).localizedDetail.I18nKey : popup.localizedMessage == null ? null : popup.localizedMessage.I18nKey;
+				bool lesson = key != null && (key.StartsWith("popup.tutorial.tutorial2.") || key.StartsWith("popup.tutorial.tutorial3."));
+				bool refused = key != null && key.StartsWith("popup.main.user_nickname.");
+				if (!lesson && !refused && !(popup is InformationAlertPopup)) return false;
+				if (popup.enabled && popup.middleButton != null && Tap(popup.middleButton.GetComponentInChildren<SimpleButton>()) && refused) emptyNickname = false;
+				return true;
+			}
+			// The input under no popup (a call's loading one shows while the name goes up).
+			UserProfileNameInput input = (UserProfileNameInput)FindObjectOfType(typeof(UserProfileNameInput));
+			if (input == null || !input.enabled || input.middleButton == null || ScreenController.Instance.TopPopup != null) return false;
+			string name = emptyNickname ? string.Empty : nickname;
+			if (input.GetNickName() != name)
+			{
+				UIFormattedSysInput field = input.GetComponentInChildren<UIFormattedSysInput>();
+				field.SendMessage("OnSelect", true, SendMessageOptions.DontRequireReceiver);
+				field.SendMessage("OnInput", new string('\b', input.GetNickName().Length) + name, SendMessageOptions.DontRequireReceiver);
+				field.SendMessage("OnSelect", false, SendMessageOptions.DontRequireReceiver);
+			}
+			Tap(input.middleButton.GetComponentInChildren<SimpleButton>());
 			return true;
 		}
 

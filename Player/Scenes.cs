@@ -66,6 +66,9 @@ namespace Player
 			controller.simpleMessageWithDetailPrefab = DetailPopup(prefabs);
 			controller.missionClearPrefab = MissionClear(prefabs);
 			controller.requestReviewPrefab = RequestReview(prefabs);
+			// The tutorial's nickname input: a private field the scene sets.
+			typeof(MenuTutorialController).GetField("nameInputPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(controller.tutorial, NameInput(prefabs));
+			controller.informationAlertPrefab = InformationAlert(prefabs);
 			Tutorial(controller, prefabs);
 			Defaults(controller, prefabs);
 		}
@@ -183,6 +186,22 @@ namespace Player
 			popup.texture = Node(popup.gameObject.transform, "Image", typeof(UITexture), typeof(ResourceUITexture)).GetComponent<ResourceUITexture>();
 			go.GetComponent<RequestReviewScreen>().contentsPrefab = popup.gameObject;
 			return go;
+		}
+
+		// The new user's nickname: a message popup with the input field (its text shown on a label) above its buttons.
+		public static GameObject NameInput(Transform prefabs)
+		{
+			UserProfileNameInput popup = MessagePopup<UserProfileNameInput>(prefabs, "UserProfileNameInput");
+			Part<UISysFontLabel>(Node(popup.gameObject.transform, "Input", typeof(UIFormattedSysInput)).transform, "Label");
+			return popup.gameObject;
+		}
+
+		// The notice (news) popup: a web view under its loading title, and its close button.
+		public static GameObject InformationAlert(Transform prefabs)
+		{
+			InformationAlertPopup popup = MessagePopup<InformationAlertPopup>(prefabs, "InformationAlert");
+			popup.webViewField = Part<WebViewField>(popup.gameObject.transform, "WebView");
+			return popup.gameObject;
 		}
 
 		// The result of a won quest: the screen, its window (the dungeon, coins, experience, rank, the drop's box) and alerts.
