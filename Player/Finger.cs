@@ -49,6 +49,7 @@ namespace Player
 				if (review.enabled) Tap(review.rightButton.GetComponentInChildren<SimpleButton>());
 				return;
 			}
+			if (Nickname()) return;
 			if (Tap(QuestChoice())) return;
 			// The menu tutorial's lessons past the first quest: a tap a half second.
 			SimpleButton lesson = Lesson();
@@ -67,6 +68,35 @@ namespace Player
 			if (button == null || !button.enabled || !button.gameObject.activeInHierarchy || !button.collider.enabled || button.OnPressDelegate == null) return false;
 			button.gameObject.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
 			button.gameObject.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+			return true;
+		}
+
+		// The name the finger types in the nickname lesson; an empty one first when asked (the game refuses it).
+		public string nickname = "Mika";
+		public bool emptyNickname;
+
+		// The nickname lesson's input, under no popup but the game's refusal (tapped away, then the name is typed): the
+		// name typed into its field as the keyboard sends it, then its OK.
+		bool Nickname()
+		{
+			UserProfileNameInput input = (UserProfileNameInput)FindObjectOfType(typeof(UserProfileNameInput));
+			if (input == null || !input.enabled || ScreenController.Instance == null) return false;
+			SimpleMessagePopup refusal = ScreenController.Instance.TopPopup as SimpleMessagePopup;
+			if (refusal != null && !(refusal is TutorialPopup))
+			{
+				if (refusal.enabled && Tap(Middle(refusal))) emptyNickname = false;
+				return true;
+			}
+			if (ScreenController.Instance.TopPopup != null) return false;
+			string name = emptyNickname ? string.Empty : nickname;
+			if (input.GetNickName() != name)
+			{
+				UIFormattedSysInput field = input.GetComponentInChildren<UIFormattedSysInput>();
+				field.SendMessage("OnSelect", true, SendMessageOptions.DontRequireReceiver);
+				field.SendMessage("OnInput", new string('\b', input.GetNickName().Length) + name, SendMessageOptions.DontRequireReceiver);
+				field.SendMessage("OnSelect", false, SendMessageOptions.DontRequireReceiver);
+			}
+			Tap(Middle(input));
 			return true;
 		}
 
@@ -128,15 +158,15 @@ namespace Player
 			return cell != null && cell.Cell != null && cell.Cell.Value > 0 && cell.collider.enabled && cell.gameObject.activeInHierarchy;
 		}
 
-		// What the menu tutorial's lesson points at: its popup's OK; in the fortify lesson the footer's party button, the
+		// What the menu tutorial's lesson points at: its popup's OK (and the notice's close after it); in the fortify lesson the footer's party button, the
 		// fortify row, the leader (the base), the last of the deck (the material), execute and "yes"; the helper lesson's
 		// footer button.
 		SimpleButton Lesson()
 		{
 			MenuController menu = MenuController.Instance;
+			SimplePopup top = menu == null ? null : menu.TopPopup;
+			if (top is TutorialPopup || top is InformationAlertPopup) return top.enabled ? Middle((SimpleMessagePopup)top) : null;
 			if (menu == null || menu.tutorial == null || !menu.tutorial.IsEnabled || menu.tutorial.Index < 1) return null;
-			SimplePopup top = ScreenController.Instance.TopPopup;
-			if (top is TutorialPopup) return top.enabled ? Middle((TutorialPopup)top) : null;
 			MenuTutorialController tutorial = menu.tutorial;
 			// The helper lesson's footer button (its lists: QuestChoice).
 			if (tutorial.Index == 1 && tutorial.StepIndex == 1 && tutorial.SubStepIndex == 1) return menu.Footer.QuestButton;
