@@ -159,7 +159,7 @@ namespace Player
 		}
 
 		// What the menu tutorial's lesson points at: its popup's OK (and the notice's close after it); in the fortify lesson the footer's party button, the
-		// fortify row, the leader (the base), the last of the deck (the material), execute and "yes"; the helper lesson's
+		// fortify row, the leader (the base), the last of the deck (the material), execute and "yes", back from the fortified character's detail; the helper lesson's
 		// footer button.
 		SimpleButton Lesson()
 		{
@@ -192,6 +192,9 @@ namespace Player
 			case 8:
 				if (top is SimpleMessageWithDetailPopup) return top.enabled ? ((SimpleMessageWithDetailPopup)top).rightButton.GetComponentInChildren<SimpleButton>() : null;
 				return fortify == null || !fortify.enabled ? null : fortify.executeButton;
+			case 9:
+				CharacterDetailSliderScreen detail = (CharacterDetailSliderScreen)FindObjectOfType(typeof(CharacterDetailSliderScreen));
+				return detail == null || !detail.enabled ? null : detail.backButton;
 			}
 			return null;
 		}
