@@ -8,8 +8,9 @@ namespace Player
 	public static partial class Scenes
 	{
 		// The party menu: a list of rows (title, explanation, icon, the button on "Background"), fortify among them.
-		static GameObject PartyScreen(Transform prefabs, GameObject detail)
+		static GameObject PartyScreen(Transform prefabs)
 		{
+			GameObject detail = CharacterDetailScreen(prefabs);
 			GameObject go = Node(prefabs, "PartyMain");
 			PartyMainScreen screen = go.AddComponent<PartyMainScreen>();
 			screen.listPrefab = ListPrefab(prefabs);
@@ -70,12 +71,13 @@ namespace Player
 			return go;
 		}
 
-		// A character's thumb: its picture on "Character", the empty and loading sprites, the level and the button.
+		// A character's thumb: its picture on "Character", the empty and loading sprites, the "Level" label and the button;
+		// the detail screen on a long press.
 		static GameObject Thumb(Transform parent, GameObject detail)
 		{
 			CharacterThumb thumb = Node(parent, "CharacterThumb", typeof(CharacterThumb)).GetComponent<CharacterThumb>();
 			thumb.character = Node(thumb.gameObject.transform, "Character", typeof(UITexture), typeof(ResourceUITexture)).GetComponent<ResourceUITexture>();
-			thumb.button = Node(thumb.character.gameObject.transform, "Button", typeof(BoxCollider), typeof(SimpleButton)).GetComponent<SimpleButton>();
+			thumb.localizedLevel = Label(thumb.gameObject.transform, "Level");
 			thumb.infoPrefab = detail;
 			return Parts(thumb);
 		}

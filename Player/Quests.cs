@@ -111,7 +111,7 @@ namespace Player
 			Label(friend, "FriendPoint");
 			Part<UISprite>(friend, "Icon");
 			Part<UISprite>(t, "IsFriend");
-			row.GetComponent<HelperThumbRowContents>().thumbPrefab = ChoiceThumb(prefabs, info);
+			row.GetComponent<HelperThumbRowContents>().thumbPrefab = Thumb(prefabs, info);
 			screen.rowPrefab = row;
 			screen.descriptionRowPrefab = description;
 			screen.infoPrefab = info;
@@ -137,12 +137,8 @@ namespace Player
 			Part<UISprite>(skillBase, "Right");
 			Node(frame, "IsFriendLeaderSkillInfo");
 			Part<UISprite>(frame, "FriendBadge");
-			contents.thumbPrefab = ChoiceThumb(prefabs, info);
-			GameObject overlay = Node(prefabs, "ThumbOverlay", typeof(CharacterThumbOverlay));
-			foreach (string part in new string[] { "Background", "Number", "Favorite" }) Part<UISprite>(overlay.transform, part);
-			foreach (string part in new string[] { "Foreground", "Frame" }) Node(overlay.transform, part, typeof(UISprite), typeof(TweenColor));
-			foreach (string part in new string[] { "CenterSprite", "SkillLevelIcon", "SellIcon" }) Node(overlay.transform, part, typeof(UISprite), typeof(TweenAlpha));
-			contents.overlayPrefab = overlay;
+			contents.thumbPrefab = Thumb(prefabs, info);
+			contents.overlayPrefab = ThumbOverlay(prefabs);
 			contents.slotsPrefab = Node(prefabs, "PartySlots");
 			for (int i = 0; i < UserPartyData.SIZE; i++) Node(contents.slotsPrefab.transform, "Slot" + i);
 			PartySlider slider = Part<PartySlider>(t, "Slider");
@@ -166,17 +162,6 @@ namespace Player
 			GameObject list = ListPrefab(prefabs);
 			Button(Node(list.transform.Find("TopPanel/Bar"), "BackButton").transform);
 			return list;
-		}
-
-		// A character's thumb: its picture, the empty and loading sprites, the "Level" label and the button; the detail
-		// screen on a long press.
-		static GameObject ChoiceThumb(Transform prefabs, GameObject info)
-		{
-			CharacterThumb thumb = Node(prefabs, "CharacterThumb", typeof(CharacterThumb)).GetComponent<CharacterThumb>();
-			thumb.character = Node(thumb.gameObject.transform, "Character", typeof(UITexture), typeof(ResourceUITexture)).GetComponent<ResourceUITexture>();
-			thumb.localizedLevel = Label(thumb.gameObject.transform, "Level");
-			thumb.infoPrefab = info;
-			return Parts(thumb);
 		}
 	}
 }

@@ -62,7 +62,7 @@ namespace Player
 			controller.headerPrefab = HeaderPrefab(prefabs);
 			controller.footerPrefab = FooterPrefab(prefabs);
 			controller.initialPartyPrefab = InitialPartyScreen(prefabs);
-			controller.partyPrefab = PartyScreen(prefabs, CharacterDetailScreen(prefabs));
+			controller.partyPrefab = PartyScreen(prefabs);
 			controller.scaleFadePrefab = ScaleFade(prefabs);
 			controller.downloadPrefab = DownloadPopup(prefabs);
 			controller.simpleMessageWithDetailPrefab = DetailPopup(prefabs);
@@ -233,9 +233,7 @@ namespace Player
 			GrantCharacterBoxCell cell = Node(prefabs, "GrantCell", typeof(UIAnchorEx), typeof(UIAnchorExAnimator), typeof(GrantCharacterBoxCell)).GetComponent<GrantCharacterBoxCell>();
 			Parts(cell);
 			Node(cell.backContainer, "Back", typeof(UISprite));
-			CharacterThumb thumb = Node(prefabs, "Thumb", typeof(CharacterThumb)).GetComponent<CharacterThumb>();
-			thumb.character = Node(thumb.gameObject.transform, "Character", typeof(UITexture), typeof(ResourceUITexture)).GetComponent<ResourceUITexture>();
-			cell.thumbPrefab = Parts(thumb);
+			cell.thumbPrefab = Thumb(prefabs, null);
 			box.GetComponent<GrantCharacterBox>().cellPrefab = cell.gameObject;
 			w.grantBoxPrefab = box;
 			// The alerts' rows: an icon and labels.

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -67,23 +68,49 @@ namespace SG2.Tests
 			Assert.Equal("Entrance", Application.loadedLevelName);
 		}
 
-		// Jobs 24-26 from the start: the finger plays the first tutorial quest in the Player's own Quest scene (the board,
-		// its chains, the allies' and enemies' turns) to its win; back in the Menu the win is merged and shown.
+		// Jobs 24-26 and the tutorial from the start: the finger plays the first tutorial quest in the Player's own Quest
+		// scene (the board, its chains, the allies' and enemies' turns) to its win; back in the Menu the win is merged and
+		// shown; then the menu tutorial's lessons as the Player's Menu scene shows them: fortify, the helper choice and
+		// the second quest, the nickname (an empty one first, refused by the game), to the tutorial's end.
 		[Fact]
-		public void TheFingerPlaysTheFirstTutorialQuestToItsWin()
+		public void TheFingerPlaysTheTutorialFromTheStartToItsEnd()
 		{
 			string data = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(data);
+			var calls = new StringWriter();
+			server.Log = calls;
 			Boot(data);
+			var log = OtherMenuTests.Log();
 			Player.Finger finger = new GameObject("Finger").AddComponent<Player.Finger>();
+			finger.emptyNickname = true;
 			Assert.True(StepUntil(() => Application.loadedLevelName == "Quest"));
 			string token = SG2Instance.UserAccount.AuthToken;
 			Assert.True(StepUntil(() => Application.loadedLevelName == "Menu" && Object.FindObjectOfType(typeof(MissionClearWindow)) != null));
 			Assert.True(finger.chains > 0);
-			SG2.UserData server = this.server.Api.User(token);
-			Assert.Contains(server.questParticipations.Values, p => p.isCleared);   // quests/win
-			Assert.Equal(server.score.coins, SG2Instance.User.Data.score.coins);
-			Assert.Equal(server.deck.Count, SG2Instance.User.Data.deck.Count);   // the drop
+			SG2.UserData user = server.Api.User(token);
+			Assert.Contains(user.questParticipations.Values, p => p.isCleared);   // quests/win
+			Assert.Equal(user.score.coins, SG2Instance.User.Data.score.coins);
+			Assert.Equal(user.deck.Count, SG2Instance.User.Data.deck.Count);   // the drop
+
+			// Fortify (the leader with the drop), then the second quest with the NPC helper.
+			Assert.True(StepUntil(() => Application.loadedLevelName == "Quest"));
+			Assert.Contains("characters/fortify 200", calls.ToString());
+			Assert.True(new UserPartyProxy().GetLeaderUserCharacterFromPartyIndex(0).level > 1);
+			UserQuestStartRequest start = SG2Instance.User.Data.currentQuestParticipation.request;
+			Assert.Equal(2u, start.questId);
+			Assert.True(start.useHelperNpc);
+			Assert.Equal(1u, start.helperNpcId);
+
+			// Its win, then the nickname: the empty one is refused before any call.
+			Assert.True(StepUntil(() => Phone.Message() == "popup.main.user_nickname.syntax_invalid"));
+			Assert.Equal(2, server.Api.User(token).questParticipations.Values.Count(p => p.isCleared));
+			Assert.DoesNotContain("users/nickname", calls.ToString());
+			Assert.True(StepUntil(() => SG2Instance.User.Data.profile.nickName == "Mika"));
+			Assert.Equal("Mika", server.Api.User(token).profile.nickName);
+			Assert.True(new UserDungeonParticipationListProxy(0, true).IsTutorialCleared);
+			Assert.True(StepUntil(() => Object.FindObjectOfType(typeof(DungeonSelectionScreen)) != null));
+			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
+			server.Log = null;
 		}
 	}
 }
