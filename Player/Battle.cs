@@ -23,6 +23,10 @@ namespace Player
 			Node(pod.transform, "Crash");
 			ui.podPrefab = pod;
 			ui.allySkillUIPrefab = Node(prefabs, "AllySkill", typeof(UIButtonMessage), typeof(UIAllySkill));
+			// The popup a charged ally's tap opens: the skill's name, weapon, text, charge and gauge, the ally's picture, OK and cancel.
+			SkillFirePopup skillPopup = Node(prefabs, "SkillFirePopup").AddComponent<SkillFirePopup>();
+			Node(skillPopup.gameObject.transform, "Panel", typeof(UIPanel), typeof(UIPanelAlphaEx));
+			ui.allySkillUIPrefab.GetComponent<UIAllySkill>().skillPopupPrefab = Parts(skillPopup);
 			GameObject ball = Node(prefabs, "CellBall", typeof(UISprite), typeof(UISpriteAnimator), typeof(CellBallEffect));
 			Bundles.Animations(ball.GetComponent<UISpriteAnimator>(), "sword", "gun", "bit", "shield");
 			ui.cellBallEffectPrefab = new CellBallEffectLOD[] { new CellBallEffectLOD { prefab = ball.GetComponent<CellBallEffect>() } };
@@ -79,8 +83,12 @@ namespace Player
 			Part<UILabel>(turns, "Value");
 			Part<UIEnemyStatusIcon>(enemyStatus.transform, "SkillStatusIcon");
 			enemies.statusPrefab = enemies.bossStatusPrefab = enemyStatus;
+			// An enemy's target button: its tap is sent to the targeting's OnTargetTap.
 			GameObject targeting = Node(prefabs, "Targeting", typeof(UIEnemyTargeting));
-			targeting.GetComponent<UIEnemyTargeting>().buttonTarget = Node(targeting.transform, "Button", typeof(BoxCollider), typeof(UIButtonMessage)).GetComponent<UIButtonMessage>();
+			UIButtonMessage targetTap = Node(targeting.transform, "Button", typeof(BoxCollider), typeof(UIButtonMessage)).GetComponent<UIButtonMessage>();
+			targetTap.target = targeting;
+			targetTap.functionName = "OnTargetTap";
+			targeting.GetComponent<UIEnemyTargeting>().buttonTarget = targetTap;
 			targeting.GetComponent<UIEnemyTargeting>().uiTargetRoot = Node(targeting.transform, "Root").transform;
 			enemies.targetingPrefab = targeting;
 			enemies.skillBootPrefabs = Particles(prefabs, "EnemySkillBoot", 4);

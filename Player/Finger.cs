@@ -1,8 +1,10 @@
 // The person at the screen: taps through the first run, each button once it shows and takes touches, as UICamera
 // passes a touch (OnPress down, then up): "touch to start", then the new user's party choice (the first leader,
 // the detail screen's action, "yes" on the confirmation), then the story's skip (the scroll ends) and its "tap to next".
-// In a quest it taps the tutorial's popups and the dialogue's "next", and plays the board when it takes touches:
-// down on a cell, over a chain of three neighbouring cells of one weapon, up, through the board's finger events.
+// In a quest it taps the tutorial's popups and the dialogue's "next", and what quest 2's lessons wait on instead of their
+// popup: the enemy to target, the charged leader's skill and its popup's OK, the super chain. It plays the board when it
+// takes touches: down on a cell, over the longest chain of neighbouring cells of one kind, up, through the board's finger
+// events.
 // Back in the menu it taps the won quest's result on, and "later" on the review request.
 using System.Collections.Generic;
 using UnityEngine;
@@ -74,9 +76,11 @@ namespace Player
 				return;
 			}
 			SimpleMessagePopup popup = ScreenController.Instance == null ? null : ScreenController.Instance.TopPopup as SimpleMessagePopup;
+			if (popup != null && !popup.enabled) return;
+			if (Lesson()) return;
 			if (popup != null)
 			{
-				if (popup.enabled && popup.middleButton != null) Tap(popup.middleButton.GetComponentInChildren<SimpleButton>());
+				if (popup.middleButton != null) Tap(popup.middleButton.GetComponentInChildren<SimpleButton>());
 				return;
 			}
 			ChabanController chaban = (ChabanController)FindObjectOfType(typeof(ChabanController));
@@ -102,22 +106,67 @@ namespace Player
 			chains++;
 		}
 
-		// Three touchable neighbouring cells of one value, each next to the one before.
+		// What quest 2's lessons wait on, tapped instead of the popup that points at it: the enemy the lesson points at (1.2.3),
+		// the charged leader's skill and then its popup's OK (3.1), the super chain once the lesson lets it take a tap (4.4).
+		bool Lesson()
+		{
+			QuestController quest = QuestController.Instance;
+			QuestTutorialController tutorial = quest == null ? null : quest.tutorial;
+			if (tutorial == null || !tutorial.IsEnabled || tutorial.Index != 1 || quest.battle == null) return false;
+			if (tutorial.StepIndex == 2 && tutorial.SubStepIndex == 3)
+			{
+				EnemyController enemy = quest.TutorialGetEnemyWeakerThanLeader();
+				return enemy != null && Click(enemy.UITarget.buttonTarget);
+			}
+			if (tutorial.StepIndex == 3 && tutorial.SubStepIndex == 1)
+			{
+				SkillFirePopup skill = ScreenController.Instance.TopPopup as SkillFirePopup;
+				if (skill != null) return skill.enabled && Tap(skill.okButton);
+				return Click(quest.battle.Allies.Units[0].UISkill.GetComponent<UIButtonMessage>());
+			}
+			if (tutorial.StepIndex == 4 && tutorial.SubStepIndex == 4) return quest.superChain.TapEnabled && Tap(quest.superChain.tapButton);
+			return false;
+		}
+
+		// A tap on an NGUI button as UICamera passes it: pressed, released, clicked.
+		static bool Click(UIButtonMessage button)
+		{
+			if (button == null || !button.enabled || !button.gameObject.activeInHierarchy) return false;
+			button.gameObject.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+			button.gameObject.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+			button.gameObject.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			return true;
+		}
+
+		// The longest chain on the board of touchable neighbouring cells of one value, each next to the one before: at least
+		// three cells, at most eight (the first of eight found).
 		static List<UIPuzzleCell> Chain(UIPuzzleCell[] cells)
 		{
 			if (cells == null) return null;
-			foreach (UIPuzzleCell a in cells)
-				foreach (UIPuzzleCell b in cells)
-					foreach (UIPuzzleCell c in cells)
-						if (Touchable(a) && Touchable(b) && Touchable(c) && a != c && a.Cell.Value == b.Cell.Value && b.Cell.Value == c.Cell.Value
-							&& a.Cell.HasNeighbour(b.Cell) && b.Cell.HasNeighbour(c.Cell))
-							return new List<UIPuzzleCell> { a, b, c };
-			return null;
+			List<UIPuzzleCell> best = null;
+			foreach (UIPuzzleCell cell in cells)
+				if (Touchable(cell)) best = Longest(cells, new List<UIPuzzleCell> { cell }, best);
+			return best;
+		}
+
+		static List<UIPuzzleCell> Longest(UIPuzzleCell[] cells, List<UIPuzzleCell> chain, List<UIPuzzleCell> best)
+		{
+			if (chain.Count >= 3 && (best == null || chain.Count > best.Count)) best = new List<UIPuzzleCell>(chain);
+			if (chain.Count == 8 || best != null && best.Count == 8) return best;
+			UIPuzzleCell last = chain[chain.Count - 1];
+			foreach (UIPuzzleCell next in cells)
+				if (Touchable(next) && next.Cell.Value == last.Cell.Value && !chain.Contains(next) && last.Cell.HasNeighbour(next.Cell))
+				{
+					chain.Add(next);
+					best = Longest(cells, chain, best);
+					chain.RemoveAt(chain.Count - 1);
+				}
+			return best;
 		}
 
 		static bool Touchable(UIPuzzleCell cell)
 		{
-			return cell != null && cell.Cell != null && cell.Cell.Value > 0 && cell.collider.enabled && cell.gameObject.activeInHierarchy;
+			return cell != null && cell.Cell != null && cell.Cell.Value > 0 && cell.Cell.Value != (int)SG2.WeaponType.Mine && cell.collider.enabled && cell.gameObject.activeInHierarchy;
 		}
 
 		SimpleButton Next()

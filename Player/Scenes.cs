@@ -474,7 +474,49 @@ namespace Player
 			screen.localizedActionButton = Label(screen.actionButtonContainer, "Label");
 			screen.texturePrefab = Node(prefabs, "CharacterDetailTexture", typeof(CharacterDetailTexture));
 			Node(screen.texturePrefab.transform, "Texture", typeof(UITexture), typeof(UIStretchEx), typeof(UIAnchorEx), typeof(UIAnchorExAnimator));
+			screen.infoPrefab = CharacterDetailInfo(prefabs);
 			return go;
+		}
+
+		// The detail's info panel: the animators its set-up finds by path, the status rows (title, points, the change that
+		// floats up, max and first-level marks), the experience gauge, the SD picture, the material marks, the lock
+		// buttons, its labels; and, serialized (private), the type and flavour text and the abilities' header and "none" text.
+		static GameObject CharacterDetailInfo(Transform prefabs)
+		{
+			GameObject go = Node(prefabs, "CharacterDetailInfo");
+			Transform t = go.transform;
+			CharacterDetailInfo info = go.AddComponent<CharacterDetailInfo>();
+			Node(t, "Background", typeof(UIAnchorExAnimator));
+			Transform status = Node(t, "Status").transform;
+			foreach (string anchor in new string[] { "ParameterAnchor", "TopLeftAnchor", "CenterLeftAnchor" }) Node(status, anchor, typeof(UIAnchorExAnimator));
+			Transform flavor = Node(t, "FlavorText", typeof(UIAnchorExAnimator)).transform;
+			foreach (string row in new string[] { "hitPoints", "attackPoints", "recoveryPoints", "partyCost", "luck" })
+			{
+				CharacterStatusLabel label = Part<CharacterStatusLabel>(status, row);
+				Parts(label);
+				label.diffStatusPointLabel.gameObject.AddComponent<TweenAlpha>();
+				label.diffStatusPointLabel.gameObject.AddComponent<TweenPosition>();
+				typeof(CharacterDetailInfo).GetField(row).SetValue(info, label);
+			}
+			info.experienceGauge = Node(status, "experienceGauge", typeof(UISprite), typeof(ChangingFilledSprite)).GetComponent<ChangingFilledSprite>();
+			info.characterSD = Node(t, "characterSD", typeof(UITexture), typeof(CharacterSDTexture)).GetComponent<CharacterSDTexture>();
+			foreach (string material in new string[] { "fortifyMaterial", "fortifySkillAllMaterial", "fortifySkillGunMaterial", "fortifySkillBitMaterial", "fortifySkillSwordMaterial", "fortifySkillShieldMaterial", "evolutionMaterial", "sellMaterial" })
+				typeof(CharacterDetailInfo).GetField(material).SetValue(info, Node(status, material, typeof(UISprite), typeof(LocalizedUISpriteHelper)).GetComponent<LocalizedUISpriteHelper>());
+			info.lockButton = Node(t, "lockButton");
+			info.unlockButton = Node(t, "unlockButton");
+			foreach (GameObject b in new GameObject[] { info.lockButton, info.unlockButton }) Node(b.transform, "Background", typeof(BoxCollider), typeof(UISprite), typeof(SimpleButton));
+			Parts(info);
+			Serialized(info, "characterType", Label(status, "characterType"));
+			Serialized(info, "flavorText", Label(flavor, "flavorText"));
+			Serialized(info, "transAbilityHeader", Part<UISprite>(status, "AbilityHeader").transform);
+			Serialized(info, "transAbilityNone", SysFontLabel(status, "AbilityNone").transform);
+			return go;
+		}
+
+		// A private field the prefab serializes ([SerializeField]), set by name.
+		static void Serialized(Component c, string field, object value)
+		{
+			c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(c, value);
 		}
 
 		// The opening story: the clipped text panel, the skip button over the whole screen and the "tap to next" mark.

@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -80,15 +79,14 @@ namespace SG2.Tests
 			Assert.Equal(-1, participation.battleStateData.tutorialData.index);
 		}
 
-		// Tutorial 1's skill lesson (step 3) and its super chain (step 4), which starts as its quest's last battle starts. Quest 2
-		// is started as the menu starts it, its tutorial put at the lesson's wait for the skill (3.1), and played in the Player's
-		// Quest scene: once the first turn has started, the leader is charged as the lesson charges it and its skill fired as the
-		// skill popup's OK fires it (UIAllySkill.Execute); when the lesson moves on from it (3.2, the skill's end), each of the
-		// skill's hits (as many as its data says) has landed. The finger wins the first battle (its enemies left a hit point
-		// each); at the last one step 4 goes on: the super chain tapped where the lesson points, the finger chaining, to the
-		// quest's win and its mission clear.
+		// Tutorial 1's lessons: the weakness (step 2), the skill (step 3) and the super chain (step 4), which starts as its quest's
+		// last battle starts. Quest 2 is started as the menu starts it, its tutorial put at step 2 as the helper lesson leaves it,
+		// and played in the Player's Quest scene by the Player's finger, which taps what each lesson waits on: the enemy to target,
+		// the charged leader's skill and its popup's OK, the super chain. When the lesson moves on from the skill (3.2, its end),
+		// each of its hits (as many as its data says) has landed. The finger wins the first battle (its enemies left a hit point
+		// each); at the last one step 4 goes on to the quest's win and its mission clear.
 		[Fact]
-		public void SecondTutorialQuestGoesFromTheSkillLessonThroughTheSuperChainToItsWin()
+		public void SecondTutorialQuestGoesThroughItsLessonsToItsWin()
 		{
 			QuestPlayTests.Boot();
 			Player.Scenes.Register();
@@ -105,8 +103,7 @@ namespace SG2.Tests
 				Assert.Null(resourceError);
 				UserQuestTutorialData state = SG2Instance.User.Data.currentQuestParticipation.battleStateData.tutorialData;
 				Assert.Equal(1, state.index);
-				state.stepIndex = 3;
-				state.subStepIndex = 1;
+				state.stepIndex = 2;
 				started = true;
 			});
 			var finger = new GameObject("Finger").AddComponent<Player.Finger>();
@@ -114,7 +111,7 @@ namespace SG2.Tests
 			QuestTutorialController tutorial;
 			BattleController.DamageInformation[] hits = null;
 			int superChainBattle = 0;
-			bool fired = false, weakened = false;
+			bool skillPopup = false, weakened = false;
 			for (var clock = Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < 90; Thread.Sleep(1))
 			{
 				Engine.Step(1f / 30f);
@@ -122,12 +119,7 @@ namespace SG2.Tests
 				tutorial = (QuestTutorialController)Object.FindObjectOfType(typeof(QuestTutorialController));
 				QuestController quest = QuestController.Instance;
 				if (tutorial == null || quest == null || quest.battle == null) continue;
-				if (!fired && quest.Participation.battleStateData.progressData.progressState == UserCurrentQuestBattleStateData.State.PROGRESS)
-				{
-					quest.TutorialChargeAndEnableSkillOnLeaderOnly();
-					typeof(UIAllySkill).GetMethod("Execute", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(quest.battle.Allies.Units[0].UISkill, null);
-					fired = true;
-				}
+				skillPopup |= ScreenController.Instance.TopPopup is SkillFirePopup;
 				if (hits == null && tutorial.StepIndex == 3 && tutorial.SubStepIndex == 2)
 				{
 					hits = quest.battle.SkillAlliesPlan.PlanInfo.executePlan.damageInfos;
@@ -143,9 +135,9 @@ namespace SG2.Tests
 					superChainBattle = quest.battle.Count;
 					Assert.Equal(quest.battle.TotalCount, superChainBattle);
 				}
-				if (quest.superChain.TapEnabled) OtherMenuTests.Press(quest.superChain.tapButton.gameObject);
 			}
 			Assert.True(started);
+			Assert.True(skillPopup);
 			Assert.Equal(SG2Instance.Master.Data.characterSkills[1].effectValue2, hits.Length);
 			Assert.Equal(2, superChainBattle);   // not won at the first battle
 			Assert.True(finger.chains > 0);
