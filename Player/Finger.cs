@@ -5,7 +5,9 @@
 // popup: the enemy to target, the charged leader's skill and its popup's OK, the super chain. It plays the board when it
 // takes touches: down on a cell, over the longest chain of neighbouring cells of one kind, up, through the board's finger
 // events.
-// Back in the menu it taps the won quest's result on, and "later" on the review request.
+// Back in the menu it taps the won quest's result on, and "later" on the review request; then what the menu tutorial's
+// lessons point at: fortify (the party menu's row, the leader, the material, execute and "yes"), the helper choice (the
+// dungeon, the quest, the helper, the start) and the nickname (typed into its input), to the dungeon list at the end.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -54,7 +56,7 @@ namespace Player
 			if (Nickname()) return;
 			if (Tap(QuestChoice())) return;
 			// The menu tutorial's lessons past the first quest: a tap a half second.
-			SimpleButton lesson = Lesson();
+			SimpleButton lesson = MenuLesson();
 			if (lesson != null)
 			{
 				if (Time.time >= nextTap && Tap(lesson)) nextTap = Time.time + 0.5f;
@@ -115,7 +117,7 @@ namespace Player
 			}
 			SimpleMessagePopup popup = ScreenController.Instance == null ? null : ScreenController.Instance.TopPopup as SimpleMessagePopup;
 			if (popup != null && !popup.enabled) return;
-			if (Lesson()) return;
+			if (QuestLesson()) return;
 			if (popup != null)
 			{
 				if (popup.middleButton != null) Tap(popup.middleButton.GetComponentInChildren<SimpleButton>());
@@ -146,7 +148,7 @@ namespace Player
 
 		// What quest 2's lessons wait on, tapped instead of the popup that points at it: the enemy the lesson points at (1.2.3),
 		// the charged leader's skill and then its popup's OK (3.1), the super chain once the lesson lets it take a tap (4.4).
-		bool Lesson()
+		bool QuestLesson()
 		{
 			QuestController quest = QuestController.Instance;
 			QuestTutorialController tutorial = quest == null ? null : quest.tutorial;
@@ -210,7 +212,7 @@ namespace Player
 		// What the menu tutorial's lesson points at: its popup's OK (and the notice's close after it); in the fortify lesson the footer's party button, the
 		// fortify row, the leader (the base), the last of the deck (the material), execute and "yes", back from the fortified character's detail; the helper lesson's
 		// footer button.
-		SimpleButton Lesson()
+		SimpleButton MenuLesson()
 		{
 			MenuController menu = MenuController.Instance;
 			SimplePopup top = menu == null ? null : menu.TopPopup;
