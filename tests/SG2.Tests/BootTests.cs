@@ -31,6 +31,13 @@ namespace SG2.Tests
 			return done();
 		}
 
+		// The quest tutorial at its step, at subStep or past it.
+		static bool At(uint step, uint subStep)
+		{
+			QuestController quest = QuestController.Instance;
+			return quest != null && quest.tutorial.StepIndex == step && quest.tutorial.SubStepIndex >= subStep;
+		}
+
 		static void Boot(string data)
 		{
 			Engine.Reset();
@@ -100,10 +107,20 @@ namespace SG2.Tests
 			Assert.Equal(2u, start.questId);
 			Assert.True(start.useHelperNpc);
 			Assert.Equal(1u, start.helperNpcId);
+			// Its lessons: the weakness (step 2), the skill (3), the super chain (4). When the lesson moves on from the skill
+			// (3.2, its end) each of its hits (as many as its data says) has landed; step 4 starts with the last battle.
+			Assert.True(StepUntil(() => At(3, 2)));
+			BattleController battle = QuestController.Instance.battle;
+			BattleController.DamageInformation[] hits = battle.SkillAlliesPlan.PlanInfo.executePlan.damageInfos;
+			Assert.Equal(SG2Instance.Master.Data.characterSkills[1].effectValue2, hits.Length);
+			Assert.All(hits, hit => Assert.Equal(hit.damageCount, hit.attackCount));
+			Assert.True(StepUntil(() => At(4, 1)));
+			Assert.Equal(battle.TotalCount, battle.Count);
 
-			// Its win, then the nickname: the empty one is refused before any call.
-			Assert.True(StepUntil(() => Phone.Message() == "popup.main.user_nickname.syntax_invalid"));
+			// Its win and mission clear (the achievements' alert), then the nickname: the empty one is refused before any call.
+			Assert.True(StepUntil(() => Object.FindObjectOfType(typeof(MissionClearAchievementContents)) != null));
 			Assert.Equal(2, server.Api.User(token).questParticipations.Values.Count(p => p.isCleared));
+			Assert.True(StepUntil(() => Phone.Message() == "popup.main.user_nickname.syntax_invalid"));
 			Assert.DoesNotContain("users/nickname", calls.ToString());
 			Assert.True(StepUntil(() => SG2Instance.User.Data.profile.nickName == "Mika"));
 			Assert.Equal("Mika", server.Api.User(token).profile.nickName);

@@ -1,5 +1,3 @@
-using System.Diagnostics;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -77,74 +75,6 @@ namespace SG2.Tests
 			tutorial.Initialize(participation);
 			Assert.False(tutorial.IsEnabled);
 			Assert.Equal(-1, participation.battleStateData.tutorialData.index);
-		}
-
-		// Tutorial 1's lessons: the weakness (step 2), the skill (step 3) and the super chain (step 4), which starts as its quest's
-		// last battle starts. Quest 2 is started as the menu starts it, its tutorial put at step 2 as the helper lesson leaves it,
-		// and played in the Player's Quest scene by the Player's finger, which taps what each lesson waits on: the enemy to target,
-		// the charged leader's skill and its popup's OK, the super chain. When the lesson moves on from the skill (3.2, its end),
-		// each of its hits (as many as its data says) has landed. The finger wins the first battle (its enemies left a hit point
-		// each); at the last one step 4 goes on to the quest's win and its mission clear.
-		[Fact]
-		public void SecondTutorialQuestGoesThroughItsLessonsToItsWin()
-		{
-			QuestPlayTests.Boot();
-			Player.Scenes.Register();
-			string token = QuestPlayTests.Register();
-			server.Api.User(token).questParticipations[1] = new UserQuestParticipationData { isCleared = true };
-			SG2Instance.User.Data.ForgetValuesUpdateTimes();
-			QuestPlayTests.Status();
-			MenuController menu = QuestPlayTests.Menu();
-			menu.tutorial.Initialize();
-			Assert.Equal(1, menu.tutorial.Index);
-			bool started = false;
-			menu.StartQuest(new QuestStartDetailInfo { dungeonId = 1, questId = 2 }, null, null, (apiError, resourceError) => {
-				Assert.Null(apiError);
-				Assert.Null(resourceError);
-				UserQuestTutorialData state = SG2Instance.User.Data.currentQuestParticipation.battleStateData.tutorialData;
-				Assert.Equal(1, state.index);
-				state.stepIndex = 2;
-				started = true;
-			});
-			var finger = new GameObject("Finger").AddComponent<Player.Finger>();
-			var log = OtherMenuTests.Log();
-			QuestTutorialController tutorial;
-			BattleController.DamageInformation[] hits = null;
-			int superChainBattle = 0;
-			bool skillPopup = false, weakened = false;
-			for (var clock = Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < 90; Thread.Sleep(1))
-			{
-				Engine.Step(1f / 30f);
-				if (Object.FindObjectOfType(typeof(MissionClearAchievementContents)) != null) break;
-				tutorial = (QuestTutorialController)Object.FindObjectOfType(typeof(QuestTutorialController));
-				QuestController quest = QuestController.Instance;
-				if (tutorial == null || quest == null || quest.battle == null) continue;
-				skillPopup |= ScreenController.Instance.TopPopup is SkillFirePopup;
-				if (hits == null && tutorial.StepIndex == 3 && tutorial.SubStepIndex == 2)
-				{
-					hits = quest.battle.SkillAlliesPlan.PlanInfo.executePlan.damageInfos;
-					Assert.All(hits, hit => Assert.Equal(hit.damageCount, hit.attackCount));
-				}
-				if (!weakened && tutorial.StepIndex == 4)
-				{
-					foreach (EnemyController enemy in quest.battle.Enemies.Units) if (enemy != null) enemy.ReplaceHitPoint(1);
-					weakened = true;
-				}
-				if (superChainBattle == 0 && tutorial.StepIndex == 4 && tutorial.SubStepIndex > 0)
-				{
-					superChainBattle = quest.battle.Count;
-					Assert.Equal(quest.battle.TotalCount, superChainBattle);
-				}
-			}
-			Assert.True(started);
-			Assert.True(skillPopup);
-			Assert.Equal(SG2Instance.Master.Data.characterSkills[1].effectValue2, hits.Length);
-			Assert.Equal(2, superChainBattle);   // not won at the first battle
-			Assert.True(finger.chains > 0);
-			Assert.True(server.Api.User(token).questParticipations[2].isCleared);   // quests/win
-			Assert.Equal("Menu", Application.loadedLevelName);
-			Assert.NotNull(Object.FindObjectOfType(typeof(MissionClearAchievementContents)));
-			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
 		}
 	}
 }
