@@ -33,7 +33,7 @@ namespace Player
 			if (id.StartsWith("effects/"))
 			{
 				// A unit's effect (a weapon's hit, its blood) lasts 2 s so that a skill's three hits (0.6 s) land before the
-				// enemy's hit effect ends the skill, at 38% of it (EnemyController.OnDamaged).
+				// enemy's hit effect ends the skill, at 38% of it (WeaponController, through EnemyController.OnDamaged).
 				GameObject effect = Particle(prefabs, System.IO.Path.GetFileNameWithoutExtension(id));
 				effect.GetComponent<ParticleSystem>().duration = 2f;
 				return effect;
