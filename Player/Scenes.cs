@@ -69,8 +69,7 @@ namespace Player
 			controller.missionClearPrefab = MissionClear(prefabs);
 			controller.requestReviewPrefab = RequestReview(prefabs);
 			controller.questPrefab = QuestChoice(prefabs);
-			// The tutorial's nickname input: a private field the scene sets.
-			typeof(MenuTutorialController).GetField("nameInputPrefab", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(controller.tutorial, NameInput(prefabs));
+			Serialized(controller.tutorial, "nameInputPrefab", NameInput(prefabs));
 			controller.informationAlertPrefab = InformationAlert(prefabs);
 			Tutorial(controller, prefabs);
 			Defaults(controller, prefabs);
@@ -114,8 +113,8 @@ namespace Player
 			GimmickController gimmick = Part<GimmickController>(t, "Gimmick");
 			GameRoomManager gameRoomManager = Node(t, "GameRoomManager", typeof(PhotonView), typeof(QuestSocketReceiver), typeof(QuestSocketSender), typeof(GameRoomManager)).GetComponent<GameRoomManager>();
 			// Its serialized (private) receiver and sender, as the scene sets them.
-			typeof(GameRoomManager).GetField("_receiver", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(gameRoomManager, gameRoomManager.GetComponent<QuestSocketReceiver>());
-			typeof(GameRoomManager).GetField("_sender", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(gameRoomManager, gameRoomManager.GetComponent<QuestSocketSender>());
+			Serialized(gameRoomManager, "_receiver", gameRoomManager.GetComponent<QuestSocketReceiver>());
+			Serialized(gameRoomManager, "_sender", gameRoomManager.GetComponent<QuestSocketSender>());
 			BattleAchievementController battleAchievement = Part<BattleAchievementController>(t, "BattleAchievement");
 			StageCamera stageCam = Part<StageCamera>(t, "StageCamera");
 			UISprite guide = Node(t, "ElementsAffinityGuide", typeof(UISprite), typeof(TweenAlpha)).GetComponent<UISprite>();
@@ -204,7 +203,7 @@ namespace Player
 		}
 
 		// The new user's nickname: a message popup with the input field (its text shown on a label) above its buttons.
-		public static GameObject NameInput(Transform prefabs)
+		static GameObject NameInput(Transform prefabs)
 		{
 			UserProfileNameInput popup = MessagePopup<UserProfileNameInput>(prefabs, "UserProfileNameInput");
 			Part<UISysFontLabel>(Node(popup.gameObject.transform, "Input", typeof(UIFormattedSysInput)).transform, "Label");
@@ -212,7 +211,7 @@ namespace Player
 		}
 
 		// The notice (news) popup: a web view under its loading title, and its close button.
-		public static GameObject InformationAlert(Transform prefabs)
+		static GameObject InformationAlert(Transform prefabs)
 		{
 			InformationAlertPopup popup = MessagePopup<InformationAlertPopup>(prefabs, "InformationAlert");
 			popup.webViewField = Part<WebViewField>(popup.gameObject.transform, "WebView");
@@ -307,8 +306,7 @@ namespace Player
 			ShopStoneScreen screen = go.AddComponent<ShopStoneScreen>();
 			screen.showHeader = screen.showFooter = false;
 			screen.hasBackButton = true;
-			screen.listPrefab = ListPrefab(prefabs);
-			Button(Node(screen.listPrefab.transform.Find("TopPanel/Bar"), "BackButton").transform);
+			screen.listPrefab = BackList(prefabs);
 			screen.rowPrefab = Node(prefabs, "BuyStonesRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
 			Label(Node(screen.rowPrefab.transform, "Bonus").transform, "Label");
 			Label(screen.rowPrefab.transform, "Label");
