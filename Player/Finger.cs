@@ -120,7 +120,7 @@ namespace Player
 			if (QuestLesson()) return;
 			if (popup != null)
 			{
-				if (popup.middleButton != null) Tap(popup.middleButton.GetComponentInChildren<SimpleButton>());
+				if (popup.middleButton != null) Tap(Middle(popup));
 				return;
 			}
 			ChabanController chaban = (ChabanController)FindObjectOfType(typeof(ChabanController));

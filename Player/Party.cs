@@ -34,7 +34,8 @@ namespace Player
 			foreach (string mark in new string[] { "Top", "Bottom" }) Part<UIAnchorEx>(screen.deckBoxContainer, mark);
 			screen.materialBoxFrame = Node(go.transform, "MaterialBoxFrame", typeof(UISprite), typeof(UIStretchEx)).GetComponent<UIWidget>();
 			Parts(screen);
-			screen.thumbPrefab = Thumb(prefabs, detail);
+			GameObject thumb = Thumb(prefabs, detail);
+			screen.thumbPrefab = thumb;
 			screen.overlayPrefab = ThumbOverlay(prefabs);
 			screen.infoPrefab = detail;
 			GameObject container = Node(prefabs, "BoxThumbContainer", typeof(UIAnchorEx), typeof(UIAnchorExAnimator), typeof(BoxCharacterThumbContainer));
@@ -46,7 +47,7 @@ namespace Player
 			Transform grid = Node(Node(box.transform, "Contents").transform, "Grid", typeof(UIPanel), typeof(UIPanelClipRangeAdapt), typeof(UITableGrid)).transform;
 			// The clip range the grid shows: five thumbs a line, ten lines.
 			grid.GetComponent<UIPanel>().clipRange = new Vector4(0f, 0f, 500f, 1000f);
-			deckBox.characterThumbPrefab = Thumb(prefabs, detail);
+			deckBox.characterThumbPrefab = thumb;
 			GameObject sort = Node(box.transform, "Sort");
 			deckBox.sortButton = Button(sort.transform);
 			Label(sort.transform, "Label");
@@ -57,7 +58,7 @@ namespace Player
 			PartyFortifyAnimationScreen animation = Node(prefabs, "PartyFortifyAnimation", typeof(PartyFortifyAnimationScreen)).GetComponent<PartyFortifyAnimationScreen>();
 			animation.infoPrefab = detail;
 			animation.characterSDPrefab = Node(prefabs, "FortifySD", typeof(UITexture), typeof(CharacterSDTexture));
-			animation.thumbPrefab = Thumb(prefabs, detail);
+			animation.thumbPrefab = thumb;
 			PartyFortifyAnimationMaterialCharacter material = Node(prefabs, "FortifyMaterial", typeof(PartyFortifyAnimationMaterialCharacter)).GetComponent<PartyFortifyAnimationMaterialCharacter>();
 			material.lineEffectPrefabs = new GameObject[] { Bundles.Particle(prefabs, "FortifyLine") };
 			animation.animatedMaterialPrefab = Parts(material);
