@@ -8,6 +8,7 @@
 // Back in the menu it taps the won quest's result on, and "later" on the review request; then what the menu tutorial's
 // lessons point at: fortify (the party menu's row, the leader, the material, execute and "yes"), the helper choice (the
 // dungeon, the quest, the helper, the start) and the nickname (typed into its input), to the dungeon list at the end.
+// On a returning user's run it taps through the login bonus and the cumulative login popups, to the play mode select.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -53,6 +54,7 @@ namespace Player
 				if (review.enabled) Tap(review.rightButton.GetComponentInChildren<SimpleButton>());
 				return;
 			}
+			if (Tap(LoginBonus())) return;
 			if (Nickname()) return;
 			if (Tap(QuestChoice())) return;
 			// The menu tutorial's lessons past the first quest: a tap a half second.
@@ -248,6 +250,17 @@ namespace Player
 				return detail == null || !detail.enabled ? null : detail.backButton;
 			}
 			return null;
+		}
+
+		// A returning user's first screens, up to the play mode select: the login bonus's skip once its icons have shown (the
+		// leader runs to today's reward), its two reward popups' OK, the cumulative login popups' OK.
+		SimpleButton LoginBonus()
+		{
+			SimplePopup top = ScreenController.Instance == null ? null : ScreenController.Instance.TopPopup;
+			if (top is LoginBonusRewardPopup) return top.enabled ? Middle((SimpleMessagePopup)top) : null;
+			if (top is CumulativeLoginPopup) return top.enabled ? ((CumulativeLoginPopup)top).okButton : null;
+			LoginBonusScreen bonus = (LoginBonusScreen)FindObjectOfType(typeof(LoginBonusScreen));
+			return top == null && bonus != null && bonus.enabled && bonus.tapToNextButton.activeSelf ? bonus.skipButton : null;
 		}
 
 		// The list the finger looked at last: a list just opened is looked at for a frame before its arrow is followed (an

@@ -37,7 +37,6 @@ namespace Player
 			GameObject thumb = Thumb(prefabs, detail);
 			screen.thumbPrefab = thumb;
 			screen.overlayPrefab = ThumbOverlay(prefabs);
-			screen.infoPrefab = detail;
 			GameObject container = Node(prefabs, "BoxThumbContainer", typeof(UIAnchorEx), typeof(UIAnchorExAnimator), typeof(BoxCharacterThumbContainer));
 			Thumb(container.transform, detail);
 			screen.thumbContainerPrefab = container;

@@ -71,6 +71,14 @@ namespace Player
 			controller.questPrefab = QuestChoice(prefabs);
 			Serialized(controller.tutorial, "nameInputPrefab", NameInput(prefabs));
 			controller.informationAlertPrefab = InformationAlert(prefabs);
+			// A returning user's first screens: the day's login bonus (its stage and running leader go under the object that
+			// does not follow the screens; the leader is the bundles' blank character), the cumulative login popup, the play
+			// mode select.
+			controller.dontFollowObject = Node(t, "DontFollow");
+			controller.loginBonusPrefab = LoginBonus(prefabs);
+			controller.cumulativeLoginBonusPrefab = CumulativeLogin(prefabs);
+			controller.playModePrefab = PlayMode(prefabs, controller.questPrefab);
+			Bundles.Register(prefabs);
 			Tutorial(controller, prefabs);
 			Defaults(controller, prefabs);
 		}
@@ -610,9 +618,8 @@ namespace Player
 		// A message popup with its message label and the three buttons (each a label and a button).
 		public static T MessagePopup<T>(Transform prefabs, string name) where T : SimpleMessagePopup
 		{
-			GameObject go = Node(prefabs, name);
-			Node(go.transform, "Panel", typeof(UIPanel), typeof(UIPanelAlphaEx));
-			T popup = go.AddComponent<T>();
+			T popup = Popup<T>(prefabs, name);
+			GameObject go = popup.gameObject;
 			popup.localizedMessage = Label(go.transform, "Message");
 			popup.leftButton = Node(go.transform, "Left");
 			popup.middleButton = Node(go.transform, "Middle");
@@ -623,6 +630,14 @@ namespace Player
 				Button(b.transform);
 			}
 			return popup;
+		}
+
+		// A popup: its panel (the one it fades) and the popup's component.
+		static T Popup<T>(Transform prefabs, string name) where T : SimplePopup
+		{
+			GameObject go = Node(prefabs, name);
+			Node(go.transform, "Panel", typeof(UIPanel), typeof(UIPanelAlphaEx));
+			return go.AddComponent<T>();
 		}
 
 		// The message popup with a detail label under its message.

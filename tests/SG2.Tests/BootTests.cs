@@ -78,7 +78,8 @@ namespace SG2.Tests
 		// Jobs 24-26 and the tutorial from the start: the finger plays the first tutorial quest in the Player's own Quest
 		// scene (the board, its chains, the allies' and enemies' turns) to its win; back in the Menu the win is merged and
 		// shown; then the menu tutorial's lessons as the Player's Menu scene shows them: fortify, the helper choice and
-		// the second quest, the nickname (an empty one first, refused by the game), to the tutorial's end.
+		// the second quest, the nickname (an empty one first, refused by the game), to the tutorial's end; then the next boot's
+		// Menu for the returning user.
 		[Fact]
 		public void TheFingerPlaysTheTutorialFromTheStartToItsEnd()
 		{
@@ -128,6 +129,29 @@ namespace SG2.Tests
 			Assert.True(StepUntil(() => Object.FindObjectOfType(typeof(DungeonSelectionScreen)) != null));
 			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
 			server.Log = null;
+
+			// The next boot on its folder (the same day): the saved user's login bonus, tapped through by the finger (the
+			// day's reward on its popup), then the cumulative login popup and the play mode select, whose solo row opens the
+			// dungeon list; the Menu's next entry shows no login bonus again.
+			UserContLoginRewardData bonus = SG2Instance.User.Data.contLoginRewards;
+			Assert.Equal(1u, bonus.loginRepeatCount);
+			Boot(data);
+			log = OtherMenuTests.Log();
+			new GameObject("Finger").AddComponent<Player.Finger>();
+			LoginBonusCurrentPopup today = null;
+			Assert.True(StepUntil(() => (today = Object.FindObjectOfType(typeof(LoginBonusCurrentPopup)) as LoginBonusCurrentPopup) != null));
+			Assert.Equal(UserRewardFormatUtils.GetIconSpriteName(bonus.rewards[1][0]), today.bonusIcon.iconSprite.GetComponent<UISprite>().spriteName);
+			Assert.True(StepUntil(() => Object.FindObjectOfType(typeof(CumulativeLoginPopup)) != null));
+			PlayModeSelectScreen playMode = null;
+			Assert.True(StepUntil(() => (playMode = Object.FindObjectOfType(typeof(PlayModeSelectScreen)) as PlayModeSelectScreen) != null && playMode.enabled));
+			Assert.Null(Object.FindObjectOfType(typeof(LoginBonusScreen)));
+			Assert.Null(SG2Instance.User.Data.contLoginRewards);
+			OtherMenuTests.Press(playMode.GetComponentInChildren<PlayModeMenu>().btnSelectSolo.gameObject);
+			Assert.True(StepUntil(() => Object.FindObjectOfType(typeof(DungeonSelectionScreen)) != null));
+			Engine.LoadScene("Menu");
+			Assert.True(StepUntil(() => (playMode = Object.FindObjectOfType(typeof(PlayModeSelectScreen)) as PlayModeSelectScreen) != null && playMode.enabled));
+			Assert.Single(log, line => line.StartsWith("Countly: cont_login.open"));
+			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
 		}
 	}
 }

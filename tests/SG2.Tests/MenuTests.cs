@@ -187,33 +187,10 @@ namespace SG2.Tests
 			Assert.Equal(2, badges.FriendCount);
 		}
 
-		// A blank popup with the parts CumulativeLoginPopup sets up.
-		static GameObject CumulativeLoginPrefab(Transform prefabs)
-		{
-			CumulativeLoginPopup popup = OtherMenuTests.Popup<CumulativeLoginPopup>(prefabs, "CumulativeLogin");
-			GameObject go = popup.gameObject;
-			popup.todaysReward = Phone.Child(go, "Today").transform;
-			Phone.Child(popup.todaysReward.gameObject, "RewadLabel").AddComponent<UISysFontLabel>().gameObject.AddComponent<LocalizedUISysFontLabelHelper>();
-			popup.nextReward = Phone.Child(go, "Next").transform;
-			popup.particle = Phone.Child(go, "Particle").AddComponent<ParticleSystem>();
-			popup.rewardIcon = Phone.Child(popup.todaysReward.gameObject, "Icon").AddComponent<UISprite>();
-			popup.okButton = Phone.Button(go, "Ok");
-			popup.cumulativeCountLabel = Phone.Child(go, "Count").AddComponent<UILabel>();
-			popup.wordShuffix = Phone.Child(go, "Shuffix");
-			popup.wordShuffixRest = Phone.Child(go, "ShuffixRest");
-			popup.wordGet = Phone.Child(go, "Get");
-			popup.wordLogin = Phone.Child(go, "Login");
-			popup.bonusChara = Phone.Child(go, "BonusChara");
-			popup.anchorRestDays = Phone.Child(go, "RestDays").AddComponent<UIAnchorEx>();
-			popup.anchorBonus = Phone.Child(go, "Bonus").AddComponent<UIAnchorEx>();
-			popup.anchorBonusContents = Phone.Child(go, "BonusContents").AddComponent<UIAnchorEx>();
-			return go;
-		}
-
 		[Fact]
 		public void CumulativeLoginShowsTodaysRewardThenTheNextByTheUsersNextCount()
 		{
-			MenuUser.Start(server, prefabs => QuestPlayTests.Menu(prefabs).cumulativeLoginBonusPrefab = CumulativeLoginPrefab(prefabs));
+			MenuUser.Start(server, prefabs => QuestPlayTests.Menu(prefabs).cumulativeLoginBonusPrefab = Player.Scenes.CumulativeLogin(prefabs));
 			MenuController menu = MenuController.Instance;
 			// The day's first status counted login 1; the server's master rewards logins 1, 2, 5 and 10.
 			UserCumulativeLoginInfo login = MenuUser.Data.cumulativeLogin;
@@ -223,7 +200,7 @@ namespace SG2.Tests
 			// As MenuController.ResumeTutorialOrNormalMode shows it; shown, it is taken from the user data.
 			menu.ShowCumulativeLoginBonus(login.rewardData);
 			CumulativeLoginPopup today = null;
-			MenuUser.Until(() => (today = menu.TopPopup as CumulativeLoginPopup) != null);
+			MenuUser.Until(() => (today = menu.TopPopup as CumulativeLoginPopup) != null && today.enabled);
 			Assert.Equal("1", today.cumulativeCountLabel.text);
 			Assert.True(today.todaysReward.gameObject.activeSelf);
 			Assert.Equal(UserRewardFormatUtils.GetIconSpriteName(rewards[1][0]), today.rewardIcon.spriteName);
