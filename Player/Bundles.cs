@@ -13,15 +13,23 @@ namespace Player
 	{
 		static readonly string[] AllyAnimations = { "idle", "run", "attack1", "back", "damage", "damaged", "attack_pose", "skill_attack", "ride_on", "ride", "win", "die" };
 
+		// The blank assets' root: a bundle's asset is no scene object, it lasts while its bundle does (across scene loads).
+		static GameObject root;
+
 		// The server stand-in's placeholder file of an asset is its id's text: the bundle made from it holds the blank asset.
-		public static void Register(Transform prefabs)
+		// Registered once, when the asset list is known.
+		public static void Register()
 		{
-			if (SG2Instance.MasterAsset == null || SG2Instance.MasterAsset.Data == null) return;
+			if (root != null || SG2Instance.MasterAsset == null || SG2Instance.MasterAsset.Data == null) return;
+			root = new GameObject("Bundles");
+			root.SetActive(false);
+			Object.DontDestroyOnLoad(root);
 			foreach (string id in SG2Instance.MasterAsset.Data.files.Keys)
 			{
-				Object asset = Blank(id, prefabs);
+				Object asset = Blank(id, root.transform);
 				if (asset != null) Engine.RegisterAssetBundle(Encoding.UTF8.GetBytes("placeholder " + id), asset, asset);
 			}
+			Defaults(root);
 		}
 
 		static Object Blank(string id, Transform prefabs)

@@ -71,6 +71,7 @@ namespace Player
 			controller.questPrefab = QuestChoice(prefabs);
 			Serialized(controller.tutorial, "nameInputPrefab", NameInput(prefabs));
 			controller.informationAlertPrefab = InformationAlert(prefabs);
+			controller.missionFriendPrefab = FriendRequest(prefabs);
 			// A returning user's first screens: the day's login bonus (its stage and running leader go under the object that
 			// does not follow the screens; the leader is the bundles' blank character), the cumulative login popup, the play
 			// mode select.
@@ -78,7 +79,7 @@ namespace Player
 			controller.loginBonusPrefab = LoginBonus(prefabs);
 			controller.cumulativeLoginBonusPrefab = CumulativeLogin(prefabs);
 			controller.playModePrefab = PlayMode(prefabs, controller.questPrefab);
-			Bundles.Register(prefabs);
+			Bundles.Register();
 			Tutorial(controller, prefabs);
 			Defaults(controller, prefabs);
 		}
@@ -158,7 +159,7 @@ namespace Player
 			continueController.menuBackground.SetActive(false);
 			Battle(battle, prefabs, puzzle);
 			QuestPrefabs(controller, prefabs);
-			Bundles.Register(prefabs);
+			Bundles.Register();
 			Defaults(controller, prefabs);
 		}
 
@@ -216,6 +217,31 @@ namespace Player
 			UserProfileNameInput popup = MessagePopup<UserProfileNameInput>(prefabs, "UserProfileNameInput");
 			Part<UISysFontLabel>(Node(popup.gameObject.transform, "Input", typeof(UIFormattedSysInput)).transform, "Label");
 			return popup.gameObject;
+		}
+
+		// The friend request after a quest with a player's helper (or a multiplay win): the party's other users, a row each
+		// (the leader's thumb, the nickname and rank, the request button under its root), the first meeting's bonus and OK.
+		static GameObject FriendRequest(Transform prefabs)
+		{
+			GameObject go = Node(prefabs, "FriendRequest");
+			FriendRequstScreen screen = go.AddComponent<FriendRequstScreen>();
+			screen.listPrefab = ListPrefab(prefabs);
+			GameObject row = Node(prefabs, "FriendRequestRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
+			Node(row.transform, "Thumbnail");
+			Transform user = Node(row.transform, "UserParam").transform;
+			Part<UISysFontLabel>(user, "NickName");
+			Label(user, "Rank");
+			FriendRequestRow contents = row.AddComponent<FriendRequestRow>();
+			contents.thumbPrefab = Thumb(prefabs, null);
+			GameObject request = Node(row.transform, "Request");
+			Serialized(contents, "friendRequestBtnRoot", request);
+			Serialized(contents, "friendRequestButton", Button(request.transform));
+			Serialized(screen, "rowPrefab", row);
+			Serialized(screen, "okButton", Button(go.transform));
+			GameObject bonus = Node(go.transform, "FirstBonus");
+			Serialized(screen, "firstBonusRoot", bonus);
+			Serialized(screen, "firstMeetingDescription", SysFontLabel(bonus.transform, "Description"));
+			return go;
 		}
 
 		// The notice (news) popup: a web view under its loading title, and its close button.
@@ -542,7 +568,26 @@ namespace Player
 			screen.texturePrefab = Node(prefabs, "CharacterDetailTexture", typeof(CharacterDetailTexture));
 			Node(screen.texturePrefab.transform, "Texture", typeof(UITexture), typeof(UIStretchEx), typeof(UIAnchorEx), typeof(UIAnchorExAnimator));
 			screen.infoPrefab = CharacterDetailInfo(prefabs);
+			DetailBanners(screen, prefabs);
 			return go;
+		}
+
+		// The detail's banners as a fortify's or evolution's result reaches them: the level-up (or limit break) banner with its
+		// backgrounds, texts and effect; the skill level-up and the fortify bonus (its rate) banners, each a panel and the
+		// sprites they find by name.
+		static void DetailBanners(CharacterDetailSliderScreen screen, Transform prefabs)
+		{
+			CharacterLevelUpBanner levelUp = Node(prefabs, "LevelUpBanner", typeof(UIPanel), typeof(CharacterLevelUpBanner)).GetComponent<CharacterLevelUpBanner>();
+			levelUp._bg = Part<UISprite>(levelUp.transform, "bg");
+			levelUp._enphasizeBg = Part<UISprite>(levelUp.transform, "enphasizeBg");
+			levelUp.effectPrefab = Bundles.Particle(prefabs, "LevelUpEffect");
+			screen.levelUpBannerPrefab = Parts(levelUp);
+			screen.skillLevelUpBannerPrefab = Node(prefabs, "SkillLevelUpBanner", typeof(UIPanel), typeof(CharacterSkillLevelUpBanner));
+			screen.fortifyBonusBannerPrefab = Node(prefabs, "FortifyBonusBanner", typeof(UIPanel), typeof(CharacterFortifyBonusBanner));
+			Label(screen.fortifyBonusBannerPrefab.transform, "Rate");
+			foreach (GameObject banner in new GameObject[] { screen.skillLevelUpBannerPrefab, screen.fortifyBonusBannerPrefab })
+				foreach (string sprite in new string[] { "Sprite", "enphasizeSprite" })
+					Node(banner.transform, sprite, typeof(UISprite), typeof(LocalizedStateUISpriteHelper));
 		}
 
 		// The detail's info panel: the animators its set-up finds by path, the status rows (title, points, the change that

@@ -151,7 +151,44 @@ namespace SG2.Tests
 			Engine.LoadScene("Menu");
 			Assert.True(StepUntil(() => (playMode = Object.FindObjectOfType(typeof(PlayModeSelectScreen)) as PlayModeSelectScreen) != null && playMode.enabled));
 			Assert.Single(log, line => line.StartsWith("Countly: cont_login.open"));
+
+			// Then a quest as a user chooses it (solo, the special dungeons, the first, its quest, a player's helper, start), played
+			// by the finger to its win; the friend request screen then offers the helper: its request reaches the server and
+			// its OK closes it back to the Menu.
+			server.Log = calls = new StringWriter();
+			OtherMenuTests.Press(playMode.GetComponentInChildren<PlayModeMenu>().btnSelectSolo.gameObject);
+			Assert.True(StepUntil(() => Object.FindObjectOfType(typeof(DungeonSelectionScreen)) != null));
+			OtherMenuTests.Press(((DungeonSelectionScreen)Object.FindObjectOfType(typeof(DungeonSelectionScreen))).specialModeButton);
+			Func<DungeonSelectionRow, bool> cave = row => row.Participation.questParticipations.Any(q => q.questId == 11);
+			Func<SimpleButton, bool> quest = b => b.Data is UserDungeonParticipationListProxy.QuestParticipation && ((UserDungeonParticipationListProxy.QuestParticipation)b.Data).questId == 11;
+			Assert.True(StepUntil(() => Row(cave) != null));
+			OtherMenuTests.Press(Row(cave).button.gameObject);
+			Assert.True(StepUntil(() => Row(quest) != null));
+			OtherMenuTests.Press(Row(quest).gameObject);
+			Assert.True(StepUntil(() => Row<HelperThumbRowContents>(row => row.enabled) != null));
+			OtherMenuTests.Press(Row<HelperThumbRowContents>(row => true).transform.Find("Background").gameObject);
+			Assert.True(StepUntil(() => Row<QuestConfirmationRow>(row => row.confirmButton.enabled) != null));
+			OtherMenuTests.Press(Row<QuestConfirmationRow>(row => true).confirmButton.gameObject);
+			Assert.True(StepUntil(() => Application.loadedLevelName == "Quest"));
+			string helper = SG2Instance.User.Data.currentQuestParticipation.request.helperUserId;
+			Assert.False(string.IsNullOrEmpty(helper));
+			FriendRequstScreen friend = null;
+			Assert.True(StepUntil(() => (friend = Object.FindObjectOfType(typeof(FriendRequstScreen)) as FriendRequstScreen) != null && friend.enabled));
+			OtherMenuTests.Press(friend.GetComponentInChildren<FriendRequestRow>().transform.Find("Request/Button").gameObject);
+			Assert.True(StepUntil(() => ScreenController.Instance.TopPopup is SimpleMessagePopup && ScreenController.Instance.TopPopup.enabled));
+			Assert.Contains("friends/requests/send 200", calls.ToString());
+			OtherMenuTests.Press(((SimpleMessagePopup)ScreenController.Instance.TopPopup).middleButton);
+			Assert.True(StepUntil(() => friend.enabled));
+			OtherMenuTests.Press(friend.transform.Find("Button").gameObject);
+			Assert.True(StepUntil(() => friend == null && Object.FindObjectOfType(typeof(SimpleScreen)) != null));
 			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
+			server.Log = null;
+		}
+
+		// The first shown row of a kind that fits.
+		static T Row<T>(Func<T, bool> fits) where T : Component
+		{
+			return Object.FindObjectsOfType(typeof(T)).Cast<T>().FirstOrDefault(row => row.gameObject.activeInHierarchy && fits(row));
 		}
 	}
 }
