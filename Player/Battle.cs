@@ -123,9 +123,7 @@ namespace Player
 			controller.spendPopupPrefab = SpendPopupPrefab(prefabs);
 
 			Tutorial(controller, prefabs);
-			TipPopup tip = MessagePopup<TipPopup>(prefabs, "Tip");
-			tip.localizedDetail = Label(tip.gameObject.transform, "Detail");
-			controller.tipPrefab = tip.gameObject;
+			controller.tipPrefab = TipPopup(prefabs);
 		}
 
 		// The spend popup (the continue offer, the give-up confirmation): a message popup with the title, the cost and the

@@ -46,6 +46,7 @@ namespace Player
 			Singletons(prefabs);
 			EntranceController controller = Controller<EntranceController>("Entrance", prefabs);
 			controller.entrancePrefab = EntranceScreen(prefabs);
+			controller.SupportFAQPopupPrefab = WebPopup<SupportFAQPopup>(prefabs, "SupportFAQ");
 			Defaults(controller, prefabs);
 		}
 
@@ -70,7 +71,7 @@ namespace Player
 			controller.requestReviewPrefab = RequestReview(prefabs);
 			controller.questPrefab = QuestChoice(prefabs);
 			Serialized(controller.tutorial, "nameInputPrefab", NameInput(prefabs));
-			controller.informationAlertPrefab = InformationAlert(prefabs);
+			controller.informationAlertPrefab = WebPopup<InformationAlertPopup>(prefabs, "InformationAlert");
 			// A returning user's first screens: the day's login bonus (its stage and running leader go under the object that
 			// does not follow the screens; the leader is the bundles' blank character), the cumulative login popup, the play
 			// mode select.
@@ -78,6 +79,7 @@ namespace Player
 			controller.loginBonusPrefab = LoginBonus(prefabs);
 			controller.cumulativeLoginBonusPrefab = CumulativeLogin(prefabs);
 			controller.playModePrefab = PlayMode(prefabs, controller.questPrefab);
+			Other(controller, prefabs);
 			Bundles.Register(prefabs);
 			Tutorial(controller, prefabs);
 			Defaults(controller, prefabs);
@@ -214,15 +216,7 @@ namespace Player
 		static GameObject NameInput(Transform prefabs)
 		{
 			UserProfileNameInput popup = MessagePopup<UserProfileNameInput>(prefabs, "UserProfileNameInput");
-			Part<UISysFontLabel>(Node(popup.gameObject.transform, "Input", typeof(UIFormattedSysInput)).transform, "Label");
-			return popup.gameObject;
-		}
-
-		// The notice (news) popup: a web view under its loading title, and its close button.
-		static GameObject InformationAlert(Transform prefabs)
-		{
-			InformationAlertPopup popup = MessagePopup<InformationAlertPopup>(prefabs, "InformationAlert");
-			popup.webViewField = Part<WebViewField>(popup.gameObject.transform, "WebView");
+			Input(popup.gameObject.transform, "Input", "Label");
 			return popup.gameObject;
 		}
 
@@ -417,6 +411,7 @@ namespace Player
 			Node(controller.topPopupContainer, "Shade", typeof(UISprite));
 			controller.communicationsPrefab = Node(prefabs, "Communications", typeof(UIPanel), typeof(UIPanelAlphaEx), typeof(SimplePopup));
 			controller.simpleMessagePrefab = MessagePopup<SimpleMessagePopup>(prefabs, "SimpleMessage").gameObject;
+			controller.alertPrefab = WebPopup<AlertPopup>(prefabs, "Alert");
 			return controller;
 		}
 
@@ -455,6 +450,8 @@ namespace Player
 			screen.loginButtonPrefab = Node(prefabs, "LoginButton");
 			Button(screen.loginButtonPrefab.transform);
 			Node(screen.loginButtonPrefab.transform, "Label", typeof(UISysFontLabel));
+			screen.optionsPrefab = EntranceOptions(prefabs);
+			screen.dataTransInputPrefab = DataTransferInput(prefabs);
 			return go;
 		}
 

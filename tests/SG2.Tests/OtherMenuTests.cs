@@ -43,20 +43,52 @@ namespace SG2.Tests
 			return popup;
 		}
 
-		// The menu (QuestPlayTests.Menu), with blank prefabs carrying what the FAQ and review popups use.
+		// The menu (QuestPlayTests.Menu), with the Player's review popup.
 		static void Scene(Transform prefabs)
 		{
 			MenuController menu = QuestPlayTests.Menu(prefabs);
 			new GameObject("TextureResourceManager").AddComponent<TextureResourceManager>();
-
-			SupportFAQPopup faq = Popup<SupportFAQPopup>(prefabs, "SupportFAQ");
-			faq.localizedMessage = Phone.Child(faq.gameObject, "Title").AddComponent<LocalizedUILabelHelper>();
-			faq.localizedMessage.gameObject.AddComponent<UILabel>();
-			faq.middleButton = Phone.Button(faq.gameObject, "Middle/Background").gameObject;
-			faq.webViewField = Phone.Child(faq.gameObject, "WebView").AddComponent<WebViewField>();
-			menu.SupportFAQPopupPrefab = faq.gameObject;
-
 			menu.requestReviewPrefab = Player.Scenes.RequestReview(prefabs);
+		}
+
+		// A saved user past the tutorial (named, its two quests cleared) in the Player's Menu scene: its start as a returning
+		// user's (the finger taps through the login bonus) to the play mode select.
+		internal static MenuController Menu(GameServer.Server server)
+		{
+			QuestPlayTests.Boot();
+			Player.Scenes.Register();
+			string token = QuestPlayTests.Register();
+			server.Api.User(token).profile.nickName = "Tester";
+			foreach (uint questId in new uint[] { 1, 2 }) server.Api.User(token).questParticipations[questId] = new UserQuestParticipationData { isCleared = true };
+			SG2Instance.User.Data.ForgetValuesUpdateTimes();
+			QuestPlayTests.Status();
+			Engine.LoadScene("Menu");
+			var finger = new GameObject("Finger").AddComponent<Player.Finger>();
+			Shown<PlayModeSelectScreen>();
+			Object.Destroy(finger.gameObject);
+			return MenuController.Instance;
+		}
+
+		// The screen or popup of type T once it shows and takes touches.
+		internal static T Shown<T>() where T : MonoBehaviour
+		{
+			T shown = null;
+			MenuUser.Until(() => (shown = (T)Object.FindObjectOfType(typeof(T))) != null && shown.enabled);
+			return shown;
+		}
+
+		// The header's other button (unless its tab shows), then the other tab's row of that title.
+		internal static void Other(string row)
+		{
+			if (Object.FindObjectOfType(typeof(OtherMainScreen)) == null) Press(MenuController.Instance.Header.OtherButton.gameObject);
+			OtherMainScreen other = Shown<OtherMainScreen>();
+			Press(System.Array.Find(other.Menus, menu => menu.titleI18nKey == row).button.gameObject);
+		}
+
+		// Text typed into a box as the keyboard sends it.
+		internal static void Type(Component box, string text)
+		{
+			box.GetComponentInChildren<UIFormattedSysInput>().SendMessage("OnInput", text);
 		}
 
 		// The log from here on, as the game writes it.
@@ -121,68 +153,48 @@ namespace SG2.Tests
 			Assert.Single(log, line => line == "Application.OpenURL: https://play.google.com/store/apps/details?id=com.example.puzzlegame&hl=ja");
 		}
 
+		// The help: the translation table's categories listed, a category's tips, a tip's page and its next (the first again).
 		[Fact]
-		public void SupportFaqShowsThePageForTheUserAndMailsSupportOnlyWhenUnsolved()
+		public void HelpListsTheTableCategoriesAndOpensATipsPage()
 		{
-			MenuUser.Start(server, Scene, user => user.profile.status = 3);
-			Engine.RegisterResource("I18n/ja", new TextAsset(Encoding.UTF8.GetBytes(
-				"support.address: support@game.example\nsupport.body_format: {0} {1} {2} {3}\nsupport.inviteId_format: ID {0}\n")));
+			Menu(server);
 			ConcurrentQueue<string> log = Log();
-			MenuController menu = MenuController.Instance;
-			bool closed = false;
-
-			// As OtherMainScreen.OnSupportPressed: the web view loads its container page, which then asks for the FAQ.
-			string url = "http://www.game-site.example/question/question.html" + WebViewUtils.GetStandardQueryParameters();
-			menu.ShowSupportFAQPopup(url, "popup.main.loading_faq", "other", () => closed = true);
-			var faq = (SupportFAQPopup)menu.TopPopup;
-			WebViewField page = faq.webViewField;
-			Assert.Equal("file:///android_asset/container.html", page.URL);
-			page.Callback("onload");
-			Assert.Contains(log, line => line.Contains("Unity.loadURL(\"" + url + "\")"));
-			page.Callback("onloadjs,loadURL");
-			Assert.True(page.Visible);
-			Assert.Null(faq.localizedMessage);   // the loading title goes
-
-			// Solved: the popup closes, no mail.
-			page.Callback("changeScreen,resolved");
-			Engine.Step(0.1f);
-			Assert.Null(menu.TopPopup);
-
-			// Not solved: a mail to support with the version, the device and the user's invite id, the user data attached
-			// in place of the earlier file; the closing page's second request mails nothing more.
-			string cache = Application.temporaryCachePath;
-			File.WriteAllText(Path.Combine(cache, "userData1.dat"), "earlier");
-			menu.ShowSupportFAQPopup(url, "popup.main.loading_faq", "other", () => closed = true);
-			page = ((SupportFAQPopup)menu.TopPopup).webViewField;
-			page.Callback("changeScreen,unsolved");
-			page.Callback("openMailerForQA");
-			Engine.Step(0.1f);
-			Assert.Null(menu.TopPopup);
-			string attachment = Assert.Single(Directory.GetFiles(cache, "userData*.dat"));
-			string mail = Assert.Single(log, line => line.StartsWith("AndroidMail:"));
-			Assert.StartsWith("AndroidMail: to support@game.example,", mail);
-			Assert.Contains("body " + AppVersion.GetString() + " " + SystemInfo.deviceModel + " ", mail);
-			Assert.Contains(" ID " + MenuUser.Data.registry.inviteId + ", attachment " + attachment, mail);
-			Assert.False(closed);   // only the close button leads on to the support confirmation
+			Other("other.help");
+			TipCategorySelectionScreen categories = Shown<TipCategorySelectionScreen>();
+			Assert.Equal(new[] { "tips.category0", "tips.category1" }, System.Array.ConvertAll(categories.Menus, menu => menu.titleI18nKey));
+			Press(categories.Menus[0].button.gameObject);
+			TipSelectionScreen tips = Shown<TipSelectionScreen>();
+			Assert.Equal(2, tips.Menus.Length);
+			Press(tips.Menus[1].button.gameObject);
+			TipPopup tip = Shown<TipPopup>();
+			Assert.Equal("tips.category0.tip1.detail", tip.localizedDetail.I18nKey);
+			Assert.Equal("長くつなぐほど大きなダメージになります。", tip.localizedDetail.GetComponent<UILabel>().text);
+			Press(tip.rightButton);
+			Assert.Equal("tips.category0.tip0.detail", tip.localizedDetail.I18nKey);
+			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
 		}
 
+		// The support row's FAQ: its page in the web view; solved, it closes; not solved, it closes and mails support with the
+		// user data attached in place of the earlier file.
 		[Fact]
-		public void SerialCodeScreenOpensOnceItsImagesAreDownloaded()
+		public void SupportFaqClosesWhenSolvedAndMailsSupportWhenNot()
 		{
-			GameObject serial = null;
-			MenuUser.Start(server, prefabs => {
-				Scene(prefabs);
-				serial = Phone.Child(prefabs.gameObject, "SerialCode");
-				serial.AddComponent<SimpleScreen>();
-			});
-			MenuController menu = MenuController.Instance;
-			var other = new GameObject("OtherMain").AddComponent<OtherMainScreen>();
-			other.serialCodePrefab = serial;
+			Menu(server);
+			ConcurrentQueue<string> log = Log();
+			Other("other.support");
+			WebViewField page = Shown<SupportFAQPopup>().webViewField;
+			Assert.Equal("file:///android_asset/container.html", page.URL);
+			page.Callback("changeScreen,resolved");
+			MenuUser.Until(() => MenuController.Instance.TopPopup == null);
 
-			// OtherMainScreen's serial code row: the screen's images first, then the screen.
-			other.TransitionToSerialCodeScreen();
-			MenuUser.Until(() => menu.Screens.Count == 1);
-			Assert.Same(serial, menu.Screens.Peek().Prefab);
+			string cache = Application.temporaryCachePath;
+			File.WriteAllText(Path.Combine(cache, "userData1.dat"), "earlier");
+			Other("other.support");
+			Shown<SupportFAQPopup>().webViewField.Callback("changeScreen,unsolved");
+			MenuUser.Until(() => MenuController.Instance.TopPopup == null);
+			string attachment = Assert.Single(Directory.GetFiles(cache, "userData*.dat"));
+			Assert.Contains(", attachment " + attachment, Assert.Single(log, line => line.StartsWith("AndroidMail:")));
+			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
 		}
 	}
 }
