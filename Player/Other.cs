@@ -66,7 +66,7 @@ namespace Player
 			foreach (string option in options)
 			{
 				RadioButtonController radio = Part<RadioButtonController>(row.transform, option);
-				radio.buttons = new GameObject[] { Node(radio.transform, "On"), Node(radio.transform, "Off") };
+				radio.buttons = new GameObject[] { Node(radio.gameObject.transform, "On"), Node(radio.gameObject.transform, "Off") };
 				foreach (GameObject button in radio.buttons)
 				{
 					Node(button.transform, "Background", typeof(BoxCollider), typeof(SimpleButton));

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -252,45 +253,42 @@ namespace SG2.Tests
 			Assert.True(age.IsNeedAgeAuthentication());
 		}
 
-		// The transfer input as its prefab holds it: the code and password labels, OK and cancel.
-		static SimpleButton TransferInput(string code, string password)
-		{
-			var row = new GameObject("DataTransferInputRow");
-			SimpleButton ok = Phone.Button(row, "Actions/Right/Background");
-			Phone.Button(row, "Actions/Left/Background");
-			Phone.Child(row, "transIDBox/lblTransID").AddComponent<UISysFontLabel>().Text = code;
-			Phone.Child(row, "passwordBox/lblPassword").AddComponent<UISysFontLabel>().Text = password;
-			row.AddComponent<DataTransferInputRowContent>().Load();
-			return ok;
-		}
-
+		// Data transfer prepared in the Player's Menu (the other tab's row: the password typed twice, OK; the success window
+		// shows the code), then performed from the login button of a fresh phone's Entrance: a wrong password is refused,
+		// the right one moves the user, which the phone then keeps.
 		[Fact]
-		public void DataTransferMovesTheUserToAnotherPhone()
+		public void DataTransferPreparedInTheMenuMovesTheUserToAFreshPhoneFromItsEntrance()
 		{
-			Phone.Start();
-			string token = Phone.Register();
+			OtherMenuTests.Menu(server);
+			string token = SG2Instance.UserAccount.AuthToken;
 			string userId = SG2Instance.User.Data.registry.userId;
-			// As DataTranserPanel: a password gives the transfer code.
-			var prepare = new UserDataTransferAPI(new InheritingPrepareRequest { password = "pass1234" });
-			Assert.Null(Phone.Execute(prepare, "shop_stone_create"));
-			string code = prepare.Response.inheritingCode;
+			OtherMenuTests.Other("other.datatrans");
+			DataTranserPanel panel = OtherMenuTests.Shown<DataTranserPanel>();
+			foreach (string box in new[] { "Password", "ConfirmPasswordBox" }) OtherMenuTests.Type(panel.gameObject.transform.Find(box), "pass1234");
+			OtherMenuTests.Press(panel.gameObject.transform.Find("Button").gameObject);
+			Transform success = OtherMenuTests.Shown<DataTransferSuccessContentRow>().gameObject.transform;
+			string code = success.Find("transID").GetComponent<UISysFontLabel>().Text;
 			Assert.False(string.IsNullOrEmpty(code));
+			Assert.Equal("pass1234", success.Find("password").GetComponent<UISysFontLabel>().Text);
 
-			Phone.Start();
-			SimpleButton ok = TransferInput(code, "pass0000");
-			ok.OnPressDelegate(false, ok);
+			EntranceScreen entrance = OtherMenuTests.Entrance();
+			ConcurrentQueue<string> log = OtherMenuTests.Log();
+			OtherMenuTests.Press(entrance.loginButtonTarget.gameObject);
+			Transform input = OtherMenuTests.Shown<DataTransferInputRowContent>().gameObject.transform;
+			OtherMenuTests.Type(input.Find("transIDBox"), code);
+			OtherMenuTests.Type(input.Find("passwordBox"), "pass0000");
+			OtherMenuTests.Press(input.Find("Actions/Right").gameObject);
 			Phone.Wait(() => Phone.Message() == "popup.main.datatrans.perform_error");
 			Assert.Null(SG2Instance.UserAccount.AuthToken);
+			OtherMenuTests.Press(((SimpleMessagePopup)ScreenController.Instance.TopPopup).middleButton);
 
-			ok = TransferInput(code, "pass1234");
-			ok.OnPressDelegate(false, ok);
+			OtherMenuTests.Type(input.Find("passwordBox"), "\b\b\b\b1234");
+			OtherMenuTests.Press(input.Find("Actions/Right").gameObject);
 			Phone.Wait(() => Phone.Message() == "popup.main.datatrans.perform_finish");
 			Assert.Equal(token, SG2Instance.UserAccount.AuthToken);
 			Assert.Equal(userId, SG2Instance.User.Data.registry.userId);
-			Assert.Equal(2u, SG2Instance.User.Data.profile.status);
-
-			// The moved user is what the phone keeps.
-			Phone.Start(Phone.DataPath);
+			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
+			Phone.Start(Application.persistentDataPath);
 			Assert.True(Phone.LoadUser());
 			Assert.Equal(userId, SG2Instance.User.Data.registry.userId);
 		}

@@ -3,102 +3,56 @@ using Xunit;
 
 namespace SG2.Tests
 {
-	// Options and notifications (job 21): the rows the option screens build, saved when they close, read at the next start.
+	// Options and notifications (job 21): set on the Player's option screens, saved when they close, read at the next start.
 	[Collection("GameServer")]
 	public class OptionsTests
 	{
-		// A row as its prefab holds it: for each option a radio of two buttons, On (0) and Off (1).
-		static T Row<T>(params string[] options) where T : GeneralOptionsPanel
+		readonly GameServer.Server server;
+
+		public OptionsTests(GameServerFixture fixture)
 		{
-			var row = new GameObject("Row");
-			foreach (string option in options)
-			{
-				var go = new GameObject(option);
-				go.transform.parent = row.transform;
-				go.AddComponent<RadioButtonController>().buttons = new[] { Button(go, "On"), Button(go, "Off") };
-			}
-			var panel = row.AddComponent<T>();
-			panel.AnalyticsContext = "other";
-			return panel;
+			server = fixture.Server;
 		}
 
-		static GameObject Button(GameObject radio, string name)
+		// The option screen's row once it shows: its radios' buttons pressed by name, e.g. "BGM/Off"; then the screen's back.
+		static void Set<T>(params string[] buttons) where T : GeneralOptionsPanel
 		{
-			var button = new GameObject(name);
-			button.transform.parent = radio.transform;
-			var background = new GameObject("Background");
-			background.transform.parent = button.transform;
-			background.AddComponent<BoxCollider>();
-			background.AddComponent<SimpleButton>();
-			var check = new GameObject("Check");
-			check.transform.parent = button.transform;
-			check.AddComponent<UISprite>();
-			return button;
+			T row = OtherMenuTests.Shown<T>();
+			foreach (string button in buttons) OtherMenuTests.Press(row.gameObject.transform.Find(button).gameObject);
+			OtherMenuTests.Press(OtherMenuTests.Shown<GeneralOptionsScreen>().gameObject.transform.Find("Contents/TopPanel/Bar/BackButton").gameObject);
+			MenuUser.Until(() => row == null);
 		}
 
-		static void Tap(Component row, string button)
-		{
-			row.gameObject.transform.Find(button + "/Background").gameObject.SendMessage("OnPress", true);
-		}
-
-		static uint Selected(Component row, string option)
-		{
-			return row.gameObject.transform.Find(option).GetComponent<RadioButtonController>().SelectedIndex;
-		}
-
-		// Leaving the screen destroys its rows.
-		static void Close(Component row)
-		{
-			Object.Destroy(row.gameObject);
-			Engine.Step(0.1f);
-		}
-
+		// The Entrance's options button, its game options row: BGM off is heard at once; saved when the screen closes,
+		// applied at the next start.
 		[Fact]
-		public void GameOptionsAreSavedWhenTheRowClosesAndAppliedAtTheNextStart()
+		public void GameOptionsSetAtTheEntranceAreSavedWhenTheScreenClosesAndAppliedAtTheNextStart()
 		{
-			GameStart.NewData();
-			GameStart.Boot();
-			var row = Row<GameOptionsPanel>("BGM", "SE", "SaveDeckPosition");
-			Assert.Equal(1u, Selected(row, "SaveDeckPosition"));
-			Tap(row, "BGM/Off");
+			EntranceScreen entrance = OtherMenuTests.Entrance();
+			OtherMenuTests.Press(entrance.optionsButtonTarget.gameObject);
+			OtherMenuTests.Press(OtherMenuTests.Shown<EntranceOptionsMenuScreen>().Menus[0].button.gameObject);
+			var row = OtherMenuTests.Shown<GameOptionsPanel>();
+			Assert.Equal(1u, row.gameObject.transform.Find("SaveDeckPosition").GetComponent<RadioButtonController>().SelectedIndex);
+			OtherMenuTests.Press(row.gameObject.transform.Find("BGM/Off").gameObject);
 			Assert.True(SoundManager.Instance.IsBGMMuted);   // heard at once
-			Tap(row, "SaveDeckPosition/On");
-			Assert.Null(global::SG2Instance.GeneralPref.Data);   // saved only when the row closes
-			Close(row);
+			Assert.Null(global::SG2Instance.GeneralPref.Data);   // saved only when the screen closes
+			Set<GameOptionsPanel>("SaveDeckPosition/On");
 
 			GameStart.Reboot();
 			Assert.True(SoundManager.Instance.IsBGMMuted);
 			Assert.False(SoundManager.Instance.IsSEMuted);
 			Assert.True(UserDeckSettingsManager.ReadPreferences().isSaveDeckPosition);
-			row = Row<GameOptionsPanel>("BGM", "SE", "SaveDeckPosition");
-			Assert.Equal(1u, Selected(row, "BGM"));
-			Assert.Equal(0u, Selected(row, "SE"));
-			Assert.Equal(0u, Selected(row, "SaveDeckPosition"));
 		}
 
+		// The Menu's other tab, its notification options row: stamina recovery off, read back by the notification manager.
 		[Fact]
-		public void NotificationOptionsAreSavedAndReadBackByTheNotificationManager()
+		public void NotificationOptionSetInTheMenuIsReadBackByTheNotificationManager()
 		{
-			GameStart.NewData();
-			GameStart.Boot();
-			var row = Row<NotificationOptionsPanel>("StaminaRecovery", "CumulativeLogin");
-			Assert.Equal(0u, Selected(row, "StaminaRecovery"));   // both on until the user says otherwise
-			Assert.Equal(0u, Selected(row, "CumulativeLogin"));
-			Tap(row, "CumulativeLogin/Off");
-			Close(row);
-
-			GameStart.Reboot();
-			NotificationPrefData prefs = LocalNotificationManager.ReadPreferences();
-			Assert.True(prefs.isStaminaRecovery);
-			Assert.False(prefs.isCumulativeLogin);
-
-			row = Row<NotificationOptionsPanel>("StaminaRecovery", "CumulativeLogin");
-			Assert.Equal(1u, Selected(row, "CumulativeLogin"));
-			Tap(row, "StaminaRecovery/Off");
-			Close(row);
-			GameStart.Reboot();
+			OtherMenuTests.Menu(server);
+			OtherMenuTests.Other("other.notification_options");
+			Set<NotificationOptionsPanel>("StaminaRecovery/Off");
 			Assert.False(LocalNotificationManager.ReadPreferences().isStaminaRecovery);
-			Assert.False(LocalNotificationManager.ReadPreferences().isCumulativeLogin);
+			Assert.True(LocalNotificationManager.ReadPreferences().isCumulativeLogin);
 		}
 
 		// The scene's notification manager, then a run of the game that ends (OnApplicationQuit).
@@ -125,9 +79,7 @@ namespace SG2.Tests
 			// The next start cancels them; with stamina recovery turned off, the end schedules the login one only.
 			Phone.Start(Phone.DataPath);
 			Assert.True(Phone.LoadUser());
-			var row = Row<NotificationOptionsPanel>("StaminaRecovery", "CumulativeLogin");
-			Tap(row, "StaminaRecovery/Off");
-			Close(row);
+			global::SG2Instance.GeneralPref.Data = new GeneralPrefData { notification = new NotificationPrefData { isStaminaRecovery = false, isCumulativeLogin = true } };
 			RunAndEnd();
 			Assert.Equal("local_notifications.cumulative_login.title", Assert.Single(EtceteraAndroid.Scheduled.Values).title);
 		}

@@ -69,6 +69,17 @@ namespace SG2.Tests
 			return MenuController.Instance;
 		}
 
+		// The Player's Entrance on a fresh folder, once its options and login buttons show.
+		internal static EntranceScreen Entrance()
+		{
+			GameStart.NewData();
+			Player.Scenes.Register();
+			Engine.LoadScene("Entrance");
+			EntranceScreen entrance = Shown<EntranceScreen>();
+			MenuUser.Until(() => entrance.loginButtonTarget.GetComponentInChildren<SimpleButton>() != null);
+			return entrance;
+		}
+
 		// The screen or popup of type T once it shows and takes touches.
 		internal static T Shown<T>() where T : MonoBehaviour
 		{
