@@ -78,23 +78,30 @@ namespace SG2.Tests
 			Assert.False(Has(SG2Instance.User.Data.friends, firstRegistry.userId));
 		}
 
+		// The other tab's invite row (its screen once the banner and detail are downloaded): the row's input button, the
+		// other user's code typed into the popup's field (as the other user's screen shows it) and OK give the reward mail;
+		// the same code sent again is refused.
 		[Fact]
-		public void InviteCodeGivesTheRewardMailOnce()
+		public void InviteCodeTypedInTheMenuGivesTheRewardMailOnce()
 		{
-			Phone.Start();
-			Phone.Register();
+			QuestPlayTests.Boot();
+			QuestPlayTests.Register();
 			string inviteId = SG2Instance.User.Data.registry.inviteId;
-			Phone.Start();
-			Phone.Register();
+			OtherMenuTests.Menu(server);
 			int mails = SG2Instance.User.Data.serviceMails.Count;
 
-			// InviteUsersCodeInputScreen.CheckCode
-			var invite = new UserInviteRequest { inviteId = inviteId };
-			Assert.Null(Phone.Execute(new UserInviteAPI(invite), "invite_input"));
-			Assert.Equal(mails + 1, SG2Instance.User.Data.serviceMails.Count);
-			Assert.False(SG2Instance.User.Data.isInviteInputAvailable);
-			Assert.Equal("already_executed", Phone.Execute(new UserInviteAPI(invite), "invite_input").Code);
-			Assert.Equal(mails + 1, SG2Instance.User.Data.serviceMails.Count);
+			OtherMenuTests.Other("other.invite_user");
+			foreach (string answer in new[] { "user_invite.invite_success", "communications_failed" })
+			{
+				OtherMenuTests.Press(OtherMenuTests.Shown<InviteUsersRowContents>().gameObject.transform.Find("SearchButton").gameObject);
+				InviteUsersCodeInputRowContents input = OtherMenuTests.Shown<InviteUsersCodeInputRowContents>();
+				OtherMenuTests.Type(input, FormatString.SeparateInviteIdBySpace(inviteId));
+				OtherMenuTests.Press(input.rightButton);
+				Phone.Wait(() => Phone.Message() == "popup.main." + answer);
+				Assert.Equal(mails + 1, SG2Instance.User.Data.serviceMails.Count);
+				Assert.False(SG2Instance.User.Data.isInviteInputAvailable);
+				OtherMenuTests.Press(((SimpleMessagePopup)ScreenController.Instance.TopPopup).middleButton);
+			}
 		}
 	}
 }

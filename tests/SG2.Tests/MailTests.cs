@@ -99,47 +99,27 @@ namespace SG2.Tests
 			return mails == null ? new HashSet<string>() : new HashSet<string>(mails.Keys);
 		}
 
-		// SerialCodeInputContent with its row as the prefab holds it (the field, placeholder, guard, cancel and OK): the code is
-		// typed into the field a character at a time, as NGUI sends each (its validator keeps digits, up to 12), then OK sent.
-		// Gives the key of the message the screen answers with.
+		// The serial code screen of the Player's Menu (the other tab's row, opened once its banner is downloaded): its row's
+		// input button, the code typed into the input popup's field as the keyboard sends it (its validator keeps digits, up
+		// to 12), then OK. Gives the key of the message the screen answers with; its OK closes it and goes back.
 		static string TypedSerialCode(string typed)
 		{
-			var prefabs = new UnityEngine.GameObject("Prefabs");
-			prefabs.SetActive(false);
-			UnityEngine.GameObject row = Phone.Child(prefabs, "SerialCodeRow");
-			Phone.Child(row, "Panel").AddComponent<UIPanelAlphaEx>();
-			Phone.Child(row, "Foreground").AddComponent<UIFormattedSysInput>().maxChars = 12;
-			Phone.Child(row, "Placeholder");
-			Phone.Button(row, "Guard/Background");
-			var contents = row.AddComponent<SerialCodeInputContentRow>();
-			contents.fadeInTime = contents.fadeOutTime = 0f;
-			contents.leftButton = Phone.Button(row, "Left/Background").gameObject;
-			contents.rightButton = Phone.Button(row, "Right/Background").gameObject;
-			UnityEngine.GameObject screen = Phone.Child(prefabs, "SerialCode");
-			screen.AddComponent<SerialCodeInputContent>().codeInputPrefab = row;
-			// The answer's popup, from the scene's message-with-detail prefab.
-			ScreenController.Instance.simpleMessageWithDetailPrefab = Player.Scenes.DetailPopup(prefabs.transform);
-
-			SimpleScreen shown = SimpleScreen.Instantiate(screen, new UnityEngine.GameObject("Main").transform);
-			UIFormattedSysInput field = shown.GetComponentInChildren<UIFormattedSysInput>();
-			foreach (char c in typed) field.SendMessage("OnInput", c.ToString());
-			SimpleButton ok = shown.GetComponentInChildren<SerialCodeInputContentRow>().rightButton.GetComponent<SimpleButton>();
-			ok.OnPressDelegate(false, ok);
+			if (UnityEngine.Object.FindObjectOfType(typeof(SerialCodeContent)) == null) OtherMenuTests.Other("other.serial_code");
+			OtherMenuTests.Press(OtherMenuTests.Shown<SerialCodeContentRow>().gameObject.transform.Find("Button").gameObject);
+			SerialCodeInputContentRow input = OtherMenuTests.Shown<SerialCodeInputContentRow>();
+			OtherMenuTests.Type(input, typed);
+			OtherMenuTests.Press(input.rightButton);
 			Phone.Wait(() => ScreenController.Instance.TopPopup is SimpleMessageWithDetailPopup);
 			string message = Phone.Message();
-			// Its OK closes it and goes back.
-			var popup = (SimpleMessagePopup)ScreenController.Instance.TopPopup;
-			SimpleButton close = popup.middleButton.GetComponentInChildren<SimpleButton>();
-			close.OnPressDelegate(false, close);
-			Phone.Wait(() => ScreenController.Instance.TopPopup == null);
+			OtherMenuTests.Press(((SimpleMessagePopup)ScreenController.Instance.TopPopup).middleButton);
+			Phone.Wait(() => ScreenController.Instance.TopPopup == null && UnityEngine.Object.FindObjectOfType(typeof(SerialCodeInputContent)) == null);
 			return message;
 		}
 
 		[Fact]
 		public void SerialCodeMailIsOpenedForItsRewardAndRemoved()
 		{
-			Phone.Start();
-			Phone.Register("Hero");
+			OtherMenuTests.Menu(server);
 
 			// SerialCodeInputContent.CheckSerialCode: a code of 12, typed as the code is handed out (in groups of four); an
 			// unknown one is refused, a second input is a duplicate.
