@@ -23,7 +23,8 @@ namespace SG2.Tests
 		}
 	}
 
-	// Job 22: the review request after a first clear, the support FAQ with its mail to support, the serial code screen.
+	// Job 22: the review request after a first clear; the help and the support FAQ (with its mail to support) through the
+	// Player's Menu. Menu, Entrance, Other, Shown, Type, Press and Log serve the other classes' tests through the Player.
 	[Collection("GameServer")]
 	public class OtherMenuTests
 	{
