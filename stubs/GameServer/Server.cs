@@ -40,6 +40,7 @@ namespace GameServer
 		public TextWriter Log;
 		public readonly Master Master;
 		public readonly Api Api;
+		public readonly Rooms Rooms = new Rooms();
 		public int Port { get; private set; }
 
 		TcpListener listener;
@@ -138,6 +139,7 @@ namespace GameServer
 		{
 			if (host == ApiHost && method == "POST" && path.StartsWith("/api/"))
 				return Api.Call(path.Substring("/api/".Length), Header(headers, AuthHeader), body);
+			if (host == Rooms.Host && method == "POST") return Rooms.Call(path, body);
 			if (host == ApiHost && path == "/assets/" + Master.Data.version)
 				return new Answer(200, Master.Pack);
 			// ScreenController reads these: anything but "true" means neither in review nor beta.

@@ -1,8 +1,11 @@
-// Stand-in for Photon: PhotonNetwork, with the game server in this process. Rooms live here; each
-// request is answered a frame later on the engine loop, and the answer is called by name on every
-// live MonoBehaviour, as Photon does. Only this process's player is ever in a room.
+// Stand-in for Photon: PhotonNetwork. The rooms live in the game server stand-in (its Rooms, reached through Link),
+// so players in two processes meet. What the server sends back is taken on the engine loop, and each answer is called
+// by name on every live MonoBehaviour, as Photon does. Offline mode stays in this process: a room for this player
+// alone, answered a frame later, and nothing sent.
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
 using ExitGames.Client.Photon;
 using UnityEngine;
 
@@ -13,19 +16,20 @@ public class ServerSettings
 
 public class NetworkingPeer
 {
-	public string ServerAddress { get { return PhotonNetwork.connected ? "in-process" : string.Empty; } }
+	public string ServerAddress { get { return PhotonNetwork.connected && !PhotonNetwork.offlineMode ? Link.Host : string.Empty; } }
 }
 
 public static class PhotonNetwork
 {
-	static readonly List<Room> rooms = new List<Room>();
 	static readonly List<KeyValuePair<int, Action>> answers = new List<KeyValuePair<int, Action>>();
-	static readonly PhotonPlayer local = new PhotonPlayer();
+	static readonly PhotonPlayer local = new PhotonPlayer(0, string.Empty, new Hashtable());
 	static readonly ServerSettings settings = new ServerSettings();
 	static readonly NetworkingPeer peer = new NetworkingPeer();
-	static PeerState state = PeerState.PeerCreated;
+	static PeerState state = PeerState.PeerCreated, before;
 	static bool offline;
 	static Room joined;
+	static Link link, closing;
+	static RoomInfo[] listing = new RoomInfo[0];
 	static PhotonRunner runner;
 
 	public static PhotonLogLevel logLevel;
@@ -52,7 +56,11 @@ public static class PhotonNetwork
 
 	public static PeerState connectionStateDetailed
 	{
-		get { return offline ? (joined != null ? PeerState.Joined : PeerState.ConnectedToMaster) : state; }
+		get
+		{
+			if (link != null || closing != null) Runner();
+			return offline ? (joined != null ? PeerState.Joined : PeerState.ConnectedToMaster) : state;
+		}
 	}
 
 	// Offline, rooms are made for this player alone and nothing is sent.
@@ -81,16 +89,8 @@ public static class PhotonNetwork
 			return false;
 		}
 		state = PeerState.Connecting;
-		Later(() =>
-		{
-			state = PeerState.ConnectedToMaster;
-			Send("OnConnectedToPhoton", null);
-			Later(() =>
-			{
-				state = PeerState.JoinedLobby;
-				Send("OnJoinedLobby", null);
-			});
-		});
+		link = new Link();
+		Runner();
 		return true;
 	}
 
@@ -98,73 +98,67 @@ public static class PhotonNetwork
 	{
 		if (!offline && (state == PeerState.PeerCreated || state == PeerState.Disconnecting)) return;
 		answers.Clear();
-		offline = false;
 		state = PeerState.Disconnecting;
-		Later(() =>
+		if (offline)
 		{
-			if (joined != null) Exit();
-			state = PeerState.PeerCreated;
-			Send("OnDisconnectedFromPhoton", null);
-		});
+			offline = false;
+			Later(() =>
+			{
+				joined = null;
+				state = PeerState.PeerCreated;
+				Send("OnDisconnectedFromPhoton", null);
+			});
+			return;
+		}
+		closing = link;
+		link = null;
+		closing.Close();
+		Runner();
 	}
 
 	public static bool LeaveLobby()
 	{
 		if (offline || state != PeerState.JoinedLobby) return false;
-		Later(() =>
-		{
-			state = PeerState.ConnectedToMaster;
-			Send("OnLeftLobby", null);
-		});
+		link.Post("leave-lobby", new JsonObject());
 		return true;
 	}
 
 	public static RoomInfo[] GetRoomList()
 	{
-		var list = new List<RoomInfo>();
-		if (!offline && state == PeerState.JoinedLobby)
-			foreach (Room r in rooms)
-				if (r.visible) list.Add(r.Listing());
-		return list.ToArray();
+		return !offline && state == PeerState.JoinedLobby ? (RoomInfo[])listing.Clone() : new RoomInfo[0];
 	}
 
 	public static bool CreateRoom(string roomName, RoomOptions roomOptions, object typedLobby)
 	{
-		return Request("CreateRoom", () =>
+		RoomOptions options = roomOptions ?? new RoomOptions();
+		string name = roomName ?? Guid.NewGuid().ToString();
+		return Request("CreateRoom", "create", new JsonObject
 		{
-			string name = roomName ?? Guid.NewGuid().ToString();
-			if (!offline && rooms.Exists(r => r.name == name)) return Failed("OnPhotonCreateRoomFailed", 32766, "A game with the specified id already exist.");
-			Enter(new Room(name, roomOptions ?? new RoomOptions()));
+			["name"] = name, ["max"] = options.maxPlayers, ["open"] = options.isOpen, ["visible"] = options.isVisible,
+			["props"] = Wire.Write(options.customRoomProperties), ["lobbyKeys"] = Strings(options.customRoomPropertiesForLobby)
+		}, () =>
+		{
+			Enter(new Room(name, options.maxPlayers, options.isOpen, options.isVisible, options.customRoomProperties));
 			Send("OnCreatedRoom", null);
 			Send("OnJoinedRoom", null);
-			return true;
 		});
 	}
 
 	public static bool JoinRoom(string roomName)
 	{
-		return Request("JoinRoom", () =>
+		return Request("JoinRoom", "join", new JsonObject { ["name"] = roomName }, () =>
 		{
-			Room room = offline ? new Room(roomName, new RoomOptions()) : rooms.Find(r => r.name == roomName);
-			if (room == null) return Failed("OnPhotonJoinRoomFailed", 32758, "Game does not exist");
-			if (!room.open) return Failed("OnPhotonJoinRoomFailed", 32764, "Game closed");
-			if (room.IsFull) return Failed("OnPhotonJoinRoomFailed", 32765, "Game full");
-			Enter(room);
+			Enter(new Room(roomName, 0, true, true, null));
 			Send("OnJoinedRoom", null);
-			return true;
 		});
 	}
 
 	public static bool JoinRandomRoom(Hashtable expectedCustomRoomProperties, int expectedMaxPlayers)
 	{
-		return Request("JoinRandomRoom", () =>
+		return Request("JoinRandomRoom", "random", new JsonObject { ["expected"] = Wire.Write(expectedCustomRoomProperties), ["max"] = expectedMaxPlayers }, () =>
 		{
-			Room room = offline ? new Room(Guid.NewGuid().ToString(), new RoomOptions()) : rooms.Find(r => r.open && r.visible && !r.IsFull
-				&& (expectedMaxPlayers == 0 || r.maxPlayers == expectedMaxPlayers) && Matches(r, expectedCustomRoomProperties));
-			if (room == null) return Failed("OnPhotonRandomJoinFailed", 32760, "No match found");
-			Enter(room);
+			Enter(new Room(Guid.NewGuid().ToString(), 0, true, true, null));
 			Send("OnJoinedRoom", null);
-			return true;
 		});
 	}
 
@@ -175,18 +169,17 @@ public static class PhotonNetwork
 			Debug.LogWarning("PhotonNetwork.room is null. You don't have to call LeaveRoom() when you're not in one.");
 			return false;
 		}
-		if (!offline) state = PeerState.Leaving;
+		if (!offline)
+		{
+			if (link == null) return false;
+			state = PeerState.Leaving;
+			link.Post("leave", new JsonObject());
+			return true;
+		}
 		Later(() =>
 		{
-			Exit();
+			joined = null;
 			Send("OnLeftRoom", null);
-			if (offline) return;
-			state = PeerState.ConnectedToMaster;
-			Later(() =>
-			{
-				state = PeerState.JoinedLobby;
-				Send("OnJoinedLobby", null);
-			});
 		});
 		return true;
 	}
@@ -194,81 +187,198 @@ public static class PhotonNetwork
 	// The master client asks the server to drop a player from the room.
 	public static bool CloseConnection(PhotonPlayer kickPlayer)
 	{
-		if (!isMasterClient || joined == null || !joined.players.Contains(kickPlayer))
+		if (!isMasterClient || joined == null || !joined.players.Contains(kickPlayer) || (!offline && link == null))
 		{
 			Debug.LogError("CloseConnection: only the master client can kick a player of its room.");
 			return false;
 		}
-		if (kickPlayer == local) Disconnect();
+		if (offline) Disconnect();
+		else link.Post("close", new JsonObject { ["target"] = kickPlayer.actor });
 		return true;
 	}
 
+	// Sets the changes here at once; in a room they go to the server, which tells every player.
 	internal static void SetProperties(object owner, Hashtable properties, Hashtable propertiesToSet)
 	{
 		Hashtable changes = propertiesToSet.Copy();
 		properties.Merge(changes);
-		if (joined == null || offline) return;
-		if (owner == joined) Later(() => Send("OnPhotonCustomRoomPropertiesChanged", changes));
-		else if (joined.players.Contains(owner as PhotonPlayer)) Later(() => Send("OnPhotonPlayerPropertiesChanged", new object[] { owner, changes }));
+		if (joined == null || offline || link == null) return;
+		PhotonPlayer p = owner as PhotonPlayer;
+		if (owner == joined || joined.players.Contains(p))
+			link.Post("props", new JsonObject { ["target"] = p != null ? p.actor : 0, ["changes"] = Wire.Write(changes) });
 	}
 
-	static bool Request(string operation, Func<bool> answer)
+	internal static void RoomChanged(Room changed)
+	{
+		if (changed == joined && !offline && link != null)
+			link.Post("room", new JsonObject { ["open"] = changed.open, ["visible"] = changed.visible });
+	}
+
+	internal static void SendRpc(string view, string method, object[] parameters)
+	{
+		var args = new JsonArray();
+		foreach (object p in parameters) args.Add(Wire.Write(p));
+		if (!offline && link != null && joined != null)
+			link.Post("rpc", new JsonObject { ["view"] = view, ["method"] = method, ["args"] = args });
+	}
+
+	static bool Request(string operation, string path, JsonObject body, Action offlineAnswer)
 	{
 		if (!offline && state != PeerState.JoinedLobby && state != PeerState.ConnectedToMaster)
 		{
 			Debug.LogError(operation + " failed. Client is not on the master server or not yet ready. Current state: " + state);
 			return false;
 		}
-		PeerState before = state;
-		if (!offline) state = PeerState.Joining;
-		Later(() =>
+		if (offline)
 		{
-			if (!answer() && !offline) state = before;
-		});
-		return true;
-	}
-
-	static bool Failed(string callback, short code, string message)
-	{
-		Send(callback, new object[] { code, message });
-		return false;
-	}
-
-	static bool Matches(Room room, Hashtable expected)
-	{
-		if (expected == null) return true;
-		foreach (KeyValuePair<object, object> pair in expected)
-			if (Array.IndexOf(room.lobbyKeys, pair.Key as string) < 0 || !Equals(room.customProperties[pair.Key], pair.Value)) return false;
+			Later(offlineAnswer);
+			return true;
+		}
+		before = state;
+		state = PeerState.Joining;
+		body["player"] = local.name;
+		body["playerProps"] = Wire.Write(local.customProperties);
+		link.Post(path, body);
 		return true;
 	}
 
 	static void Enter(Room room)
 	{
-		if (!offline && !rooms.Contains(room)) rooms.Add(room);
 		room.players.Add(local);
-		if (room.master == null) room.master = local;
+		room.master = local;
 		joined = room;
-		if (!offline) state = PeerState.Joined;
 	}
 
-	static void Exit()
+	// What the server sent, in order, on the engine loop.
+	static void Take(JsonObject e)
 	{
-		Room room = joined;
+		string name = (string)e["event"];
+		if (joined == null && Array.IndexOf(new[] { "enter", "exit", "props", "room", "rpc" }, name) >= 0) return;
+		switch (name)
+		{
+			case "connected":
+				local.actor = (int)e["detail"];
+				state = PeerState.ConnectedToMaster;
+				Send("OnConnectedToPhoton", null);
+				break;
+			case "connect-failed":
+				Debug.LogWarning("Connect failed: " + (string)e["detail"]);
+				link = null;
+				state = PeerState.PeerCreated;
+				Send("OnFailedToConnectToPhoton", DisconnectCause.ExceptionOnConnect);
+				break;
+			case "lobby":
+				state = PeerState.JoinedLobby;
+				Send("OnJoinedLobby", null);
+				break;
+			case "left-lobby":
+				state = PeerState.ConnectedToMaster;
+				Send("OnLeftLobby", null);
+				break;
+			case "rooms":
+				listing = Array.ConvertAll(e["rooms"].AsArray().ToArray(), r => new RoomInfo((string)r["name"], (int)r["count"], (int)r["max"], Wire.Table(r["props"])));
+				break;
+			case "joined":
+				joined = new Room((string)e["name"], (int)e["max"], (bool)e["open"], (bool)e["visible"], Wire.Table(e["props"]));
+				foreach (JsonNode p in e["players"].AsArray())
+					joined.players.Add((int)p["actor"] == local.actor ? local : new PhotonPlayer((int)p["actor"], (string)p["name"], Wire.Table(p["props"])));
+				joined.master = Player((int)e["master"]);
+				state = PeerState.Joined;
+				if ((bool)e["created"]) Send("OnCreatedRoom", null);
+				Send("OnJoinedRoom", null);
+				break;
+			case "failed":
+				state = before;
+				Send((string)e["callback"], new object[] { (short)(int)e["code"], (string)e["message"] });
+				break;
+			case "left":
+				joined = null;
+				state = PeerState.ConnectedToMaster;
+				Send("OnLeftRoom", null);
+				break;
+			case "enter":
+			{
+				JsonNode p = e["player"];
+				var other = new PhotonPlayer((int)p["actor"], (string)p["name"], Wire.Table(p["props"]));
+				joined.players.Add(other);
+				Send("OnPhotonPlayerConnected", other);
+				break;
+			}
+			case "exit":
+			{
+				PhotonPlayer gone = Player((int)e["actor"]), master = joined.master;
+				joined.players.Remove(gone);
+				joined.master = Player((int)e["master"]);
+				Send("OnPhotonPlayerDisconnected", gone);
+				if (joined != null && joined.master != master) Send("OnMasterClientSwitched", joined.master);
+				break;
+			}
+			case "props":
+			{
+				Hashtable changes = Wire.Table(e["changes"]);
+				int target = (int)e["target"];
+				PhotonPlayer owner = target == 0 ? null : Player(target);
+				if (target != 0 && owner == null) break;
+				if ((int)e["from"] != local.actor) (target == 0 ? joined.customProperties : owner.customProperties).Merge(changes);
+				if (target == 0) Send("OnPhotonCustomRoomPropertiesChanged", changes);
+				else Send("OnPhotonPlayerPropertiesChanged", new object[] { owner, changes });
+				break;
+			}
+			case "room":
+				joined.Settings((bool)e["open"], (bool)e["visible"]);
+				break;
+			case "rpc":
+				PhotonView.Call((string)e["view"], (string)e["method"], Array.ConvertAll(e["args"].AsArray().ToArray(), Wire.Read));
+				break;
+			case "closed":
+				Lost(DisconnectCause.DisconnectByServer);
+				break;
+			case "lost":
+				Debug.LogWarning("Connection lost: " + (string)e["detail"]);
+				Lost(DisconnectCause.TimeoutDisconnect);
+				break;
+			case "disconnected":
+				closing = null;
+				joined = null;
+				state = PeerState.PeerCreated;
+				Send("OnDisconnectedFromPhoton", null);
+				break;
+		}
+	}
+
+	static void Lost(DisconnectCause cause)
+	{
+		link = null;
 		joined = null;
-		room.players.Remove(local);
-		if (room.master == local) room.master = room.players.Count > 0 ? room.players[0] : null;
-		if (room.players.Count == 0) rooms.Remove(room);
+		state = PeerState.PeerCreated;
+		Send("OnConnectionFail", cause);
+		Send("OnDisconnectedFromPhoton", null);
+	}
+
+	static PhotonPlayer Player(int actor)
+	{
+		return joined != null ? joined.players.Find(p => p.actor == actor) : null;
+	}
+
+	static JsonArray Strings(string[] values)
+	{
+		var a = new JsonArray();
+		foreach (string v in values ?? new string[0]) a.Add(v);
+		return a;
+	}
+
+	static void Runner()
+	{
+		if (runner != null) return;
+		var go = new GameObject("PhotonMono");
+		UnityEngine.Object.DontDestroyOnLoad(go);
+		runner = go.AddComponent<PhotonRunner>();
 	}
 
 	// Runs the answer on a later frame than the request.
 	static void Later(Action answer)
 	{
-		if (runner == null)
-		{
-			var go = new GameObject("PhotonMono");
-			UnityEngine.Object.DontDestroyOnLoad(go);
-			runner = go.AddComponent<PhotonRunner>();
-		}
+		Runner();
 		answers.Add(new KeyValuePair<int, Action>(Time.frameCount, answer));
 	}
 
@@ -276,16 +386,23 @@ public static class PhotonNetwork
 	{
 		List<KeyValuePair<int, Action>> due = answers.FindAll(a => a.Key < Time.frameCount);
 		answers.RemoveAll(a => a.Key < Time.frameCount);
-		foreach (KeyValuePair<int, Action> a in due)
+		foreach (KeyValuePair<int, Action> a in due) Guard(a.Value);
+		JsonObject e;
+		// A closing connection gives only its end; the rest of what it had is dropped.
+		while (closing != null && closing.Inbox.TryDequeue(out e))
+			if ((string)e["event"] == "disconnected") Guard(() => Take(e));
+		for (Link l = link; l != null && l == link && l.Inbox.TryDequeue(out e);) Guard(() => Take(e));
+	}
+
+	static void Guard(Action action)
+	{
+		try
 		{
-			try
-			{
-				a.Value();
-			}
-			catch (Exception e)
-			{
-				Debug.LogException(e);
-			}
+			action();
+		}
+		catch (Exception x)
+		{
+			Debug.LogException(x);
 		}
 	}
 

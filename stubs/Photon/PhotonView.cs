@@ -1,5 +1,7 @@
-// Stand-in for Photon: PhotonView, the RPC attribute and Photon.MonoBehaviour. An RPC is called
-// on the [RPC] methods of the MonoBehaviours beside the views of that id in this process.
+// Stand-in for Photon: PhotonView, the RPC attribute and Photon.MonoBehaviour. A view is known by its place in the
+// scene (the names from its root), the same in each player's process, as a scene view's id is. An RPC is called on
+// the [RPC] methods of the MonoBehaviours beside the views of that place: here at once for All, and in the other
+// players' processes, through the server, in the order sent.
 using System;
 using System.Reflection;
 using UnityEngine;
@@ -18,12 +20,8 @@ public class RPCAttribute : Attribute
 
 public class PhotonView : Photon.MonoBehaviour
 {
-	static int lastViewID;
-	internal int viewID = ++lastViewID;
-
 	public static PhotonView Get(Component component) { return component.GetComponent<PhotonView>(); }
 
-	// All runs the method here at once; Others would reach only players in other processes.
 	public void RPC(string methodName, PhotonTargets target, params object[] parameters)
 	{
 		if (!PhotonNetwork.offlineMode && PhotonNetwork.room == null)
@@ -31,12 +29,18 @@ public class PhotonView : Photon.MonoBehaviour
 			Debug.LogWarning("Cannot send RPC " + methodName + " outside a room.");
 			return;
 		}
-		if (target == PhotonTargets.Others) return;
+		string place = Place(transform);
+		PhotonNetwork.SendRpc(place, methodName, parameters);
+		if (target == PhotonTargets.All) Call(place, methodName, parameters);
+	}
+
+	internal static void Call(string place, string methodName, object[] parameters)
+	{
 		int called = 0;
 		foreach (UnityEngine.Object o in FindObjectsOfType(typeof(PhotonView)))
 		{
 			PhotonView view = (PhotonView)o;
-			if (view.viewID != viewID) continue;
+			if (Place(view.transform) != place) continue;
 			foreach (UnityEngine.MonoBehaviour mb in view.GetComponents<UnityEngine.MonoBehaviour>())
 			{
 				MethodInfo m = Find(mb.GetType(), methodName, parameters.Length);
@@ -52,7 +56,12 @@ public class PhotonView : Photon.MonoBehaviour
 				}
 			}
 		}
-		if (called == 0) Debug.LogError("PhotonView " + viewID + " has no method \"" + methodName + "\" marked with the [RPC] attribute.");
+		if (called == 0) Debug.LogError("PhotonView " + place + " has no method \"" + methodName + "\" marked with the [RPC] attribute.");
+	}
+
+	static string Place(Transform t)
+	{
+		return t.parent == null ? t.name : Place(t.parent) + "/" + t.name;
 	}
 
 	static MethodInfo Find(Type type, string name, int argumentCount)

@@ -4,9 +4,15 @@ using System.Collections.Generic;
 
 public class PhotonPlayer
 {
-	readonly Hashtable properties = new Hashtable();
+	readonly Hashtable properties;
+	internal int actor;
 
-	internal PhotonPlayer() { name = string.Empty; }
+	internal PhotonPlayer(int actor, string name, Hashtable properties)
+	{
+		this.actor = actor;
+		this.name = name ?? string.Empty;
+		this.properties = properties;
+	}
 
 	public string name { get; internal set; }
 	public Hashtable customProperties { get { return properties; } }
@@ -34,35 +40,47 @@ public class RoomInfo
 	public Hashtable customProperties { get { return properties; } }
 }
 
+// The room this player is in; its open and visible flags go to the server when the game sets them.
 public class Room : RoomInfo
 {
 	internal readonly List<PhotonPlayer> players = new List<PhotonPlayer>();
-	internal readonly string[] lobbyKeys;
 	internal PhotonPlayer master;
+	bool isOpen, isVisible;
 
-	internal Room(string name, RoomOptions options)
-		: base(name, 0, options.maxPlayers, options.customRoomProperties != null ? options.customRoomProperties.Copy() : new Hashtable())
+	internal Room(string name, int maxPlayers, bool open, bool visible, Hashtable properties)
+		: base(name, 0, maxPlayers, properties != null ? properties.Copy() : new Hashtable())
 	{
-		open = options.isOpen;
-		visible = options.isVisible;
-		lobbyKeys = options.customRoomPropertiesForLobby ?? new string[0];
+		Settings(open, visible);
 	}
 
-	public bool open { get; set; }
-	public bool visible { get; set; }
-	public override int playerCount { get { return players.Count; } }
+	public bool open
+	{
+		get { return isOpen; }
+		set
+		{
+			isOpen = value;
+			PhotonNetwork.RoomChanged(this);
+		}
+	}
 
-	internal bool IsFull { get { return maxPlayers > 0 && players.Count >= maxPlayers; } }
+	public bool visible
+	{
+		get { return isVisible; }
+		set
+		{
+			isVisible = value;
+			PhotonNetwork.RoomChanged(this);
+		}
+	}
+
+	public override int playerCount { get { return players.Count; } }
 
 	public void SetCustomProperties(Hashtable propertiesToSet) { PhotonNetwork.SetProperties(this, properties, propertiesToSet); }
 
-	// What the lobby shows of this room: only the properties named for the lobby.
-	internal RoomInfo Listing()
+	internal void Settings(bool open, bool visible)
 	{
-		var shown = new Hashtable();
-		foreach (string key in lobbyKeys)
-			if (properties.ContainsKey(key)) shown[key] = properties[key];
-		return new RoomInfo(name, players.Count, maxPlayers, shown);
+		isOpen = open;
+		isVisible = visible;
 	}
 }
 
