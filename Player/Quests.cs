@@ -100,13 +100,7 @@ namespace Player
 			Transform remaining = Node(rankAndName, "RemainingTime").transform;
 			Part<UISprite>(remaining, "Icon");
 			Label(remaining, "Value");
-			foreach (string skill in new string[] { "Skill", "LeaderSkill" })
-			{
-				Transform s = Node(user, skill).transform;
-				Label(s, "Title");
-				Label(s, "Explanation");
-			}
-			Label(user.Find("LeaderSkill"), "TitleNone");
+			Skills(row.GetComponent<HelperThumbRowContents>(), user);
 			Transform friend = Node(t, "Friend").transform;
 			Label(friend, "FriendPoint");
 			Part<UISprite>(friend, "Icon");
@@ -141,18 +135,10 @@ namespace Player
 			contents.overlayPrefab = ThumbOverlay(prefabs);
 			contents.slotsPrefab = Node(prefabs, "PartySlots");
 			for (int i = 0; i < UserPartyData.SIZE; i++) Node(contents.slotsPrefab.transform, "Slot" + i);
-			PartySlider slider = Part<PartySlider>(t, "Slider");
-			slider.grid = Node(slider.gameObject.transform, "Grid").transform;
-			slider.outline = Part<UIStretchEx>(slider.gameObject.transform, "Outline");
-			slider.prevButton = Node(slider.gameObject.transform, "Prev", typeof(BoxCollider), typeof(SimpleButton), typeof(TweenPosition)).GetComponent<SimpleButton>();
-			slider.prevButtonTweenPos = slider.prevButton.GetComponent<TweenPosition>();
-			slider.nextButton = Node(slider.gameObject.transform, "Next", typeof(BoxCollider), typeof(SimpleButton), typeof(TweenPosition)).GetComponent<SimpleButton>();
-			slider.nextButtonTweenPos = slider.nextButton.GetComponent<TweenPosition>();
-			slider.pagingIconManager = Part<PagingIconManager>(slider.gameObject.transform, "Paging");
-			slider.pagingIconManager.iconPrefab = Node(prefabs, "PagingIcon", typeof(UISprite), typeof(PagingIcon));
-			contents.slider = slider;
+			contents.slider = Slider(t, prefabs);
 			screen.rowPrefab = Parts(contents);
 			screen.descriptionRowPrefab = description;
+			screen.formationPrefab = FormationScreen(prefabs, info);
 			return go;
 		}
 

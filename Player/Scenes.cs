@@ -381,7 +381,7 @@ namespace Player
 			new GameObject("RealTimeManager", typeof(RealTimeManager));
 			SingletonInstantiator instantiator = new GameObject("SingletonInstantiator").AddComponent<SingletonInstantiator>();
 			instantiator.prefabs = new GameObject[] {
-				Node(prefabs, "UIPartsCreator", typeof(UIPartsCreator)),
+				PartsCreator(prefabs),
 				Node(prefabs, "TextureResourceManager", typeof(TextureResourceManager)),
 				Node(prefabs, "AssetBundleManager", typeof(AssetBundleManager)),
 				Node(prefabs, "ResourceLoader", typeof(ResourceLoader)),

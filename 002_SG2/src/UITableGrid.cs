@@ -189,7 +189,11 @@ public class UITableGrid : MonoBehaviour
 	{
 		foreach (Cell cell in _cells) {
 			if (cell.state == CellState.Loading) {
-				return;
+				// 読み込み側が空いた (OnWillLoadCell が true) なら、キャッシュする id の無いセル (空のセル) も読み込み済み
+				if (OnWillLoadCell == null || !OnWillLoadCell()) {
+					return;
+				}
+				cell.state = CellState.Loaded;
 			}
 		}
 		foreach (Cell cell in _cells) {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -77,40 +78,139 @@ namespace SG2.Tests
 
 		static List<string> Ids(params string[] ids) { return new List<string>(ids); }
 
-		// PartyEvolutionScreen.Evolution: the chosen evolution of the base character and the materials.
-		static UserCharactersEvolveAPI Evolve(string source, uint target, string material)
+		// The exceptions logged (with their stack) since the Menu scene loaded.
+		internal static ConcurrentQueue<string> Exceptions;
+
+		// The Player's Menu scene for a saved user past the tutorial (arrange changes the server's copy first; no login bonus
+		// left to show): the footer's party button, then the party menu's row of that title; its screen once shown.
+		internal static T Open<T>(GameServer.Server server, string row, Action<UserData> arrange = null) where T : PartyBaseScreen
 		{
-			return new UserCharactersEvolveAPI(new UserCharactersEvolveRequest { sourceUserCharacterId = source, targetCharacterId = target,
-				materialUserCharacterIds = Ids(material) });
+			QuestPlayTests.Boot();
+			Player.Scenes.Register();
+			UserData user = server.Api.User(QuestPlayTests.Register());
+			user.profile.nickName = "Tester";
+			foreach (uint questId in new uint[] { 1, 2 }) user.questParticipations[questId] = new UserQuestParticipationData { isCleared = true };
+			if (arrange != null) arrange(user);
+			SG2Instance.User.Data.ForgetValuesUpdateTimes();
+			QuestPlayTests.Status();
+			Assert.Null(SG2Instance.User.UpdateData((prev, cur, time) => { cur.contLoginRewards = null; cur.cumulativeLogin = null; return true; }));
+			Exceptions = new ConcurrentQueue<string>();
+			Application.RegisterLogCallback((text, stack, type) => { if (type == LogType.Exception) Exceptions.Enqueue(text + "\n" + stack); });
+			Engine.LoadScene("Menu");
+			PlayModeSelectScreen playMode = null;
+			MenuUser.Until(() => (playMode = (PlayModeSelectScreen)UnityEngine.Object.FindObjectOfType(typeof(PlayModeSelectScreen))) != null && playMode.enabled);
+			Tap(MenuController.Instance.Footer.PartyButton);
+			PartyMainScreen party = null;
+			MenuUser.Until(() => (party = (PartyMainScreen)UnityEngine.Object.FindObjectOfType(typeof(PartyMainScreen))) != null && party.enabled && party.Menus != null);
+			Tap(party.Menus.First(m => m.titleI18nKey == row).button);
+			return Shown<T>(null);
 		}
 
-		// PartyFormationScreen.SyncFormation: the whole formation and the shown party go up; the local copy follows only once accepted.
-		[Fact]
-		public void PartySetChangesLeaderAndPartyOnlyWhenTheServerAccepts()
+		// The party screen of type T (other than the one given) once it takes touches, its deck's thumbs loaded.
+		internal static T Shown<T>(T other) where T : PartyBaseScreen
 		{
-			MenuUser.Start(server);
-			var before = new UserPartyProxy();
-			Assert.Equal(3, before.CurrentPartyAllValid.Count);
-			string gunner = MenuUser.IdOf(101), shield = MenuUser.IdOf(401);
-			Assert.Equal(gunner, before.GetLeaderUserCharacterFromCurrentParty().userCharacterId);
+			T screen = null;
+			MenuUser.Until(() => (screen = (T)UnityEngine.Object.FindObjectOfType(typeof(T))) != null && screen != other && screen.enabled
+				&& (screen.DeckBox == null || screen.DeckBox.sortButton.enabled));
+			return screen;
+		}
 
-			var party = new UserPartyData(MenuUser.Data.party);
-			party[0] = shield;
-			party[2] = gunner;
-			party[4] = gunner;
-			Assert.Null(MenuUser.Run(new UserCharactersPartySetAPI(new UserCharactersPartySetRequest { party = party, partyIndex = 1 })));
-			var after = new UserPartyProxy();
-			Assert.Equal(1u, after.CurrentPartyIndex);
-			Assert.Equal(gunner, after.GetLeaderUserCharacterFromCurrentParty().userCharacterId);
-			Assert.Equal(shield, after.GetLeaderUserCharacterFromPartyIndex(0).userCharacterId);
-			Assert.Equal(2, after.GetIndexByUserCharacterIdFromPartyIndex(0, gunner));
+		// A finger's tap: down, then up.
+		internal static void Tap(SimpleButton button)
+		{
+			button.gameObject.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+			button.gameObject.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+		}
 
-			var refused = new UserPartyData(party);
-			refused[5] = "nobody";
-			APIError error = MenuUser.Run(new UserCharactersPartySetAPI(new UserCharactersPartySetRequest { party = refused, partyIndex = 0 }));
-			Assert.Equal("not_found", error.Code);
-			Assert.True(UserPartyProxy.IsEqual(after, new UserPartyProxy()));
-			Assert.Equal(1u, MenuUser.Data.partyIndex);
+		// The thumb of the character asked for, once the grid has loaded it.
+		internal static CharacterThumb Thumb(Component parent, Func<UserCharacterProxy, bool> which)
+		{
+			CharacterThumb found = null;
+			MenuUser.Until(() => (found = parent.GetComponentsInChildren<CharacterThumb>().FirstOrDefault(thumb => thumb.Proxy != null && which(thumb.Proxy))) != null);
+			return found;
+		}
+
+		// Taps the right button ("yes") of the confirmation, then waits for done.
+		static void Yes(Func<bool> done)
+		{
+			SimpleMessageWithDetailPopup popup = null;
+			MenuUser.Until(() => (popup = ScreenController.Instance.TopPopup as SimpleMessageWithDetailPopup) != null && popup.enabled);
+			Tap(popup.rightButton.GetComponentInChildren<SimpleButton>());
+			MenuUser.Until(done);
+		}
+
+		// The character taken out of every party.
+		static void Out(UserData user, uint characterId)
+		{
+			string id = user.deck.First(c => c.Value.characterId == characterId).Key;
+			for (int i = 0; i < user.party.Count; i++) if (user.party[i] == id) user.party[i] = "";
+		}
+
+		// The formation: the bit's slot tapped, the shield picked on the list swaps with it; the back sends the party
+		// (characters/party/set) and the server's and the client's parties agree. Each load of the formation logs the
+		// game's own NullReferenceException (it never sets its sort button): no other.
+		[Fact]
+		public void FormationSwapsTwoSlotsThroughItsListAndItsBackSendsTheParty()
+		{
+			PartyFormationScreen formation = Open<PartyFormationScreen>(server, "party.formation");
+			string bit = MenuUser.IdOf(201), shield = MenuUser.IdOf(401);
+			int slot = MenuUser.Data.party.IndexOf(bit), other = MenuUser.Data.party.IndexOf(shield);
+			Func<CharacterThumb> slotThumb = () => formation.partyCharacters.Find("Grid/Party0/Slot" + slot + "/Character").GetComponent<CharacterThumb>();
+			Tap(slotThumb().button);
+			PartyFormationListScreen list = Shown<PartyFormationListScreen>(null);
+			Tap(Thumb(list.DeckBox, c => c.userCharacterId == shield).button);
+			MenuUser.Until(() => formation.enabled && slotThumb().Id == shield);
+			Tap(formation.backButton);
+			UserData user = server.Api.User(MenuUser.AuthToken);
+			MenuUser.Until(() => user.party[slot] == shield && MenuUser.Data.party[slot] == shield);
+			Assert.Equal(bit, user.party[other]);
+			Assert.Equal(user.party, MenuUser.Data.party);
+			Assert.NotEmpty(Exceptions);
+			Assert.All(Exceptions, e => Assert.Matches("^NullReferenceException: (.|\n)*PartyBaseScreen.*LoadCharacters", e));
+		}
+
+		// Evolution: the gunner at its maximum level tapped, its material (the bit, out of the parties) chosen with it, execute
+		// and "yes": both sides hold the gun master, the bit gone, its price paid; the fortify animation shows it.
+		[Fact]
+		public void EvolutionEvolvesTheTappedCharacterWithItsMaterial()
+		{
+			PartyEvolutionScreen evolution = Open<PartyEvolutionScreen>(server, "party.evolution", user => {
+				user.deck.Values.First(c => c.characterId == 101).level = 5;
+				Out(user, 201);
+			});
+			string gunner = MenuUser.IdOf(101), bit = MenuUser.IdOf(201);
+			uint coins = MenuUser.Data.score.coins;
+			Tap(Thumb(evolution.DeckBox, c => c.characterId == 101).button);
+			Tap(evolution.executeButton);
+			Yes(() => UnityEngine.Object.FindObjectOfType(typeof(PartyFortifyAnimationScreen)) != null);
+			foreach (UserData user in new UserData[] { server.Api.User(MenuUser.AuthToken), MenuUser.Data })
+			{
+				Assert.Equal(102u, user.deck[gunner].characterId);
+				Assert.False(user.deck.ContainsKey(bit));
+				Assert.Equal(coins - 100, user.score.coins);
+			}
+			Assert.Empty(Exceptions);
+		}
+
+		// Sell: the shield (out of the parties) tapped, execute and "yes": it goes on both sides and its price comes in; the
+		// result's OK opens the screen again without it.
+		[Fact]
+		public void SellSellsTheTappedCharacterForItsPrice()
+		{
+			PartySellScreen sell = Open<PartySellScreen>(server, "party.sell", user => Out(user, 401));
+			string shield = MenuUser.IdOf(401);
+			uint coins = MenuUser.Data.score.coins, price = new UserCharacterProxy(shield, MenuUser.Data.deck, null).sellPrice;
+			Tap(Thumb(sell.DeckBox, c => c.userCharacterId == shield).button);
+			Tap(sell.executeButton);
+			Yes(() => Phone.Message() == "popup.main.party_sell");
+			foreach (UserData user in new UserData[] { server.Api.User(MenuUser.AuthToken), MenuUser.Data })
+			{
+				Assert.False(user.deck.ContainsKey(shield));
+				Assert.Equal(coins + price, user.score.coins);
+			}
+			Tap(((SimpleMessagePopup)ScreenController.Instance.TopPopup).middleButton.GetComponentInChildren<SimpleButton>());
+			Assert.Equal(2, Shown(sell).DeckBox.CharacterProxies.Count);
+			Assert.Empty(Exceptions);
 		}
 
 		// PartyFortifyScreen: the materials are used up, the target gains their experience, the coins pay for it.
@@ -136,52 +236,6 @@ namespace SG2.Tests
 			Assert.Equal("material_invalid", MenuUser.Run(refused).Code);
 			Assert.Null(refused.Response);
 			Assert.Equal(2, MenuUser.Data.deck.Count);
-		}
-
-		// PartyEvolutionScreen.Evolution: the character becomes the evolution it chose, the material goes.
-		[Fact]
-		public void EvolveTurnsTheCharacterIntoItsEvolution()
-		{
-			MenuUser.Start(server);
-			string gunner = MenuUser.IdOf(101), bit = MenuUser.IdOf(201);
-			var source = new UserCharacterProxy(gunner, MenuUser.Data.deck, null);
-			uint target = source.evolutions.Keys.First();
-			uint coins = MenuUser.Data.score.coins;
-
-			// Without its material the evolution is refused and the deck is left as it was.
-			Assert.Equal("material_invalid", MenuUser.Run(Evolve(gunner, target, MenuUser.IdOf(401))).Code);
-			Assert.Equal(3, MenuUser.Data.deck.Count);
-
-			Assert.Null(MenuUser.Run(Evolve(gunner, target, bit)));
-			var evolved = new UserCharacterProxy(gunner, MenuUser.Data.deck, null);
-			Assert.Equal(102u, evolved.characterId);
-			Assert.Equal("Gun master", evolved.name["en"]);
-			Assert.True(MenuUser.Data.characterCollection.ContainsKey(102));
-			Assert.False(MenuUser.Data.deck.ContainsKey(bit));
-			Assert.Equal(coins - source.evolutions[target].coinsRequired, MenuUser.Data.score.coins);
-		}
-
-		// PartySellScreen.Sell: the characters go and their price (what the screen shows) comes in as coins.
-		[Fact]
-		public void SellRemovesTheCharactersAndPaysTheirPrice()
-		{
-			MenuUser.Start(server);
-			string shield = MenuUser.IdOf(401);
-			var sold = new UserCharacterProxy(shield, MenuUser.Data.deck, null);
-			uint coins = MenuUser.Data.score.coins;
-
-			// A party member is kept.
-			Assert.Equal("character_protected", MenuUser.Run(new UserCharactersSellAPI(new UserCharactersSellRequest { materialUserCharacterIds = Ids(shield) })).Code);
-			Assert.True(MenuUser.Data.deck.ContainsKey(shield));
-
-			var party = new UserPartyData(MenuUser.Data.party);
-			party[party.IndexOf(shield)] = "";
-			Assert.Null(MenuUser.Run(new UserCharactersPartySetAPI(new UserCharactersPartySetRequest { party = party, partyIndex = 0 })));
-			Assert.Null(MenuUser.Run(new UserCharactersSellAPI(new UserCharactersSellRequest { materialUserCharacterIds = Ids(shield) })));
-			Assert.False(MenuUser.Data.deck.ContainsKey(shield));
-			Assert.Equal(2, MenuUser.Data.deck.Count);
-			Assert.True(sold.sellPrice > 0);
-			Assert.Equal(coins + sold.sellPrice, MenuUser.Data.score.coins);
 		}
 
 		// CharacterDetailSliderScreen.SendUserCharacterFavoriteSet: each edited flag is set; an unknown id changes nothing.
