@@ -9,7 +9,7 @@ namespace Player
 	public static partial class Scenes
 	{
 		// The party menu: a list of rows (title, explanation, icon, the button on "Background"), a screen for each.
-		static GameObject PartyScreen(Transform prefabs)
+		public static GameObject PartyScreen(Transform prefabs)
 		{
 			GameObject detail = CharacterDetailScreen(prefabs);
 			GameObject go = Node(prefabs, "PartyMain");

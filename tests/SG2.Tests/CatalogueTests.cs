@@ -4,9 +4,17 @@ using Xunit;
 
 namespace SG2.Tests
 {
-	// Job 12: the catalogue and the sorting of character lists (PartyTests sends the favourites).
+	// Job 12: the catalogue with a character's detail and the sorting of character lists (PartyTests sends the favourites).
+	[Collection("GameServer")]
 	public class CatalogueTests
 	{
+		readonly GameServer.Server server;
+
+		public CatalogueTests(GameServerFixture fixture)
+		{
+			server = fixture.Server;
+		}
+
 		// Four characters of ten levels: (id, number, rarity).
 		static MasterData Master()
 		{
@@ -24,30 +32,27 @@ namespace SG2.Tests
 			return master;
 		}
 
+		// The party menu's catalogue: every master character by number; a tap on the shield opens its detail with an icon for
+		// each of its two abilities; back, the sort popup's rarity and "done" order them by rarity down, then number.
 		[Fact]
-		public void CatalogueHoldsEveryMasterCharacterAndSortsByRarityOrCollectionTime()
+		public void ATapOpensTheCharactersDetailAndTheSortPopupOrdersTheCatalogue()
 		{
-			UserData user = MenuWorld.User();
-			user.characterCollection = new UserCharacterCollectionDataMap();
-			user.characterCollection[101] = new UserCharacterCollectionData { createdAt = 300 };
-			user.characterCollection[103] = new UserCharacterCollectionData { createdAt = 500 };
-			MenuWorld.Start(user, Master());
+			PartyCatalogScreen catalogue = PartyTests.Open<PartyCatalogScreen>(server, "party.catalog");
+			Assert.Equal(new uint[] { 101, 102, 201, 301, 302, 401 }, catalogue.DeckBox.CharacterProxies.Select(p => p.characterId));
+			PartyTests.Tap(PartyTests.Thumb(catalogue.DeckBox, c => c.characterId == 401).button);
+			CharacterDetailSliderScreen detail = null;
+			MenuUser.Until(() => (detail = (CharacterDetailSliderScreen)UnityEngine.Object.FindObjectOfType(typeof(CharacterDetailSliderScreen))) != null && detail.enabled
+				&& detail.GetComponentsInChildren<AbilityIcon>().Length == 2);
+			PartyTests.Tap(detail.backButton);
+			PartyTests.Shown<PartyCatalogScreen>(null);
 
-			// As PartyCatalogScreen.CreateProxies builds them: one per master character.
-			var proxies = new List<UserCharacterProxy>();
-			foreach (uint characterId in SG2Instance.Master.Data.characters.Keys)
-			{
-				proxies.Add(new UserCharacterProxy(null, new UserCharacterData { characterId = characterId }, SG2Instance.User.Data.characterCollection));
-			}
-			Assert.Equal(2, proxies.Count(p => p.IsInCollection));
-
-			var party = new UserPartyProxy();
-			proxies.Sort(new CompareCharactersByRaritySorterForCollection(party, -1, true));
-			Assert.Equal(new uint[] { 102, 103, 101, 104 }, proxies.Select(p => p.characterId));   // rarity down, then number up
-			proxies.Sort(new CompareCharactersByCharacterCreatedAtSorterForCollection(party, -1, true));
-			Assert.Equal(new uint[] { 103, 101, 102, 104 }, proxies.Select(p => p.characterId));   // newest collected first
-			proxies.Sort(new CompareCharactersByCharacterNumberSorter(party, -1, true));
-			Assert.Equal(new uint[] { 102, 103, 101, 104 }, proxies.Select(p => p.characterId));
+			PartyTests.Tap(catalogue.DeckBox.sortButton);
+			SortMenuPopup sort = null;
+			MenuUser.Until(() => (sort = ScreenController.Instance.TopPopup as SortMenuPopup) != null && sort.enabled);
+			PartyTests.Tap(sort.GetComponentsInChildren<SortButton>()[5].button);
+			PartyTests.Tap(sort.doneButtonPrefab);
+			Assert.Equal(new uint[] { 102, 302, 101, 301, 401, 201 }, catalogue.DeckBox.CharacterProxies.Select(p => p.characterId));
+			Assert.Empty(PartyTests.Exceptions);
 		}
 
 		[Fact]

@@ -110,9 +110,7 @@ namespace SG2.Tests
 				MenuController menu = QuestPlayTests.Menu(prefabs);
 				menu.headerPrefab = Player.Scenes.HeaderPrefab(prefabs);
 				menu.footerPrefab = Player.Scenes.FooterPrefab(prefabs);
-				partyPrefab = Phone.Child(prefabs.gameObject, "Party");
-				partyPrefab.AddComponent<SimpleScreen>();
-				menu.partyPrefab = partyPrefab;
+				menu.partyPrefab = partyPrefab = Player.Scenes.PartyScreen(prefabs);
 			}, user => {
 				// Rank 2 with 15 of its 30 experience points; a stamina snapshot of 3, 750 s old.
 				user.profile.rank = 2;
@@ -151,6 +149,7 @@ namespace SG2.Tests
 
 			footer.PartyButton.SendMessage("OnPress", false);
 			Assert.Same(partyPrefab, controller.Screens.Peek().Prefab);
+			Assert.IsType<PartyMainScreen>(controller.Screens.Peek());
 
 			controller.LoadEntranceScene();
 			Assert.Equal("Entrance", Application.loadedLevelName);
