@@ -575,8 +575,8 @@ namespace Player
 		static void DetailBanners(CharacterDetailSliderScreen screen, Transform prefabs)
 		{
 			CharacterLevelUpBanner levelUp = Node(prefabs, "LevelUpBanner", typeof(UIPanel), typeof(CharacterLevelUpBanner)).GetComponent<CharacterLevelUpBanner>();
-			levelUp._bg = Part<UISprite>(levelUp.transform, "bg");
-			levelUp._enphasizeBg = Part<UISprite>(levelUp.transform, "enphasizeBg");
+			levelUp._bg = Part<UISprite>(levelUp.gameObject.transform, "bg");
+			levelUp._enphasizeBg = Part<UISprite>(levelUp.gameObject.transform, "enphasizeBg");
 			levelUp.effectPrefab = Bundles.Particle(prefabs, "LevelUpEffect");
 			screen.levelUpBannerPrefab = Parts(levelUp);
 			screen.skillLevelUpBannerPrefab = Node(prefabs, "SkillLevelUpBanner", typeof(UIPanel), typeof(CharacterSkillLevelUpBanner));

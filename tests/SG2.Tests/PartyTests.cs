@@ -170,7 +170,8 @@ namespace SG2.Tests
 		}
 
 		// Evolution: the gunner at its maximum level tapped, its material (the bit, out of the parties) chosen with it, execute
-		// and "yes": both sides hold the gun master, the bit gone, its price paid; the fortify animation shows it.
+		// and "yes": both sides hold the gun master, the bit gone, its price paid; the fortify animation shows it, to the
+		// evolved character's detail and its banner.
 		[Fact]
 		public void EvolutionEvolvesTheTappedCharacterWithItsMaterial()
 		{
@@ -189,6 +190,8 @@ namespace SG2.Tests
 				Assert.False(user.deck.ContainsKey(bit));
 				Assert.Equal(coins - 100, user.score.coins);
 			}
+			// The animation ends on the evolved character's detail and its limit break banner.
+			MenuUser.Until(() => UnityEngine.Object.FindObjectOfType(typeof(CharacterLevelUpBanner)) != null);
 			Assert.Empty(Exceptions);
 		}
 
