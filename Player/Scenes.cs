@@ -78,6 +78,8 @@ namespace Player
 			controller.loginBonusPrefab = LoginBonus(prefabs);
 			controller.cumulativeLoginBonusPrefab = CumulativeLogin(prefabs);
 			controller.playModePrefab = PlayMode(prefabs, controller.questPrefab);
+			controller.shopPrefab = Shop(controller, prefabs, controller.partyPrefab);
+			controller.buyStonesPrefab = BuyStones(prefabs);
 			Bundles.Register(prefabs);
 			Tutorial(controller, prefabs);
 			Defaults(controller, prefabs);
@@ -388,7 +390,7 @@ namespace Player
 				Node(prefabs, "LocalNotificationManager", typeof(LocalNotificationManager)),
 				Node(prefabs, "IABManager", typeof(IABManager)),
 				Node(prefabs, "BadgeCountManager", typeof(BadgeCountManager)),
-				Node(prefabs, "AgeAuthenticationManager", typeof(AgeAuthenticationManager)),
+				AgeManager(prefabs),
 				Node(prefabs, "AGPManager", typeof(AGPManager)),
 				Node(prefabs, "FiveRocks", typeof(FiveRocksContentController)),
 			};

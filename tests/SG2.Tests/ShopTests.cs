@@ -1,10 +1,13 @@
 using System;
+using System.IO;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace SG2.Tests
 {
-	// Shop (job 17): stones bought through PurchaseManager, the box expanded and stamina recovered as ShopMainScreen asks.
+	// Shop (job 17) in the Player's Menu scene: stones bought through the store stand-in, the box expanded and stamina
+	// recovered through the shop's rows.
 	[Collection("GameServer")]
 	public class ShopTests
 	{
@@ -15,128 +18,119 @@ namespace SG2.Tests
 			server = fixture.Server;
 		}
 
-		// The menu as PurchaseManager and the shop's screen find it (ScreenController.Instance), with its header, the
-		// message popups and the box expansion's spend popup, blank but for the parts they set; the billing and age
-		// managers. No art.
-		static void Scene(Transform prefabs)
+		// A saved user past the tutorial (its quests cleared, its nickname set, today's login bonuses seen) in the Player's
+		// Menu scene, at the play mode select; arrange changes the server's copy of the user first. Gives the auth token.
+		internal static string Menu(GameServer.Server server, Action<UserData> arrange = null)
 		{
-			MenuController menu = QuestPlayTests.Menu(prefabs);
-			menu.headerPrefab = Player.Scenes.HeaderPrefab(prefabs);
-			menu.simpleMessagePrefab = Player.Scenes.MessagePopup<SimpleMessagePopup>(prefabs, "SimpleMessage").gameObject;
-			menu.simpleMessageWithDetailPrefab = Player.Scenes.DetailPopup(prefabs);
-			GameObject spend = Player.Scenes.MessagePopup<SpendPopup>(prefabs, "ExtendCharacter").gameObject;
-			foreach (string label in new[] { "Title/Label", "Cost/Value", "Have/Value", "Character/Value" })
-				Phone.Child(spend, label).AddComponent<UILabel>();
-			Phone.Child(spend, "Description").AddComponent<UISysFontLabel>();
-			foreach (string icon in new[] { "Cost/Icon", "Cost/Ticket", "Have/Icon", "Have/Ticket" })
-				Phone.Child(spend, icon);
-			menu.extendCharacterPopupPrefab = spend;
-			new GameObject("IABManager", typeof(IABManager));
-			new GameObject("AgeAuthenticationManager", typeof(AgeAuthenticationManager));
+			QuestPlayTests.Boot();
+			Player.Scenes.Register();
+			string token = QuestPlayTests.Register();
+			UserData user = server.Api.User(token);
+			user.profile.nickName = "Tester";
+			foreach (uint questId in new uint[] { 1, 2 }) user.questParticipations[questId] = new UserQuestParticipationData { isCleared = true };
+			if (arrange != null) arrange(user);
+			SG2Instance.User.Data.ForgetValuesUpdateTimes();
+			QuestPlayTests.Status();
+			SG2Instance.User.UpdateData((prev, cur, now) => { cur.contLoginRewards = null; cur.cumulativeLogin = null; return true; });
+			Engine.LoadScene("Menu");
+			Shown<PlayModeSelectScreen>();
+			return token;
+		}
+
+		// The screen of type T once it is shown and takes taps.
+		internal static T Shown<T>() where T : MonoBehaviour
+		{
+			T screen = null;
+			MenuUser.Until(() => (screen = (T)Object.FindObjectOfType(typeof(T))) != null && screen.enabled);
+			return screen;
+		}
+
+		// Taps the footer's (or header's) button of that name.
+		internal static void Tab(string name)
+		{
+			FooterController footer = (FooterController)Object.FindObjectOfType(typeof(FooterController));
+			OtherMenuTests.Press(footer.navigation.Find(name).gameObject);
 		}
 
 		// Presses a button of the popup on top once it is a T.
-		static void Press<T>(Func<T, GameObject> button) where T : SimpleMessagePopup
+		internal static void Press<T>(Func<T, GameObject> button) where T : SimplePopup
 		{
 			T popup = null;
-			MenuUser.Until(() => (popup = ScreenController.Instance.TopPopup as T) != null);
-			SimpleButton simple = button(popup).GetComponentInChildren<SimpleButton>();
-			simple.OnPressDelegate(false, simple);
+			MenuUser.Until(() => (popup = ScreenController.Instance.TopPopup as T) != null && popup.enabled);
+			OtherMenuTests.Press(button(popup));
 		}
 
-		// ShopStonePurchaseScreen.StartPurchaseForAndroid: billing set up, then PurchaseManager.Purchase; gives (success, cancelled).
-		static bool[] Buy(string productId)
-		{
-			bool[] result = null;
-			string userId = MenuUser.Data.registry.userId;
-			IABManager.Instance.SetSucceededEventHandler(() =>
-				SG2Instance.Purchase.Purchase(userId, productId, (id, success, cancelled, error) => result = new[] { success, cancelled }));
-			IABManager.Instance.Init();
-			MenuUser.Until(() => result != null);
-			return result;
-		}
-
+		// The shop's rows: stamina recovered (the spend popup's yes) and the box expanded, a stone each, here and on the
+		// server; at full stamina the recovery is refused, and with no stone left the expansion offers the stone shop.
 		[Fact]
-		public void StonePurchaseGrantsNothingUnpaidAndItsStonesOncePaid()
+		public void StaminaAndBoxRowsSpendAStoneEach()
 		{
-			MenuUser.Start(server, Scene);
-			Assert.Contains("stone_6", SG2Instance.Purchase.RequestProducts(false));
-			Assert.Equal(10u, new UserProxy().GetDeviceCurrencyAmount());
+			string token = Menu(server, user => { user.stamina.lastUpdatedStamina = 5; user.stones.provision = 2; });
+			var log = OtherMenuTests.Log();
+			uint size = new UserProxy().maxCharacters;
+			Tab("Shop");
+			ShopMainScreen shop = Shown<ShopMainScreen>();
 
-			// The store stand-in answers "not paid": the purchase ends cancelled, no stone here or on the server.
-			Assert.Equal(new[] { false, true }, Buy("stone_6"));
+			OtherMenuTests.Press(shop.Menus[1].button.gameObject);
+			Press<SpendPopup>(popup => popup.rightButton);
+			MenuUser.Until(() => Phone.Message() == "popup.main.stamina_recovered");
+			Press<SimpleMessagePopup>(popup => popup.middleButton);
+			var user = new UserProxy();
+			Assert.Equal(user.maxStamina, user.Stamina);
+			Assert.Equal(1u, user.GetDeviceCurrencyAmount());
+			Assert.Equal(1u, server.Api.User(token).stones.provision);
+
+			OtherMenuTests.Press(Shown<ShopMainScreen>().Menus[2].button.gameObject);
+			Press<SpendPopup>(popup => popup.rightButton);
+			MenuUser.Until(() => Phone.Message() == "popup.main.extend_characters");
+			Press<SimpleMessagePopup>(popup => popup.middleButton);
+			Assert.Equal(size + 5, new UserProxy().maxCharacters);
+			Assert.Equal(size + 5, server.Api.User(token).profile.maxCharacters);
+			Assert.Equal(0u, new UserProxy().GetDeviceCurrencyAmount() + server.Api.User(token).stones.provision);
+
+			OtherMenuTests.Press(Shown<ShopMainScreen>().Menus[1].button.gameObject);
+			MenuUser.Until(() => Phone.Message() == "popup.main.shop_stamina_recovery_limit");
+			Press<SimpleMessagePopup>(popup => popup.middleButton);
+			OtherMenuTests.Press(Shown<ShopMainScreen>().Menus[2].button.gameObject);
+			Press<SpendPopup>(popup => popup.rightButton);
+			MenuUser.Until(() => Phone.Message() == "popup.main.shop_stones_insufficient_android");
+			Assert.Equal(size + 5, server.Api.User(token).profile.maxCharacters);
+			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
+		}
+
+		// Buy stones: the stone screen's row asks the buyer's age first (kept for the next purchase); the store stand-in
+		// answers unpaid and nothing is granted; paid at the test's word, the stones come.
+		[Fact]
+		public void BuyStonesAsksTheAgeAndIsRefusedUnpaid()
+		{
+			string token = Menu(server);
+			var log = OtherMenuTests.Log();
+			Tab("Shop");
+			OtherMenuTests.Press(Shown<ShopMainScreen>().Menus[0].button.gameObject);
+			ShopStoneScreen stones = Shown<ShopStoneScreen>();
+			SimpleButton buy = Array.Find(stones.GetComponentsInChildren<SimpleButton>(), button => "stone_6".Equals(button.Data));
+			OtherMenuTests.Press(buy.gameObject);
+			Press<FlexiblePopup>(popup => popup.transform.Find("TwentyOrMore").gameObject);
+			Shown<ShopStoneScreen>();   // the purchase cancelled
+			Assert.True(File.Exists(AgeAuthenticationManager.Instance.GetAgeAuthenticationInfoPath()));
 			Assert.Equal(10u, new UserProxy().GetDeviceCurrencyAmount());
-			Assert.Equal(0u, server.Api.User(MenuUser.AuthToken).stones.purchase);
+			Assert.Equal(0u, server.Api.User(token).stones.purchase);
 
 			GoogleIAB.TestPurchaseSucceeds = true;
 			server.Api.PayNextPurchase = true;
 			try
 			{
-				Assert.Equal(new[] { true, false }, Buy("stone_6"));
+				OtherMenuTests.Press(buy.gameObject);
+				MenuUser.Until(() => Phone.Message() == "popup.main.stone_purchased_format.plural_android");
 			}
 			finally
 			{
 				GoogleIAB.TestPurchaseSucceeds = false;
 				server.Api.PayNextPurchase = false;
 			}
-			var user = new UserProxy();
-			Assert.Equal(5u, user.purchase);
-			Assert.Equal(16u, user.GetDeviceCurrencyAmount());
-		}
-
-		// The shop's main screen and its box expansion row, without the list (its prefab is not built here): its Update
-		// walks the list's rows, and does not run, as the row's press disables the screen until its popups are answered.
-		class ShopScreen : ShopMainScreen
-		{
-			public void ExpandBox()
-			{
-				OnExtendCharactersPressed(null);
-			}
-		}
-
-		[Fact]
-		public void ExpandBoxAddsRoomForAStoneAndOffersTheStoneShopWithoutOne()
-		{
-			MenuUser.Start(server, Scene, user => user.stones.provision = 1);
-			uint size = new UserProxy().maxCharacters;
-			ShopScreen shop = new GameObject("ShopMain").AddComponent<ShopScreen>();
-			var log = OtherMenuTests.Log();
-
-			// The stones updated, then the spend popup, whose "yes" sends the expansion.
-			shop.ExpandBox();
-			Press<SpendPopup>(popup => popup.rightButton);
-			MenuUser.Until(() => Phone.Message() == "popup.main.extend_characters");
-			// The size and price the request carried, as the game reports them (the server stand-in takes its own).
-			Assert.Contains(log, line => line.StartsWith("Countly: spend.coins count=1 sum=" + SG2Instance.Master.Data.commonDefinitions.boxExpandPrice + " ")
-				&& line.Contains("target=max_" + size));
-			Assert.Equal(size + SG2Instance.Master.Data.commonDefinitions.boxExpandAdditionalSize, new UserProxy().maxCharacters);
-			Assert.Equal(0u, new UserProxy().GetDeviceCurrencyAmount());
-			Press<SimpleMessagePopup>(popup => popup.middleButton);
-
-			// No stone left: "yes" offers the stone shop and sends nothing.
-			shop.ExpandBox();
-			Press<SpendPopup>(popup => popup.rightButton);
-			MenuUser.Until(() => ScreenController.Instance.TopPopup is SimpleMessageWithDetailPopup);
-			Assert.Equal("popup.main.shop_stones_insufficient_android", Phone.Message());
-			Assert.Equal(size + 5, new UserProxy().maxCharacters);
-			Assert.Equal(size + 5, server.Api.User(MenuUser.AuthToken).profile.maxCharacters);
-		}
-
-		// ShopMainScreen.RecoverStamina(false): offered while stamina is below the maximum (ConfirmRecoveryStamina).
-		[Fact]
-		public void StaminaRecoveryRefillsForAStoneAndIsRefusedWhenFull()
-		{
-			MenuUser.Start(server, null, user => user.stamina.lastUpdatedStamina = 5);
-			var before = new UserProxy();
-			Assert.True(before.Stamina < before.maxStamina);
-
-			Assert.Null(MenuUser.Run(new ShopStaminaAPI(new ShopStaminaRequest { useTickets = false })));
-			var after = new UserProxy();
-			Assert.Equal(after.maxStamina, after.Stamina);
-			Assert.Equal(10u - SG2Instance.Master.Data.commonDefinitions.recoverStaminaPrice, after.GetDeviceCurrencyAmount());
-
-			Assert.Equal("stamina_limit", MenuUser.Run(new ShopStaminaAPI(new ShopStaminaRequest { useTickets = false })).Code);
-			Assert.Equal(after.GetDeviceCurrencyAmount(), new UserProxy().GetDeviceCurrencyAmount());
+			Assert.Equal(16u, new UserProxy().GetDeviceCurrencyAmount());
+			Assert.Equal(5u, server.Api.User(token).stones.purchase);
+			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
 		}
 	}
 }
