@@ -80,6 +80,7 @@ namespace Player
 			controller.playModePrefab = PlayMode(prefabs, controller.questPrefab);
 			controller.shopPrefab = Shop(controller, prefabs, controller.partyPrefab);
 			controller.buyStonesPrefab = BuyStones(prefabs);
+			Achievements(prefabs, controller.questPrefab);
 			Bundles.Register(prefabs);
 			Tutorial(controller, prefabs);
 			Defaults(controller, prefabs);

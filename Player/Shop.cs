@@ -32,5 +32,59 @@ namespace Player
 			Serialized(go.GetComponent<AgeAuthenticationManager>(), "_ageAuthenticationPrefab", popup.gameObject);
 			return go;
 		}
+
+		// The quest's and the dungeon's achievement lists, pushed by the quest row's and the dungeon row's achievement
+		// buttons: a list with a back button, the window whose background the rows stretch to, the header (the stage's
+		// name, its complete reward and the goals left) and a row a goal (its title and description, or the quest's
+		// progress, and the medal).
+		static void Achievements(Transform prefabs, GameObject dungeons)
+		{
+			GameObject window = Node(prefabs, "AchievementWindow");
+			Node(window.transform, "Background", typeof(UISprite), typeof(UIStretchEx));
+			QuestAchievementMainScreen quest = Node(prefabs, "QuestAchievement").AddComponent<QuestAchievementMainScreen>();
+			quest.listPrefab = BackList(prefabs);
+			// The clip range the grid shows (the list builds its rows as far down as it shows).
+			quest.listPrefab.transform.Find("MiddlePanel/List/Container/Grid").GetComponent<UIPanel>().clipRange = new Vector4(0f, 0f, 640f, 960f);
+			quest.hasBackButton = true;
+			quest.windowPrefab = window;
+			quest.headerPrefab = quest.headerNoRewardPrefab = AchievementCell(prefabs, "QuestAchievementHeader", typeof(QuestAchievementHeader));
+			Transform progress = Node(quest.headerPrefab.transform.Find("Reward"), "Progress").transform;
+			Label(progress, "Label");
+			Node(progress, "Complete");
+			quest.rowPrefab = Node(prefabs, "QuestAchievementRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator), typeof(QuestAchievementRow));
+			Transform row = quest.rowPrefab.transform;
+			Node(row, "Background", typeof(UISprite), typeof(UIStretchEx));
+			Label(Node(row, "Title").transform, "Label");
+			Label(Node(row, "Description").transform, "Label");
+			Transform reward = Node(row, "Reward").transform;
+			Reward(reward, Node(reward, "Detail").transform);
+			Part<UISprite>(Node(row, "Icon").transform, "Background");
+			QuestSelectionScreen quests = dungeons.GetComponent<DungeonSelectionScreen>().selectQuestPrefab.GetComponent<QuestSelectionScreen>();
+			quests.achievementListPrefab = quest.gameObject;
+
+			DungeonAchievementMainScreen dungeon = Node(prefabs, "DungeonAchievement").AddComponent<DungeonAchievementMainScreen>();
+			dungeon.listPrefab = quest.listPrefab;
+			dungeon.hasBackButton = true;
+			dungeon.windowPrefab = window;
+			dungeon.headerPrefab = dungeon.headerNoRewardPrefab = AchievementCell(prefabs, "DungeonAchievementHeader", typeof(DungeonAchievementHeader));
+			Node(dungeon.headerPrefab.transform, "None");
+			dungeon.rowPrefab = Node(prefabs, "DungeonAchievementRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator), typeof(DungeonAchievementRow));
+			row = dungeon.rowPrefab.transform;
+			Node(row, "Background", typeof(UISprite), typeof(UIStretchEx));
+			Label(Node(row, "Title").transform, "Label");
+			Transform count = Node(row, "Progress").transform;
+			Part<UISprite>(count, "Icon");
+			Label(count, "Label");
+			dungeons.GetComponent<DungeonSelectionScreen>().dungeonAchievementPrefab = dungeon.gameObject;
+		}
+
+		// An achievement list's header: the mission clear's complete reward (the stage's name, the reward) as a list cell.
+		static GameObject AchievementCell(Transform prefabs, string name, System.Type type)
+		{
+			GameObject go = CompleteReward(prefabs, name, type);
+			go.AddComponent<UISimpleGridCell>();
+			go.AddComponent<UIAnchorExAnimator>();
+			return go;
+		}
 	}
 }

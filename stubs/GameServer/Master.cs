@@ -101,10 +101,12 @@ namespace GameServer
 			string key = pattern.Contains("{") ? pattern.Substring(pattern.IndexOf('{'), pattern.IndexOf('}') - pattern.IndexOf('{') + 1) : null;
 			if (key == "{character}") values.AddRange(Data.characters.Keys);
 			if (key == "{enemy}") values.AddRange(Data.enemies.Keys);
+			if (key == "{gacha}") values.AddRange(Data.gachas.Keys);
 			foreach (KeyValuePair<uint, MasterDungeonData> dungeon in Data.dungeons)
 			{
 				if (key == "{dungeon}") values.Add(dungeon.Key);
 				if (key == "{icon}") values.Add(dungeon.Value.iconId);
+				if (key == "{hunt}" && dungeon.Value.hunt != null) values.Add(dungeon.Key);
 				foreach (MasterQuestData quest in dungeon.Value.quests.Values)
 				{
 					if (key == "{scenario}") values.Add(quest.scenarioId);

@@ -1,12 +1,21 @@
 using System;
 using System.Linq;
+using UnityEngine;
 using Xunit;
 
 namespace SG2.Tests
 {
-	// Job 7: which dungeons and quests the player may choose, by schedule, weekday and progress.
+	// Job 7: which dungeons and quests the player may choose, by schedule, weekday and progress; their achievement lists.
+	[Collection("GameServer")]
 	public class QuestChoiceTests
 	{
+		readonly GameServer.Server server;
+
+		public QuestChoiceTests(GameServerFixture fixture)
+		{
+			server = fixture.Server;
+		}
+
 		static readonly string[] weekDays = { "sun", "mon", "tue", "wed", "thu", "fri", "sat" };
 
 		static MasterDungeonData Dungeon(uint type, uint number, uint questId, params MasterDungeonEventData[] events)
@@ -110,6 +119,31 @@ namespace SG2.Tests
 			Assert.Equal(new uint[] { 1, 2, 3 }, list.Participations.Select(p => p.proxy.DungeonId));
 			Assert.Equal(new uint[] { 1, 3, 2 }, list.Participations.Select(p => p.proxy.GetPublishStatus()));   // before, after, and inside the gap of two events
 			Assert.Same(list.Participations[0], list.GetCurrentPublishHuntEvent());
+		}
+
+		// In the Player's Menu the dungeon row's achievement button opens the dungeon's list, and the quest row's the
+		// quest's: quest 3's header shows its complete reward over a row for its goal.
+		[Fact]
+		public void AchievementListsOpenFromTheDungeonAndQuestRows()
+		{
+			ShopTests.Menu(server);
+			MasterQuestData dragon = SG2Instance.Master.Data.dungeons[4].quests[3];
+			var log = OtherMenuTests.Log();
+			OtherMenuTests.Press(ShopTests.Shown<PlayModeSelectScreen>().GetComponentInChildren<PlayModeMenu>().btnSelectSolo.gameObject);
+			DungeonSelectionRow row = Array.Find(ShopTests.Shown<DungeonSelectionScreen>().GetComponentsInChildren<DungeonSelectionRow>(), r => r.Participation.proxy.DungeonId == 4);
+			OtherMenuTests.Press(row.dungeonAchievementButton.gameObject);
+			DungeonAchievementMainScreen dungeon = ShopTests.Shown<DungeonAchievementMainScreen>();
+			MenuUser.Until(() => dungeon.GetComponentInChildren<DungeonAchievementRow>() != null);
+			Assert.Equal(dragon.name.ToString(), Assert.Single(dungeon.GetComponentsInChildren<DungeonAchievementRow>()).transform.Find("Title/Label").GetComponent<UILabel>().text);
+			OtherMenuTests.Press(dungeon.transform.Find("Contents/TopPanel/Bar/BackButton").gameObject);
+
+			OtherMenuTests.Press(ShopTests.Shown<DungeonSelectionScreen>().GetComponentsInChildren<DungeonSelectionRow>().First(r => r.Participation.proxy.DungeonId == 4).button.gameObject);
+			OtherMenuTests.Press(ShopTests.Shown<QuestSelectionScreen>().GetComponentsInChildren<SimpleButton>().First(b => b.transform.parent.name == "Achievement").gameObject);
+			QuestAchievementMainScreen quest = ShopTests.Shown<QuestAchievementMainScreen>();
+			QuestAchievementHeader header = quest.GetComponentInChildren<QuestAchievementHeader>();
+			Assert.True(header.transform.Find("Reward/Contents").gameObject.activeInHierarchy);
+			Assert.Equal(dragon.conditionalAchievements[0].name.ToString(), Assert.Single(quest.GetComponentsInChildren<QuestAchievementRow>()).transform.Find("Title/Label").GetComponent<UILabel>().text);
+			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
 		}
 	}
 }
