@@ -23,11 +23,7 @@ namespace Player
 			ui.weakAndReducePrefab = Node(prefabs, "WeakAndReduce", typeof(WeakAndReduce));
 			ui.coinsGrantPrefab = Bundles.Particle(prefabs, "CoinsGrant");
 			ui.characterGrantPrefab = Bundles.Particle(prefabs, "CharacterGrant");
-			GameObject pod = Node(prefabs, "Pod", typeof(Pod));
-			foreach (string part in new string[] { "pod", "Shadow" }) Node(pod.transform, part, typeof(UISprite));
-			Node(pod.transform, "GetTwinkle_UI_B_XX");
-			Node(pod.transform, "Crash");
-			ui.podPrefab = pod;
+			ui.podPrefab = Pod(prefabs);
 			ui.allySkillUIPrefab = Node(prefabs, "AllySkill", typeof(UIButtonMessage), typeof(UIAllySkill));
 			// The popup a charged ally's tap opens: the skill's name, weapon, text, charge and gauge, the ally's picture, OK and cancel.
 			SkillFirePopup skillPopup = Node(prefabs, "SkillFirePopup").AddComponent<SkillFirePopup>();
@@ -99,6 +95,17 @@ namespace Player
 			enemies.targetingPrefab = targeting;
 			enemies.skillBootPrefabs = Particles(prefabs, "EnemySkillBoot", 4);
 			Team(enemies);
+		}
+
+		// A dropped character's pod: its sprite and shadow, its twinkle and the crash's place, and the shadow it leaves.
+		static GameObject Pod(Transform prefabs)
+		{
+			GameObject pod = Node(prefabs, "Pod", typeof(Pod));
+			foreach (string part in new string[] { "pod", "Shadow" }) Node(pod.transform, part, typeof(UISprite));
+			Node(pod.transform, "GetTwinkle_UI_B_XX");
+			Node(pod.transform, "Crash");
+			pod.GetComponent<Pod>().shadowPrefab = Node(prefabs, "PodShadow", typeof(UISprite));
+			return pod;
 		}
 
 		// The quest's banners, the game over's continue offer, the tutorial's popup, arrow and tip, and the anchors the banners go under.

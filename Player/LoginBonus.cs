@@ -97,21 +97,21 @@ namespace Player
 			menu.btnSelectCreateRoom = Button(Node(row.transform, "CreateRoom").transform);
 			menu.btnSelectJoinRoom = Button(Node(row.transform, "JoinRoom").transform);
 			Serialized(screen, "menuPrefab", row);
-			Serialized(screen, "bannerPrefab", DungeonBanner(prefabs));
+			Serialized(screen, "bannerPrefab", Slider<PlayModeBannerSlider>(prefabs, "DungeonBanner").gameObject);
 			Serialized(screen, "selectQuestPrefab", dungeons.GetComponent<DungeonSelectionScreen>().selectQuestPrefab);
 			return go;
 		}
 
 		// A banner slider in a list row: the grid of banner textures under its clipping panel, the outline that sizes a
 		// cell, the detail container and the buttons.
-		static GameObject DungeonBanner(Transform prefabs)
+		static T Slider<T>(Transform prefabs, string name) where T : BannerSlider
 		{
-			GameObject go = Node(prefabs, "DungeonBanner", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
-			PlayModeBannerSlider slider = go.AddComponent<PlayModeBannerSlider>();
+			GameObject go = Node(prefabs, name, typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
+			T slider = go.AddComponent<T>();
 			Transform bottom = Node(go.transform, "Bottom", typeof(UIAnchorExAnimator)).transform;
 			Node(Node(bottom, "GridAdjust", typeof(UIPanel)).transform, "Grid");
 			Part<UIStretchEx>(bottom, "Outline");
-			Node(go.transform, "DetailContainer");
+			Node(go.transform, "DetailContainer", typeof(UIAnchorEx));
 			slider.texturePrefab = Node(prefabs, "BannerTexture", typeof(BannerTexture));
 			Node(slider.texturePrefab.transform, "Texture", typeof(UITexture), typeof(UIStretchEx));
 			foreach (string button in new string[] { "prevButton", "nextButton" })
@@ -120,7 +120,8 @@ namespace Player
 				typeof(BannerSlider).GetField(button).SetValue(slider, b.GetComponent<SimpleButton>());
 				typeof(BannerSlider).GetField(button + "TweenPos").SetValue(slider, b.GetComponent<TweenPosition>());
 			}
-			return Parts(slider);
+			Parts(slider);
+			return slider;
 		}
 	}
 }

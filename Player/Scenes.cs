@@ -81,6 +81,7 @@ namespace Player
 			controller.shopPrefab = Shop(controller, prefabs, controller.partyPrefab);
 			controller.buyStonesPrefab = BuyStones(prefabs);
 			Achievements(prefabs, controller.questPrefab);
+			controller.gachaPrefab = Gacha(prefabs, controller);
 			Bundles.Register(prefabs);
 			Tutorial(controller, prefabs);
 			Defaults(controller, prefabs);

@@ -86,5 +86,76 @@ namespace Player
 			go.AddComponent<UIAnchorExAnimator>();
 			return go;
 		}
+
+		// The gacha: a banner slider a gacha (its first-free mark, step label and spin buttons; the rare one's rest time,
+		// the friend one's points and badge), the confirmation popup whose "do" spins (its own GachaSpin), the pod animation,
+		// the result's grant box (the mission clear's) and a new character's grant animation, which the mission clear's
+		// window also shows.
+		static GameObject Gacha(Transform prefabs, MenuController controller)
+		{
+			GameObject go = Node(prefabs, "GachaSelection", typeof(GachaSpin));
+			GachaSelectionScreen screen = go.AddComponent<GachaSelectionScreen>();
+			screen.listPrefab = ListPrefab(prefabs);
+			screen.friendHeaderPrefab = screen.rareHeaderPrefab = screen.stepUpHeaderPrefab = Node(prefabs, "GachaHeader", typeof(UISimpleGridCell));
+			GachaBannerSlider slider = Slider<GachaBannerSlider>(prefabs, "GachaBanner");
+			Node(slider.gameObject.transform, "FirstFreeContainer", typeof(UIAnchorEx));
+			Part<UISysFontLabel>(Node(slider.gameObject.transform, "CurrentStepContainer").transform, "StepLabel");
+			slider.btnTexturePrefab = Node(prefabs, "ButtonTexture", typeof(UIAnchorEx), typeof(ButtonTexture));
+			Node(slider.btnTexturePrefab.transform, "Texture", typeof(UITexture), typeof(UIStretchEx), typeof(BoxCollider), typeof(SimpleButton));
+			screen.bannerPrefab = slider.gameObject;
+			screen.restTimePrefab = Node(prefabs, "GachaRestTime", typeof(UIAnchorEx));
+			SysFontLabel(screen.restTimePrefab.transform, "Label");
+			screen.friendGachaInfoPrefab = Node(prefabs, "FriendGachaInfo", typeof(FriendGachaBannerInfo));
+			Part<UILabel>(Node(screen.friendGachaInfoPrefab.transform, "Have", typeof(UIAnchorEx)).transform, "Value");
+			BadgeController badge = Node(screen.friendGachaInfoPrefab.transform, "Badge", typeof(UIAnchorEx), typeof(BadgeController)).GetComponent<BadgeController>();
+			BadgeController shown = controller.questPrefab.GetComponent<DungeonSelectionScreen>().changeModeBadge;
+			badge._backgroundDigit1Prefab = badge._backgroundDigit2Prefab = badge._backgroundDigit3Prefab = badge._backgroundDigitOtherPrefab = shown._backgroundDigit1Prefab;
+			badge._labelPrefab = shown._labelPrefab;
+
+			GachaConfirmPopup confirm = Popup<GachaConfirmPopup>(prefabs, "GachaConfirm");
+			Transform t = confirm.gameObject.transform;
+			Transform title = Node(t, "Title").transform;
+			Part<UISprite>(title, "Background");
+			Node(title, "Sprite", typeof(UISprite), typeof(LocalizedStateUISpriteHelper));
+			foreach (string row in new string[] { "Cost", "Have" })
+			{
+				Transform r = Node(t, row).transform;
+				Part<UISysFontLabel>(r, "Title");
+				Label(r, "Value");
+				Part<UISprite>(r, "Icon");
+				Part<UISprite>(r, "Background");
+			}
+			Part<UISysFontLabel>(t, "Description");
+			Part<UIStretchEx>(t, "Background");
+			Transform actions = Node(t, "Actions").transform;
+			confirm.doButton = Node(Node(actions, "Do").transform, "Background", typeof(UIAnchorEx), typeof(BoxCollider), typeof(SimpleButton)).GetComponent<SimpleButton>();
+			confirm.cancelButton = Node(Node(actions, "Cancel").transform, "Background", typeof(UIAnchorEx), typeof(BoxCollider), typeof(SimpleButton)).GetComponent<SimpleButton>();
+			screen.gachaConfirmContentPrefab = confirm.gameObject;
+
+			GachaPodAnimationScreen animation = Node(prefabs, "GachaPodAnimation").AddComponent<GachaPodAnimationScreen>();
+			animation.showHeader = animation.showFooter = false;
+			animation.podPrefab = Pod(prefabs);
+			animation.bgTexture = Node(animation.gameObject.transform, "bgTexture", typeof(UITexture), typeof(ResourceUITexture), typeof(TweenAlpha), typeof(UIStretchEx)).GetComponent<ResourceUITexture>();
+			animation.rareGachaBase = Node(animation.gameObject.transform, "rareGachaBase", typeof(UITexture), typeof(ResourceUITexture)).GetComponent<ResourceUITexture>();
+			Label(Node(animation.gameObject.transform, "Skip").transform, "Label");
+			animation.skipButton = Button(animation.gameObject.transform.Find("Skip"));
+			animation.touchGuideLoopMotion = Bundles.Motion(null, "complete");
+			Parts(animation);
+			confirm.gameObject.AddComponent<GachaSpin>().animationPrefab = animation.gameObject;
+
+			GachaResultScreen result = Node(prefabs, "GachaResult").AddComponent<GachaResultScreen>();
+			result.showHeader = result.showFooter = false;
+			MissionClearWindow window = controller.missionClearPrefab.GetComponent<MissionClearScreen>().windowPrefab.GetComponent<MissionClearWindow>();
+			result.resultBoxPrefab = window.grantBoxPrefab;
+			result.background = Part<UISprite>(result.gameObject.transform, "Background");
+			CharacterGrantAnimationScreen grant = Node(prefabs, "CharacterGrantAnimation").AddComponent<CharacterGrantAnimationScreen>();
+			grant.showHeader = grant.showFooter = false;
+			grant.infoPrefab = CharacterDetailScreen(prefabs);
+			grant.characterSDPrefab = Node(prefabs, "GrantSD", typeof(UITexture), typeof(CharacterSDTexture));
+			grant.lightEffectPrefab = Bundles.Particle(prefabs, "GrantLight");
+			window.animPrefab = result.animPrefab = Parts(grant);
+			animation.resultPrefab = Parts(result);
+			return go;
+		}
 	}
 }

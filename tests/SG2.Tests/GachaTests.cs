@@ -1,9 +1,11 @@
+using System;
 using UnityEngine;
 using Xunit;
+using Object = UnityEngine.Object;
 
 namespace SG2.Tests
 {
-	// Gacha (job 13) as GachaSpin.SpinGacha builds and sends the spin, then shows its animation.
+	// Gacha (job 13) in the Player's Menu scene: a banner's spin button, the confirmation, the pod animation, the result.
 	[Collection("GameServer")]
 	public class GachaTests
 	{
@@ -14,48 +16,40 @@ namespace SG2.Tests
 			server = fixture.Server;
 		}
 
-		static GachaSpin spin;
-
-		// The menu with its screen container, and the gacha screen's GachaSpin with a blank animation screen.
-		static void Scene(Transform prefabs)
-		{
-			QuestPlayTests.Menu().mainContainer = new GameObject("Main").transform;
-			var go = new GameObject("GachaTop");
-			go.SetActive(false);
-			spin = go.AddComponent<GachaSpin>();
-			spin.animationPrefab = Phone.Child(prefabs.gameObject, "GachaPodAnimation");
-			var animation = spin.animationPrefab.AddComponent<GachaPodAnimationScreen>();
-			animation.showHeader = animation.showFooter = false;
-		}
-
+		// The rare gacha's single spin (its first one free) through its confirmation: the pod dropped by a tap, the result's
+		// grant box and, the character being new, its grant animation and detail; the result's tap goes back to the gacha.
+		// (The gacha screen's second opening logs the step-up banners' ids added twice: the engine stand-in's copy shares
+		// the prefab's private StepUpGachaDatas, which Unity would make anew.)
 		[Fact]
-		public void SpinTakesTheStonesGrantsTheCharactersAndIsRefusedWhenShort()
+		public void ABannersSpinGoesThroughItsConfirmationAndAnimationToTheResult()
 		{
-			MenuUser.Start(server, Scene);
-			MasterGachaData stepUp = SG2Instance.Master.Data.gachas[3];
-			Assert.Equal(10u, new UserProxy().GetDeviceCurrencyAmount());
-			Assert.Equal(3u, GachaCommon.GetNextStepUpPrice(stepUp, 3));
-
+			string token = ShopTests.Menu(server, user => user.characterCollection.Clear());
 			var log = OtherMenuTests.Log();
-
-			spin.SpinGacha(new UserProxy(), 3, stepUp, false, false, 1, 0, false);
-			MenuUser.Until(() => MenuController.Instance.Screens.Count > 0);
-			Assert.IsType<GachaPodAnimationScreen>(MenuController.Instance.Screens.Peek());
-			Assert.Equal(7u, new UserProxy().GetDeviceCurrencyAmount());
+			ShopTests.Tab("Gacha");
+			GachaSelectionScreen gacha = ShopTests.Shown<GachaSelectionScreen>();
+			ButtonTexture spin = null;
+			MenuUser.Until(() => (spin = Array.Find(gacha.GetComponentsInChildren<ButtonTexture>(), b => b.gameObject.activeInHierarchy && b.ButtonInfo is GachaBannerButtonInfo
+				&& ((GachaBannerButtonInfo)b.ButtonInfo).GachaId == 2 && ((GachaBannerButtonInfo)b.ButtonInfo).PlayCount == 1)) != null);
+			OtherMenuTests.Press(spin.Button.gameObject);
+			ShopTests.Press<GachaConfirmPopup>(popup => popup.doButton.gameObject);
+			GachaPodAnimationScreen pod = ShopTests.Shown<GachaPodAnimationScreen>();
 			Assert.Equal(4, MenuUser.Data.deck.Count);
-			Assert.Contains(log, line => line.StartsWith("Countly: gacha_3.spend_coins count=1 sum=3 "));   // the price the request carried
-			// The next step's price comes from the participation the spin brought back.
-			Assert.Equal(5u, GachaCommon.GetNextStepUpPrice(stepUp, 3));
-			Assert.Equal(1u, GachaCommon.GetStepUpRemainCount(stepUp, 3));
+			Assert.Equal(10u, new UserProxy().GetDeviceCurrencyAmount());   // the first spin is free
+			MenuUser.Until(() => pod.fullButton.OnPressDelegate != null);   // the animation started
+			OtherMenuTests.Press(pod.fullButton.gameObject);
 
-			// Two spins of the rare gacha cost 10: refused, nothing taken or granted, the screen told.
-			bool refused = false;
-			spin.OnSpinErrorDelegate = () => refused = true;
-			spin.SpinGacha(new UserProxy(), 2, SG2Instance.Master.Data.gachas[2], false, false, 2, 0, false);
-			MenuUser.Until(() => refused);
-			Assert.Equal(7u, new UserProxy().GetDeviceCurrencyAmount());
-			Assert.Equal(4, MenuUser.Data.deck.Count);
-			Assert.Single(MenuController.Instance.Screens);
+			CharacterDetailSliderScreen detail = ShopTests.Shown<CharacterDetailSliderScreen>();
+			Assert.Contains(MenuController.Instance.Screens, screen => screen is GachaResultScreen);   // under the new character's detail
+			MenuUser.Until(() => detail.AllowBack);
+			OtherMenuTests.Press(detail.backButton.gameObject);
+			GachaResultScreen result = ShopTests.Shown<GachaResultScreen>();
+			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
+			MenuUser.Until(() => {
+				result.outlineButton.OnPressDelegate(true, result.outlineButton);
+				return Object.FindObjectOfType(typeof(GachaResultScreen)) == null;
+			});
+			ShopTests.Shown<GachaSelectionScreen>();
+			Assert.Equal(4, server.Api.User(token).deck.Count);
 		}
 	}
 }
