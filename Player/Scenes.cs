@@ -81,6 +81,10 @@ namespace Player
 			controller.cumulativeLoginBonusPrefab = CumulativeLogin(prefabs);
 			controller.playModePrefab = PlayMode(prefabs, controller.questPrefab);
 			Other(controller, prefabs);
+			controller.shopPrefab = Shop(controller, prefabs, controller.partyPrefab);
+			controller.buyStonesPrefab = BuyStones(prefabs);
+			Achievements(prefabs, controller.questPrefab);
+			controller.gachaPrefab = Gacha(prefabs, controller);
 			Bundles.Register();
 			Tutorial(controller, prefabs);
 			Defaults(controller, prefabs);
@@ -408,7 +412,7 @@ namespace Player
 				Node(prefabs, "LocalNotificationManager", typeof(LocalNotificationManager)),
 				Node(prefabs, "IABManager", typeof(IABManager)),
 				Node(prefabs, "BadgeCountManager", typeof(BadgeCountManager)),
-				Node(prefabs, "AgeAuthenticationManager", typeof(AgeAuthenticationManager)),
+				AgeManager(prefabs),
 				Node(prefabs, "AGPManager", typeof(AGPManager)),
 				Node(prefabs, "FiveRocks", typeof(FiveRocksContentController)),
 			};

@@ -1,0 +1,161 @@
+// The Menu scene's shop, gacha, hunt event and achievement screens, and the age popup the stone purchase asks first,
+// each prefab a blank object carrying the components, named children and fields the code reads.
+using UnityEngine;
+
+namespace Player
+{
+	public static partial class Scenes
+	{
+		// The shop: the party menu's list and rows (buy stones, recover stamina, expand the box); the buy-stones screen and
+		// the two spend popups go on the scene's controller.
+		static GameObject Shop(ScreenController controller, Transform prefabs, GameObject party)
+		{
+			GameObject go = Node(prefabs, "ShopMain");
+			ShopMainScreen screen = go.AddComponent<ShopMainScreen>();
+			screen.listPrefab = party.GetComponent<PartyMainScreen>().listPrefab;
+			screen.rowPrefab = party.GetComponent<PartyMainScreen>().rowPrefab;
+			controller.extendCharacterPopupPrefab = controller.staminaRecoverPopupPrefab = SpendPopupPrefab(prefabs);
+			Part<UILabel>(Node(controller.staminaRecoverPopupPrefab.transform, "Character").transform, "Value");
+			return go;
+		}
+
+		// The age manager the first scene makes (it lives on across the scenes), with its age popup kept under an inactive
+		// child: its three buttons, one an age group.
+		static GameObject AgeManager(Transform prefabs)
+		{
+			GameObject go = Node(prefabs, "AgeAuthenticationManager", typeof(AgeAuthenticationManager));
+			GameObject kept = Node(go.transform, "Prefabs");
+			kept.SetActive(false);
+			FlexiblePopup popup = Popup<FlexiblePopup>(kept.transform, "AgeAuthentication");
+			foreach (string age in new string[] { "FifteenOrLess", "SixteenToNineteen", "TwentyOrMore" })
+				Node(Node(Node(popup.gameObject.transform, age).transform, "Button").transform, "Background", typeof(BoxCollider), typeof(SimpleButton));
+			Serialized(go.GetComponent<AgeAuthenticationManager>(), "_ageAuthenticationPrefab", popup.gameObject);
+			return go;
+		}
+
+		// The quest's and the dungeon's achievement lists, pushed by the quest row's and the dungeon row's achievement
+		// buttons: a list with a back button, the window whose background the rows stretch to, the header (the stage's
+		// name, its complete reward and the goals left) and a row a goal (its title and description, or the quest's
+		// progress, and the medal).
+		static void Achievements(Transform prefabs, GameObject dungeons)
+		{
+			GameObject window = Node(prefabs, "AchievementWindow");
+			Node(window.transform, "Background", typeof(UISprite), typeof(UIStretchEx));
+			QuestAchievementMainScreen quest = Node(prefabs, "QuestAchievement").AddComponent<QuestAchievementMainScreen>();
+			quest.listPrefab = BackList(prefabs);
+			// The clip range the grid shows (the list builds its rows as far down as it shows).
+			quest.listPrefab.transform.Find("MiddlePanel/List/Container/Grid").GetComponent<UIPanel>().clipRange = new Vector4(0f, 0f, 640f, 960f);
+			quest.hasBackButton = true;
+			quest.windowPrefab = window;
+			quest.headerPrefab = quest.headerNoRewardPrefab = AchievementCell(prefabs, "QuestAchievementHeader", typeof(QuestAchievementHeader));
+			Transform progress = Node(quest.headerPrefab.transform.Find("Reward"), "Progress").transform;
+			Label(progress, "Label");
+			Node(progress, "Complete");
+			quest.rowPrefab = Node(prefabs, "QuestAchievementRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator), typeof(QuestAchievementRow));
+			Transform row = quest.rowPrefab.transform;
+			Node(row, "Background", typeof(UISprite), typeof(UIStretchEx));
+			Label(Node(row, "Title").transform, "Label");
+			Label(Node(row, "Description").transform, "Label");
+			Transform reward = Node(row, "Reward").transform;
+			Reward(reward, Node(reward, "Detail").transform);
+			Part<UISprite>(Node(row, "Icon").transform, "Background");
+			QuestSelectionScreen quests = dungeons.GetComponent<DungeonSelectionScreen>().selectQuestPrefab.GetComponent<QuestSelectionScreen>();
+			quests.achievementListPrefab = quest.gameObject;
+
+			DungeonAchievementMainScreen dungeon = Node(prefabs, "DungeonAchievement").AddComponent<DungeonAchievementMainScreen>();
+			dungeon.listPrefab = quest.listPrefab;
+			dungeon.hasBackButton = true;
+			dungeon.windowPrefab = window;
+			dungeon.headerPrefab = dungeon.headerNoRewardPrefab = AchievementCell(prefabs, "DungeonAchievementHeader", typeof(DungeonAchievementHeader));
+			Node(dungeon.headerPrefab.transform, "None");
+			dungeon.rowPrefab = Node(prefabs, "DungeonAchievementRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator), typeof(DungeonAchievementRow));
+			row = dungeon.rowPrefab.transform;
+			Node(row, "Background", typeof(UISprite), typeof(UIStretchEx));
+			Label(Node(row, "Title").transform, "Label");
+			Transform count = Node(row, "Progress").transform;
+			Part<UISprite>(count, "Icon");
+			Label(count, "Label");
+			dungeons.GetComponent<DungeonSelectionScreen>().dungeonAchievementPrefab = dungeon.gameObject;
+		}
+
+		// An achievement list's header: the mission clear's complete reward (the stage's name, the reward) as a list cell.
+		static GameObject AchievementCell(Transform prefabs, string name, System.Type type)
+		{
+			GameObject go = CompleteReward(prefabs, name, type);
+			go.AddComponent<UISimpleGridCell>();
+			go.AddComponent<UIAnchorExAnimator>();
+			return go;
+		}
+
+		// The gacha: a banner slider a gacha (its first-free mark, step label and spin buttons; the rare one's rest time,
+		// the friend one's points and badge), the confirmation popup whose "do" spins (its own GachaSpin), the pod animation,
+		// the result's grant box (the mission clear's) and a new character's grant animation, which the mission clear's
+		// window also shows.
+		static GameObject Gacha(Transform prefabs, MenuController controller)
+		{
+			GameObject go = Node(prefabs, "GachaSelection", typeof(GachaSpin));
+			GachaSelectionScreen screen = go.AddComponent<GachaSelectionScreen>();
+			screen.listPrefab = ListPrefab(prefabs);
+			screen.friendHeaderPrefab = screen.rareHeaderPrefab = screen.stepUpHeaderPrefab = Node(prefabs, "GachaHeader", typeof(UISimpleGridCell));
+			GachaBannerSlider slider = Slider<GachaBannerSlider>(prefabs, "GachaBanner");
+			Node(slider.gameObject.transform, "FirstFreeContainer", typeof(UIAnchorEx));
+			Part<UISysFontLabel>(Node(slider.gameObject.transform, "CurrentStepContainer").transform, "StepLabel");
+			slider.btnTexturePrefab = Node(prefabs, "ButtonTexture", typeof(UIAnchorEx), typeof(ButtonTexture));
+			Node(slider.btnTexturePrefab.transform, "Texture", typeof(UITexture), typeof(UIStretchEx), typeof(BoxCollider), typeof(SimpleButton));
+			screen.bannerPrefab = slider.gameObject;
+			screen.restTimePrefab = Node(prefabs, "GachaRestTime", typeof(UIAnchorEx));
+			SysFontLabel(screen.restTimePrefab.transform, "Label");
+			screen.friendGachaInfoPrefab = Node(prefabs, "FriendGachaInfo", typeof(FriendGachaBannerInfo));
+			Part<UILabel>(Node(screen.friendGachaInfoPrefab.transform, "Have", typeof(UIAnchorEx)).transform, "Value");
+			BadgeController badge = Node(screen.friendGachaInfoPrefab.transform, "Badge", typeof(UIAnchorEx), typeof(BadgeController)).GetComponent<BadgeController>();
+			BadgeController shown = controller.questPrefab.GetComponent<DungeonSelectionScreen>().changeModeBadge;
+			badge._backgroundDigit1Prefab = badge._backgroundDigit2Prefab = badge._backgroundDigit3Prefab = badge._backgroundDigitOtherPrefab = shown._backgroundDigit1Prefab;
+			badge._labelPrefab = shown._labelPrefab;
+
+			GachaConfirmPopup confirm = Popup<GachaConfirmPopup>(prefabs, "GachaConfirm");
+			Transform t = confirm.gameObject.transform;
+			Transform title = Node(t, "Title").transform;
+			Part<UISprite>(title, "Background");
+			Node(title, "Sprite", typeof(UISprite), typeof(LocalizedStateUISpriteHelper));
+			foreach (string row in new string[] { "Cost", "Have" })
+			{
+				Transform r = Node(t, row).transform;
+				Part<UISysFontLabel>(r, "Title");
+				Label(r, "Value");
+				Part<UISprite>(r, "Icon");
+				Part<UISprite>(r, "Background");
+			}
+			Part<UISysFontLabel>(t, "Description");
+			Part<UIStretchEx>(t, "Background");
+			Transform actions = Node(t, "Actions").transform;
+			confirm.doButton = Node(Node(actions, "Do").transform, "Background", typeof(UIAnchorEx), typeof(BoxCollider), typeof(SimpleButton)).GetComponent<SimpleButton>();
+			confirm.cancelButton = Node(Node(actions, "Cancel").transform, "Background", typeof(UIAnchorEx), typeof(BoxCollider), typeof(SimpleButton)).GetComponent<SimpleButton>();
+			screen.gachaConfirmContentPrefab = confirm.gameObject;
+
+			GachaPodAnimationScreen animation = Node(prefabs, "GachaPodAnimation").AddComponent<GachaPodAnimationScreen>();
+			animation.showHeader = animation.showFooter = false;
+			animation.podPrefab = Pod(prefabs);
+			animation.bgTexture = Node(animation.gameObject.transform, "bgTexture", typeof(UITexture), typeof(ResourceUITexture), typeof(TweenAlpha), typeof(UIStretchEx)).GetComponent<ResourceUITexture>();
+			animation.rareGachaBase = Node(animation.gameObject.transform, "rareGachaBase", typeof(UITexture), typeof(ResourceUITexture)).GetComponent<ResourceUITexture>();
+			Label(Node(animation.gameObject.transform, "Skip").transform, "Label");
+			animation.skipButton = Button(animation.gameObject.transform.Find("Skip"));
+			animation.touchGuideLoopMotion = Bundles.Motion(null, "complete");
+			Parts(animation);
+			confirm.gameObject.AddComponent<GachaSpin>().animationPrefab = animation.gameObject;
+
+			GachaResultScreen result = Node(prefabs, "GachaResult").AddComponent<GachaResultScreen>();
+			result.showHeader = result.showFooter = false;
+			MissionClearWindow window = controller.missionClearPrefab.GetComponent<MissionClearScreen>().windowPrefab.GetComponent<MissionClearWindow>();
+			result.resultBoxPrefab = window.grantBoxPrefab;
+			result.background = Part<UISprite>(result.gameObject.transform, "Background");
+			CharacterGrantAnimationScreen grant = Node(prefabs, "CharacterGrantAnimation").AddComponent<CharacterGrantAnimationScreen>();
+			grant.showHeader = grant.showFooter = false;
+			grant.infoPrefab = CharacterDetailScreen(prefabs);
+			grant.characterSDPrefab = Node(prefabs, "GrantSD", typeof(UITexture), typeof(CharacterSDTexture));
+			grant.lightEffectPrefab = Bundles.Particle(prefabs, "GrantLight");
+			window.animPrefab = result.animPrefab = Parts(grant);
+			animation.resultPrefab = Parts(result);
+			return go;
+		}
+	}
+}
