@@ -74,8 +74,8 @@ namespace Player
 			return go;
 		}
 
-		// The helpers (the quest's NPCs, friends, others): a row each with the leader's thumb and the helper's texts, and
-		// the sort button set by the caption's background.
+		// The helpers (the quest's NPCs, friends, others): a row each (ThumbRow) with the rank's icon, the time left and the
+		// friend points; the sort button set by the caption's background.
 		static GameObject HelperSelection(Transform prefabs, GameObject description, GameObject info, GameObject confirmation)
 		{
 			GameObject go = Node(prefabs, "HelperSelection");
@@ -87,31 +87,17 @@ namespace Player
 			Button(sort.transform);
 			Label(sort.transform, "TextLabel");
 			screen.sortButtonPrefab = sort;
-			GameObject row = Node(prefabs, "HelperRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator), typeof(HelperThumbRowContents));
+			GameObject row = ThumbRow(prefabs, "HelperRow", typeof(HelperThumbRowContents), info);
 			Transform t = row.transform;
-			Node(t, "Background", typeof(BoxCollider), typeof(UISprite), typeof(SimpleButton));
-			Node(t, "Thumbnail");
-			Transform user = Node(t, "UserData").transform;
-			Transform rankAndName = Node(user, "RankAndName").transform;
-			Part<UISysFontLabel>(rankAndName, "NickName");
-			Transform rank = Node(rankAndName, "Rank").transform;
-			Label(rank, "Value");
-			Node(rank, "Icon", typeof(UISprite), typeof(LocalizedUISpriteHelper));
+			Transform rankAndName = t.Find("UserData/RankAndName");
+			Node(rankAndName.Find("Rank"), "Icon", typeof(UISprite), typeof(LocalizedUISpriteHelper));
 			Transform remaining = Node(rankAndName, "RemainingTime").transform;
 			Part<UISprite>(remaining, "Icon");
 			Label(remaining, "Value");
-			foreach (string skill in new string[] { "Skill", "LeaderSkill" })
-			{
-				Transform s = Node(user, skill).transform;
-				Label(s, "Title");
-				Label(s, "Explanation");
-			}
-			Label(user.Find("LeaderSkill"), "TitleNone");
 			Transform friend = Node(t, "Friend").transform;
 			Label(friend, "FriendPoint");
 			Part<UISprite>(friend, "Icon");
 			Part<UISprite>(t, "IsFriend");
-			row.GetComponent<HelperThumbRowContents>().thumbPrefab = Thumb(prefabs, info);
 			screen.rowPrefab = row;
 			screen.descriptionRowPrefab = description;
 			screen.infoPrefab = info;

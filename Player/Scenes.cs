@@ -78,6 +78,7 @@ namespace Player
 			controller.loginBonusPrefab = LoginBonus(prefabs);
 			controller.cumulativeLoginBonusPrefab = CumulativeLogin(prefabs);
 			controller.playModePrefab = PlayMode(prefabs, controller.questPrefab);
+			Friends(controller, prefabs);
 			Bundles.Register(prefabs);
 			Tutorial(controller, prefabs);
 			Defaults(controller, prefabs);

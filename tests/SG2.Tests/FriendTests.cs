@@ -1,8 +1,10 @@
+using System.Linq;
+using UnityEngine;
 using Xunit;
 
 namespace SG2.Tests
 {
-	// Job 14: search, friend requests sent and answered, delete, invite code.
+	// Job 14: search, friend requests sent and answered, the list, delete, invite code.
 	[Collection("GameServer")]
 	public class FriendTests
 	{
@@ -13,69 +15,101 @@ namespace SG2.Tests
 			server = fixture.Server;
 		}
 
-		// An empty map comes back from the server as none.
-		static bool Has<T>(System.Collections.Generic.IDictionary<string, T> map, string userId)
+		// A user past the tutorial (named, both tutorial quests cleared) on a phone of its own: its data folder.
+		internal static string Saved(GameServer.Server server, string nickName)
 		{
-			return map != null && map.ContainsKey(userId);
+			string dataPath = QuestPlayTests.Boot();
+			UserData user = server.Api.User(QuestPlayTests.Register());
+			user.profile.nickName = nickName;
+			foreach (uint questId in new uint[] { 1, 2 }) user.questParticipations[questId] = new UserQuestParticipationData { isCleared = true };
+			return dataPath;
 		}
 
-		// FriendsSearchWindowContents as its prefab holds it: the id is typed into its field a character at a time, as NGUI
-		// sends each to the field (its validator keeps digits, up to the field's length), then the search button submits it.
-		static string TypedSearch(string typed)
+		// The phone started again into the Player's Menu scene on a later day (its saved data all fetched again; today's
+		// login bonus already seen).
+		internal static void Menu(string dataPath)
 		{
-			var go = new UnityEngine.GameObject("FriendsSearchWindow");
-			Phone.Child(go, "Search/ID/Label").AddComponent<UISysFontLabel>();
-			Phone.Button(go, "Search/ID/Button/Background");
-			SimpleButton search = Phone.Button(go, "Actions/Right/Background");
-			Phone.Button(go, "Review/Review_Button/Background");
-			Phone.Child(go, "Search/Search_Box/Hint");
-			var field = Phone.Child(go, "Search/Search_Box/ID_bg").AddComponent<UIFormattedSysInput>();
-			field.maxChars = 10;   // the ids' length
-			string submitted = null;
-			go.AddComponent<FriendsSearchWindowContents>().OnSubmitDelegate = id => submitted = id;
-			foreach (char c in typed) field.SendMessage("OnInput", c.ToString());
-			search.OnPressDelegate(false, search);
-			return submitted;
+			QuestPlayTests.Boot(dataPath);
+			Player.Scenes.Register();
+			SG2Instance.User.UpdateData((prev, cur, now) => {
+				cur.ForgetValuesUpdateTimes();
+				cur.contLoginRewards = null;
+				cur.cumulativeLogin = null;
+				return true;
+			}, true);
+			Engine.LoadScene("Menu");
 		}
 
+		// The friends tab from the footer once the menu is up, then the row given of its menu: the screen it opens.
+		internal static T Friends<T>(int row) where T : SimpleScreen
+		{
+			Top<PlayModeSelectScreen>();
+			OtherMenuTests.Press(((FooterController)Object.FindObjectOfType(typeof(FooterController))).navigation.Find("Friends").gameObject);
+			OtherMenuTests.Press(Top<FriendsMainScreen>().Menus[row].button.gameObject);
+			return Top<T>();
+		}
+
+		// The screen on top, once it takes taps.
+		internal static T Top<T>() where T : SimpleScreen
+		{
+			T top = null;
+			MenuUser.Until(() => ScreenController.Instance != null && ScreenController.Instance.Screens.Count > 0
+				&& (top = ScreenController.Instance.Screens.Peek() as T) != null && top.enabled);
+			return top;
+		}
+
+		static void Back(SimpleScreen screen)
+		{
+			OtherMenuTests.Press(screen.transform.Find("Contents/TopPanel/Bar/BackButton").gameObject);
+		}
+
+		// The names on the screen's friend rows, once it shows as many as expected (they are built a frame at a time).
+		static string[] Rows(SimpleScreen screen, int count)
+		{
+			FriendThumbRowContents[] rows = null;
+			MenuUser.Until(() => (rows = screen.GetComponentsInChildren<FriendThumbRowContents>()).Length == count);
+			return rows.Select(row => row.transform.Find("UserData/RankAndName/NickName").GetComponent<UISysFontLabel>().Text).ToArray();
+		}
+
+		// Jobs of the friends tab through the Player's Menu: the search window takes the other user's id typed as shown (in
+		// groups of four) and its result's yes sends the request; the other user accepts it on the requests screen's
+		// popup; the friend is then in the list, and delete takes them out.
 		[Fact]
-		public void FriendIsFoundAskedAcceptedAndDeleted()
+		public void FriendIsFoundAskedAcceptedListedAndDeleted()
 		{
-			Phone.Start();
-			string first = Phone.Register();
+			string first = Saved(server, "Aki");
 			UserRegistryData firstRegistry = SG2Instance.User.Data.registry;
-			Phone.Start();
-			string second = Phone.Register();
-			UserRegistryData secondRegistry = SG2Instance.User.Data.registry;
+			Menu(Saved(server, "Ben"));
+			var log = OtherMenuTests.Log();
+			FriendsSearchContents search = Friends<FriendsSearchContents>(4);
+			UIFormattedSysInput field = search.GetComponentInChildren<UIFormattedSysInput>();
+			foreach (char c in FormatString.SeparateInviteIdBySpace(firstRegistry.inviteId)) field.SendMessage("OnInput", c.ToString());
+			OtherMenuTests.Press(search.GetComponentInChildren<FriendsSearchWindowContents>().transform.Find("Actions/Right").gameObject);
+			QuestPlayTests.Press<FriendRequestPopupContents>(popup => popup.rightButton, popup => popup.transform.Find("Helper/Profile/Name").GetComponent<UILabel>().text == "Aki");
+			QuestPlayTests.Press<SimpleMessagePopup>(popup => popup.middleButton, popup => popup.localizedMessage.I18nKey == "popup.main.friend_request_sent");
+			string second = SG2Instance.User.Data.registry.userId;
+			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
 
-			// FriendsSearchContents.SearchUser with the typed id: an unknown one is refused; a known one, typed as the other
-			// user's screen shows it (in groups of four), gives its user.
-			var search = new UserSearchAPI(new UserSearchRequest { inviteId = TypedSearch("0000000000") });
-			Assert.Equal("not_found", Phone.Execute(search, "users_search").Code);
-			search = new UserSearchAPI(new UserSearchRequest { inviteId = TypedSearch(FormatString.SeparateInviteIdBySpace(firstRegistry.inviteId)) });
-			Assert.Null(Phone.Execute(search, "users_search"));
-			Assert.Equal(firstRegistry.userId, search.Response.userId);
-
-			// FriendRequestPopupContents.SendFriendRequest: a request already sent is refused.
-			var request = new FriendRequestSendRequest { userId = search.Response.userId, needsAsync = false };
-			Assert.Null(Phone.Execute(new FriendRequestSendAPI(request), "friends_requests_send"));
-			Assert.Equal("already_executed", Phone.Execute(new FriendRequestSendAPI(request), "friends_requests_send").Code);
-
-			// The first user's sync brings the request (UserAccountManager asks friends/update); FriendsRequestsScreen accepts it.
-			Phone.SignIn(first);
-			Assert.True(SG2Instance.User.Data.friendRequests.profiles.ContainsKey(secondRegistry.userId));
-			var accept = new FriendRequestProcessRequest { userId = secondRegistry.userId, accept = true, reject = false };
-			Assert.Null(Phone.Execute(new FriendRequestProcessAPI(accept), "friends_requests_process"));
-			Assert.True(SG2Instance.User.Data.friends.ContainsKey(secondRegistry.userId));
-			Assert.False(Has(SG2Instance.User.Data.friendRequests.profiles, secondRegistry.userId));
-
-			// FriendsDeleteScreen: gone from both lists; deleting again is refused.
-			var delete = new FriendDeleteRequest { userId = secondRegistry.userId };
-			Assert.Null(Phone.Execute(new FriendDeleteAPI(delete), "friends_delete"));
-			Assert.False(Has(SG2Instance.User.Data.friends, secondRegistry.userId));
-			Assert.Equal("not_found", Phone.Execute(new FriendDeleteAPI(delete), "friends_delete").Code);
-			Phone.SignIn(second);
-			Assert.False(Has(SG2Instance.User.Data.friends, firstRegistry.userId));
+			Menu(first);
+			log = OtherMenuTests.Log();
+			FriendsRequestsScreen requests = Friends<FriendsRequestsScreen>(1);
+			Assert.Equal(new[] { "Ben" }, Rows(requests, 1));
+			OtherMenuTests.Press(requests.GetComponentInChildren<FriendThumbRowContents>().transform.Find("Background").gameObject);
+			QuestPlayTests.Press<SimpleMessagePopup>(popup => popup.rightButton, popup => popup.localizedMessage.I18nKey == "popup.main.friend_request_accept_confirmation");
+			QuestPlayTests.Press<SimpleMessagePopup>(popup => popup.middleButton, popup => popup.localizedMessage.I18nKey == "popup.main.friend_request_accepted");
+			Back(Top<FriendsRequestsScreen>());
+			OtherMenuTests.Press(Top<FriendsMainScreen>().Menus[0].button.gameObject);
+			Assert.Equal(new[] { "Ben" }, Rows(Top<FriendsListScreen>(), 1));
+			Back(Top<FriendsListScreen>());
+			OtherMenuTests.Press(Top<FriendsMainScreen>().Menus[2].button.gameObject);
+			FriendsDeleteScreen delete = Top<FriendsDeleteScreen>();
+			Rows(delete, 1);
+			OtherMenuTests.Press(delete.GetComponentInChildren<FriendThumbRowContents>().transform.Find("Background").gameObject);
+			QuestPlayTests.Press<SimpleMessagePopup>(popup => popup.rightButton, popup => popup.localizedMessage.I18nKey == "popup.main.friend_delete_confirmation");
+			QuestPlayTests.Press<SimpleMessagePopup>(popup => popup.middleButton, popup => popup.localizedMessage.I18nKey == "popup.main.friend_deleted");
+			Top<FriendsDeleteScreen>();
+			Assert.True(SG2Instance.User.Data.friends == null || !SG2Instance.User.Data.friends.ContainsKey(second));
+			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
 		}
 
 		[Fact]

@@ -156,7 +156,7 @@ namespace SG2.Tests
 		}
 
 		// Waits for the top popup to be a T (the one asked for) taking touches, and presses its button.
-		static void Press<T>(Func<T, GameObject> button, Func<T, bool> which = null) where T : SimpleMessagePopup
+		internal static void Press<T>(Func<T, GameObject> button, Func<T, bool> which = null) where T : SimpleMessagePopup
 		{
 			T popup = null;
 			MenuUser.Until(() => (popup = ScreenController.Instance.TopPopup as T) != null && popup.enabled && (which == null || which(popup)));
