@@ -160,5 +160,37 @@ namespace SG2.Tests
 			Assert.Null(Phone.Execute(new ServiceMailRemoveAPI(new ServiceMailRemoveRequest { uniqueMailId = mailId }), "service_mails_remove"));
 			Assert.DoesNotContain(mailId, MailIds());
 		}
+
+		// Service mail through the Player's Menu (the friends tab's present row): a reward mail's row opens its preview with the
+		// reward's popup, whose "receive" pays it (mails/open) and shows the read mail's text; its delete removes it
+		// (mails/remove) back to the inbox, which goes back to the friends menu.
+		[Fact]
+		public void RewardMailIsReceivedReadAndDeletedThroughThePreview()
+		{
+			FriendTests.Menu(FriendTests.Saved(server, "Aki"));
+			var log = OtherMenuTests.Log();
+			ServiceMailInboxScreen inbox = FriendTests.Friends<ServiceMailInboxScreen>(3);
+			SimpleButton row = null;
+			MenuUser.Until(() => (row = inbox.GetComponentsInChildren<ServiceMailThumbRowContents>().Select(r => r.transform.Find("Background").GetComponent<SimpleButton>())
+				.FirstOrDefault(b => ((ServiceMailData)b.Data).reward.coins > 0)) != null);
+			var mail = (ServiceMailData)row.Data;
+			uint coins = SG2Instance.User.Data.score.coins;
+			OtherMenuTests.Press(row.gameObject);
+			ServiceMailRewardPopup reward = null;
+			MenuUser.Until(() => (reward = (ServiceMailRewardPopup)UnityEngine.Object.FindObjectOfType(typeof(ServiceMailRewardPopup))) != null && reward.enabled);
+			OtherMenuTests.Press(reward.rightButton);
+			ServiceMailPreviewScreen preview = FriendTests.Top<ServiceMailPreviewScreen>();
+			Assert.Equal(coins + mail.reward.coins, SG2Instance.User.Data.score.coins);
+			Assert.Equal(2u, SG2Instance.User.Data.serviceMails[mail.mailId][0].status);
+			Assert.StartsWith((string)mail.message + "\n\n", preview.GetComponentInChildren<ServiceMailPreview>().webViewField.Text);
+
+			OtherMenuTests.Press(preview.GetComponentInChildren<ServiceMailPreview>().leftButton);
+			QuestPlayTests.Press<SimpleMessagePopup>(popup => popup.rightButton, popup => popup.localizedMessage.I18nKey == "popup.main.mail_delete_confirmation");
+			QuestPlayTests.Press<SimpleMessagePopup>(popup => popup.middleButton, popup => popup.localizedMessage.I18nKey == "popup.main.mail_deleted");
+			OtherMenuTests.Press(FriendTests.Top<ServiceMailInboxScreen>().transform.Find("Contents/TopPanel/Bar/BackButton").gameObject);
+			FriendTests.Top<FriendsMainScreen>();
+			Assert.False(SG2Instance.User.Data.serviceMails.ContainsKey(mail.mailId));
+			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
+		}
 	}
 }
