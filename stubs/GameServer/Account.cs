@@ -17,6 +17,7 @@ namespace GameServer
 		public readonly Dictionary<string, Purchase> Purchases = new Dictionary<string, Purchase>();
 		public readonly HashSet<string> Serials = new HashSet<string>();
 		public readonly HashSet<string> Met = new HashSet<string>();   // user ids played with in multiplay
+		public UserHelperRewardData HelperReward;   // earned by the user's leader helping others, sent by the next status
 		public string InheritCode, InheritPassword;
 		public uint LastLoginDay, LoginRepeat, LoginTotal;
 		public uint NextId;
@@ -26,7 +27,7 @@ namespace GameServer
 		public class Quest
 		{
 			public uint DungeonId, QuestId, EventId, Coins, Experience, Stones, Tickets, HuntPoints, FriendPoints;
-			public string RoomId;
+			public string RoomId, Helper;
 			public readonly List<UserBattleCharacterGrantData> Drops = new List<UserBattleCharacterGrantData>();
 		}
 

@@ -207,6 +207,7 @@ namespace GameServer
 					if (enemy.characterGrant != null && enemy.characterGrant.characterId != 0) p.Drops.Add(enemy.characterGrant);
 				}
 			if (!string.IsNullOrEmpty(helperUserId)) p.FriendPoints = a.Friends.Contains(helperUserId) ? Common.isFriendPoints : Common.isNotFriendPoints;
+			p.Helper = helperUserId;
 			a.Playing = p;
 			return p;
 		}
@@ -240,6 +241,16 @@ namespace GameServer
 				SetStamina(a, Math.Max(Stamina(a, c.Now), RankOf(d.profile.rank).maxStamina), c.Now);
 			}
 			foreach (UserBattleCharacterGrantData drop in p.Drops) AddCharacter(a, drop.characterId, drop.level, w.Grants, c.Now);
+			// A player's leader that helped: its owner earns the points of a help (a friend's or another's).
+			Account helper;
+			if (p.Helper != null && byId.TryGetValue(p.Helper, out helper) && helper != a)
+			{
+				UserHelperRewardData r = helper.HelperReward ?? (helper.HelperReward = new UserHelperRewardData { friendPoints = Common.isFriendPoints, notFriendPoints = Common.isNotFriendPoints });
+				bool friend = a.Friends.Contains(helper.UserId);
+				if (friend) r.friendHelpCount++;
+				else r.notFriendHelpCount++;
+				r.grantPoints += friend ? r.friendPoints : r.notFriendPoints;
+			}
 			UserQuestParticipationData participation;
 			w.First = !d.questParticipations.TryGetValue(questId, out participation) || !participation.isCleared;
 			d.questParticipations[questId] = new UserQuestParticipationData { isCleared = true };

@@ -1,5 +1,6 @@
 // Stand-in for the game's API and download server: the user's own paths (register, status, nickname, device,
 // search, invite, serial code, data transfer).
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using SG2;
@@ -172,6 +173,16 @@ namespace GameServer
 				r.huntScore = d.huntScore;
 				r.huntTrophyExchangeHistory = d.huntTrophyExchangeHistory;
 				r.huntDungeonId = d.huntDungeonId;
+			}
+			if (q.helperReward && a.HelperReward != null)
+			{
+				// The helps' points are added now; what passes the maximum is lost.
+				r.helperReward = a.HelperReward;
+				a.HelperReward = null;
+				uint points = d.score.friendPoints + r.helperReward.grantPoints;
+				r.helperReward.overflowPoints = points > Common.maxFriendPoints ? points - Common.maxFriendPoints : 0;
+				r.helperReward.lastDayLoginAt = c.Now;
+				d.score.friendPoints = Math.Min(points, Common.maxFriendPoints);
 			}
 			if (q.serviceMails)
 			{

@@ -5,7 +5,8 @@ using Xunit;
 
 namespace SG2.Tests
 {
-	// Job 7's helpers: the list HelperSelectionScreen.LoadHelpers shows and the help history MenuController.StartQuest counts.
+	// Job 7's helpers: the list HelperSelectionScreen.LoadHelpers shows, the help history MenuController.StartQuest counts and
+	// the helper reward.
 	[Collection("GameServer")]
 	public class HelperTests
 	{
@@ -103,6 +104,36 @@ namespace SG2.Tests
 			Assert.Equal(new[] { "f1" }, Ids(new UserHelperListProxy().All));
 			Assert.Equal(0u, history.GetHelpCount("f1"));
 			Assert.Equal(0u, history.GetHelpCount("old"));
+		}
+
+		// Job 7's helper reward: another user wins a quest with this user's leader as helper (started and won as the menu
+		// does it); this user's next start shows the helper reward popup in the Player's Menu (the help counted as a
+		// stranger's, its points added) and its OK goes on to the play mode select.
+		[Fact]
+		public void HelpInAnothersWonQuestShowsTheHelperRewardOnTheNextStart()
+		{
+			string first = FriendTests.Saved(server, "Aki");
+			string helper = SG2Instance.User.Data.registry.userId;
+			uint points = SG2Instance.User.Data.score.friendPoints;
+			FriendTests.Saved(server, "Ben");
+			bool loaded = false;
+			Engine.RegisterScene("Quest", () => loaded = true);
+			QuestPlayTests.Menu().StartQuest(new QuestStartDetailInfo { dungeonId = 1, questId = 1, helperId = helper }, null, null, (apiError, resourceError) => { });
+			MenuUser.Until(() => loaded);
+			HuntTests.Win(() => SG2Instance.User.Data.currentQuestParticipation == null);
+
+			FriendTests.Menu(first);
+			var log = OtherMenuTests.Log();
+			HelperRewardPopup popup = null;
+			MenuUser.Until(() => (popup = (HelperRewardPopup)Object.FindObjectOfType(typeof(HelperRewardPopup))) != null && popup.enabled);
+			uint help = Master().commonDefinitions.isNotFriendPoints;
+			Assert.Equal(new object[] { 1u }, popup.transform.Find("Point/NotFriend/Count").GetComponent<LocalizedUILabelHelper>().I18nParameters);
+			Assert.Equal(help.ToString(), popup.transform.Find("Point/NotFriend/Value").GetComponent<UILabel>().text);
+			Assert.Equal(points + help, SG2Instance.User.Data.score.friendPoints);
+			OtherMenuTests.Press(popup.middleButton);
+			FriendTests.Top<PlayModeSelectScreen>();
+			Assert.Null(SG2Instance.User.Data.helperReward);
+			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
 		}
 	}
 }
