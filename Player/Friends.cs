@@ -142,7 +142,8 @@ namespace Player
 			GameObject row = Node(prefabs, "ServiceMailRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator), typeof(ServiceMailThumbRowContents));
 			Node(row.transform, "Background", typeof(BoxCollider), typeof(UISprite), typeof(SimpleButton));
 			foreach (string label in new string[] { "Name", "Date" }) Label(row.transform, label);
-			foreach (string mark in new string[] { "New", "Read", "Icon", "IconKara" }) Part<UISprite>(row.transform, mark);
+			Part<UISprite>(row.transform, "Icon");
+			foreach (string mark in new string[] { "New", "Read", "IconKara" }) Node(row.transform, mark);
 			screen.rowPrefab = row;
 			screen.mailPopupPrefab = ServiceMailPreview(prefabs);
 			return screen.gameObject;
