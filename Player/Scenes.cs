@@ -85,6 +85,7 @@ namespace Player
 			controller.buyStonesPrefab = BuyStones(prefabs);
 			Achievements(prefabs, controller.questPrefab);
 			controller.gachaPrefab = Gacha(prefabs, controller);
+			Friends(controller, prefabs);
 			Bundles.Register();
 			Tutorial(controller, prefabs);
 			Defaults(controller, prefabs);
