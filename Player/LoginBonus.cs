@@ -84,8 +84,8 @@ namespace Player
 			return Parts(popup);
 		}
 
-		// The play mode select: the menu row (solo, create a room, join one) and the dungeon banner; a banner's tap opens
-		// the dungeon's quests.
+		// The play mode select: the menu row (solo, create a room, join one: the lobby's popup and party select) and the
+		// dungeon banner; a banner's tap opens the dungeon's quests.
 		static GameObject PlayMode(Transform prefabs, GameObject dungeons)
 		{
 			GameObject go = Node(prefabs, "PlayModeSelect");
@@ -96,6 +96,8 @@ namespace Player
 			menu.btnSelectSolo = Button(Node(row.transform, "Solo").transform);
 			menu.btnSelectCreateRoom = Button(Node(row.transform, "CreateRoom").transform);
 			menu.btnSelectJoinRoom = Button(Node(row.transform, "JoinRoom").transform);
+			menu.roomConfigPopup = RoomConfig(prefabs);
+			menu.multiPlayPartySelectPrefab = PartySelect(prefabs, dungeons);
 			Serialized(screen, "menuPrefab", row);
 			Serialized(screen, "bannerPrefab", DungeonBanner(prefabs));
 			Serialized(screen, "selectQuestPrefab", dungeons.GetComponent<DungeonSelectionScreen>().selectQuestPrefab);

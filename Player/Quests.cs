@@ -91,22 +91,7 @@ namespace Player
 			Transform t = row.transform;
 			Node(t, "Background", typeof(BoxCollider), typeof(UISprite), typeof(SimpleButton));
 			Node(t, "Thumbnail");
-			Transform user = Node(t, "UserData").transform;
-			Transform rankAndName = Node(user, "RankAndName").transform;
-			Part<UISysFontLabel>(rankAndName, "NickName");
-			Transform rank = Node(rankAndName, "Rank").transform;
-			Label(rank, "Value");
-			Node(rank, "Icon", typeof(UISprite), typeof(LocalizedUISpriteHelper));
-			Transform remaining = Node(rankAndName, "RemainingTime").transform;
-			Part<UISprite>(remaining, "Icon");
-			Label(remaining, "Value");
-			foreach (string skill in new string[] { "Skill", "LeaderSkill" })
-			{
-				Transform s = Node(user, skill).transform;
-				Label(s, "Title");
-				Label(s, "Explanation");
-			}
-			Label(user.Find("LeaderSkill"), "TitleNone");
+			UserData(t);
 			Transform friend = Node(t, "Friend").transform;
 			Label(friend, "FriendPoint");
 			Part<UISprite>(friend, "Icon");
@@ -141,7 +126,37 @@ namespace Player
 			contents.overlayPrefab = ThumbOverlay(prefabs);
 			contents.slotsPrefab = Node(prefabs, "PartySlots");
 			for (int i = 0; i < UserPartyData.SIZE; i++) Node(contents.slotsPrefab.transform, "Slot" + i);
-			PartySlider slider = Part<PartySlider>(t, "Slider");
+			contents.slider = Slider(t, prefabs);
+			screen.rowPrefab = Parts(contents);
+			screen.descriptionRowPrefab = description;
+			return go;
+		}
+
+		// A helper's user data under a row: the rank and name (and the time since the last play), the skill and leader skill.
+		static void UserData(Transform row)
+		{
+			Transform user = Node(row, "UserData").transform;
+			Transform rankAndName = Node(user, "RankAndName").transform;
+			Part<UISysFontLabel>(rankAndName, "NickName");
+			Transform rank = Node(rankAndName, "Rank").transform;
+			Label(rank, "Value");
+			Node(rank, "Icon", typeof(UISprite), typeof(LocalizedUISpriteHelper));
+			Transform remaining = Node(rankAndName, "RemainingTime").transform;
+			Part<UISprite>(remaining, "Icon");
+			Label(remaining, "Value");
+			foreach (string skill in new string[] { "Skill", "LeaderSkill" })
+			{
+				Transform s = Node(user, skill).transform;
+				Label(s, "Title");
+				Label(s, "Explanation");
+			}
+			Label(user.Find("LeaderSkill"), "TitleNone");
+		}
+
+		// The parties as pages of slots: a slider with its grid, outline, buttons and paging icons.
+		static PartySlider Slider(Transform row, Transform prefabs)
+		{
+			PartySlider slider = Part<PartySlider>(row, "Slider");
 			slider.grid = Node(slider.gameObject.transform, "Grid").transform;
 			slider.outline = Part<UIStretchEx>(slider.gameObject.transform, "Outline");
 			slider.prevButton = Node(slider.gameObject.transform, "Prev", typeof(BoxCollider), typeof(SimpleButton), typeof(TweenPosition)).GetComponent<SimpleButton>();
@@ -150,10 +165,7 @@ namespace Player
 			slider.nextButtonTweenPos = slider.nextButton.GetComponent<TweenPosition>();
 			slider.pagingIconManager = Part<PagingIconManager>(slider.gameObject.transform, "Paging");
 			slider.pagingIconManager.iconPrefab = Node(prefabs, "PagingIcon", typeof(UISprite), typeof(PagingIcon));
-			contents.slider = slider;
-			screen.rowPrefab = Parts(contents);
-			screen.descriptionRowPrefab = description;
-			return go;
+			return slider;
 		}
 
 		// A pushed list screen's contents: the list with a back button in its bar.

@@ -78,6 +78,9 @@ namespace Player
 			controller.loginBonusPrefab = LoginBonus(prefabs);
 			controller.cumulativeLoginBonusPrefab = CumulativeLogin(prefabs);
 			controller.playModePrefab = PlayMode(prefabs, controller.questPrefab);
+			// A multiplay quest's start (its download with the room's players) and win (the luck bonus).
+			controller.matchingDownLoadPrefab = MatchingDownload(prefabs);
+			controller.luckBonusPrefab = LuckBonus(prefabs, controller.questPrefab);
 			Bundles.Register(prefabs);
 			Tutorial(controller, prefabs);
 			Defaults(controller, prefabs);
@@ -214,8 +217,14 @@ namespace Player
 		static GameObject NameInput(Transform prefabs)
 		{
 			UserProfileNameInput popup = MessagePopup<UserProfileNameInput>(prefabs, "UserProfileNameInput");
-			Part<UISysFontLabel>(Node(popup.gameObject.transform, "Input", typeof(UIFormattedSysInput)).transform, "Label");
+			Input(popup.gameObject.transform);
 			return popup.gameObject;
+		}
+
+		// A text input: the field that takes the keyboard's input and the label it shows it on.
+		static UISysFontLabel Input(Transform parent)
+		{
+			return Part<UISysFontLabel>(Node(parent, "Input", typeof(UIFormattedSysInput)).transform, "Label");
 		}
 
 		// The notice (news) popup: a web view under its loading title, and its close button.

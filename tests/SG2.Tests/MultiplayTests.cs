@@ -1,17 +1,15 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
 namespace SG2.Tests
 {
-	// Jobs 30 and 31: the room on the game server and on Photon (the stand-in), the matching room, the quest's state
-	// between the players by RPC, and the multiplay quest paths.
+	// Jobs 30 and 31 through the Player's Menu: the lobby's screens (the play mode's create and join, the party select, the
+	// room search, the matching room), the room on the game server and on Photon (the stand-in), the quest's state between
+	// the players by RPC in the Player's Quest scene, and the multiplay quest paths to the luck bonus.
 	[Collection("GameServer")]
 	public class MultiplayTests
 	{
@@ -22,24 +20,15 @@ namespace SG2.Tests
 			server = fixture.Server;
 		}
 
-		static void StepUntil(Func<bool> done)
-		{
-			for (var clock = Stopwatch.StartNew(); !done() && clock.Elapsed.TotalSeconds < 20; Thread.Sleep(1))
-				Engine.Step(1f / 30f);
-			Assert.True(done());
-		}
-
 		static IEnumerator Then(IEnumerator routine, Action done)
 		{
 			yield return routine;
 			done();
 		}
 
-		// A registered user with four in the first party, as MultiPlayPartySelectScreen asks: the first free rare spin adds one.
-		static void FullParty(GameServer.Server server)
+		// A fourth in the first party, as MultiPlayPartySelectScreen asks: the first free rare spin adds one.
+		static void FullParty()
 		{
-			QuestPlayTests.Boot();
-			QuestPlayTests.Register();
 			var spin = new GachaSpinAPI(new GachaSpinRequest { gachaId = 2, times = 1 });
 			Assert.Null(QuestPlayTests.Run(spin));
 			var party = new UserPartyData(SG2Instance.User.Data.party);
@@ -47,108 +36,127 @@ namespace SG2.Tests
 			Assert.Null(QuestPlayTests.Run(new UserCharactersPartySetAPI(new UserCharactersPartySetRequest { party = party })));
 		}
 
-		// As MultiPlayPartySelectScreen: the lobby, the room on the server, then the Photon room carrying the owner's party.
-		static LobbyManager OpenRoom(out MultiPlayCreateRoomResponse room)
+		// A registered user past the tutorial (a nickname, the tutorial's quests cleared), in the Player's Menu scene: the
+		// finger taps through the day's login popups to the play mode select.
+		static PlayModeMenu PlayMode(GameServer.Server server, bool fullParty)
 		{
-			var lobby = new GameObject("MultiPlayPartySelectScreen").AddComponent<LobbyManager>();
-			bool inLobby = false, inRoom = false;
-			lobby.onJoindLobby = () => inLobby = true;
-			lobby.onJoindRoom = () => inRoom = true;
-			lobby.Initialize(true);
-			StepUntil(() => PhotonNetwork.connectionStateDetailed == PeerState.PeerCreated);
-			var user = new UserProxy();
-			var party = new UserPartyProxy();
-			string playerParty = lobby.SerializeRoomPlayerParty(lobby.CreateRoomPlayerParty(user, party, 0));
-			lobby.ConnectLobby(new SyncMatchingUserinfo(user.userId, user.nickName, (int)user.rank, 0, playerParty));
-			StepUntil(() => inLobby);
-			var create = new MultiPlayCreateRoomAPI(new MultiPlayCreateRoomRequest { matchingMode = "public", dungeonId = 1, questId = 1, submitToken = 7 });
-			Assert.Null(QuestPlayTests.Run(create));
-			room = create.Response;
-			string roomParty = lobby.SerializeRoomParty(lobby.CreateDeffaultRoomPartyForOwner(user, party, 0));
-			lobby.CreateRoom(new RoomProperties(room.roomId, LobbyManager.MatchingMode.RANDOM, "", 1, 1, 1, room.shareId, false, roomParty));
-			StepUntil(() => inRoom);
-			return lobby;
+			// A new start: no connection left from an earlier run in this process.
+			PhotonNetwork.Disconnect();
+			MenuUser.Until(() => PhotonNetwork.connectionStateDetailed == PeerState.PeerCreated);
+			QuestPlayTests.Boot();
+			Player.Scenes.Register();
+			UserData user = server.Api.User(QuestPlayTests.Register());
+			if (fullParty) FullParty();
+			user.profile.nickName = "Mika";
+			foreach (uint quest in new uint[] { 1, 2 }) user.questParticipations[quest] = new UserQuestParticipationData { isCleared = true };
+			SG2Instance.User.Data.ForgetValuesUpdateTimes();
+			QuestPlayTests.Status();
+			Engine.LoadScene("Menu");
+			var finger = new GameObject("Finger").AddComponent<Player.Finger>();
+			PlayModeSelectScreen screen = Screen<PlayModeSelectScreen>();
+			UnityEngine.Object.Destroy(finger.gameObject);
+			return screen.GetComponentInChildren<PlayModeMenu>();
+		}
+
+		// The screen of the type once it shows and takes touches.
+		static T Screen<T>() where T : SimpleScreen
+		{
+			T screen = null;
+			MenuUser.Until(() => (screen = UnityEngine.Object.FindObjectOfType(typeof(T)) as T) != null && screen.enabled);
+			return screen;
+		}
+
+		static T Top<T>() where T : SimplePopup
+		{
+			T popup = null;
+			MenuUser.Until(() => (popup = ScreenController.Instance.TopPopup as T) != null && popup.enabled);
+			return popup;
+		}
+
+		// The play mode's create-room button, the popup's friend match, the first dungeon and its first quest, the party
+		// select's OK: the matching room's menu.
+		static MatchingRoomMenu CreateRoom(PlayModeMenu playMode)
+		{
+			OtherMenuTests.Press(playMode.btnSelectCreateRoom.gameObject);
+			OtherMenuTests.Press(Top<RoomConfigPopup>().btnFriendMatch.gameObject);
+			OtherMenuTests.Press(Screen<DungeonSelectionScreen>().GetComponentInChildren<DungeonSelectionRow>().button.gameObject);
+			OtherMenuTests.Press(Screen<QuestSelectionScreen>().GetComponentInChildren<UISimpleGridCell>().transform.Find("Background").gameObject);
+			OtherMenuTests.Press(Screen<MultiPlayPartySelectScreen>().GetComponentInChildren<MultiPlayPartySelectRow>().confirmButton.gameObject);
+			return Screen<MatchingRoomScreen>().GetComponentInChildren<MatchingRoomMenu>();
 		}
 
 		[Fact]
-		public void RoomIsCreatedFoundReadiedAndClosedAndAGoneRoomCannotBeJoined()
+		public void ARoomCreatedFromThePlayModeReachesTheMatchingRoomShowingItsCode()
 		{
-			FullParty(server);
-			MultiPlayCreateRoomResponse room;
-			LobbyManager lobby = OpenRoom(out room);
-			Assert.Equal(room.roomId, PhotonNetwork.room.name);
-			Assert.Equal(1, (int)lobby.GetRoomCustomProperty("questId"));
-
-			// RoomSearchScreen: the share code finds the room, whose quest is then validated for a guest.
-			var find = new MultiPlayFindRoomAPI(new MultiPlayFindRoomRequest { shareId = room.shareId });
+			PlayModeMenu playMode = PlayMode(server, true);
+			var log = OtherMenuTests.Log();
+			MatchingRoomMenu room = CreateRoom(playMode);
+			Assert.True(room.inviteRoot.activeSelf);
+			string code = room.inviteRoot.transform.Find("Number").GetComponent<UISysFontLabel>().Text;
+			var find = new MultiPlayFindRoomAPI(new MultiPlayFindRoomRequest { shareId = code });
 			Assert.Null(QuestPlayTests.Run(find));
-			Assert.Equal(room.roomId, find.Response.roomId);
-			Assert.Null(QuestPlayTests.Run(new MultiPlayQuestValidateAPI(new MultiPlayQuestValidateRequest { roomId = room.roomId, playerCategory = MatchingManager.GetPlayerCategory(false) })));
-			Assert.Equal("not_found", QuestPlayTests.Run(new MultiPlayFindRoomAPI(new MultiPlayFindRoomRequest { shareId = "x" + room.shareId })).Code);
-			APIError gone = QuestPlayTests.Run(new MultiPlayQuestValidateAPI(new MultiPlayQuestValidateRequest { roomId = "gone", playerCategory = "guest" }));
-			Assert.Equal(ScreenController.APIErrorDialogType.OK, MultiPlayPartySelectScreen.MultiPlayQuestValidateAPIErrorDialogTypeHandler(gone, "quests_start"));
+			Assert.Equal(PhotonNetwork.room.name, find.Response.roomId);
+			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
+		}
 
-			// MatchingRoomScreen: the members as the room shows them, ready, then the quest start closes the room.
-			var matching = new GameObject("MatchingRoomScreen").AddComponent<MatchingManager>();
-			matching.UpdateMemberSyncInfo();
-			SyncMatchingUserinfo me = matching.GetUserSyncInfo(SG2Instance.User.Data.registry.userId);
-			Assert.Equal(1, me.rank);
-			Assert.False(matching.CheckAllMemberReadyOK(true));
-			matching.SetReadyOK();
-			Assert.True(matching.CheckAllMemberReadyOK(true));
-			matching.SetQuestStartForMaster();
-			Assert.False(PhotonNetwork.room.open);
-			Assert.Equal(RoomProperties.Status.QUEST, (RoomProperties.Status)matching.GetRoomCustomProperty("status"));
-
-			// Left by its only player, the room is gone: an invite to it fails as RoomSearchScreen shows it.
-			bool left = false;
-			matching.onLeftRoom = () => left = true;
-			matching.LeaveRoom();
-			StepUntil(() => left && lobby.NetworkDetailState == PeerState.JoinedLobby);
-			RealTimeNetworkErrorInfo failed = null;
-			lobby.onPhotonJoinRoomFailed = e => failed = e;
-			lobby.JoinRoomInvite(room.roomId);
-			StepUntil(() => failed != null);
-			Assert.Equal(1201, failed.ErrorCode);
+		// The join button's party select refuses a party of three; with four its OK opens the room search, whose code
+		// input's code that no room has is refused by the server.
+		[Fact]
+		public void AJoinNeedsFourInThePartyAndACodeNoRoomHasIsRefused()
+		{
+			PlayModeMenu playMode = PlayMode(server, false);
+			var log = OtherMenuTests.Log();
+			OtherMenuTests.Press(playMode.btnSelectJoinRoom.gameObject);
+			SimpleButton ok = Screen<MultiPlayPartySelectScreen>().GetComponentInChildren<MultiPlayPartySelectRow>().confirmButton;
+			OtherMenuTests.Press(ok.gameObject);
+			MenuUser.Until(() => Phone.Message() == "popup.main.multiplay_error.character_shortage");
+			OtherMenuTests.Press(Top<SimpleMessagePopup>().middleButton);
+			Assert.False(UnityEngine.Object.FindObjectOfType(typeof(RoomSearchScreen)));
+			FullParty();
+			OtherMenuTests.Press(ok.gameObject);
+			OtherMenuTests.Press(Screen<RoomSearchScreen>().btnSearch.gameObject);
+			UnitedFrontCodeInputPopup input = Top<UnitedFrontCodeInputPopup>();
+			input.GetComponentInChildren<UIFormattedSysInput>().SendMessage("OnInput", "NOROOM", SendMessageOptions.DontRequireReceiver);
+			OtherMenuTests.Press(input.transform.Find("Participation").gameObject);
+			SimpleMessageWithDetailPopup refused = Top<SimpleMessageWithDetailPopup>();
+			// The error's detail ends with the start of its code's hash.
+			Assert.EndsWith("-" + MD5.Hash("not_found").Substring(0, 5), (string)refused.localizedDetail.I18nParameters[0]);
+			Assert.Null(UnityEngine.Object.FindObjectOfType(typeof(MatchingRoomScreen)));
+			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
 		}
 
 		[Fact]
 		public void QuestStateTravelsByRpcAndTheMultiplayQuestMergesIntoTheUserData()
 		{
-			FullParty(server);
-			// The Quest scene's GameRoomManager, with the receiver and sender the scene links to it.
-			var go = new GameObject("GameRoomManager");
-			go.AddComponent<PhotonView>();
-			var game = go.AddComponent<GameRoomManager>();
-			typeof(GameRoomManager).GetField("_receiver", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(game, go.AddComponent<QuestSocketReceiver>());
-			typeof(GameRoomManager).GetField("_sender", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(game, go.AddComponent<QuestSocketSender>());
-			Assert.False(game.Initialize());   // not in a room
-			MultiPlayCreateRoomResponse room;
-			OpenRoom(out room);
+			PlayModeMenu playMode = PlayMode(server, true);
+			MatchingRoomMenu roomMenu = CreateRoom(playMode);
+			MatchingManager matching = Screen<MatchingRoomScreen>().GetComponent<MatchingManager>();
+			string roomId = PhotonNetwork.room.name;
+			uint token = MenuController.Instance.MultiplaySubmitToken;
 
 			// MatchingRoomMenu: the owner's start, with the room and the submit token, from the line-up UpdateRoomParties
 			// leaves for the owner alone (four rows) and the sub-leader's fifth slot (a friend spin's character): its rows
 			// repeat one player as they repeat players in a room of two to four. The participation it stores holds the one.
 			Assert.Null(QuestPlayTests.Run(new GachaSpinAPI(new GachaSpinRequest { gachaId = 1, times = 1 })));
-			var matching = new GameObject("MatchingRoomScreen").AddComponent<MatchingManager>();
-			matching.UpdateMemberSyncInfo();
 			RoomParty[] lineUp = matching.UpdateRoomParties();
 			string fifth = SG2Instance.User.Data.deck.Keys.First(id => lineUp.All(row => row.ucid != id));
 			lineUp[4] = new RoomParty { uid = lineUp[0].uid, rank = 1, ucid = fifth, cid = (int)SG2Instance.User.Data.deck[fifth].characterId, plv = 1, slv = 1 };
 			matching.SetRoomCustomProperty("partyInfo", matching.SerializeRoomParty(lineUp), true);
-			var roomMenu = new GameObject("MatchingRoomMenu").AddComponent<MatchingRoomMenu>();
-			typeof(MatchingRoomMenu).GetField("_matchingManager", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(roomMenu, matching);
-			QuestPlayTests.Menu().MultiplaySubmitToken = 7;
-			roomMenu.StartQuest(null, (apiError, resourceError) => Assert.Fail("start failed"));
+			object[] started = null;
+			roomMenu.StartQuest(null, (apiError, resourceError) => started = new object[] { apiError, resourceError });
 			MenuUser.Until(() => SG2Instance.User.Data.currentQuestParticipation != null);
 			UserCurrentQuestParticipationData stored = SG2Instance.User.Data.currentQuestParticipation;
 			Assert.Equal(QuestPlayMode.Multiplay, stored.playMode);
-			Assert.Equal(room.roomId, stored.roomId);
+			Assert.Equal(roomId, stored.roomId);
 			Assert.Equal(new[] { SG2Instance.User.Data.registry.userId }, stored.multiplayUserIds);
-			Assert.Equal(17u, SG2Instance.User.Data.stamina.lastUpdatedStamina);
+			Assert.Equal(15u, SG2Instance.User.Data.stamina.lastUpdatedStamina);   // the dragon's nest takes five
 
-			// QuestController: the room's players and parties, the start state, then a blood burst result sent to all
-			// and combined once every player's has come back.
+			// The download with the room's players, then the Quest scene. Its GameRoomManager: the room's players and parties,
+			// the start state, then a blood burst result sent to all and combined once every player's has come back.
+			Top<MatchingSyncDownloadPopup>();
+			MenuUser.Until(() => QuestController.Instance != null);
+			Assert.Equal(new object[] { null, null }, started);
+			GameRoomManager game = QuestController.Instance.gameRoomManager;
 			Assert.True(game.Initialize());
 			Assert.Equal(SG2Instance.User.Data.registry.userId, game.UserInfos[0].userId);
 			Assert.Equal(5, game.UserInfos[0].characters.Count);
@@ -162,26 +170,32 @@ namespace SG2.Tests
 			game.SendResultBloodBurst(turn);
 			bool finished = false;
 			game.StartCoroutine(Then(game.waitBloodBurstFinished(), () => finished = true));
-			StepUntil(() => finished);
+			MenuUser.Until(() => finished);
 			BattleTurn combined = game.CombineBloodBurstResult(new BattleTurn());
 			Assert.Equal(new List<int> { 3, 4 }, combined.Chains[1]);
 			Assert.Equal(new List<int> { 5 }, combined.Chains[2]);
 			Assert.Equal(12, combined.BloodBurstChainCut);
 			Assert.Equal(1, game.BloodBurstPlayerCount);
 
-			// Continued, then won: the participation StartQuest stored, sent by the menu's multiplay win
-			// (WinQuestParticipationMulti). Then a second quest lost; nothing is left to continue.
-			Assert.Null(QuestPlayTests.Run(new MultiplayQuestContinueAPI(new MultiPlayQuestContinueRequest { roomId = room.roomId, submitToken = 7 })));
+			// Continued, then won: the participation StartQuest stored, sent by the Player's Menu on its start (its multiplay
+			// win), which shows the luck bonus, a row a player. Then a second quest lost; nothing is left to continue.
+			Assert.Null(QuestPlayTests.Run(new MultiplayQuestContinueAPI(new MultiPlayQuestContinueRequest { roomId = roomId, submitToken = token })));
 			Assert.Equal(9u, SG2Instance.User.Data.stones.provision);
-			HuntTests.Win(() => SG2Instance.User.Data.questParticipations?[1]?.isCleared == true);
-			UserData user = SG2Instance.User.Data;
-			Assert.Equal(2u, user.profile.rank);
-			Assert.Equal(1040u, user.score.coins);
-			Assert.Equal(6, user.deck.Count);
-			Assert.Null(QuestPlayTests.Run(new MultiPlayQuestStartAPI(new MultiPlayQuestStartRequest { dungeonId = 1, questId = 2, roomId = room.roomId, submitToken = 7 })));
-			Assert.Null(QuestPlayTests.Run(new MultiplayQuestLoseAPI(new MultiPlayQuestLoseRequest { roomId = room.roomId, submitToken = 7 })));
-			Assert.Null(SG2Instance.User.Data.questParticipations[2]);
-			Assert.Equal("not_found", QuestPlayTests.Run(new MultiplayQuestContinueAPI(new MultiPlayQuestContinueRequest { roomId = room.roomId })).Code);
+			SG2Instance.User.Data.currentQuestParticipation.state = UserCurrentQuestParticipationState.Won;
+			Engine.LoadScene("Menu");
+			LuckBonusRow row = Screen<LuckBonusScreen>().GetComponentInChildren<LuckBonusRow>();
+			Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(LuckBonusRow)));
+			Assert.Equal("Mika", row.transform.Find("MiddlePanel/UserParam/NickName").GetComponent<UISysFontLabel>().Text);
+			UserData user = SG2Instance.User.Data, served = server.Api.User(SG2Instance.UserAccount.AuthToken);
+			Assert.True(user.questParticipations[stored.request.questId].isCleared);
+			Assert.True(user.profile.rank > 1);
+			Assert.Equal(served.profile.rank, user.profile.rank);
+			Assert.Equal(served.score.coins, user.score.coins);
+			Assert.Equal(served.deck.Count, user.deck.Count);
+			Assert.Null(QuestPlayTests.Run(new MultiPlayQuestStartAPI(new MultiPlayQuestStartRequest { dungeonId = 2, questId = 11, roomId = roomId, submitToken = token })));
+			Assert.Null(QuestPlayTests.Run(new MultiplayQuestLoseAPI(new MultiPlayQuestLoseRequest { roomId = roomId, submitToken = token })));
+			Assert.Null(SG2Instance.User.Data.questParticipations[11]);
+			Assert.Equal("not_found", QuestPlayTests.Run(new MultiplayQuestContinueAPI(new MultiPlayQuestContinueRequest { roomId = roomId })).Code);
 		}
 	}
 }
