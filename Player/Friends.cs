@@ -50,13 +50,9 @@ namespace Player
 			Transform t = row.transform;
 			Node(t, "Background", typeof(BoxCollider), typeof(UISprite), typeof(SimpleButton));
 			Node(t, "Thumbnail");
-			Transform user = Node(t, "UserData").transform;
-			Transform rankAndName = Node(user, "RankAndName").transform;
-			Part<UISysFontLabel>(rankAndName, "NickName");
-			Label(Node(rankAndName, "Rank").transform, "Value");
 			CharacterThumbRowContents contents = row.GetComponent<CharacterThumbRowContents>();
 			contents.thumbPrefab = Thumb(prefabs, info);
-			Skills(contents, user);
+			Skills(contents, UserData(t));
 			return row;
 		}
 

@@ -89,11 +89,6 @@ namespace Player
 			screen.sortButtonPrefab = sort;
 			GameObject row = ThumbRow(prefabs, "HelperRow", typeof(HelperThumbRowContents), info);
 			Transform t = row.transform;
-			Transform rankAndName = t.Find("UserData/RankAndName");
-			Node(rankAndName.Find("Rank"), "Icon", typeof(UISprite), typeof(LocalizedUISpriteHelper));
-			Transform remaining = Node(rankAndName, "RemainingTime").transform;
-			Part<UISprite>(remaining, "Icon");
-			Label(remaining, "Value");
 			Transform friend = Node(t, "Friend").transform;
 			Label(friend, "FriendPoint");
 			Part<UISprite>(friend, "Icon");
@@ -132,6 +127,22 @@ namespace Player
 			screen.descriptionRowPrefab = description;
 			screen.formationPrefab = FormationScreen(prefabs, info);
 			return go;
+		}
+
+		// A user's data under a row: the rank (its value and icon) and name, the time since the last play; the skills go
+		// under it (Skills).
+		static Transform UserData(Transform row)
+		{
+			Transform user = Node(row, "UserData").transform;
+			Transform rankAndName = Node(user, "RankAndName").transform;
+			Part<UISysFontLabel>(rankAndName, "NickName");
+			Transform rank = Node(rankAndName, "Rank").transform;
+			Label(rank, "Value");
+			Node(rank, "Icon", typeof(UISprite), typeof(LocalizedUISpriteHelper));
+			Transform remaining = Node(rankAndName, "RemainingTime").transform;
+			Part<UISprite>(remaining, "Icon");
+			Label(remaining, "Value");
+			return user;
 		}
 
 		// A pushed list screen's contents: the list with a back button in its bar.

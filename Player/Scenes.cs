@@ -86,6 +86,9 @@ namespace Player
 			Achievements(prefabs, controller.questPrefab);
 			controller.gachaPrefab = Gacha(prefabs, controller);
 			Friends(controller, prefabs);
+			// A multiplay quest's start (its download with the room's players) and win (the luck bonus).
+			controller.matchingDownLoadPrefab = MatchingDownload(prefabs);
+			controller.luckBonusPrefab = LuckBonus(prefabs, controller.questPrefab);
 			Bundles.Register();
 			Tutorial(controller, prefabs);
 			Defaults(controller, prefabs);
