@@ -185,9 +185,11 @@ namespace UnityEngine
 		}
 
 		// Fields that pointed inside the copied tree point to the copies; arrays and lists get their own copy.
-		// As Unity copies no delegate or other collection, those start empty.
+		// As Unity copies no delegate or other collection, those start empty. Unity makes the copy anew and copies what it
+		// serializes: an object a field holds that it does not serialize is the one a new component makes, not the original's.
 		static void RepointFields(Object clone, Dictionary<Object, Object> map)
 		{
+			object blank = null;
 			foreach (FieldInfo f in FieldsOf(clone.GetType()))
 			{
 				object v = f.GetValue(clone);
@@ -228,6 +230,11 @@ namespace UnityEngine
 				else if (v is ICollection && v.GetType().GetConstructor(Type.EmptyTypes) != null)
 				{
 					f.SetValue(clone, Activator.CreateInstance(v.GetType()));
+				}
+				else if (v.GetType().IsClass && !(v is string) && (f.IsNotSerialized || !f.IsPublic && !f.IsDefined(typeof(SerializeField), false)))
+				{
+					if (blank == null) blank = Activator.CreateInstance(clone.GetType(), true);
+					f.SetValue(clone, f.GetValue(blank));
 				}
 			}
 		}

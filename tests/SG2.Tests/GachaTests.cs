@@ -17,9 +17,7 @@ namespace SG2.Tests
 		}
 
 		// The rare gacha's single spin (its first one free) through its confirmation: the pod dropped by a tap, the result's
-		// grant box and, the character being new, its grant animation and detail; the result's tap goes back to the gacha.
-		// (The gacha screen's second opening logs the step-up banners' ids added twice: the engine stand-in's copy shares
-		// the prefab's private StepUpGachaDatas, which Unity would make anew.)
+		// grant box and, the character being new, its grant animation and detail; the result's tap opens the gacha again.
 		[Fact]
 		public void ABannersSpinGoesThroughItsConfirmationAndAnimationToTheResult()
 		{
@@ -43,13 +41,13 @@ namespace SG2.Tests
 			MenuUser.Until(() => detail.AllowBack);
 			OtherMenuTests.Press(detail.backButton.gameObject);
 			GachaResultScreen result = ShopTests.Shown<GachaResultScreen>();
-			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
 			MenuUser.Until(() => {
 				result.outlineButton.OnPressDelegate(true, result.outlineButton);
 				return Object.FindObjectOfType(typeof(GachaResultScreen)) == null;
 			});
 			ShopTests.Shown<GachaSelectionScreen>();
 			Assert.Equal(4, server.Api.User(token).deck.Count);
+			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
 		}
 	}
 }
