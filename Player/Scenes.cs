@@ -85,6 +85,7 @@ namespace Player
 			controller.buyStonesPrefab = BuyStones(prefabs);
 			Achievements(prefabs, controller.questPrefab);
 			controller.gachaPrefab = Gacha(prefabs, controller);
+			controller.huntQuestPrefab = Hunt(prefabs, controller.questPrefab);
 			Friends(controller, prefabs);
 			// A multiplay quest's start (its download with the room's players) and win (the luck bonus).
 			controller.matchingDownLoadPrefab = MatchingDownload(prefabs);
@@ -303,11 +304,7 @@ namespace Player
 			// The hunt points' alert: the counters, and a row for each reward tier passed (its icon, text and marks).
 			MissionClearHuntPointRewardContents hunt = Node(prefabs, "HuntPointReward", typeof(UIPanel), typeof(MissionClearHuntPointRewardContents)).GetComponent<MissionClearHuntPointRewardContents>();
 			hunt.rewardGetRowPrefab = Node(prefabs, "HuntRewardBanner");
-			HuntPointRewardRow tier = Node(prefabs, "HuntRewardRow", typeof(HuntPointRewardRow)).GetComponent<HuntPointRewardRow>();
-			tier.rewardIcon = Part<HuntRewardIcon>(tier.gameObject.transform, "rewardIcon");
-			tier.rewardIcon.iconSprite = Part<UISprite>(tier.rewardIcon.gameObject.transform, "iconSprite");
-			tier.rewardIcon.characterSD = Node(tier.rewardIcon.gameObject.transform, "characterSD", typeof(UITexture), typeof(CharacterSDTexture)).GetComponent<CharacterSDTexture>();
-			hunt.rewardRowPrefab = Parts(tier);
+			hunt.rewardRowPrefab = Parts(HuntRow<HuntPointRewardRow>(Node(prefabs, "HuntRewardRow")));
 			w.huntPointRewardPrefab = Parts(hunt);
 			screen.windowPrefab = window;
 			return go;

@@ -8,8 +8,16 @@ using Xunit;
 namespace SG2.Tests
 {
 	// The data layer the screens read: parties (job 8), the hunt row's next reward (job 20), the local stores beneath them.
+	[Collection("GameServer")]
 	public class DataLayerTests
 	{
+		readonly GameServer.Server server;
+
+		public DataLayerTests(GameServerFixture fixture)
+		{
+			server = fixture.Server;
+		}
+
 		[Fact]
 		public void PartyProxyReadsLeaderAndSlotsOfEachPartyFromTheFlatList()
 		{
@@ -35,24 +43,6 @@ namespace SG2.Tests
 			Assert.Null(party.GetLeaderUserCharacterFromPartyIndex(2));
 		}
 
-		// A row of HuntDungeonSelectionScreen with the parts it sets; the hunt dungeon of the server's master data has
-		// rewards at 50 and 150 points.
-		static HuntDungeonSelectionRow HuntRow()
-		{
-			var row = new GameObject("Row").AddComponent<HuntDungeonSelectionRow>();
-			row.rewardListButton = Phone.Button(row.gameObject, "Reward/Background");
-			row.exchangeListButton = Phone.Button(row.gameObject, "Exchange/Background");
-			GameObject points = Phone.Child(row.gameObject, "Points");
-			points.AddComponent<UILabel>();
-			row.userHuntPointLabel = points.AddComponent<LocalizedUILabelHelper>();
-			row.userHuntPointLabel.I18nKey = "menu.hunt_event.points";
-			row.userHuntTrophiesLabel = Phone.Child(row.gameObject, "Trophies").AddComponent<LocalizedUILabelHelper>();
-			GameObject next = Phone.Child(row.gameObject, "Next");
-			next.AddComponent<UISysFontLabel>();
-			row.nextRewardMessage = next.AddComponent<LocalizedUISysFontLabelHelper>();
-			return row;
-		}
-
 		// The translator keeps the tables it has read for the whole run, as the game runs once: a test that reads its own
 		// tables starts it anew, before and after.
 		class Translator : I18nInstance
@@ -64,37 +54,30 @@ namespace SG2.Tests
 			}
 		}
 
-		// The row's texts on an English device: its own language first, then Japanese, then the key.
+		// The hunt screen's texts on an English device, opened from a notice's link in the Player's Menu for a user with 60
+		// points (rewards at 50 and 150): its own language first (the row's next reward: a tier reached is no longer next),
+		// then Japanese (the list's header), then the key (the banner's publish message).
 		[Fact]
-		public void HuntRowTellsThePointsToTheNextRewardOrThatNoneIsLeft()
+		public void HuntScreenTellsThePointsToTheNextRewardInTheDevicesLanguageOrJapaneseOrTheKey()
 		{
-			GameStart.NewData();
-			GameStart.Boot();
-			global::SG2Instance.Master.Data = new GameServer.Master(GameServer.Master.BuiltIn()).Data;
-			UserData user = MenuWorld.User();
-			user.huntDungeonId = 3;
-			user.huntScore = new UserHuntScoreData { points = 60 };
-			global::SG2Instance.User.Data = user;
-			var hunt = new UserDungeonParticipationListProxy((uint)MasterDungeonProxy.DungeonType.Hunt).Participations.Single();
-			Engine.RegisterResource("I18n/ja", new TextAsset(Encoding.UTF8.GetBytes("menu.hunt_event.points: {0} pt\nmenu.hunt_event.next_reward: 次の報酬まで {0} pt\n")));
+			ShopTests.Menu(server, user => { user.huntDungeonId = 3; user.huntScore.points = 60; });
+			Engine.RegisterResource("I18n/ja", new TextAsset(Encoding.UTF8.GetBytes("menu.screen.header.quest.dungeon_selection_hunt: 狩り\nmenu.hunt_event.next_reward: 次の報酬まで {0} pt\n")));
 			Engine.RegisterResource("I18n/en", new TextAsset(Encoding.UTF8.GetBytes("menu.hunt_event.next_reward: {0} pt to the next reward\n")));
 			CultureInfo culture = CultureInfo.CurrentUICulture;
+			CultureInfo.CurrentUICulture = new CultureInfo("en-US");
 			Translator.Restart();
 			try
 			{
-				CultureInfo.CurrentUICulture = new CultureInfo("en-US");
-				HuntDungeonSelectionRow row = HuntRow();
-				row.Load(hunt);
-				Assert.Equal("90 pt to the next reward", row.nextRewardMessage.Label.Text);   // a tier reached is no longer next
-				Assert.Equal("60 pt", row.userHuntPointLabel.Label.text);
-
-				user.huntScore.points = 150;
-				row.UpdateUserHuntScore();
-				Assert.Equal("menu.hunt_event.reward_end", row.nextRewardMessage.Label.Text);
+				HuntDungeonSelectionRow row = HuntTests.Open();
+				Assert.Equal("90 pt to the next reward", row.nextRewardMessage.Label.Text);
+				HuntDungeonSelectionScreen screen = ShopTests.Shown<HuntDungeonSelectionScreen>();
+				Assert.Equal("狩り", screen.transform.Find("Contents/TopPanel/Bar/Caption/Label").GetComponent<UILabel>().text);
+				Assert.Equal("menu.hunt_event.publish_term.action", screen.GetComponentInChildren<HuntBannerSlider>().publishMessage.Label.text);
 			}
 			finally
 			{
 				CultureInfo.CurrentUICulture = culture;
+				Player.Scenes.Register();
 				Translator.Restart();
 			}
 		}

@@ -6,26 +6,18 @@ using Xunit;
 
 namespace SG2.Tests
 {
-	// The hunt's exchange screen, kept inactive (no list prefabs here): the first reward, read as Load does, exchanged.
-	class HuntExchangeScreen : HuntTrophyExchangeScreen
-	{
-		public MasterHuntTrophyExchangeProxy Exchange(uint dungeonId)
-		{
-			_dungeonId = dungeonId;
-			_dungeonProxy = new MasterDungeonProxy(dungeonId);
-			_exchangeListProxy = new MasterHuntTrophyExchangeListProxy(_dungeonProxy.trophyExchange);
-			Assert.True(UpdateProxy());
-			MasterHuntTrophyExchangeProxy reward = _exchangeListProxy.All.First();
-			ExecuteExchange(reward);
-			return reward;
-		}
-	}
-
-	// Hunt (job 20): trophies won through hunt quests, exchanged on HuntTrophyExchangeScreen.
+	// Hunt (job 20): points and trophies won through hunt quests; the hunt screen from a notice's link, its point reward list
+	// and its trophy exchange through the Player's Menu.
 	[Collection("GameServer")]
 	public class HuntTests
 	{
 		const uint Hunt = 3;
+		readonly GameServer.Server server;
+
+		public HuntTests(GameServerFixture fixture)
+		{
+			server = fixture.Server;
+		}
 
 		// The current quest won, then sent as the menu does on its start (ProcessCurrentQuestParticipation) until done.
 		internal static void Win(Func<bool> done)
@@ -37,7 +29,7 @@ namespace SG2.Tests
 		}
 
 		[Fact]
-		public void TrophiesWonInTheHuntAreExchangedUpToTheMaximumTimes()
+		public void HuntWinsShowTheirPointsAndTheTierPassedPaysTrophiesByMail()
 		{
 			string dataPath = QuestPlayTests.Boot();
 			Player.Scenes.Register();
@@ -76,36 +68,64 @@ namespace SG2.Tests
 				Win(() => SG2Instance.User.Data.currentQuestParticipation == null);
 			}
 
-			// The exchange screen, with the menu's message popup (kept under it, inactive): before the trophies are had, an
-			// exchange is refused.
-			var go = new GameObject("HuntTrophyExchange");
-			go.SetActive(false);
-			HuntExchangeScreen screen = go.AddComponent<HuntExchangeScreen>();
-			MenuController.Instance.simpleMessagePrefab = Player.Scenes.MessagePopup<SimpleMessagePopup>(go.transform, "SimpleMessage").gameObject;
-			int deck = MenuUser.Data.deck.Count;
-			screen.Exchange(Hunt);
-			MenuUser.Until(() => Phone.Message() == "popup.main.hunt_exchange.trophies_insufficient");
-			Assert.Equal(deck, MenuUser.Data.deck.Count);
-
 			// The tier's reward comes in a mail, fetched as the menu does before the present box opens.
 			bool synced = false;
 			MenuController.Instance.ContinueUpdateFriendMailsAndServiceMails(ok => synced = ok, false, 0, true, 0);
 			MenuUser.Until(() => synced);
 			string mail = MenuUser.Data.serviceMails.First(m => m.Value[0].reward.huntTrophies > 0).Key;
 			Assert.Null(MenuUser.Run(new ServiceMailOpenAPI(new ServiceMailOpenRequest { uniqueMailId = mail })));
-			uint trophies = hunt.huntReward[tier].reward.huntTrophies;
-			Assert.Equal(trophies, new UserProxy().GetHuntTrophies(Hunt));
+			Assert.Equal(hunt.huntReward[tier].reward.huntTrophies, new UserProxy().GetHuntTrophies(Hunt));
+		}
 
-			// Exchanged up to its maximum times (3), each sending the times used so far.
-			for (uint used = 0; used < 3; used++)
-			{
-				SimplePopup shown = ScreenController.Instance.TopPopup;
-				MasterHuntTrophyExchangeProxy reward = screen.Exchange(Hunt);
-				Assert.Equal(used, reward.LastTimes);
-				MenuUser.Until(() => ScreenController.Instance.TopPopup != shown && Phone.Message() == "popup.main.hunt_exchange.already_exchange");
-				Assert.Equal(trophies - (used + 1) * reward.count, new UserProxy().GetHuntTrophies(Hunt));
-				Assert.Equal(deck + 1 + (int)used, MenuUser.Data.deck.Count);
-			}
+		// The other tab's news, its page's link to the hunt missions: the hunt screen once its row shows.
+		internal static HuntDungeonSelectionRow Open()
+		{
+			OtherMenuTests.Other("other.news");
+			OtherMenuTests.Shown<InformationAlertPopup>().webViewField.Callback("changeScreen,mission,hunt");
+			HuntDungeonSelectionRow row = null;
+			MenuUser.Until(() => (row = UnityEngine.Object.FindObjectOfType(typeof(HuntDungeonSelectionRow)) as HuntDungeonSelectionRow) != null);
+			return row;
+		}
+
+		// A user with 60 points and a trophy, one of the reward's three exchanges used: the point reward list (the highest tier
+		// first) marks the tier passed; the exchange's row asks its popup, whose exchange grants the character for the trophy
+		// (here and on the server) and leaves one exchange; with no trophy left the next is refused.
+		[Fact]
+		public void HuntScreenOpensFromANoticeLinkAndATrophyIsExchangedThroughItsPopup()
+		{
+			string token = ShopTests.Menu(server, user => {
+				user.huntDungeonId = Hunt;
+				user.huntScore = new UserHuntScoreData { points = 60, trophies = 1 };
+				user.huntTrophyExchangeHistory[1] = new UserHuntTrophyExchangeHistoryData { count = 1 };
+			});
+			var log = OtherMenuTests.Log();
+			HuntDungeonSelectionRow row = Open();
+			OtherMenuTests.Press(row.rewardListButton.gameObject);
+			HuntPointRewardScreen rewards = ShopTests.Shown<HuntPointRewardScreen>();
+			HuntPointRewardRow[] tiers = null;
+			MenuUser.Until(() => (tiers = rewards.GetComponentsInChildren<HuntPointRewardRow>()).Length == 2);
+			Assert.Equal(new[] { false, true }, tiers.Select(t => t.recievedTrans.gameObject.activeSelf));
+			OtherMenuTests.Press(rewards.transform.Find("Contents/TopPanel/Bar/BackButton").gameObject);
+
+			OtherMenuTests.Press(ShopTests.Shown<HuntDungeonSelectionScreen>().GetComponentInChildren<HuntDungeonSelectionRow>().exchangeListButton.gameObject);
+			HuntTrophyExchangeScreen exchange = ShopTests.Shown<HuntTrophyExchangeScreen>();
+			HuntTrophyExchangeRow reward = null;
+			MenuUser.Until(() => (reward = exchange.GetComponentInChildren<HuntTrophyExchangeRow>()) != null);
+			Assert.Equal("2", reward.exchangeTimesLabel.I18nParameters[0]);
+			int deck = MenuUser.Data.deck.Count;
+			OtherMenuTests.Press(reward.exchangeButton.gameObject);
+			ShopTests.Press<HuntTrophyExchangePopup>(popup => popup.rightButton);
+			MenuUser.Until(() => Phone.Message() == "popup.main.hunt_exchange.already_exchange");
+			ShopTests.Press<SimpleMessagePopup>(popup => popup.middleButton);
+			Assert.Equal(deck + 1, MenuUser.Data.deck.Count);
+			Assert.Equal(0u, server.Api.User(token).huntScore.trophies);
+			Assert.Equal("1", reward.exchangeTimesLabel.I18nParameters[0]);
+
+			OtherMenuTests.Press(reward.exchangeButton.gameObject);
+			ShopTests.Press<HuntTrophyExchangePopup>(popup => popup.rightButton);
+			MenuUser.Until(() => Phone.Message() == "popup.main.hunt_exchange.trophies_insufficient");
+			Assert.Equal(deck + 1, MenuUser.Data.deck.Count);
+			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
 		}
 	}
 }
