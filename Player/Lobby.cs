@@ -1,8 +1,8 @@
 // The Menu scene's multiplay lobby: the room config popup and the party select that the play mode's create and join
 // buttons open (the quest list pushes the same party select), the room search with its code input, the matching room
-// with its player rows and the sub-leader popup, the download with the room's players, and the luck bonus after a
-// multiplay win; each prefab a blank object carrying the components and named children the code finds. The thumbs,
-// overlays and party slots are the quest confirmation's.
+// with its player rows and the sub-leader popup, the download with the room's players, the luck bonus after a
+// multiplay win, and the multiplay quest's emote tray and player icons; each prefab a blank object carrying the
+// components and named children the code finds. The thumbs, overlays and party slots are the quest confirmation's.
 using UnityEngine;
 
 namespace Player
@@ -199,6 +199,39 @@ namespace Player
 			Serialized(contents, "arrowManager", arrows.gameObject);
 			Serialized(screen, "rowPrefab", row);
 			return go;
+		}
+	
+		// A multiplay quest's emote tray: an icon (its button, animator and the texture it loads) and a balloon (the texture
+		// under its root).
+		static void Emotes(EmoWindow emo, Transform prefabs)
+		{
+			GameObject icon = Node(prefabs, "EmoWindowIcon", typeof(Animator));
+			Node(icon.transform, "icon", typeof(UITexture), typeof(ResourceUITexture));
+			EmoWindowIcon contents = icon.AddComponent<EmoWindowIcon>();
+			contents.btnIcon = Button(icon.transform);
+			contents.animator = icon.GetComponent<Animator>();
+			emo.windowIconPrefab = icon;
+			GameObject balloon = Node(prefabs, "EmoBalloonIcon");
+			EmoBalloonIcon shown = balloon.AddComponent<EmoBalloonIcon>();
+			shown.iconRoot = Node(balloon.transform, "Root");
+			Node(shown.iconRoot.transform, "icon", typeof(UITexture), typeof(ResourceUITexture));
+			emo.balloonIconPrefab = balloon;
+		}
+	
+		// A multiplay quest's player icons on the menu bar: the activity label and an icon a player (its face, texture, turn
+		// marks, think limit and number).
+		static void MultiplayerIcons(GameObject root)
+		{
+			MultiplayerIconManager icons = root.AddComponent<MultiplayerIconManager>();
+			icons.lblActivity = Part<UISysFontLabel>(root.transform, "Activity");
+			GameObject icon = Node(Prefabs(), "MultiplayerIcon", typeof(UIAnchorEx));
+			Transform face = Node(icon.transform, "face").transform;
+			Node(face, "icon", typeof(UITexture), typeof(ResourceUITexture));
+			foreach (string mark in new string[] { "myTurnEffect", "memberTurn", "nowBB" }) Node(face, mark);
+			Label(Node(face, "thinkLimit").transform, "num");
+			Part<UISprite>(Node(face, "playerNum").transform, "num");
+			icons.playerIconPrefab = icon;
+			icon.AddComponent<MultiplayerIcon>();
 		}
 	}
 }

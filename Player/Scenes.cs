@@ -124,8 +124,7 @@ namespace Player
 			emo.openButton = Button(emo.transform);
 			emo.emoRoot = Node(emo.transform, "Emo");
 			emo.balloonRoot = Node(emo.transform, "Balloon");
-			emo.windowIconPrefab = Node(prefabs, "EmoWindowIcon");
-			emo.balloonIconPrefab = Node(prefabs, "EmoBalloonIcon");
+			Emotes(emo, prefabs);
 
 			QuestTutorialController tutorial = Part<QuestTutorialController>(t, "Tutorial");
 			QuestContinueController continueController = Part<QuestContinueController>(t, "Continue");
@@ -206,7 +205,7 @@ namespace Player
 			QuestMenuBarController bar = go.AddComponent<QuestMenuBarController>();
 			bar.multiplayRoot = Node(t, "Multiplay", typeof(UIPanel));
 			Node(bar.multiplayRoot.transform, "back", typeof(UISprite));
-			bar.multiplayRoot.AddComponent<MultiplayerIconManager>().lblActivity = Part<UISysFontLabel>(bar.multiplayRoot.transform, "Activity");
+			MultiplayerIcons(bar.multiplayRoot);
 			return bar;
 		}
 

@@ -1,6 +1,6 @@
 // Stand-in for the realtime server that the game's Photon networking talks to: the rooms, held here so that players
-// in two processes meet. The Photon stand-in (stubs/Photon) posts each operation as JSON to Host by path, and
-// long-polls /poll for its events in order. Property and RPC values are kept as the client wrote them; only equality
+// in two processes meet. The Photon stand-in (stubs/Photon) posts its operations as JSON to Host (/ops: those asked
+// together, in order), and long-polls /poll for its events in order. Property and RPC values are kept as the client wrote them; only equality
 // of the expected properties of a random join is read. A player that stops polling is dropped after Timeout.
 using System;
 using System.Collections.Generic;
@@ -62,7 +62,9 @@ namespace GameServer
 				Peer p;
 				if (!peers.TryGetValue((int)q["actor"], out p)) return Answer.Text(404, "no such player");
 				if (path == "/poll") return Poll(p, (int)q["after"]);
-				if (!p.Closed) Operate(p, path.TrimStart('/'), q);
+				// The operations a player sent together, in order; the others' polls see all their events at once.
+				foreach (JsonNode op in path == "/ops" ? q["ops"].AsArray() : new JsonArray(q.DeepClone()))
+					if (!p.Closed) Operate(p, (string)op["op"] ?? path.TrimStart('/'), (JsonObject)op);
 				Lobby();
 				return Json(new JsonObject());
 			}

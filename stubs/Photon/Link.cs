@@ -1,7 +1,7 @@
-// Stand-in for Photon: the connection to the realtime server, which the game server stand-in holds (its Rooms). Each
-// operation is posted as JSON over System.Net.Http (so the proxy setting, HttpClient.DefaultProxy or http_proxy,
-// takes it to the server stand-in), one after the other in the order asked; a background thread long-polls the
-// player's events. Both only queue what comes back: PhotonNetwork takes it on the engine loop.
+// Stand-in for Photon: the connection to the realtime server, which the game server stand-in holds (its Rooms). The
+// operations are posted as JSON over System.Net.Http (so the proxy setting, HttpClient.DefaultProxy or http_proxy,
+// takes them to the server stand-in), those asked within a send interval together, in the order asked; a background
+// thread long-polls the player's events. Both only queue what comes back: PhotonNetwork takes it on the engine loop.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -17,7 +17,8 @@ using ExitGames.Client.Photon;
 internal sealed class Link
 {
 	public const string Host = "realtime.game-server.example";
-	static readonly TimeSpan Patience = TimeSpan.FromSeconds(5);
+	static readonly TimeSpan Patience = TimeSpan.FromSeconds(5), Interval = TimeSpan.FromMilliseconds(20);
+	readonly List<JsonObject> pending = new List<JsonObject>();
 
 	public readonly ConcurrentQueue<JsonObject> Inbox = new ConcurrentQueue<JsonObject>();
 	readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
@@ -30,10 +31,32 @@ internal sealed class Link
 		chain = Task.Run(Connect);
 	}
 
-	// Posts after every operation asked before has been answered.
+	// Sends after every operation asked before has been answered. As Photon sends what was asked at its send interval,
+	// the operations asked within one go together, in order: the others take them in one frame.
 	public void Post(string operation, JsonObject body)
 	{
-		lock (Inbox) chain = chain.ContinueWith(_ => Send(operation, body));
+		body["op"] = operation;
+		lock (Inbox)
+		{
+			pending.Add(body);
+			if (pending.Count == 1) chain = chain.ContinueWith(_ =>
+			{
+				Thread.Sleep(Interval);
+				var ops = new JsonArray();
+				lock (Inbox)
+				{
+					foreach (JsonObject op in pending) ops.Add(op);
+					pending.Clear();
+				}
+				Send("ops", new JsonObject { ["ops"] = ops });
+			});
+		}
+	}
+
+	// The next event, if any; the events of one poll are queued together, so a frame takes them all or none.
+	public bool Next(out JsonObject e)
+	{
+		lock (Inbox) return Inbox.TryDequeue(out e);
 	}
 
 	// Says goodbye to the server after the operations asked before, then queues "disconnected".
@@ -84,13 +107,15 @@ internal sealed class Link
 		{
 			try
 			{
-				foreach (JsonNode e in Call("poll", new JsonObject { ["actor"] = actor, ["after"] = after })["events"].AsArray())
-				{
-					after = (int)e["seq"];
-					if (closed) break;
-					if ((string)e["event"] == "closed") closed = true;
-					Inbox.Enqueue((JsonObject)e.DeepClone());
-				}
+				JsonArray events = Call("poll", new JsonObject { ["actor"] = actor, ["after"] = after })["events"].AsArray();
+				lock (Inbox)
+					foreach (JsonNode e in events)
+					{
+						after = (int)e["seq"];
+						if (closed) break;
+						if ((string)e["event"] == "closed") closed = true;
+						Inbox.Enqueue((JsonObject)e.DeepClone());
+					}
 				failing = DateTime.MaxValue;
 			}
 			catch (Exception e)

@@ -389,9 +389,9 @@ public static class PhotonNetwork
 		foreach (KeyValuePair<int, Action> a in due) Guard(a.Value);
 		JsonObject e;
 		// A closing connection gives only its end; the rest of what it had is dropped.
-		while (closing != null && closing.Inbox.TryDequeue(out e))
+		while (closing != null && closing.Next(out e))
 			if ((string)e["event"] == "disconnected") Guard(() => Take(e));
-		for (Link l = link; l != null && l == link && l.Inbox.TryDequeue(out e);) Guard(() => Take(e));
+		for (Link l = link; l != null && l == link && l.Next(out e);) Guard(() => Take(e));
 	}
 
 	static void Guard(Action action)

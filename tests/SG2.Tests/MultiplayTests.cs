@@ -40,15 +40,39 @@ namespace SG2.Tests
 		// finger taps through the day's login popups to the play mode select.
 		static PlayModeMenu PlayMode(GameServer.Server server, bool fullParty)
 		{
+			return PlayMode(token => Arrange(server, token, "Mika"), fullParty);
+		}
+
+		// The server's copy of the user past the tutorial, with the name given; the first party's members past the leader are
+		// swordsmen, as the sub-leader choice reads each member's leader skill (the master data gives the others none). The
+		// server counts character ids a user; a quest's line-up keys the players' characters by id, so a guest's are moved on.
+		static void Arrange(GameServer.Server server, string token, string name, int moved = 0)
+		{
+			UserData user = server.Api.User(token);
+			user.profile.nickName = name;
+			for (int i = 1; i < 4; i++)
+				if (user.party[i] != "") user.deck[user.party[i]].characterId = 301;
+			Func<string, string> move = id => id == "" ? id : (int.Parse(id) + moved).ToString();
+			foreach (KeyValuePair<string, UserCharacterData> c in user.deck.ToList())
+			{
+				user.deck.Remove(c.Key);
+				user.deck[move(c.Key)] = c.Value;
+			}
+			for (int i = 0; i < user.party.Count; i++) user.party[i] = move(user.party[i]);
+			foreach (uint quest in new uint[] { 1, 2 }) user.questParticipations[quest] = new UserQuestParticipationData { isCleared = true };
+		}
+
+		// arrange is given the auth token once the user is registered, before its status is read again.
+		static PlayModeMenu PlayMode(Action<string> arrange, bool fullParty)
+		{
 			// A new start: no connection left from an earlier run in this process.
 			PhotonNetwork.Disconnect();
 			MenuUser.Until(() => PhotonNetwork.connectionStateDetailed == PeerState.PeerCreated);
 			QuestPlayTests.Boot();
 			Player.Scenes.Register();
-			UserData user = server.Api.User(QuestPlayTests.Register());
+			string token = QuestPlayTests.Register();
 			if (fullParty) FullParty();
-			user.profile.nickName = "Mika";
-			foreach (uint quest in new uint[] { 1, 2 }) user.questParticipations[quest] = new UserQuestParticipationData { isCleared = true };
+			arrange(token);
 			SG2Instance.User.Data.ForgetValuesUpdateTimes();
 			QuestPlayTests.Status();
 			Engine.LoadScene("Menu");
@@ -75,10 +99,11 @@ namespace SG2.Tests
 
 		// The play mode's create-room button, the popup's friend match, the first dungeon and its first quest, the party
 		// select's OK: the matching room's menu.
-		static MatchingRoomMenu CreateRoom(PlayModeMenu playMode)
+		static MatchingRoomMenu CreateRoom(PlayModeMenu playMode, bool random = false)
 		{
 			OtherMenuTests.Press(playMode.btnSelectCreateRoom.gameObject);
-			OtherMenuTests.Press(Top<RoomConfigPopup>().btnFriendMatch.gameObject);
+			RoomConfigPopup config = Top<RoomConfigPopup>();
+			OtherMenuTests.Press((random ? config.btnRandomMatch : config.btnFriendMatch).gameObject);
 			OtherMenuTests.Press(Screen<DungeonSelectionScreen>().GetComponentInChildren<DungeonSelectionRow>().button.gameObject);
 			OtherMenuTests.Press(Screen<QuestSelectionScreen>().GetComponentInChildren<UISimpleGridCell>().transform.Find("Background").gameObject);
 			OtherMenuTests.Press(Screen<MultiPlayPartySelectScreen>().GetComponentInChildren<MultiPlayPartySelectRow>().confirmButton.gameObject);
@@ -198,6 +223,155 @@ namespace SG2.Tests
 			Assert.Null(QuestPlayTests.Run(new MultiplayQuestLoseAPI(new MultiPlayQuestLoseRequest { roomId = roomId, submitToken = token })));
 			Assert.Null(SG2Instance.User.Data.questParticipations[11]);
 			Assert.Equal("not_found", QuestPlayTests.Run(new MultiplayQuestContinueAPI(new MultiPlayQuestContinueRequest { roomId = roomId })).Code);
+		}
+
+		// The two players' meeting and quest: the host here, the guest in its own process (tests/Guest, which runs Guest).
+		[Fact]
+		public void TwoPlayersMeetInTheLobbyAndTheHostsKickOffStartsTheMultiplayQuestForBoth()
+		{
+			using (var guest = new GuestRun(server))
+			{
+				PlayModeMenu playMode = PlayMode(server, true);
+				var log = OtherMenuTests.Log();
+				string guestToken = guest.Expect("token ");
+				Arrange(server, guestToken, "Aki", 100);
+				guest.Say("go");
+				MatchingRoomMenu room = CreateRoom(playMode, true);
+				SimpleButton kickoff = room.transform.Find("Kickoff/Button").GetComponent<SimpleButton>();
+				Assert.False(kickoff.enabled);
+				guest.Say(PhotonNetwork.room.name);
+				Wait(() => kickoff.enabled && Members(room).Contains("Aki"));
+				guest.Expect("joined");
+				guest.Say("leave");
+				Wait(() => !kickoff.enabled && !Members(room).Contains("Aki"));
+				guest.Say("again");
+				Wait(() => kickoff.enabled && Members(room).Contains("Aki"));
+				OtherMenuTests.Press(kickoff.gameObject);
+				// The sub-leader choice, on both sides (the game closes it before its show: it takes no touches but its kick-off).
+				var subLeader = (SelectLeaderSkillPopup)ScreenController.Instance.TopPopup;
+				guest.Expect("sub-leader");
+				// The kick-off; this player waits (a slower device) until the guest's download shows: the guest's start reopens
+				// the sub-leader choice (over its own start's loading popup) on a change of this player's properties until then.
+				OtherMenuTests.Press(subLeader.kickOffButton.gameObject);
+				guest.Expect("download");
+				Wait(() => Application.loadedLevelName == "Quest", 60);
+				guest.Expect("quest");
+				UserCurrentQuestParticipationData played = SG2Instance.User.Data.currentQuestParticipation;
+				Assert.Equal(QuestPlayMode.Multiplay, played.playMode);
+				Assert.Equal(new[] { "Mika", "Aki" }, played.multiplayNicknames);
+				// Both started it at the server: the dragon's nest takes five.
+				Assert.Equal(15u, server.Api.User(guestToken).stamina.lastUpdatedStamina);
+				Assert.Equal(15u, server.Api.User(SG2Instance.UserAccount.AuthToken).stamina.lastUpdatedStamina);
+				Assert.DoesNotContain(log, line => line.Contains("Exception: "));
+				Assert.DoesNotContain(guest.Errors, line => line.Contains("Exception: "));
+			}
+		}
+
+		// The guest's part, in its own process: a user of its own registered at the test's server (which arranges it
+		// when told its token), then what the test says: the room to join from the room search, a leave, a join again.
+		public static int Guest(string[] args)
+		{
+			var said = new System.Collections.Concurrent.BlockingCollection<string>();
+			new System.Threading.Thread(() => { for (string line; (line = Console.ReadLine()) != null;) said.Add(line); }) { IsBackground = true }.Start();
+			Func<string> heard = () => { string line = null; Wait(() => said.TryTake(out line), 120); return line; };
+			PlayModeMenu playMode = PlayMode(token => { Console.WriteLine("guest: token " + token); heard(); }, true);
+			string room = heard();
+			OtherMenuTests.Press(playMode.btnSelectJoinRoom.gameObject);
+			OtherMenuTests.Press(Screen<MultiPlayPartySelectScreen>().GetComponentInChildren<MultiPlayPartySelectRow>().confirmButton.gameObject);
+			RoomSearchScreen search = Screen<RoomSearchScreen>();
+			Join(search, room);
+			Console.WriteLine("guest: joined");
+			Assert.Equal("leave", heard());
+			OtherMenuTests.Press(Screen<MatchingRoomScreen>().transform.Find("Contents/TopPanel/Bar/BackButton").gameObject);
+			Assert.Equal("again", heard());
+			Join(Screen<RoomSearchScreen>(), room);
+			Wait(() => ScreenController.Instance.TopPopup is SelectLeaderSkillPopup, 60);
+			Console.WriteLine("guest: sub-leader");
+			Wait(() => ScreenController.Instance.TopPopup is MatchingSyncDownloadPopup, 60);
+			Console.WriteLine("guest: download");
+			Wait(() => Application.loadedLevelName == "Quest", 60);
+			Console.WriteLine("guest: quest");
+			return 0;
+		}
+
+		// The names the matching room's player rows show.
+		static string[] Members(MatchingRoomMenu room)
+		{
+			return room.GetComponentsInChildren<MatchingPlayerRow>().Select(row => row.transform.Find("JoinedRoot")).Where(joined => joined.gameObject.activeSelf)
+				.Select(joined => joined.Find("PlayerName").GetComponent<UISysFontLabel>().Text).ToArray();
+		}
+
+		// The room search's row of the room named (the update pressed until it is listed), its yes: the matching room.
+		static void Join(RoomSearchScreen search, string room)
+		{
+			RoomInfoRow row = null;
+			Wait(() =>
+			{
+				row = search.GetComponentsInChildren<RoomInfoRow>().FirstOrDefault(r => r.RoomData.name == room);
+				if (row == null && search.enabled) OtherMenuTests.Press(search.btnUpdate.gameObject);
+				return row != null;
+			});
+			OtherMenuTests.Press(row.contentButton.gameObject);
+			OtherMenuTests.Press(Top<SimpleMessageWithDetailPopup>().rightButton);
+			Screen<MatchingRoomScreen>();
+		}
+
+		// Steps the engine until done, its game time at most three times the clock's: the other player's process keeps its
+		// own time, and the game's waits for it count game time.
+		static void Wait(Func<bool> done, float seconds = 30)
+		{
+			for (var clock = System.Diagnostics.Stopwatch.StartNew(); !done();)
+			{
+				Assert.True(clock.Elapsed.TotalSeconds < seconds, "timed out");
+				long next = clock.ElapsedMilliseconds + 11;
+				Engine.Step(1f / 30f);
+				System.Threading.Thread.Sleep((int)Math.Max(1, next - clock.ElapsedMilliseconds));
+			}
+		}
+
+		// The guest's process, reached through the proxy setting at the test's server; its lines are read as they come and
+		// it is killed at the end whatever happened.
+		sealed class GuestRun : IDisposable
+		{
+			readonly System.Diagnostics.Process process;
+			readonly System.Collections.Concurrent.ConcurrentQueue<string> lines = new System.Collections.Concurrent.ConcurrentQueue<string>();
+			public readonly System.Collections.Concurrent.ConcurrentQueue<string> Errors = new System.Collections.Concurrent.ConcurrentQueue<string>();
+
+			public GuestRun(GameServer.Server server)
+			{
+				var start = new System.Diagnostics.ProcessStartInfo("dotnet", "\"" + System.IO.Path.Combine(AppContext.BaseDirectory, "Guest.dll") + "\"")
+				{
+					RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false
+				};
+				start.Environment["http_proxy"] = "http://127.0.0.1:" + server.Port;
+				process = System.Diagnostics.Process.Start(start);
+				process.OutputDataReceived += (sender, e) => { if (e.Data != null && e.Data.StartsWith("guest: ")) lines.Enqueue(e.Data.Substring(7)); };
+				process.ErrorDataReceived += (sender, e) => { if (e.Data != null) Errors.Enqueue(e.Data); };
+				process.BeginOutputReadLine();
+				process.BeginErrorReadLine();
+			}
+
+			// The guest's next line, which starts as given; the rest of it. This player's engine waits meanwhile.
+			public string Expect(string start)
+			{
+				string line = null;
+				System.Threading.SpinWait.SpinUntil(() => lines.TryDequeue(out line) || process.HasExited, 60000);
+				Assert.True(line != null, "the guest ended: " + string.Join("\n", Errors));
+				Assert.StartsWith(start, line);
+				return line.Substring(start.Length);
+			}
+
+			public void Say(string line)
+			{
+				process.StandardInput.WriteLine(line);
+				process.StandardInput.Flush();
+			}
+
+			public void Dispose()
+			{
+				if (!process.HasExited) process.Kill(true);
+				process.Dispose();
+			}
 		}
 	}
 }
