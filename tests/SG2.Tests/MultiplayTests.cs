@@ -367,8 +367,11 @@ namespace SG2.Tests
 				process.StandardInput.Flush();
 			}
 
+			// This player leaves the room too, so that no event of it reaches a later test's scene.
 			public void Dispose()
 			{
+				PhotonNetwork.Disconnect();
+				MenuUser.Until(() => PhotonNetwork.connectionStateDetailed == PeerState.PeerCreated);
 				if (!process.HasExited) process.Kill(true);
 				process.Dispose();
 			}
