@@ -70,7 +70,7 @@ namespace SG2.Tests
 			{
 				HuntDungeonSelectionRow row = HuntTests.Open();
 				Assert.Equal("90 pt to the next reward", row.nextRewardMessage.Label.Text);
-				HuntDungeonSelectionScreen screen = ShopTests.Shown<HuntDungeonSelectionScreen>();
+				HuntDungeonSelectionScreen screen = OtherMenuTests.Shown<HuntDungeonSelectionScreen>();
 				Assert.Equal("狩り", screen.transform.Find("Contents/TopPanel/Bar/Caption/Label").GetComponent<UILabel>().text);
 				Assert.Equal("menu.hunt_event.publish_term.action", screen.GetComponentInChildren<HuntBannerSlider>().publishMessage.Label.text);
 			}

@@ -24,28 +24,28 @@ namespace SG2.Tests
 			string token = ShopTests.Menu(server, user => user.characterCollection.Clear());
 			var log = OtherMenuTests.Log();
 			ShopTests.Tab("Gacha");
-			GachaSelectionScreen gacha = ShopTests.Shown<GachaSelectionScreen>();
+			GachaSelectionScreen gacha = OtherMenuTests.Shown<GachaSelectionScreen>();
 			ButtonTexture spin = null;
 			MenuUser.Until(() => (spin = Array.Find(gacha.GetComponentsInChildren<ButtonTexture>(), b => b.gameObject.activeInHierarchy && b.ButtonInfo is GachaBannerButtonInfo
 				&& ((GachaBannerButtonInfo)b.ButtonInfo).GachaId == 2 && ((GachaBannerButtonInfo)b.ButtonInfo).PlayCount == 1)) != null);
 			OtherMenuTests.Press(spin.Button.gameObject);
 			ShopTests.Press<GachaConfirmPopup>(popup => popup.doButton.gameObject);
-			GachaPodAnimationScreen pod = ShopTests.Shown<GachaPodAnimationScreen>();
+			GachaPodAnimationScreen pod = OtherMenuTests.Shown<GachaPodAnimationScreen>();
 			Assert.Equal(4, MenuUser.Data.deck.Count);
 			Assert.Equal(10u, new UserProxy().GetDeviceCurrencyAmount());   // the first spin is free
 			MenuUser.Until(() => pod.fullButton.OnPressDelegate != null);   // the animation started
 			OtherMenuTests.Press(pod.fullButton.gameObject);
 
-			CharacterDetailSliderScreen detail = ShopTests.Shown<CharacterDetailSliderScreen>();
+			CharacterDetailSliderScreen detail = OtherMenuTests.Shown<CharacterDetailSliderScreen>();
 			Assert.Contains(MenuController.Instance.Screens, screen => screen is GachaResultScreen);   // under the new character's detail
 			MenuUser.Until(() => detail.AllowBack);
 			OtherMenuTests.Press(detail.backButton.gameObject);
-			GachaResultScreen result = ShopTests.Shown<GachaResultScreen>();
+			GachaResultScreen result = OtherMenuTests.Shown<GachaResultScreen>();
 			MenuUser.Until(() => {
 				result.outlineButton.OnPressDelegate(true, result.outlineButton);
 				return Object.FindObjectOfType(typeof(GachaResultScreen)) == null;
 			});
-			ShopTests.Shown<GachaSelectionScreen>();
+			OtherMenuTests.Shown<GachaSelectionScreen>();
 			Assert.Equal(4, server.Api.User(token).deck.Count);
 			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
 		}

@@ -101,14 +101,14 @@ namespace SG2.Tests
 			var log = OtherMenuTests.Log();
 			HuntDungeonSelectionRow row = Open();
 			OtherMenuTests.Press(row.rewardListButton.gameObject);
-			HuntPointRewardScreen rewards = ShopTests.Shown<HuntPointRewardScreen>();
+			HuntPointRewardScreen rewards = OtherMenuTests.Shown<HuntPointRewardScreen>();
 			HuntPointRewardRow[] tiers = null;
 			MenuUser.Until(() => (tiers = rewards.GetComponentsInChildren<HuntPointRewardRow>()).Length == 2);
 			Assert.Equal(new[] { false, true }, tiers.Select(t => t.recievedTrans.gameObject.activeSelf));
 			OtherMenuTests.Press(rewards.transform.Find("Contents/TopPanel/Bar/BackButton").gameObject);
 
-			OtherMenuTests.Press(ShopTests.Shown<HuntDungeonSelectionScreen>().GetComponentInChildren<HuntDungeonSelectionRow>().exchangeListButton.gameObject);
-			HuntTrophyExchangeScreen exchange = ShopTests.Shown<HuntTrophyExchangeScreen>();
+			OtherMenuTests.Press(OtherMenuTests.Shown<HuntDungeonSelectionScreen>().GetComponentInChildren<HuntDungeonSelectionRow>().exchangeListButton.gameObject);
+			HuntTrophyExchangeScreen exchange = OtherMenuTests.Shown<HuntTrophyExchangeScreen>();
 			HuntTrophyExchangeRow reward = null;
 			MenuUser.Until(() => (reward = exchange.GetComponentInChildren<HuntTrophyExchangeRow>()) != null);
 			Assert.Equal("2", reward.exchangeTimesLabel.I18nParameters[0]);

@@ -52,21 +52,10 @@ namespace SG2.Tests
 			menu.requestReviewPrefab = Player.Scenes.RequestReview(prefabs);
 		}
 
-		// A saved user past the tutorial (named, its two quests cleared) in the Player's Menu scene: its start as a returning
-		// user's (the finger taps through the login bonus) to the play mode select.
+		// A saved user past the tutorial in the Player's Menu scene, at the play mode select (ShopTests.Menu).
 		internal static MenuController Menu(GameServer.Server server)
 		{
-			QuestPlayTests.Boot();
-			Player.Scenes.Register();
-			string token = QuestPlayTests.Register();
-			server.Api.User(token).profile.nickName = "Tester";
-			foreach (uint questId in new uint[] { 1, 2 }) server.Api.User(token).questParticipations[questId] = new UserQuestParticipationData { isCleared = true };
-			SG2Instance.User.Data.ForgetValuesUpdateTimes();
-			QuestPlayTests.Status();
-			Engine.LoadScene("Menu");
-			var finger = new GameObject("Finger").AddComponent<Player.Finger>();
-			Shown<PlayModeSelectScreen>();
-			Object.Destroy(finger.gameObject);
+			ShopTests.Menu(server);
 			return MenuController.Instance;
 		}
 

@@ -129,17 +129,17 @@ namespace SG2.Tests
 			ShopTests.Menu(server);
 			MasterQuestData dragon = SG2Instance.Master.Data.dungeons[4].quests[3];
 			var log = OtherMenuTests.Log();
-			OtherMenuTests.Press(ShopTests.Shown<PlayModeSelectScreen>().GetComponentInChildren<PlayModeMenu>().btnSelectSolo.gameObject);
-			DungeonSelectionRow row = Array.Find(ShopTests.Shown<DungeonSelectionScreen>().GetComponentsInChildren<DungeonSelectionRow>(), r => r.Participation.proxy.DungeonId == 4);
+			OtherMenuTests.Press(OtherMenuTests.Shown<PlayModeSelectScreen>().GetComponentInChildren<PlayModeMenu>().btnSelectSolo.gameObject);
+			DungeonSelectionRow row = Array.Find(OtherMenuTests.Shown<DungeonSelectionScreen>().GetComponentsInChildren<DungeonSelectionRow>(), r => r.Participation.proxy.DungeonId == 4);
 			OtherMenuTests.Press(row.dungeonAchievementButton.gameObject);
-			DungeonAchievementMainScreen dungeon = ShopTests.Shown<DungeonAchievementMainScreen>();
+			DungeonAchievementMainScreen dungeon = OtherMenuTests.Shown<DungeonAchievementMainScreen>();
 			MenuUser.Until(() => dungeon.GetComponentInChildren<DungeonAchievementRow>() != null);
 			Assert.Equal(dragon.name.ToString(), Assert.Single(dungeon.GetComponentsInChildren<DungeonAchievementRow>()).transform.Find("Title/Label").GetComponent<UILabel>().text);
 			OtherMenuTests.Press(dungeon.transform.Find("Contents/TopPanel/Bar/BackButton").gameObject);
 
-			OtherMenuTests.Press(ShopTests.Shown<DungeonSelectionScreen>().GetComponentsInChildren<DungeonSelectionRow>().First(r => r.Participation.proxy.DungeonId == 4).button.gameObject);
-			OtherMenuTests.Press(ShopTests.Shown<QuestSelectionScreen>().GetComponentsInChildren<SimpleButton>().First(b => b.transform.parent.name == "Achievement").gameObject);
-			QuestAchievementMainScreen quest = ShopTests.Shown<QuestAchievementMainScreen>();
+			OtherMenuTests.Press(OtherMenuTests.Shown<DungeonSelectionScreen>().GetComponentsInChildren<DungeonSelectionRow>().First(r => r.Participation.proxy.DungeonId == 4).button.gameObject);
+			OtherMenuTests.Press(OtherMenuTests.Shown<QuestSelectionScreen>().GetComponentsInChildren<SimpleButton>().First(b => b.transform.parent.name == "Achievement").gameObject);
+			QuestAchievementMainScreen quest = OtherMenuTests.Shown<QuestAchievementMainScreen>();
 			QuestAchievementHeader header = quest.GetComponentInChildren<QuestAchievementHeader>();
 			Assert.True(header.transform.Find("Reward/Contents").gameObject.activeInHierarchy);
 			Assert.Equal(dragon.conditionalAchievements[0].name.ToString(), Assert.Single(quest.GetComponentsInChildren<QuestAchievementRow>()).transform.Find("Title/Label").GetComponent<UILabel>().text);

@@ -33,16 +33,8 @@ namespace SG2.Tests
 			QuestPlayTests.Status();
 			SG2Instance.User.UpdateData((prev, cur, now) => { cur.contLoginRewards = null; cur.cumulativeLogin = null; return true; });
 			Engine.LoadScene("Menu");
-			Shown<PlayModeSelectScreen>();
+			OtherMenuTests.Shown<PlayModeSelectScreen>();
 			return token;
-		}
-
-		// The screen of type T once it is shown and takes taps.
-		internal static T Shown<T>() where T : MonoBehaviour
-		{
-			T screen = null;
-			MenuUser.Until(() => (screen = (T)Object.FindObjectOfType(typeof(T))) != null && screen.enabled);
-			return screen;
 		}
 
 		// Taps the footer's (or header's) button of that name.
@@ -69,7 +61,7 @@ namespace SG2.Tests
 			var log = OtherMenuTests.Log();
 			uint size = new UserProxy().maxCharacters;
 			Tab("Shop");
-			ShopMainScreen shop = Shown<ShopMainScreen>();
+			ShopMainScreen shop = OtherMenuTests.Shown<ShopMainScreen>();
 
 			OtherMenuTests.Press(shop.Menus[1].button.gameObject);
 			Press<SpendPopup>(popup => popup.rightButton);
@@ -80,7 +72,7 @@ namespace SG2.Tests
 			Assert.Equal(1u, user.GetDeviceCurrencyAmount());
 			Assert.Equal(1u, server.Api.User(token).stones.provision);
 
-			OtherMenuTests.Press(Shown<ShopMainScreen>().Menus[2].button.gameObject);
+			OtherMenuTests.Press(OtherMenuTests.Shown<ShopMainScreen>().Menus[2].button.gameObject);
 			Press<SpendPopup>(popup => popup.rightButton);
 			MenuUser.Until(() => Phone.Message() == "popup.main.extend_characters");
 			Press<SimpleMessagePopup>(popup => popup.middleButton);
@@ -88,10 +80,10 @@ namespace SG2.Tests
 			Assert.Equal(size + 5, server.Api.User(token).profile.maxCharacters);
 			Assert.Equal(0u, new UserProxy().GetDeviceCurrencyAmount() + server.Api.User(token).stones.provision);
 
-			OtherMenuTests.Press(Shown<ShopMainScreen>().Menus[1].button.gameObject);
+			OtherMenuTests.Press(OtherMenuTests.Shown<ShopMainScreen>().Menus[1].button.gameObject);
 			MenuUser.Until(() => Phone.Message() == "popup.main.shop_stamina_recovery_limit");
 			Press<SimpleMessagePopup>(popup => popup.middleButton);
-			OtherMenuTests.Press(Shown<ShopMainScreen>().Menus[2].button.gameObject);
+			OtherMenuTests.Press(OtherMenuTests.Shown<ShopMainScreen>().Menus[2].button.gameObject);
 			Press<SpendPopup>(popup => popup.rightButton);
 			MenuUser.Until(() => Phone.Message() == "popup.main.shop_stones_insufficient_android");
 			Assert.Equal(size + 5, server.Api.User(token).profile.maxCharacters);
@@ -106,12 +98,12 @@ namespace SG2.Tests
 			string token = Menu(server);
 			var log = OtherMenuTests.Log();
 			Tab("Shop");
-			OtherMenuTests.Press(Shown<ShopMainScreen>().Menus[0].button.gameObject);
-			ShopStoneScreen stones = Shown<ShopStoneScreen>();
+			OtherMenuTests.Press(OtherMenuTests.Shown<ShopMainScreen>().Menus[0].button.gameObject);
+			ShopStoneScreen stones = OtherMenuTests.Shown<ShopStoneScreen>();
 			SimpleButton buy = Array.Find(stones.GetComponentsInChildren<SimpleButton>(), button => "stone_6".Equals(button.Data));
 			OtherMenuTests.Press(buy.gameObject);
 			Press<FlexiblePopup>(popup => popup.transform.Find("TwentyOrMore").gameObject);
-			Shown<ShopStoneScreen>();   // the purchase cancelled
+			OtherMenuTests.Shown<ShopStoneScreen>();   // the purchase cancelled
 			Assert.True(File.Exists(AgeAuthenticationManager.Instance.GetAgeAuthenticationInfoPath()));
 			Assert.Equal(10u, new UserProxy().GetDeviceCurrencyAmount());
 			Assert.Equal(0u, server.Api.User(token).stones.purchase);
