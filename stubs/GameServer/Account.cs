@@ -20,7 +20,6 @@ namespace GameServer
 		public UserHelperRewardData HelperReward;   // earned by the user's leader helping others, sent by the next status
 		public string InheritCode, InheritPassword;
 		public uint LastLoginDay, LoginRepeat, LoginTotal;
-		public uint NextId;
 
 		public string UserId { get { return Data.registry.userId; } }
 

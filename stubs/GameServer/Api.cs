@@ -42,6 +42,7 @@ namespace GameServer
 		readonly Dictionary<string, Account> byToken = new Dictionary<string, Account>();
 		readonly Dictionary<string, Account> byId = new Dictionary<string, Account>();
 		readonly Random random = new Random();
+		uint lastCharacterId;   // user character ids are the server's, unique across users
 
 		// Store purchases stay unpaid; a test that sets this makes the next one paid.
 		public bool PayNextPurchase;
@@ -196,7 +197,7 @@ namespace GameServer
 
 		string AddCharacter(Account a, uint characterId, uint level, UserCharacterGrantDataMap grants, uint now)
 		{
-			string id = (++a.NextId).ToString();
+			string id = (++lastCharacterId).ToString();
 			a.Data.deck[id] = new UserCharacterData { characterId = characterId, level = Math.Max(level, 1), skillLevel = 1, createdAt = now,
 				extendedParameter = new UserCharacterDataExtendedParameter { luck = master.Data.characters[characterId] != null ? master.Data.characters[characterId].minLuck : 1 } };
 			bool isNew = !a.Data.characterCollection.ContainsKey(characterId);

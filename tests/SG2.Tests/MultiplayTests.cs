@@ -43,22 +43,11 @@ namespace SG2.Tests
 			return PlayMode(token => Arrange(server, token, "Mika"), fullParty);
 		}
 
-		// The server's copy of the user past the tutorial, with the name given; the first party's members past the leader are
-		// swordsmen, as the sub-leader choice reads each member's leader skill (the master data gives the others none). The
-		// server counts character ids a user; a quest's line-up keys the players' characters by id, so a guest's are moved on.
-		static void Arrange(GameServer.Server server, string token, string name, int moved = 0)
+		// The server's copy of the user past the tutorial, with the name given.
+		static void Arrange(GameServer.Server server, string token, string name)
 		{
 			UserData user = server.Api.User(token);
 			user.profile.nickName = name;
-			for (int i = 1; i < 4; i++)
-				if (user.party[i] != "") user.deck[user.party[i]].characterId = 301;
-			Func<string, string> move = id => id == "" ? id : (int.Parse(id) + moved).ToString();
-			foreach (KeyValuePair<string, UserCharacterData> c in user.deck.ToList())
-			{
-				user.deck.Remove(c.Key);
-				user.deck[move(c.Key)] = c.Value;
-			}
-			for (int i = 0; i < user.party.Count; i++) user.party[i] = move(user.party[i]);
 			foreach (uint quest in new uint[] { 1, 2 }) user.questParticipations[quest] = new UserQuestParticipationData { isCleared = true };
 		}
 
@@ -234,7 +223,7 @@ namespace SG2.Tests
 				PlayModeMenu playMode = PlayMode(server, true);
 				var log = OtherMenuTests.Log();
 				string guestToken = guest.Expect("token ");
-				Arrange(server, guestToken, "Aki", 100);
+				Arrange(server, guestToken, "Aki");
 				guest.Say("go");
 				MatchingRoomMenu room = CreateRoom(playMode, true);
 				SimpleButton kickoff = room.transform.Find("Kickoff/Button").GetComponent<SimpleButton>();
