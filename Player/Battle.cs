@@ -128,6 +128,7 @@ namespace Player
 			gameOver._gameOverDisappearMotion = Bundles.Motion(null, "complete");
 			controller.questGameOverBannerPrefab = gameOver.gameObject;
 			controller.spendPopupPrefab = SpendPopupPrefab(prefabs);
+			controller.bannerTurnChangePrefab = TurnChangeBanner(prefabs);
 
 			Tutorial(controller, prefabs);
 			controller.tipPrefab = TipPopup(prefabs);

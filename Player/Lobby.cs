@@ -1,7 +1,7 @@
 // The Menu scene's multiplay lobby: the room config popup and the party select that the play mode's create and join
 // buttons open (the quest list pushes the same party select), the room search with its code input, the matching room
 // with its player rows and the sub-leader popup, the download with the room's players, the luck bonus after a
-// multiplay win, and the multiplay quest's emote tray and player icons; each prefab a blank object carrying the
+// multiplay win, and the multiplay quest's emote tray, player icons and turn change banner; each prefab a blank object carrying the
 // components and named children the code finds. The thumbs, overlays and party slots are the quest confirmation's.
 using UnityEngine;
 
@@ -232,6 +232,21 @@ namespace Player
 			Part<UISprite>(Node(face, "playerNum").transform, "num");
 			icons.playerIconPrefab = icon;
 			icon.AddComponent<MultiplayerIcon>();
+		}
+
+		// The banner a multiplay quest's turn change shows: the title and its slide, the other's turns left under the sub
+		// text and its slide, the player's thumb (its tween) and texture, and the background.
+		static GameObject TurnChangeBanner(Transform prefabs)
+		{
+			TurnChangeBanner banner = Node(prefabs, "TurnChangeBanner").AddComponent<TurnChangeBanner>();
+			Transform t = banner.gameObject.transform;
+			banner.spriteMainTitle = Node(t, "Title", typeof(UISprite), typeof(TweenPosition)).GetComponent<UISprite>();
+			banner.subTextObj = Node(t, "SubText", typeof(TweenPosition));
+			banner.spriteNumTurn = Part<UISprite>(banner.subTextObj.transform, "Turns");
+			banner.thumbRoot = Node(t, "Thumb", typeof(TweenScale));
+			banner.texture = Part<UITexture>(banner.thumbRoot.transform, "Texture");
+			Part<UISprite>(t, "back");
+			return banner.gameObject;
 		}
 	}
 }

@@ -356,7 +356,8 @@ public partial class GameRoomManager : RealTimeNetworkBase
 		{
 			return;
 		}
-		if (this._questContoller.puzzle.enabled == false)
+		// The quest's UnloadAll drops the puzzle in the frame the Menu is loaded.
+		if (this._questContoller.puzzle == null || this._questContoller.puzzle.enabled == false)
 		{
 			return;
 		}

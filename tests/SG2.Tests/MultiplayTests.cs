@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -8,8 +7,8 @@ using Xunit;
 namespace SG2.Tests
 {
 	// Jobs 30 and 31 through the Player's Menu: the lobby's screens (the play mode's create and join, the party select, the
-	// room search, the matching room), the room on the game server and on Photon (the stand-in), the quest's state between
-	// the players by RPC in the Player's Quest scene, and the multiplay quest paths to the luck bonus.
+	// room search, the matching room), the room on the game server and on Photon (the stand-in), and a multiplay quest of
+	// two players in two processes, from the kick-off through the battle's state between them to the luck bonus.
 	[Collection("GameServer")]
 	public class MultiplayTests
 	{
@@ -18,12 +17,6 @@ namespace SG2.Tests
 		public MultiplayTests(GameServerFixture fixture)
 		{
 			server = fixture.Server;
-		}
-
-		static IEnumerator Then(IEnumerator routine, Action done)
-		{
-			yield return routine;
-			done();
 		}
 
 		// A fourth in the first party, as MultiPlayPartySelectScreen asks: the first free rare spin adds one.
@@ -139,84 +132,9 @@ namespace SG2.Tests
 			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
 		}
 
+		// The two players' meeting, quest and results: the host here, the guest in its own process (tests/Guest, which runs Guest).
 		[Fact]
-		public void QuestStateTravelsByRpcAndTheMultiplayQuestMergesIntoTheUserData()
-		{
-			PlayModeMenu playMode = PlayMode(server, true);
-			MatchingRoomMenu roomMenu = CreateRoom(playMode);
-			MatchingManager matching = Screen<MatchingRoomScreen>().GetComponent<MatchingManager>();
-			string roomId = PhotonNetwork.room.name;
-			uint token = MenuController.Instance.MultiplaySubmitToken;
-
-			// MatchingRoomMenu: the owner's start, with the room and the submit token, from the line-up UpdateRoomParties
-			// leaves for the owner alone (four rows) and the sub-leader's fifth slot (a friend spin's character): its rows
-			// repeat one player as they repeat players in a room of two to four. The participation it stores holds the one.
-			Assert.Null(QuestPlayTests.Run(new GachaSpinAPI(new GachaSpinRequest { gachaId = 1, times = 1 })));
-			RoomParty[] lineUp = matching.UpdateRoomParties();
-			string fifth = SG2Instance.User.Data.deck.Keys.First(id => lineUp.All(row => row.ucid != id));
-			lineUp[4] = new RoomParty { uid = lineUp[0].uid, rank = 1, ucid = fifth, cid = (int)SG2Instance.User.Data.deck[fifth].characterId, plv = 1, slv = 1 };
-			matching.SetRoomCustomProperty("partyInfo", matching.SerializeRoomParty(lineUp), true);
-			// The players' own data, as the room's server sends it back.
-			MenuUser.Until(() => matching.GetUserSyncInfo(lineUp[0].uid) != null);
-			object[] started = null;
-			roomMenu.StartQuest(null, (apiError, resourceError) => started = new object[] { apiError, resourceError });
-			MenuUser.Until(() => SG2Instance.User.Data.currentQuestParticipation != null);
-			UserCurrentQuestParticipationData stored = SG2Instance.User.Data.currentQuestParticipation;
-			Assert.Equal(QuestPlayMode.Multiplay, stored.playMode);
-			Assert.Equal(roomId, stored.roomId);
-			Assert.Equal(new[] { SG2Instance.User.Data.registry.userId }, stored.multiplayUserIds);
-			Assert.Equal(15u, SG2Instance.User.Data.stamina.lastUpdatedStamina);   // the dragon's nest takes five
-
-			// The download with the room's players, then the Quest scene. Its GameRoomManager: the room's players and parties,
-			// the start state, then a blood burst result sent to all and combined once every player's has come back.
-			Top<MatchingSyncDownloadPopup>();
-			MenuUser.Until(() => QuestController.Instance != null);
-			Assert.Equal(new object[] { null, null }, started);
-			GameRoomManager game = QuestController.Instance.gameRoomManager;
-			Assert.True(game.Initialize());
-			Assert.Equal(SG2Instance.User.Data.registry.userId, game.UserInfos[0].userId);
-			Assert.Equal(5, game.UserInfos[0].characters.Count);
-			game.SetQuestStartState();
-			Assert.Equal(0, game.GetBattleProgressData().eTrn);
-			var turn = new BattleTurn();
-			turn.AddChain(1, 3);
-			turn.AddChain(1, 4);
-			turn.AddChain(2, 5);
-			turn.BloodBurstChainCut = 12;
-			game.SendResultBloodBurst(turn);
-			bool finished = false;
-			game.StartCoroutine(Then(game.waitBloodBurstFinished(), () => finished = true));
-			MenuUser.Until(() => finished);
-			BattleTurn combined = game.CombineBloodBurstResult(new BattleTurn());
-			Assert.Equal(new List<int> { 3, 4 }, combined.Chains[1]);
-			Assert.Equal(new List<int> { 5 }, combined.Chains[2]);
-			Assert.Equal(12, combined.BloodBurstChainCut);
-			Assert.Equal(1, game.BloodBurstPlayerCount);
-
-			// Continued, then won: the participation StartQuest stored, sent by the Player's Menu on its start (its multiplay
-			// win), which shows the luck bonus, a row a player. Then a second quest lost; nothing is left to continue.
-			Assert.Null(QuestPlayTests.Run(new MultiplayQuestContinueAPI(new MultiPlayQuestContinueRequest { roomId = roomId, submitToken = token })));
-			Assert.Equal(9u, SG2Instance.User.Data.stones.provision);
-			SG2Instance.User.Data.currentQuestParticipation.state = UserCurrentQuestParticipationState.Won;
-			Engine.LoadScene("Menu");
-			LuckBonusRow row = Screen<LuckBonusScreen>().GetComponentInChildren<LuckBonusRow>();
-			Assert.Single(UnityEngine.Object.FindObjectsOfType(typeof(LuckBonusRow)));
-			Assert.Equal("Mika", row.transform.Find("MiddlePanel/UserParam/NickName").GetComponent<UISysFontLabel>().Text);
-			UserData user = SG2Instance.User.Data, served = server.Api.User(SG2Instance.UserAccount.AuthToken);
-			Assert.True(user.questParticipations[stored.request.questId].isCleared);
-			Assert.True(user.profile.rank > 1);
-			Assert.Equal(served.profile.rank, user.profile.rank);
-			Assert.Equal(served.score.coins, user.score.coins);
-			Assert.Equal(served.deck.Count, user.deck.Count);
-			Assert.Null(QuestPlayTests.Run(new MultiPlayQuestStartAPI(new MultiPlayQuestStartRequest { dungeonId = 2, questId = 11, roomId = roomId, submitToken = token })));
-			Assert.Null(QuestPlayTests.Run(new MultiplayQuestLoseAPI(new MultiPlayQuestLoseRequest { roomId = roomId, submitToken = token })));
-			Assert.Null(SG2Instance.User.Data.questParticipations[11]);
-			Assert.Equal("not_found", QuestPlayTests.Run(new MultiplayQuestContinueAPI(new MultiPlayQuestContinueRequest { roomId = roomId })).Code);
-		}
-
-		// The two players' meeting and quest: the host here, the guest in its own process (tests/Guest, which runs Guest).
-		[Fact]
-		public void TwoPlayersMeetInTheLobbyAndTheHostsKickOffStartsTheMultiplayQuestForBoth()
+		public void TwoPlayersMeetInTheLobbyAndBothWinTheMultiplayQuestTheHostKicksOff()
 		{
 			using (var guest = new GuestRun(server))
 			{
@@ -251,13 +169,30 @@ namespace SG2.Tests
 				// Both started it at the server: the dragon's nest takes five.
 				Assert.Equal(15u, server.Api.User(guestToken).stamina.lastUpdatedStamina);
 				Assert.Equal(15u, server.Api.User(SG2Instance.UserAccount.AuthToken).stamina.lastUpdatedStamina);
+				// The battle: each player's finger plays the board on its turn; the guest's turns reach this player's battle as
+				// its allies' attacks (sent to the others only; the receiver's, once the quest has set it up), and both win.
+				QuestSocketReceiver receiver = QuestController.Instance.gameRoomManager.Receiver;
+				Wait(() => receiver.onRecvAllyAttackHandler != null);
+				var attacks = new List<SocketAllyAttackData>();
+				receiver.onRecvAllyAttackHandler += attacks.Add;
+				string[] luck, friends = Won(out luck);
+				Assert.NotEmpty(attacks);
+				Assert.Equal(new[] { "Mika", "Aki" }, luck);
+				Assert.Equal(new[] { "Aki" }, friends);
+				Assert.Equal("won Mika", guest.Expect(""));
+				// The win merged into the user data as the server holds it.
+				UserData user = SG2Instance.User.Data, served = server.Api.User(SG2Instance.UserAccount.AuthToken);
+				Assert.True(user.questParticipations[played.request.questId].isCleared);
+				Assert.Equal(served.score.coins, user.score.coins);
+				Assert.Equal(served.deck.Keys.OrderBy(id => id), user.deck.Keys.OrderBy(id => id));
 				Assert.DoesNotContain(log, line => line.Contains("Exception: "));
 				Assert.DoesNotContain(guest.Errors, line => line.Contains("Exception: "));
 			}
 		}
 
 		// The guest's part, in its own process: a user of its own registered at the test's server (which arranges it
-		// when told its token), then what the test says: the room to join from the room search, a leave, a join again.
+		// when told its token), then what the test says: the room to join from the room search, a leave, a join again;
+		// then the quest to its win and the results.
 		public static int Guest(string[] args)
 		{
 			var said = new System.Collections.Concurrent.BlockingCollection<string>();
@@ -280,7 +215,29 @@ namespace SG2.Tests
 			Console.WriteLine("guest: download");
 			Wait(() => Application.loadedLevelName == "Quest", 60);
 			Console.WriteLine("guest: quest");
+			string[] luck, friends = Won(out luck);
+			Console.WriteLine("guest: won " + string.Join(",", friends));
 			return 0;
+		}
+
+		// The finger plays the quest to its win and taps the results on in the menu; the luck bonus's players (its screen
+		// tapped), then those the friend request after the results offers.
+		static string[] Won(out string[] luck)
+		{
+			var finger = new GameObject("Finger").AddComponent<Player.Finger>();
+			LuckBonusScreen bonus = null;
+			Wait(() => (bonus = UnityEngine.Object.FindObjectOfType(typeof(LuckBonusScreen)) as LuckBonusScreen) != null && bonus.enabled, 120);
+			luck = Names(bonus, "MiddlePanel/UserParam/NickName");
+			OtherMenuTests.Press(bonus.transform.Find("Button").gameObject);
+			FriendRequstScreen friend = null;
+			Wait(() => (friend = UnityEngine.Object.FindObjectOfType(typeof(FriendRequstScreen)) as FriendRequstScreen) != null && friend.enabled);
+			UnityEngine.Object.Destroy(finger.gameObject);
+			return Names(friend, "UserParam/NickName");
+		}
+
+		static string[] Names(SimpleScreen screen, string label)
+		{
+			return screen.GetComponentsInChildren<UISimpleGridCell>().Select(row => row.transform.Find(label).GetComponent<UISysFontLabel>().Text).ToArray();
 		}
 
 		// The names the matching room's player rows show.
