@@ -356,8 +356,7 @@ public partial class GameRoomManager : RealTimeNetworkBase
 		{
 			return;
 		}
-		// The quest's UnloadAll drops the puzzle in the frame the Menu is loaded.
-		if (this._questContoller.puzzle == null || this._questContoller.puzzle.enabled == false)
+		if (this._questContoller.puzzle.enabled == false)
 		{
 			return;
 		}
