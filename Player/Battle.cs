@@ -129,6 +129,7 @@ namespace Player
 			controller.questGameOverBannerPrefab = gameOver.gameObject;
 			controller.spendPopupPrefab = SpendPopupPrefab(prefabs);
 			controller.bannerTurnChangePrefab = TurnChangeBanner(prefabs);
+			controller.bannerLeavePrefab = LeaveBanner(prefabs);
 
 			Tutorial(controller, prefabs);
 			controller.tipPrefab = TipPopup(prefabs);

@@ -170,7 +170,19 @@ namespace Player
 			Part<UISysFontLabel>(row.transform, "Name");
 			Part<UISprite>(row.transform, "Namber");
 			popup.contentsPrefab = row;
+			Node(popup.gameObject.transform, "Banner");
+			popup.bannerLeavePrefab = LeaveBanner(prefabs);
 			return popup.gameObject;
+		}
+
+		// The notice that a player left (or that a turn was skipped): its text, which slides away as the banner closes.
+		static GameObject LeaveBanner(Transform prefabs)
+		{
+			LeaveBanner banner = Node(prefabs, "LeaveBanner").AddComponent<LeaveBanner>();
+			banner.txtRoot = Node(banner.gameObject.transform, "Text");
+			banner.lblText = Node(banner.txtRoot.transform, "Label", typeof(UISysFontLabel), typeof(TweenPosition)).GetComponent<UISysFontLabel>();
+			banner.textTween = banner.lblText.GetComponent<TweenPosition>();
+			return banner.gameObject;
 		}
 
 		// The luck bonus: a row a player (the leader's thumb, name, rank, number, luck, the gifts' tags and their arrows) and
