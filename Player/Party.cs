@@ -15,11 +15,7 @@ namespace Player
 			GameObject go = Node(prefabs, "PartyMain");
 			PartyMainScreen screen = go.AddComponent<PartyMainScreen>();
 			screen.listPrefab = ListPrefab(prefabs);
-			GameObject row = Node(prefabs, "PartyMainRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
-			foreach (string label in new string[] { "Title", "Explanation" }) Label(row.transform, label).gameObject.AddComponent<UIAnchorEx>();
-			Part<UISprite>(row.transform, "Icon");
-			Node(row.transform, "Background", typeof(BoxCollider), typeof(UISprite), typeof(SimpleButton));
-			screen.rowPrefab = row;
+			screen.rowPrefab = MenuRow(prefabs, "PartyMainRow");
 			screen.formationPrefab = FormationScreen(prefabs, detail);
 			PartyFortifyScreen fortify = MaterialScreen<PartyFortifyScreen>(prefabs, "PartyFortify", detail);
 			fortify.animPrefab = FortifyAnimation(prefabs, detail, fortify.thumbPrefab);

@@ -42,9 +42,7 @@ namespace Player
 			GameObject window = Node(prefabs, "AchievementWindow");
 			Node(window.transform, "Background", typeof(UISprite), typeof(UIStretchEx));
 			QuestAchievementMainScreen quest = Node(prefabs, "QuestAchievement").AddComponent<QuestAchievementMainScreen>();
-			quest.listPrefab = BackList(prefabs);
-			// The clip range the grid shows (the list builds its rows as far down as it shows).
-			quest.listPrefab.transform.Find("MiddlePanel/List/Container/Grid").GetComponent<UIPanel>().clipRange = new Vector4(0f, 0f, 640f, 960f);
+			quest.listPrefab = ClippedList(prefabs);
 			quest.hasBackButton = true;
 			quest.windowPrefab = window;
 			quest.headerPrefab = quest.headerNoRewardPrefab = AchievementCell(prefabs, "QuestAchievementHeader", typeof(QuestAchievementHeader));

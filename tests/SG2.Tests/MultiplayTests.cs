@@ -59,17 +59,9 @@ namespace SG2.Tests
 			QuestPlayTests.Status();
 			Engine.LoadScene("Menu");
 			var finger = new GameObject("Finger").AddComponent<Player.Finger>();
-			PlayModeSelectScreen screen = Screen<PlayModeSelectScreen>();
+			PlayModeSelectScreen screen = OtherMenuTests.Shown<PlayModeSelectScreen>();
 			UnityEngine.Object.Destroy(finger.gameObject);
 			return screen.GetComponentInChildren<PlayModeMenu>();
-		}
-
-		// The screen of the type once it shows and takes touches.
-		static T Screen<T>() where T : SimpleScreen
-		{
-			T screen = null;
-			MenuUser.Until(() => (screen = UnityEngine.Object.FindObjectOfType(typeof(T)) as T) != null && screen.enabled);
-			return screen;
 		}
 
 		static T Top<T>() where T : SimplePopup
@@ -86,10 +78,10 @@ namespace SG2.Tests
 			OtherMenuTests.Press(playMode.btnSelectCreateRoom.gameObject);
 			RoomConfigPopup config = Top<RoomConfigPopup>();
 			OtherMenuTests.Press((random ? config.btnRandomMatch : config.btnFriendMatch).gameObject);
-			OtherMenuTests.Press(Screen<DungeonSelectionScreen>().GetComponentInChildren<DungeonSelectionRow>().button.gameObject);
-			OtherMenuTests.Press(Screen<QuestSelectionScreen>().GetComponentInChildren<UISimpleGridCell>().transform.Find("Background").gameObject);
-			OtherMenuTests.Press(Screen<MultiPlayPartySelectScreen>().GetComponentInChildren<MultiPlayPartySelectRow>().confirmButton.gameObject);
-			return Screen<MatchingRoomScreen>().GetComponentInChildren<MatchingRoomMenu>();
+			OtherMenuTests.Press(OtherMenuTests.Shown<DungeonSelectionScreen>().GetComponentInChildren<DungeonSelectionRow>().button.gameObject);
+			OtherMenuTests.Press(OtherMenuTests.Shown<QuestSelectionScreen>().GetComponentInChildren<UISimpleGridCell>().transform.Find("Background").gameObject);
+			OtherMenuTests.Press(OtherMenuTests.Shown<MultiPlayPartySelectScreen>().GetComponentInChildren<MultiPlayPartySelectRow>().confirmButton.gameObject);
+			return OtherMenuTests.Shown<MatchingRoomScreen>().GetComponentInChildren<MatchingRoomMenu>();
 		}
 
 		[Fact]
@@ -114,14 +106,14 @@ namespace SG2.Tests
 			PlayModeMenu playMode = PlayMode(server, false);
 			var log = OtherMenuTests.Log();
 			OtherMenuTests.Press(playMode.btnSelectJoinRoom.gameObject);
-			SimpleButton ok = Screen<MultiPlayPartySelectScreen>().GetComponentInChildren<MultiPlayPartySelectRow>().confirmButton;
+			SimpleButton ok = OtherMenuTests.Shown<MultiPlayPartySelectScreen>().GetComponentInChildren<MultiPlayPartySelectRow>().confirmButton;
 			OtherMenuTests.Press(ok.gameObject);
 			MenuUser.Until(() => Phone.Message() == "popup.main.multiplay_error.character_shortage");
 			OtherMenuTests.Press(Top<SimpleMessagePopup>().middleButton);
 			Assert.False(UnityEngine.Object.FindObjectOfType(typeof(RoomSearchScreen)));
 			FullParty();
 			OtherMenuTests.Press(ok.gameObject);
-			OtherMenuTests.Press(Screen<RoomSearchScreen>().btnSearch.gameObject);
+			OtherMenuTests.Press(OtherMenuTests.Shown<RoomSearchScreen>().btnSearch.gameObject);
 			UnitedFrontCodeInputPopup input = Top<UnitedFrontCodeInputPopup>();
 			input.GetComponentInChildren<UIFormattedSysInput>().SendMessage("OnInput", "NOROOM", SendMessageOptions.DontRequireReceiver);
 			OtherMenuTests.Press(input.transform.Find("Participation").gameObject);
@@ -211,14 +203,14 @@ namespace SG2.Tests
 			PlayModeMenu playMode = PlayMode(token => { Console.WriteLine("guest: token " + token); heard(); }, true);
 			string room = heard();
 			OtherMenuTests.Press(playMode.btnSelectJoinRoom.gameObject);
-			OtherMenuTests.Press(Screen<MultiPlayPartySelectScreen>().GetComponentInChildren<MultiPlayPartySelectRow>().confirmButton.gameObject);
-			RoomSearchScreen search = Screen<RoomSearchScreen>();
+			OtherMenuTests.Press(OtherMenuTests.Shown<MultiPlayPartySelectScreen>().GetComponentInChildren<MultiPlayPartySelectRow>().confirmButton.gameObject);
+			RoomSearchScreen search = OtherMenuTests.Shown<RoomSearchScreen>();
 			Join(search, room);
 			Console.WriteLine("guest: joined");
 			Assert.Equal("leave", heard());
-			OtherMenuTests.Press(Screen<MatchingRoomScreen>().transform.Find("Contents/TopPanel/Bar/BackButton").gameObject);
+			OtherMenuTests.Press(OtherMenuTests.Shown<MatchingRoomScreen>().transform.Find("Contents/TopPanel/Bar/BackButton").gameObject);
 			Assert.Equal("again", heard());
-			Join(Screen<RoomSearchScreen>(), room);
+			Join(OtherMenuTests.Shown<RoomSearchScreen>(), room);
 			Wait(() => ScreenController.Instance.TopPopup is SelectLeaderSkillPopup, 60);
 			Console.WriteLine("guest: sub-leader");
 			Wait(() => ScreenController.Instance.TopPopup is MatchingSyncDownloadPopup, 60);
@@ -269,7 +261,7 @@ namespace SG2.Tests
 			});
 			OtherMenuTests.Press(row.contentButton.gameObject);
 			OtherMenuTests.Press(Top<SimpleMessageWithDetailPopup>().rightButton);
-			Screen<MatchingRoomScreen>();
+			OtherMenuTests.Shown<MatchingRoomScreen>();
 		}
 
 		// Steps the engine until done, its game time at most three times the clock's: the other player's process keeps its

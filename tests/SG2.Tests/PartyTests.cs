@@ -85,20 +85,11 @@ namespace SG2.Tests
 		// left to show): the footer's party button, then the party menu's row of that title; its screen once shown.
 		internal static T Open<T>(GameServer.Server server, string row, Action<UserData> arrange = null) where T : PartyBaseScreen
 		{
-			QuestPlayTests.Boot();
-			Player.Scenes.Register();
-			UserData user = server.Api.User(QuestPlayTests.Register());
-			user.profile.nickName = "Tester";
-			foreach (uint questId in new uint[] { 1, 2 }) user.questParticipations[questId] = new UserQuestParticipationData { isCleared = true };
-			if (arrange != null) arrange(user);
-			SG2Instance.User.Data.ForgetValuesUpdateTimes();
-			QuestPlayTests.Status();
-			Assert.Null(SG2Instance.User.UpdateData((prev, cur, time) => { cur.contLoginRewards = null; cur.cumulativeLogin = null; return true; }));
-			Exceptions = new ConcurrentQueue<string>();
-			Application.RegisterLogCallback((text, stack, type) => { if (type == LogType.Exception) Exceptions.Enqueue(text + "\n" + stack); });
-			Engine.LoadScene("Menu");
-			PlayModeSelectScreen playMode = null;
-			MenuUser.Until(() => (playMode = (PlayModeSelectScreen)UnityEngine.Object.FindObjectOfType(typeof(PlayModeSelectScreen))) != null && playMode.enabled);
+			ShopTests.Menu(server, user => {
+				if (arrange != null) arrange(user);
+				Exceptions = new ConcurrentQueue<string>();
+				Application.RegisterLogCallback((text, stack, type) => { if (type == LogType.Exception) Exceptions.Enqueue(text + "\n" + stack); });
+			});
 			Tap(MenuController.Instance.Footer.PartyButton);
 			PartyMainScreen party = null;
 			MenuUser.Until(() => (party = (PartyMainScreen)UnityEngine.Object.FindObjectOfType(typeof(PartyMainScreen))) != null && party.enabled && party.Menus != null);

@@ -31,7 +31,7 @@ namespace SG2.Tests
 			if (arrange != null) arrange(user);
 			SG2Instance.User.Data.ForgetValuesUpdateTimes();
 			QuestPlayTests.Status();
-			SG2Instance.User.UpdateData((prev, cur, now) => { cur.contLoginRewards = null; cur.cumulativeLogin = null; return true; });
+			Assert.Null(SG2Instance.User.UpdateData((prev, cur, now) => { cur.contLoginRewards = null; cur.cumulativeLogin = null; return true; }));
 			Engine.LoadScene("Menu");
 			OtherMenuTests.Shown<PlayModeSelectScreen>();
 			return token;
