@@ -88,6 +88,8 @@ namespace GameServer
 						luck = taken.extendedParameter != null ? taken.extendedParameter.luck : 0 });
 					if (player.Key != c.Account && c.Account.Met.Add(player.Key.UserId)) firstMet.Add(uint.Parse(player.Key.UserId));
 				}
+				// The first meeting's bonus, the souls (stones) FriendRequstScreen shows for each.
+				d.stones.provision += Common.firstMeetingBonusSoul * (uint)firstMet.Count;
 				return new MultiPlayQuestWinResponse { multiPlayQuestParty = party, firstMeetingBonus = firstMet, profile = d.profile, stamina = d.stamina, score = d.score, stones = d.stones, tickets = d.tickets,
 					questParticipations = d.questParticipations, party = d.party, deck = d.deck, partyIndex = d.partyIndex, characterCollection = d.characterCollection,
 					characterGrants = w.Grants, uniqueMailId = w.MailId, isFirstClear = w.First, achievements = d.achievements, achievementGrants = w.Achieved,
@@ -113,9 +115,19 @@ namespace GameServer
 				MasterCharacterData kind = master.Data.characters[target.characterId];
 				List<string> materials = Materials(c.Account, q.materialUserCharacterIds, q.targetUserCharacterId);
 				if (materials.Count > Common.maxFortifyCharacters) throw new Refusal("material_invalid");
+				// As PartyFortifyScreen and PartyFortifyCharacter reckon them: the target's price at its level for each
+				// material, each material's experience at its level, raised when its weapon is the target's.
+				UserCharacterProxy proxy = Proxy(c.Account, q.targetUserCharacterId);
 				uint experience = 0;
-				foreach (string id in materials) experience += master.Data.characters[Character(c.Account, id).characterId].minFortifyExperiencePoints;
-				PayCoins(c.Account, kind.minFortifyCoinsRequired * (uint)materials.Count);
+				foreach (string id in materials)
+				{
+					UserCharacterProxy material = Proxy(c.Account, id);
+					uint gained = material.fortifyExperiencePoints;
+					if (0 < material.weaponType && material.weaponType < 5 && proxy.weaponType == material.weaponType)
+						gained = (uint)((float)gained * (float)Common.fortifyWeaponTypeMatchedAmplification / 100.0f);
+					experience += gained;
+				}
+				PayCoins(c.Account, proxy.fortifyCoinsRequired * (uint)materials.Count);
 				foreach (string id in materials) RemoveCharacter(c.Account, id);
 				LevelUp(target, kind, experience);
 				UserData d = c.Account.Data;
@@ -148,7 +160,7 @@ namespace GameServer
 					if (d.party.Contains(id)) throw new Refusal("character_protected");
 				foreach (string id in sold)
 				{
-					d.score.coins = Math.Min(Common.maxCoins, d.score.coins + master.Data.characters[d.deck[id].characterId].minSellPrice);
+					d.score.coins = Math.Min(Common.maxCoins, d.score.coins + Proxy(c.Account, id).sellPrice);
 					RemoveCharacter(c.Account, id);
 				}
 				return new UserCharactersSellResponse { score = d.score, party = d.party, deck = d.deck, partyIndex = d.partyIndex };
@@ -206,10 +218,24 @@ namespace GameServer
 					p.HuntPoints += enemy.huntPoint;
 					if (enemy.characterGrant != null && enemy.characterGrant.characterId != 0) p.Drops.Add(enemy.characterGrant);
 				}
+			// What the win pays, as the dungeon's current event multiplies it.
+			if (current != null)
+			{
+				p.Coins = Times(p.Coins, current.coinsDropMultiplier);
+				p.Experience = Times(p.Experience, current.experiencePointsReceivedMultiplier);
+				p.Stones = Times(p.Stones, current.stonesDropMultiplier);
+				p.HuntPoints = Times(p.HuntPoints, current.huntPointDropMultiplier);
+			}
 			if (!string.IsNullOrEmpty(helperUserId)) p.FriendPoints = a.Friends.Contains(helperUserId) ? Common.isFriendPoints : Common.isNotFriendPoints;
 			p.Helper = helperUserId;
 			a.Playing = p;
 			return p;
+		}
+
+		// An event's multiplier left out (0) leaves the amount as it is.
+		static uint Times(uint amount, float multiplier)
+		{
+			return multiplier > 0 ? (uint)Math.Round(amount * multiplier) : amount;
 		}
 
 		void Continue(Account a, bool useTickets)
@@ -337,6 +363,12 @@ namespace GameServer
 			foreach (string id in ids)
 				if (Character(a, id).isFavorite) throw new Refusal("character_protected");
 			return ids;
+		}
+
+		// The game's own view of a user's character, at its level (its prices and experience as the screens show them).
+		UserCharacterProxy Proxy(Account a, string id)
+		{
+			return new UserCharacterProxy(id, a.Data.deck, master.Data);
 		}
 
 		// Experience counts within the level; each level needs its growth entry (UserCharacterProxy reads it so).

@@ -168,12 +168,16 @@ namespace SG2.Tests
 			Assert.True(StepUntil(() => Row<HelperThumbRowContents>(row => row.enabled) != null));
 			OtherMenuTests.Press(Row<HelperThumbRowContents>(row => true).transform.Find("Background").gameObject);
 			Assert.True(StepUntil(() => Row<QuestConfirmationRow>(row => row.confirmButton.enabled) != null));
+			uint coins = server.Api.User(token).score.coins;
 			OtherMenuTests.Press(Row<QuestConfirmationRow>(row => true).confirmButton.gameObject);
 			Assert.True(StepUntil(() => Application.loadedLevelName == "Quest"));
 			string helper = SG2Instance.User.Data.currentQuestParticipation.request.helperUserId;
 			Assert.False(string.IsNullOrEmpty(helper));
 			FriendRequstScreen friend = null;
 			Assert.True(StepUntil(() => (friend = Object.FindObjectOfType(typeof(FriendRequstScreen)) as FriendRequstScreen) != null && friend.enabled));
+			// The cave's 200 coins, doubled by its event, on both sides.
+			Assert.Equal(coins + 400, server.Api.User(token).score.coins);
+			Assert.Equal(coins + 400, SG2Instance.User.Data.score.coins);
 			OtherMenuTests.Press(friend.GetComponentInChildren<FriendRequestRow>().transform.Find("Request/Button").gameObject);
 			Assert.True(StepUntil(() => ScreenController.Instance.TopPopup is SimpleMessagePopup && ScreenController.Instance.TopPopup.enabled));
 			Assert.Contains("friends/requests/send 200", calls.ToString());

@@ -22,7 +22,7 @@ namespace SG2.Tests
 		// A fourth in the first party, as MultiPlayPartySelectScreen asks: the first free rare spin adds one.
 		static void FullParty()
 		{
-			var spin = new GachaSpinAPI(new GachaSpinRequest { gachaId = 2, times = 1 });
+			var spin = new GachaSpinAPI(new GachaSpinRequest { gachaId = 1, times = 1 });
 			Assert.Null(QuestPlayTests.Run(spin));
 			var party = new UserPartyData(SG2Instance.User.Data.party);
 			party[3] = SG2Instance.User.Data.deck.Keys.First(id => !party.Contains(id));

@@ -207,13 +207,19 @@ namespace SG2.Tests
 			Assert.Empty(Exceptions);
 		}
 
-		// PartyFortifyScreen: the materials are used up, the target gains their experience, the coins pay for it.
+		// PartyFortifyScreen: the materials are used up, the target gains their experience, the coins pay for it; above
+		// level 1, as the screen's price and gauge (PartyFortifyCharacter) reckon them at each one's level.
 		[Fact]
 		public void FortifyUsesUpTheMaterialAndRaisesTheTarget()
 		{
-			MenuUser.Start(server);
+			MenuUser.Start(server, arrange: user => {
+				user.deck.Values.First(c => c.characterId == 101).level = 3;
+				user.deck.Values.First(c => c.characterId == 201).level = 3;
+			});
 			string gunner = MenuUser.IdOf(101), bit = MenuUser.IdOf(201);
 			var target = new UserCharacterProxy(gunner, MenuUser.Data.deck, null);
+			var gauge = new PartyFortifyCharacter { Proxy = target };
+			gauge.AddExperiencePoints(new UserCharacterProxy(bit, MenuUser.Data.deck, null));
 			uint coins = MenuUser.Data.score.coins;
 
 			var fortify = new UserCharactersFortifyAPI(new UserCharactersFortifyRequest { targetUserCharacterId = gunner, materialUserCharacterIds = Ids(bit) });
@@ -222,7 +228,8 @@ namespace SG2.Tests
 			Assert.False(MenuUser.Data.deck.ContainsKey(bit));
 			Assert.DoesNotContain(bit, MenuUser.Data.party);
 			var raised = new UserCharacterProxy(gunner, MenuUser.Data.deck, null);
-			Assert.True(raised.level > target.level || raised.experiencePoints > target.experiencePoints);
+			Assert.Equal(gauge.Level, raised.level);
+			Assert.Equal(gauge.ExperiencePoints, raised.experiencePoints);
 			Assert.Equal(coins - target.fortifyCoinsRequired, MenuUser.Data.score.coins);
 
 			// The target cannot be its own material; nothing changes.
