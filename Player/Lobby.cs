@@ -2,18 +2,19 @@
 // buttons open (the quest list pushes the same party select), the room search with its code input, the matching room
 // with its player rows and the sub-leader popup, the download with the room's players, the luck bonus after a
 // multiplay win, and the multiplay quest's emote tray, player icons and turn change banner; each prefab a blank object carrying the
-// components and named children the code finds. The thumbs, overlays and party slots are the quest confirmation's.
+// components and named children the code finds. The thumbs, overlays, party slots and the party select's formation are
+// the quest confirmation's.
 using UnityEngine;
 
 namespace Player
 {
 	public static partial class Scenes
 	{
-		// The quest confirmation's row, whose thumb, overlay and slots prefabs the lobby's rows share.
-		static QuestConfirmationRow Confirmation(GameObject dungeons)
+		// The quest confirmation, whose formation and whose row's thumb, overlay and slots prefabs the lobby's screens share.
+		static QuestConfirmationScreen Confirmation(GameObject dungeons)
 		{
 			GameObject quests = dungeons.GetComponent<DungeonSelectionScreen>().selectQuestPrefab;
-			return quests.GetComponent<QuestSelectionScreen>().confirmQuestPrefab.GetComponent<QuestConfirmationScreen>().rowPrefab.GetComponent<QuestConfirmationRow>();
+			return quests.GetComponent<QuestSelectionScreen>().confirmQuestPrefab.GetComponent<QuestConfirmationScreen>();
 		}
 
 		// A pushed list screen (its list with the back button) on an object carrying the components given.
@@ -25,7 +26,8 @@ namespace Player
 			return screen;
 		}
 
-		// The create-room popup: random or friend match, cancel, and the quick-match check.
+		// The create-room popup: random or friend match, cancel, and the quick-match check (a tap turns it over and tells the
+		// popup).
 		static GameObject RoomConfig(Transform prefabs)
 		{
 			RoomConfigPopup popup = Popup<RoomConfigPopup>(prefabs, "RoomConfig");
@@ -33,17 +35,21 @@ namespace Player
 			popup.btnRandomMatch = Button(Node(t, "RandomMatch").transform);
 			popup.btnFriendMatch = Button(Node(t, "FriendMatch").transform);
 			popup.btnCancel = Button(Node(t, "Cancel").transform);
-			popup.checkQuickMatch = Part<UICheckbox>(t, "QuickMatch");
+			popup.checkQuickMatch = Node(t, "QuickMatch", typeof(BoxCollider), typeof(UICheckbox)).GetComponent<UICheckbox>();
+			popup.checkQuickMatch.eventReceiver = popup.gameObject;
+			popup.checkQuickMatch.functionName = "OnChangeCheckMark";
 			return popup.gameObject;
 		}
 
 		// The party select (a lobby on it): one row with the parties as pages of slots, the titles, the leader skill and the
-		// OK and edit buttons; OK goes on to the matching room (the owner) or the room search (a guest). The quest list of
-		// the dungeons given pushes it too.
+		// OK and edit buttons; OK goes on to the matching room (the owner) or the room search (a guest), edit to the quest
+		// confirmation's formation. The quest list of the dungeons given pushes it too.
 		static GameObject PartySelect(Transform prefabs, GameObject dungeons)
 		{
-			QuestConfirmationRow confirmation = Confirmation(dungeons);
+			QuestConfirmationScreen quest = Confirmation(dungeons);
+			QuestConfirmationRow confirmation = quest.rowPrefab.GetComponent<QuestConfirmationRow>();
 			MultiPlayPartySelectScreen screen = Pushed<MultiPlayPartySelectScreen>(prefabs, "MultiPlayPartySelect", typeof(LobbyManager));
+			screen.formationPrefab = quest.formationPrefab;
 			GameObject row = Node(prefabs, "MultiPlayPartySelectRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
 			MultiPlayPartySelectRow contents = row.AddComponent<MultiPlayPartySelectRow>();
 			contents.thumbPrefab = confirmation.thumbPrefab;
@@ -166,7 +172,9 @@ namespace Player
 				Part<UISprite>(bar, "bg");
 			}
 			cell.percentLabel = Node(row.transform, "Percent", typeof(UISysFontLabel), typeof(UIAnchorEx)).GetComponent<UISysFontLabel>();
+			// The ready mark, shown once the download is done.
 			cell.readyOk = Node(row.transform, "ReadyOk");
+			cell.readyOk.SetActive(false);
 			Part<UISysFontLabel>(row.transform, "Name");
 			Part<UISprite>(row.transform, "Namber");
 			popup.contentsPrefab = row;
@@ -175,11 +183,12 @@ namespace Player
 			return popup.gameObject;
 		}
 
-		// The notice that a player left (or that a turn was skipped): its text, which slides away as the banner closes.
+		// The notice that a player left (or that a turn was skipped): its text (under "textRoot", which the download finds),
+		// which slides away as the banner closes.
 		static GameObject LeaveBanner(Transform prefabs)
 		{
 			LeaveBanner banner = Node(prefabs, "LeaveBanner").AddComponent<LeaveBanner>();
-			banner.txtRoot = Node(banner.gameObject.transform, "Text");
+			banner.txtRoot = Node(banner.gameObject.transform, "textRoot");
 			banner.lblText = Node(banner.txtRoot.transform, "Label", typeof(UISysFontLabel), typeof(TweenPosition)).GetComponent<UISysFontLabel>();
 			banner.textTween = banner.lblText.GetComponent<TweenPosition>();
 			return banner.gameObject;
@@ -201,7 +210,7 @@ namespace Player
 			Part<UISysFontLabel>(user, "NickName");
 			Label(user, "Rank");
 			LuckBonusRow contents = row.AddComponent<LuckBonusRow>();
-			contents.thumbPrefab = Confirmation(dungeons).thumbPrefab;
+			contents.thumbPrefab = Confirmation(dungeons).rowPrefab.GetComponent<QuestConfirmationRow>().thumbPrefab;
 			Serialized(contents, "_dogtagPrefab", Node(prefabs, "Dogtag", typeof(UISprite)));
 			Serialized(contents, "dogtagRoot", Node(t, "Dogtags").transform);
 			Serialized(contents, "_luckLabel", Part<UISysFontLabel>(t, "Luck"));

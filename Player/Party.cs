@@ -171,11 +171,14 @@ namespace Player
 			Serialized(row, "transAbilityNoneText", SysFontLabel(ability, "None").transform);
 		}
 
-		// The services' UIPartsCreator with its ability icon: a sprite that takes a press (the ability's popup).
+		// The services' UIPartsCreator with its ability icon: a sprite that takes a press (the ability's popup). The icon goes
+		// under an inactive child of the creator, so it lives across the scenes as the creator does.
 		static GameObject PartsCreator(Transform prefabs)
 		{
 			GameObject creator = Node(prefabs, "UIPartsCreator", typeof(UIPartsCreator));
-			Serialized(creator.GetComponent<UIPartsCreator>(), "abilityIconTemplate", Node(prefabs, "AbilityIcon", typeof(UISprite), typeof(BoxCollider), typeof(SimpleButton), typeof(AbilityIcon)));
+			GameObject kept = Node(creator.transform, "Prefabs");
+			kept.SetActive(false);
+			Serialized(creator.GetComponent<UIPartsCreator>(), "abilityIconTemplate", Node(kept.transform, "AbilityIcon", typeof(UISprite), typeof(BoxCollider), typeof(SimpleButton), typeof(AbilityIcon)));
 			return creator;
 		}
 

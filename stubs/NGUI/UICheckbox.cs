@@ -1,10 +1,21 @@
-// Stand-in for NGUI: UICheckbox (a checked state) and UIButtonMessage (sends `functionName` to
-// `target`, or to its own object, when clicked).
+// Stand-in for NGUI: UICheckbox (a checked state that a click turns over, sending `functionName` with
+// the new state to `eventReceiver`) and UIButtonMessage (sends `functionName` to `target`, or to its own
+// object, when clicked).
 using UnityEngine;
 
 public class UICheckbox : MonoBehaviour
 {
 	public bool isChecked;
+	public GameObject eventReceiver;
+	public string functionName;
+
+	void OnClick()
+	{
+		if (!enabled) return;
+		isChecked = !isChecked;
+		if (eventReceiver != null && !string.IsNullOrEmpty(functionName))
+			eventReceiver.SendMessage(functionName, isChecked, SendMessageOptions.DontRequireReceiver);
+	}
 }
 
 public class UIButtonMessage : MonoBehaviour

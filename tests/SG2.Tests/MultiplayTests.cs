@@ -104,7 +104,8 @@ namespace SG2.Tests
 		public void AJoinNeedsFourInThePartyAndACodeNoRoomHasIsRefused()
 		{
 			PlayModeMenu playMode = PlayMode(server, false);
-			var log = OtherMenuTests.Log();
+			var log = new System.Collections.Concurrent.ConcurrentQueue<string>();
+			Application.RegisterLogCallback((text, stack, type) => log.Enqueue(text + "\n" + stack));
 			OtherMenuTests.Press(playMode.btnSelectJoinRoom.gameObject);
 			SimpleButton ok = OtherMenuTests.Shown<MultiPlayPartySelectScreen>().GetComponentInChildren<MultiPlayPartySelectRow>().confirmButton;
 			OtherMenuTests.Press(ok.gameObject);
@@ -323,6 +324,46 @@ namespace SG2.Tests
 				if (!process.HasExited) process.Kill(true);
 				process.Dispose();
 			}
+		}
+
+		// The party select's edit button opens the formation on its party; the formation's back returns to the party select.
+		// The formation's load logs the game's own NullReferenceException (PartyTests): no other.
+		[Fact]
+		public void ThePartySelectsEditButtonOpensTheFormation()
+		{
+			PlayModeMenu playMode = PlayMode(server, false);
+			var log = new System.Collections.Concurrent.ConcurrentQueue<string>();
+			Application.RegisterLogCallback((text, stack, type) => log.Enqueue(text + "\n" + stack));
+			OtherMenuTests.Press(playMode.btnSelectJoinRoom.gameObject);
+			MultiPlayPartySelectScreen select = OtherMenuTests.Shown<MultiPlayPartySelectScreen>();
+			OtherMenuTests.Press(select.GetComponentInChildren<MultiPlayPartySelectRow>().partyEditButton.gameObject);
+			PartyFormationScreen formation = PartyTests.Shown<PartyFormationScreen>(null);
+			OtherMenuTests.Press(formation.backButton.gameObject);
+			MenuUser.Until(() => formation == null && select.enabled);
+			Assert.All(Exceptions(log), e => Assert.Matches("^NullReferenceException: (.|\n)*PartyBaseScreen.*LoadCharacters", e));
+		}
+
+		// The quick-match box of the create-room popup, tapped (pressed, released, clicked, as UICamera passes it), then the
+		// random match: the room is made for a quick match.
+		[Fact]
+		public void ARoomMadeWithTheQuickMatchBoxTappedIsOpenToAQuickMatch()
+		{
+			PlayModeMenu playMode = PlayMode(server, true);
+			var log = OtherMenuTests.Log();
+			OtherMenuTests.Press(playMode.btnSelectCreateRoom.gameObject);
+			RoomConfigPopup config = Top<RoomConfigPopup>();
+			GameObject box = config.checkQuickMatch.gameObject;
+			box.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+			box.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+			box.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			OtherMenuTests.Press(config.btnRandomMatch.gameObject);
+			OtherMenuTests.Press(OtherMenuTests.Shown<DungeonSelectionScreen>().GetComponentInChildren<DungeonSelectionRow>().button.gameObject);
+			OtherMenuTests.Press(OtherMenuTests.Shown<QuestSelectionScreen>().GetComponentInChildren<UISimpleGridCell>().transform.Find("Background").gameObject);
+			OtherMenuTests.Press(OtherMenuTests.Shown<MultiPlayPartySelectScreen>().GetComponentInChildren<MultiPlayPartySelectRow>().confirmButton.gameObject);
+			OtherMenuTests.Shown<MatchingRoomScreen>();
+			Assert.Equal(true, PhotonNetwork.room.customProperties["enableQuickMatch"]);
+			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
+			PhotonNetwork.Disconnect();
 		}
 	}
 }

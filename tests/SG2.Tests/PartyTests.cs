@@ -78,18 +78,23 @@ namespace SG2.Tests
 
 		static List<string> Ids(params string[] ids) { return new List<string>(ids); }
 
-		// The exceptions logged (with their stack) since the Menu scene loaded.
+		// The exceptions logged (with their stack) since the Entrance (on the way to the Menu) loaded.
 		internal static ConcurrentQueue<string> Exceptions;
 
 		// The Player's Menu scene for a saved user past the tutorial (arrange changes the server's copy first; no login bonus
-		// left to show): the footer's party button, then the party menu's row of that title; its screen once shown.
+		// left to show), reached as the Player's next run on its folder does: the Entrance, whose "touch to start" the finger
+		// taps. Then the footer's party button, then the party menu's row of that title; its screen once shown.
 		internal static T Open<T>(GameServer.Server server, string row, Action<UserData> arrange = null) where T : PartyBaseScreen
 		{
-			ShopTests.Menu(server, user => {
-				if (arrange != null) arrange(user);
-				Exceptions = new ConcurrentQueue<string>();
-				Application.RegisterLogCallback((text, stack, type) => { if (type == LogType.Exception) Exceptions.Enqueue(text + "\n" + stack); });
-			});
+			ShopTests.Menu(server, arrange);
+			Engine.Reset();
+			Exceptions = new ConcurrentQueue<string>();
+			Application.RegisterLogCallback((text, stack, type) => { if (type == LogType.Exception) Exceptions.Enqueue(text + "\n" + stack); });
+			Player.Scenes.Register();
+			Engine.LoadScene("Entrance");
+			var finger = new GameObject("Finger").AddComponent<Player.Finger>();
+			OtherMenuTests.Shown<PlayModeSelectScreen>();
+			UnityEngine.Object.Destroy(finger.gameObject);
 			Tap(MenuController.Instance.Footer.PartyButton);
 			PartyMainScreen party = null;
 			MenuUser.Until(() => (party = (PartyMainScreen)UnityEngine.Object.FindObjectOfType(typeof(PartyMainScreen))) != null && party.enabled && party.Menus != null);
@@ -137,13 +142,15 @@ namespace SG2.Tests
 			for (int i = 0; i < user.party.Count; i++) if (user.party[i] == id) user.party[i] = "";
 		}
 
-		// The formation: the bit's slot tapped, the shield picked on the list swaps with it; the back sends the party
-		// (characters/party/set) and the server's and the client's parties agree. Each load of the formation logs the
-		// game's own NullReferenceException (it never sets its sort button): no other.
+		// The formation: each slot has its thumb (the shield's abilities' icons made on the way); the bit's slot tapped, the
+		// shield picked on the list swaps with it; the back sends the party (characters/party/set) and the server's and the
+		// client's parties agree. Each load of the formation logs the game's own NullReferenceException (it never sets its
+		// sort button): no other.
 		[Fact]
 		public void FormationSwapsTwoSlotsThroughItsListAndItsBackSendsTheParty()
 		{
 			PartyFormationScreen formation = Open<PartyFormationScreen>(server, "party.formation");
+			for (int i = 0; i < UserPartyData.SIZE; i++) Assert.NotNull(formation.partyCharacters.Find("Grid/Party0/Slot" + i + "/Character"));
 			string bit = MenuUser.IdOf(201), shield = MenuUser.IdOf(401);
 			int slot = MenuUser.Data.party.IndexOf(bit), other = MenuUser.Data.party.IndexOf(shield);
 			Func<CharacterThumb> slotThumb = () => formation.partyCharacters.Find("Grid/Party0/Slot" + slot + "/Character").GetComponent<CharacterThumb>();
