@@ -1,7 +1,7 @@
-// The header's other tab (MenuController.otherPrefab) and what its rows open: the game and notification options, the
-// help (tips), the support FAQ, data transfer, the invite and serial codes; the static pages' popup every scene shows;
-// the Entrance's options menu and its data transfer input. Each prefab a blank object carrying the components and named
-// children the code finds.
+// The header's other tab (MenuController.otherPrefab) and what its rows open: the user status, the game and notification
+// options, the help (tips), the support FAQ, data transfer, the invite and serial codes; the static pages' popup every
+// scene shows; the Entrance's options menu and its data transfer input. Each prefab a blank object carrying the
+// components and named children the code finds.
 using UnityEngine;
 
 namespace Player
@@ -20,6 +20,7 @@ namespace Player
 			Label(screen.miniRowPrefab.transform, "Title");
 			Part<UISprite>(screen.miniRowPrefab.transform, "Icon");
 			Node(screen.miniRowPrefab.transform, "Background", typeof(BoxCollider), typeof(UISprite), typeof(SimpleButton), typeof(UIStretchEx));
+			screen.userProfilePrefab = UserProfile(prefabs);
 			screen.optionPrefab = Options<GameOptionsScreen, GameOptionsPanel>(prefabs, "BGM", "SE", "SaveDeckPosition");
 			screen.notificationPrefab = Options<NotificationOptionsScreen, NotificationOptionsPanel>(prefabs, "StaminaRecovery", "CumulativeLogin");
 			screen.tipsPrefab = Tips(prefabs, row);
@@ -28,6 +29,16 @@ namespace Player
 			screen.serialCodePrefab = SerialCode(prefabs);
 			controller.otherPrefab = screen.gameObject;
 			controller.SupportFAQPopupPrefab = WebPopup<SupportFAQPopup>(prefabs, "SupportFAQ");
+		}
+
+		// The user status: the nickname, the id and the change button, which opens the nickname input (the tutorial's popup
+		// on a screen of its own).
+		static GameObject UserProfile(Transform prefabs)
+		{
+			UserProfileScreen screen = Node(prefabs, "UserProfile").AddComponent<UserProfileScreen>();
+			screen.nameInputScreenPrefab = Node(prefabs, "UserProfileNameInputScreen", typeof(UserProfileNameInputScreen));
+			screen.nameInputScreenPrefab.GetComponent<UserProfileNameInputScreen>().nameInputPrefab = NameInput(prefabs);
+			return Parts(screen);
 		}
 
 		// A menu row: the title and explanation (moved by their anchors), the icon, the button on "Background".

@@ -112,16 +112,11 @@ namespace Player
 
 			GachaConfirmPopup confirm = Popup<GachaConfirmPopup>(prefabs, "GachaConfirm");
 			Transform t = confirm.gameObject.transform;
-			Transform title = Node(t, "Title").transform;
-			Part<UISprite>(title, "Background");
-			Node(title, "Sprite", typeof(UISprite), typeof(LocalizedStateUISpriteHelper));
+			GachaPrice(t);
 			foreach (string row in new string[] { "Cost", "Have" })
 			{
-				Transform r = Node(t, row).transform;
-				Part<UISysFontLabel>(r, "Title");
-				Label(r, "Value");
-				Part<UISprite>(r, "Icon");
-				Part<UISprite>(r, "Background");
+				Part<UISprite>(t.Find(row), "Icon");
+				Part<UISprite>(t.Find(row), "Background");
 			}
 			Part<UISysFontLabel>(t, "Description");
 			Part<UIStretchEx>(t, "Background");
@@ -140,6 +135,7 @@ namespace Player
 			animation.touchGuideLoopMotion = Bundles.Motion(null, "complete");
 			Parts(animation);
 			confirm.gameObject.AddComponent<GachaSpin>().animationPrefab = animation.gameObject;
+			go.GetComponent<GachaSpin>().gachaInsufficientContentPrefab = confirm.GetComponent<GachaSpin>().gachaInsufficientContentPrefab = GachaInsufficient(prefabs);
 
 			GachaResultScreen result = Node(prefabs, "GachaResult").AddComponent<GachaResultScreen>();
 			result.showHeader = result.showFooter = false;
@@ -154,6 +150,33 @@ namespace Player
 			window.animPrefab = result.animPrefab = Parts(grant);
 			animation.resultPrefab = Parts(result);
 			return go;
+		}
+
+		// A gacha's price: the title (its background and word), the cost and the stones had (each a title and a value).
+		static void GachaPrice(Transform t)
+		{
+			Transform title = Node(t, "Title").transform;
+			Part<UISprite>(title, "Background");
+			Node(title, "Sprite", typeof(UISprite), typeof(LocalizedStateUISpriteHelper));
+			foreach (string row in new string[] { "Cost", "Have" })
+			{
+				Transform r = Node(t, row).transform;
+				Part<UISysFontLabel>(r, "Title");
+				Label(r, "Value");
+			}
+		}
+
+		// Too few stones for a rare spin: a list with one row, the price and its buy-stones (do) and cancel buttons.
+		static GameObject GachaInsufficient(Transform prefabs)
+		{
+			GachaInsufficientScreen screen = Node(prefabs, "GachaInsufficient").AddComponent<GachaInsufficientScreen>();
+			screen.listPrefab = ListPrefab(prefabs);
+			GachaInsufficientRowContents row = Row(prefabs, "GachaInsufficientRow", typeof(GachaInsufficientRowContents)).GetComponent<GachaInsufficientRowContents>();
+			GachaPrice(row.gameObject.transform);
+			row.doButton = Pressed(row.gameObject.transform, "Do");
+			row.cancelButton = Pressed(row.gameObject.transform, "Cancel");
+			screen.gachaInsufficientRowPrefab = row.gameObject;
+			return screen.gameObject;
 		}
 	}
 }

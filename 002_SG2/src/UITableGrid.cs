@@ -6,6 +6,7 @@ using UnityEngine;
 /// 縦に cellHeight ずつ並び、スクロールはスクロールバーの値 (yScrollBar、無ければ xScrollBar) か OnDrag で行う。
 /// セルの中身の読み込みは1つずつ (OnWillLoadCell が true のときに OnLoadCell)。
 /// 一度読み込んだもの (OnWillLoadCacheCell の id) は OnLoadCacheCell ですぐに読み込む。
+/// セルの GameObject は行ごとに新しく作り、外したら捨てる (前の行の見た目を次の行に持ち越さない)。
 /// </summary>
 public class UITableGrid : MonoBehaviour
 {
@@ -49,7 +50,6 @@ public class UITableGrid : MonoBehaviour
 	protected GameObject _prefab;
 	protected float _scroll;
 	protected List<Cell> _cells = new List<Cell>();
-	protected Stack<GameObject> _freeObjects = new Stack<GameObject>();
 	protected HashSet<uint> _cachedIds = new HashSet<uint>();
 
 	protected UIScrollBar ScrollBar
@@ -80,12 +80,16 @@ public class UITableGrid : MonoBehaviour
 		get { return Mathf.Max(0f, LineCount * cellHeight - Area.y); }
 	}
 
+	// セルはまだ作らない: 呼び出し側が並べ替えてから、次の AdjustVisibleLine で作る
 	public void Initialize(int count, GameObject prefab)
 	{
 		ClearDisplayCell(true);
 		_count = count;
 		_prefab = prefab;
-		ResetScrollPosition();
+		_scroll = 0f;
+		if (ScrollBar != null) {
+			ScrollBar.scrollValue = 0f;
+		}
 	}
 
 	public void ForceUpdate()
@@ -229,16 +233,10 @@ public class UITableGrid : MonoBehaviour
 
 	protected void AddCell(int key)
 	{
-		GameObject go = null;
-		while (go == null && _freeObjects.Count > 0) {
-			go = _freeObjects.Pop();
+		if (_prefab == null) {
+			return;
 		}
-		if (go == null) {
-			if (_prefab == null) {
-				return;
-			}
-			go = NGUIUtils.Instantiate(_prefab, transform);
-		}
+		GameObject go = NGUIUtils.Instantiate(_prefab, transform);
 		go.SetActive(true);
 
 		Cell cell = new Cell();
@@ -273,7 +271,7 @@ public class UITableGrid : MonoBehaviour
 		cell.state = CellState.Waiting;
 		if (cell.go != null) {
 			cell.go.SetActive(false);
-			_freeObjects.Push(cell.go);
+			Destroy(cell.go);
 		}
 	}
 }

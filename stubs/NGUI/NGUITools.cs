@@ -24,12 +24,10 @@ public static class NGUITools
 		return null;
 	}
 
-	// Sets the object and all of its children active or inactive.
+	// Sets the object active or inactive. Its children keep their own state: those hidden stay hidden when it shows again.
 	public static void SetActive(GameObject go, bool state)
 	{
-		if (go == null) return;
-		foreach (Transform child in go.transform) SetActive(child.gameObject, state);
-		go.SetActive(state);
+		if (go != null) go.SetActive(state);
 	}
 
 	public static void SetActiveSelf(GameObject go, bool state)

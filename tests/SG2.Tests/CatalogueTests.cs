@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using Xunit;
@@ -52,6 +53,35 @@ namespace SG2.Tests
 			PartyTests.Tap(sort.GetComponentsInChildren<SortButton>()[5].button);
 			PartyTests.Tap(sort.doneButtonPrefab);
 			Assert.Equal(new uint[] { 102, 302, 101, 301, 401, 201 }, catalogue.DeckBox.CharacterProxies.Select(p => p.characterId));
+			Assert.Empty(PartyTests.Exceptions);
+		}
+
+		// Four of the six characters owned: each owned thumb open (its button on), each other closed, on the first opening and
+		// after two sorts.
+		[Fact]
+		public void EachOwnedCharacterShowsOpenAfterOpeningAndAfterTwoSorts()
+		{
+			PartyCatalogScreen catalogue = PartyTests.Open<PartyCatalogScreen>(server, "party.catalog",
+				user => user.characterCollection[301] = new UserCharacterCollectionData { createdAt = 1 });
+			// Each cell loaded with its entry, in the grid's order; the owned ones open.
+			Action shown = () => {
+				CharacterThumb[] thumbs = null;
+				MenuUser.Until(() => (thumbs = catalogue.DeckBox.GetComponentsInChildren<CharacterThumb>().Where(t => t.Proxy != null)
+					.OrderBy(t => -t.transform.localPosition.y).ThenBy(t => t.transform.localPosition.x).ToArray())
+					.Select(t => t.Proxy).SequenceEqual(catalogue.DeckBox.CharacterProxies));
+				Assert.Equal(4, thumbs.Count(t => t.Proxy.IsInCollection));
+				Assert.All(thumbs, t => Assert.Equal(t.Proxy.IsInCollection, t.button.enabled));
+			};
+			shown();
+			foreach (int sorter in new int[] { 5, 1 })
+			{
+				PartyTests.Tap(catalogue.DeckBox.sortButton);
+				SortMenuPopup sort = null;
+				MenuUser.Until(() => (sort = ScreenController.Instance.TopPopup as SortMenuPopup) != null && sort.enabled);
+				PartyTests.Tap(sort.GetComponentsInChildren<SortButton>()[sorter].button);
+				PartyTests.Tap(sort.doneButtonPrefab);
+				shown();
+			}
 			Assert.Empty(PartyTests.Exceptions);
 		}
 

@@ -114,7 +114,7 @@ namespace SG2.Tests
 
 		// The other tab's invite row (its screen once the banner and detail are downloaded): the row's input button, the
 		// other user's code typed into the popup's field (as the other user's screen shows it) and OK give the reward mail;
-		// the same code sent again is refused.
+		// back on the invite screen its input button is hidden, and the same code sent again is refused.
 		[Fact]
 		public void InviteCodeTypedInTheMenuGivesTheRewardMailOnce()
 		{
@@ -125,17 +125,17 @@ namespace SG2.Tests
 			int mails = SG2Instance.User.Data.serviceMails.Count;
 
 			OtherMenuTests.Other("other.invite_user");
-			foreach (string answer in new[] { "user_invite.invite_success", "communications_failed" })
-			{
-				OtherMenuTests.Press(OtherMenuTests.Shown<InviteUsersRowContents>().gameObject.transform.Find("SearchButton").gameObject);
-				InviteUsersCodeInputRowContents input = OtherMenuTests.Shown<InviteUsersCodeInputRowContents>();
-				OtherMenuTests.Type(input, FormatString.SeparateInviteIdBySpace(inviteId));
-				OtherMenuTests.Press(input.rightButton);
-				Phone.Wait(() => Phone.Message() == "popup.main." + answer);
-				Assert.Equal(mails + 1, SG2Instance.User.Data.serviceMails.Count);
-				Assert.False(SG2Instance.User.Data.isInviteInputAvailable);
-				OtherMenuTests.Press(((SimpleMessagePopup)ScreenController.Instance.TopPopup).middleButton);
-			}
+			OtherMenuTests.Press(OtherMenuTests.Shown<InviteUsersRowContents>().gameObject.transform.Find("SearchButton").gameObject);
+			InviteUsersCodeInputRowContents input = OtherMenuTests.Shown<InviteUsersCodeInputRowContents>();
+			OtherMenuTests.Type(input, FormatString.SeparateInviteIdBySpace(inviteId));
+			OtherMenuTests.Press(input.rightButton);
+			Phone.Wait(() => Phone.Message() == "popup.main.user_invite.invite_success");
+			OtherMenuTests.Press(((SimpleMessagePopup)ScreenController.Instance.TopPopup).middleButton);
+			Top<InviteUsersContent>();
+			Assert.False(OtherMenuTests.Shown<InviteUsersRowContents>().gameObject.transform.Find("SearchButton").gameObject.activeSelf);
+			Assert.Equal("already_executed", Phone.Execute(new UserInviteAPI(new UserInviteRequest { inviteId = inviteId }), "invite_input").Code);
+			Assert.Equal(mails + 1, SG2Instance.User.Data.serviceMails.Count);
+			Assert.False(SG2Instance.User.Data.isInviteInputAvailable);
 		}
 	}
 }

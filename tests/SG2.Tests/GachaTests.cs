@@ -16,6 +16,16 @@ namespace SG2.Tests
 			server = fixture.Server;
 		}
 
+		// The gacha list's button of the rare gacha's single spin.
+		static GameObject RareSpin()
+		{
+			GachaSelectionScreen gacha = OtherMenuTests.Shown<GachaSelectionScreen>();
+			ButtonTexture spin = null;
+			MenuUser.Until(() => (spin = Array.Find(gacha.GetComponentsInChildren<ButtonTexture>(), b => b.gameObject.activeInHierarchy && b.ButtonInfo is GachaBannerButtonInfo
+				&& ((GachaBannerButtonInfo)b.ButtonInfo).GachaId == 2 && ((GachaBannerButtonInfo)b.ButtonInfo).PlayCount == 1)) != null);
+			return spin.Button.gameObject;
+		}
+
 		// The rare gacha's single spin (its first one free) through its confirmation: the pod dropped by a tap, the result's
 		// grant box and, the character being new, its grant animation and detail; the result's tap opens the gacha again.
 		[Fact]
@@ -24,11 +34,7 @@ namespace SG2.Tests
 			string token = ShopTests.Menu(server, user => user.characterCollection.Clear());
 			var log = OtherMenuTests.Log();
 			ShopTests.Tab("Gacha");
-			GachaSelectionScreen gacha = OtherMenuTests.Shown<GachaSelectionScreen>();
-			ButtonTexture spin = null;
-			MenuUser.Until(() => (spin = Array.Find(gacha.GetComponentsInChildren<ButtonTexture>(), b => b.gameObject.activeInHierarchy && b.ButtonInfo is GachaBannerButtonInfo
-				&& ((GachaBannerButtonInfo)b.ButtonInfo).GachaId == 2 && ((GachaBannerButtonInfo)b.ButtonInfo).PlayCount == 1)) != null);
-			OtherMenuTests.Press(spin.Button.gameObject);
+			OtherMenuTests.Press(RareSpin());
 			ShopTests.Press<GachaConfirmPopup>(popup => popup.doButton.gameObject);
 			GachaPodAnimationScreen pod = OtherMenuTests.Shown<GachaPodAnimationScreen>();
 			Assert.Equal(4, MenuUser.Data.deck.Count);
@@ -47,6 +53,27 @@ namespace SG2.Tests
 			});
 			OtherMenuTests.Shown<GachaSelectionScreen>();
 			Assert.Equal(4, server.Api.User(token).deck.Count);
+			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
+		}
+
+		// The rare gacha's spin (its free one used) with two stones for a price of five: the insufficient screen with the
+		// price and the stones had; its cancel goes back to the list, nothing spun.
+		[Fact]
+		public void ARareSpinWithTooFewStonesShowsTheInsufficientScreen()
+		{
+			string token = ShopTests.Menu(server, user => {
+				user.stones.provision = 2;
+				user.gachaHistory[2] = new UserGachaHistoryData { firstSpinAt = 1, lastSpinAt = 1 };
+			});
+			var log = OtherMenuTests.Log();
+			ShopTests.Tab("Gacha");
+			OtherMenuTests.Press(RareSpin());
+			GachaInsufficientRowContents row = OtherMenuTests.Shown<GachaInsufficientScreen>().GetComponentInChildren<GachaInsufficientRowContents>();
+			Assert.Equal(new[] { "5", "2" }, Array.ConvertAll(new[] { "Cost/Value", "Have/Value" }, path => row.transform.Find(path).GetComponent<LocalizedUILabelHelper>().I18nParameters[0]));
+			OtherMenuTests.Press(row.cancelButton.gameObject);
+			MenuUser.Until(() => Object.FindObjectOfType(typeof(GachaInsufficientScreen)) == null);
+			OtherMenuTests.Shown<GachaSelectionScreen>();
+			Assert.Equal(3, server.Api.User(token).deck.Count);
 			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
 		}
 	}

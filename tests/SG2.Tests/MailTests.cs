@@ -142,7 +142,8 @@ namespace SG2.Tests
 		}
 
 		// Service mail through the Player's Menu (the friends tab's present row): a reward mail's row opens its preview with the
-		// reward's popup, whose "receive" pays it (mails/open) and shows the read mail's text; its delete removes it
+		// reward's popup; "later" and back close it unchanged, each unread row still showing its New mark and not its Read
+		// mark; opened again, "receive" pays it (mails/open) and shows the read mail's text; its delete removes it
 		// (mails/remove) back to the inbox, which goes back to the friends menu.
 		[Fact]
 		public void RewardMailIsReceivedReadAndDeletedThroughThePreview()
@@ -155,8 +156,19 @@ namespace SG2.Tests
 				.FirstOrDefault(b => ((ServiceMailData)b.Data).reward.coins > 0)) != null);
 			var mail = (ServiceMailData)row.Data;
 			uint coins = SG2Instance.User.Data.score.coins;
-			OtherMenuTests.Press(row.gameObject);
 			ServiceMailRewardPopup reward = null;
+			OtherMenuTests.Press(row.gameObject);
+			MenuUser.Until(() => (reward = (ServiceMailRewardPopup)UnityEngine.Object.FindObjectOfType(typeof(ServiceMailRewardPopup))) != null && reward.enabled);
+			OtherMenuTests.Press(reward.leftButton);
+			OtherMenuTests.Press(FriendTests.Top<ServiceMailPreviewScreen>().GetComponentInChildren<ServiceMailPreview>().leftButton);
+			Assert.Same(inbox, FriendTests.Top<ServiceMailInboxScreen>());
+			Assert.All(inbox.GetComponentsInChildren<ServiceMailThumbRowContents>(), r => {
+				bool isNew = ((ServiceMailData)r.transform.Find("Background").GetComponent<SimpleButton>().Data).serviceMail.IsNew;
+				Assert.Equal(isNew, r.transform.Find("New").gameObject.activeSelf);
+				Assert.Equal(!isNew, r.transform.Find("Read").gameObject.activeSelf);
+			});
+
+			OtherMenuTests.Press(row.gameObject);
 			MenuUser.Until(() => (reward = (ServiceMailRewardPopup)UnityEngine.Object.FindObjectOfType(typeof(ServiceMailRewardPopup))) != null && reward.enabled);
 			OtherMenuTests.Press(reward.rightButton);
 			ServiceMailPreviewScreen preview = FriendTests.Top<ServiceMailPreviewScreen>();

@@ -175,6 +175,30 @@ namespace SG2.Tests
 			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
 		}
 
+		// The user status row: the profile screen shows the nickname and id; its button opens the nickname input, where the
+		// unchanged name is refused and a new one is sent (users/nickname) and shown on the profile again.
+		[Fact]
+		public void UserStatusShowsTheProfileAndItsButtonChangesTheNickname()
+		{
+			string token = ShopTests.Menu(server);
+			ConcurrentQueue<string> log = Log();
+			Other("other.user_status");
+			UserProfileScreen profile = Shown<UserProfileScreen>();
+			UISysFontLabel nickName = profile.localizedNickName.GetComponent<UISysFontLabel>();
+			Assert.Equal("Tester", nickName.Text);
+			Assert.Equal(FormatString.SeparateInviteIdBySpace(MenuUser.Data.registry.inviteId), profile.localizedUserId.GetComponent<UISysFontLabel>().Text);
+			Press(profile.changeButton.gameObject);
+			UserProfileNameInput input = Shown<UserProfileNameInput>();
+			Press(input.rightButton);
+			MenuUser.Until(() => Phone.Message() == "popup.main.user_nickname.unchanged");
+			ShopTests.Press<SimpleMessagePopup>(popup => popup.middleButton);
+			Type(input, new string('\b', 6) + "Renamed");   // the old name erased first
+			Press(input.rightButton);
+			MenuUser.Until(() => profile.enabled && nickName.Text == "Renamed");
+			Assert.Equal("Renamed", server.Api.User(token).profile.nickName);
+			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
+		}
+
 		// The support row's FAQ: its page in the web view; solved, it closes; not solved, it closes and mails support with the
 		// user data attached in place of the earlier file.
 		[Fact]
