@@ -12,7 +12,7 @@ namespace Player
 		static void Friends(MenuController controller, Transform prefabs)
 		{
 			GameObject info = CharacterDetailScreen(prefabs);
-			GameObject description = Node(prefabs, "FriendsDescriptionRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
+			GameObject description = Row(prefabs, "FriendsDescriptionRow");
 			Part<UISysFontLabel>(description.transform, "Label");
 			GameObject row = ThumbRow(prefabs, "FriendRow", typeof(FriendThumbRowContents), info);
 			Transform lastPlay = Node(row.transform.Find("UserData/RankAndName"), "LastPlay").transform;
@@ -24,9 +24,7 @@ namespace Player
 			screen.rowPrefab = controller.partyPrefab.GetComponent<PartyMainScreen>().rowPrefab;
 			screen.friendsListPrefab = FriendList<FriendsListScreen>(prefabs, "FriendsList", description, row, info);
 			screen.friendsDeletePrefab = FriendList<FriendsDeleteScreen>(prefabs, "FriendsDelete", description, row, info);
-			FriendsRequestsScreen requests = Node(prefabs, "FriendsRequests").AddComponent<FriendsRequestsScreen>();
-			requests.listPrefab = ClippedList(prefabs);
-			requests.hasBackButton = true;
+			FriendsRequestsScreen requests = Pushed<FriendsRequestsScreen>(prefabs, "FriendsRequests", ClippedList(prefabs));
 			requests.descriptionPrefab = description;
 			requests.rowPrefab = row;
 			requests.infoPrefab = info;
@@ -46,7 +44,7 @@ namespace Player
 		// "UserData", the ability icons' header and "none" text, and the button on "Background": the helper and friend rows.
 		static GameObject ThumbRow(Transform prefabs, string name, System.Type type, GameObject info)
 		{
-			GameObject row = Node(prefabs, name, typeof(UISimpleGridCell), typeof(UIAnchorExAnimator), type);
+			GameObject row = Row(prefabs, name, type);
 			Transform t = row.transform;
 			Node(t, "Background", typeof(BoxCollider), typeof(UISprite), typeof(SimpleButton));
 			Node(t, "Thumbnail");
@@ -68,9 +66,7 @@ namespace Player
 		// The friend list and delete screens: the list (with its back button), the count's row, a row a friend.
 		static GameObject FriendList<T>(Transform prefabs, string name, GameObject description, GameObject row, GameObject info) where T : FriendsListScreen
 		{
-			T screen = Node(prefabs, name).AddComponent<T>();
-			screen.listPrefab = ClippedList(prefabs);
-			screen.hasBackButton = true;
+			T screen = Pushed<T>(prefabs, name, ClippedList(prefabs));
 			screen.descriptionPrefab = description;
 			screen.rowPrefab = row;
 			screen.infoPrefab = info;
@@ -97,10 +93,8 @@ namespace Player
 		// digits, the ids' length) with its hint and the guard around it, the search button and the review link.
 		static GameObject FriendsSearch(Transform prefabs)
 		{
-			FriendsSearchContents screen = Node(prefabs, "FriendsSearch").AddComponent<FriendsSearchContents>();
-			screen.listPrefab = BackList(prefabs);
-			screen.hasBackButton = true;
-			GameObject window = Node(prefabs, "FriendsSearchWindow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator), typeof(FriendsSearchWindowContents));
+			FriendsSearchContents screen = Pushed<FriendsSearchContents>(prefabs, "FriendsSearch");
+			GameObject window = Row(prefabs, "FriendsSearchWindow", typeof(FriendsSearchWindowContents));
 			Transform t = window.transform;
 			Transform search = Node(t, "Search").transform;
 			Transform id = Node(search, "ID").transform;
@@ -123,11 +117,9 @@ namespace Player
 		// read marks) and the preview screen a row opens.
 		static GameObject ServiceMailInbox(Transform prefabs, GameObject description)
 		{
-			ServiceMailInboxScreen screen = Node(prefabs, "ServiceMailInbox", typeof(SyncBlinkAnimManager)).AddComponent<ServiceMailInboxScreen>();
-			screen.listPrefab = ClippedList(prefabs);
-			screen.hasBackButton = true;
+			ServiceMailInboxScreen screen = Pushed<ServiceMailInboxScreen>(prefabs, "ServiceMailInbox", ClippedList(prefabs), typeof(SyncBlinkAnimManager));
 			screen.descriptionPrefab = description;
-			GameObject row = Node(prefabs, "ServiceMailRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator), typeof(ServiceMailThumbRowContents));
+			GameObject row = Row(prefabs, "ServiceMailRow", typeof(ServiceMailThumbRowContents));
 			Node(row.transform, "Background", typeof(BoxCollider), typeof(UISprite), typeof(SimpleButton));
 			foreach (string label in new string[] { "Name", "Date" }) Label(row.transform, label);
 			Part<UISprite>(row.transform, "Icon");

@@ -27,17 +27,13 @@ namespace Player
 			Label(Node(header.transform, "HaveHuntPoint").transform, "Value");
 			GameObject frame = Node(prefabs, "HuntFrame", typeof(UISprite), typeof(UIStretchEx));
 			GameObject list = ClippedList(prefabs);
-			HuntPointRewardScreen rewards = Node(prefabs, "HuntPointReward").AddComponent<HuntPointRewardScreen>();
-			rewards.listPrefab = list;
-			rewards.hasBackButton = true;
+			HuntPointRewardScreen rewards = Pushed<HuntPointRewardScreen>(prefabs, "HuntPointReward", list);
 			rewards.headerPrefab = header;
 			rewards.framePrefab = frame;
 			rewards.rowPrefab = Parts(HuntRow<HuntPointRewardRow>(Row(prefabs, "HuntPointRow", typeof(UIAnchorEx))));
 			screen.rewordListPrefab = rewards.gameObject;
 
-			HuntTrophyExchangeScreen exchange = Node(prefabs, "HuntTrophyExchange").AddComponent<HuntTrophyExchangeScreen>();
-			exchange.listPrefab = list;
-			exchange.hasBackButton = true;
+			HuntTrophyExchangeScreen exchange = Pushed<HuntTrophyExchangeScreen>(prefabs, "HuntTrophyExchange", list);
 			exchange.headerPrefab = header;
 			exchange.framePrefab = frame;
 			HuntTrophyExchangeRow row = HuntRow<HuntTrophyExchangeRow>(Row(prefabs, "HuntExchangeRow", typeof(UIAnchorEx)));

@@ -1,9 +1,9 @@
 // The Menu scene's multiplay lobby: the room config popup and the party select that the play mode's create and join
 // buttons open (the quest list pushes the same party select), the room search with its code input, the matching room
-// with its player rows and the sub-leader popup, the download with the room's players, the luck bonus after a
-// multiplay win, and the multiplay quest's emote tray, player icons and turn change banner; each prefab a blank object carrying the
-// components and named children the code finds. The thumbs, overlays, party slots and the party select's formation are
-// the quest confirmation's.
+// with its player rows and the sub-leader popup, the download with the room's players, the luck bonus after a multiplay
+// win, and the multiplay quest's emote tray, player icons and turn change banner; each prefab a blank object carrying
+// the components and named children the code finds. The thumbs, overlays, party slots and the party select's formation
+// are the quest confirmation's.
 using UnityEngine;
 
 namespace Player
@@ -15,15 +15,6 @@ namespace Player
 		{
 			GameObject quests = dungeons.GetComponent<DungeonSelectionScreen>().selectQuestPrefab;
 			return quests.GetComponent<QuestSelectionScreen>().confirmQuestPrefab.GetComponent<QuestConfirmationScreen>();
-		}
-
-		// A pushed list screen (its list with the back button) on an object carrying the components given.
-		static T Pushed<T>(Transform prefabs, string name, params System.Type[] components) where T : SimpleListMenuScreen
-		{
-			T screen = Node(prefabs, name, components).AddComponent<T>();
-			screen.listPrefab = BackList(prefabs);
-			screen.hasBackButton = true;
-			return screen;
 		}
 
 		// The create-room popup: random or friend match, cancel, and the quick-match check (a tap turns it over and tells the
@@ -48,9 +39,9 @@ namespace Player
 		{
 			QuestConfirmationScreen quest = Confirmation(dungeons);
 			QuestConfirmationRow confirmation = quest.rowPrefab.GetComponent<QuestConfirmationRow>();
-			MultiPlayPartySelectScreen screen = Pushed<MultiPlayPartySelectScreen>(prefabs, "MultiPlayPartySelect", typeof(LobbyManager));
+			MultiPlayPartySelectScreen screen = Pushed<MultiPlayPartySelectScreen>(prefabs, "MultiPlayPartySelect", null, typeof(LobbyManager));
 			screen.formationPrefab = quest.formationPrefab;
-			GameObject row = Node(prefabs, "MultiPlayPartySelectRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
+			GameObject row = Row(prefabs, "MultiPlayPartySelectRow");
 			MultiPlayPartySelectRow contents = row.AddComponent<MultiPlayPartySelectRow>();
 			contents.thumbPrefab = confirmation.thumbPrefab;
 			contents.overlayPrefab = confirmation.overlayPrefab;
@@ -65,7 +56,7 @@ namespace Player
 		// The room search (a lobby on it): the listed rooms, the update, quick match and code buttons, the code input popup.
 		static GameObject RoomSearch(Transform prefabs, GameObject matchingRoom, GameObject thumb)
 		{
-			RoomSearchScreen screen = Pushed<RoomSearchScreen>(prefabs, "RoomSearch", typeof(LobbyManager));
+			RoomSearchScreen screen = Pushed<RoomSearchScreen>(prefabs, "RoomSearch", null, typeof(LobbyManager));
 			Transform t = screen.gameObject.transform;
 			screen.matchingRoomPrefab = matchingRoom;
 			screen.btnUpdate = Button(Node(t, "Update").transform);
@@ -78,7 +69,7 @@ namespace Player
 			Serialized(screen, "unitedFrontCodeInputPopup", code.gameObject);
 			// A listed room: its quest's icon and titles, the owner's leader, name and rank, the members and the comment; its
 			// button a child of the row.
-			GameObject row = Node(prefabs, "RoomInfoRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
+			GameObject row = Row(prefabs, "RoomInfoRow");
 			Node(row.transform, "Thumbnail");
 			Part<UISprite>(Node(Node(row.transform, "UserData").transform, "QuestInfo").transform, "RecommendWeaponType");
 			RoomInfoRow info = row.AddComponent<RoomInfoRow>();
@@ -94,8 +85,8 @@ namespace Player
 		// buttons, the battle code, the invite's code, the message of a room update and the sub-leader popup.
 		static GameObject MatchingRoom(Transform prefabs, GameObject thumb)
 		{
-			MatchingRoomScreen screen = Pushed<MatchingRoomScreen>(prefabs, "MatchingRoom", typeof(MatchingManager));
-			GameObject row = Node(prefabs, "MatchingRoomMenu", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
+			MatchingRoomScreen screen = Pushed<MatchingRoomScreen>(prefabs, "MatchingRoom", null, typeof(MatchingManager));
+			GameObject row = Row(prefabs, "MatchingRoomMenu");
 			Transform t = row.transform;
 			MatchingRoomMenu menu = row.AddComponent<MatchingRoomMenu>();
 			Serialized(menu, "playerInfoPrefab", MatchingPlayer(prefabs, thumb));
@@ -141,8 +132,8 @@ namespace Player
 			SelectLeaderSkillPopup popup = Popup<SelectLeaderSkillPopup>(prefabs, "SelectLeaderSkill");
 			popup.listPrefab = ListPrefab(prefabs);
 			popup.kickOffButton = Button(Node(popup.gameObject.transform, "KickOff").transform);
-			popup.descriptionPrefab = Node(prefabs, "SelectLeaderSkillDescription", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
-			GameObject row = Node(prefabs, "SelectLeaderSkillRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator), typeof(SelectLeaderSkillThumbRow));
+			popup.descriptionPrefab = Row(prefabs, "SelectLeaderSkillDescription");
+			GameObject row = Row(prefabs, "SelectLeaderSkillRow", typeof(SelectLeaderSkillThumbRow));
 			Transform skill = Node(Node(Member(row, thumb), "UserData").transform, "LeaderSkill", typeof(UIAnchorEx)).transform;
 			Part<UISysFontLabel>(skill, "Title");
 			Part<UISysFontLabel>(skill, "Explanation");
@@ -202,7 +193,7 @@ namespace Player
 			LuckBonusScreen screen = go.AddComponent<LuckBonusScreen>();
 			screen.listPrefab = ListPrefab(prefabs);
 			Serialized(screen, "outlineButton", Button(go.transform));
-			GameObject row = Node(prefabs, "LuckBonusRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
+			GameObject row = Row(prefabs, "LuckBonusRow");
 			Transform t = row.transform;
 			Transform middle = Node(t, "MiddlePanel").transform;
 			Node(middle, "Thumbnail");
@@ -221,7 +212,7 @@ namespace Player
 			Serialized(screen, "rowPrefab", row);
 			return go;
 		}
-	
+
 		// A multiplay quest's emote tray: an icon (its button, animator and the texture it loads) and a balloon (the texture
 		// under its root).
 		static void Emotes(EmoWindow emo, Transform prefabs)
@@ -238,7 +229,7 @@ namespace Player
 			Node(shown.iconRoot.transform, "icon", typeof(UITexture), typeof(ResourceUITexture));
 			emo.balloonIconPrefab = balloon;
 		}
-	
+
 		// A multiplay quest's player icons on the menu bar: the activity label and an icon a player (its face, texture, turn
 		// marks, think limit and number).
 		static void MultiplayerIcons(GameObject root)

@@ -91,7 +91,7 @@ namespace Player
 			GameObject go = Node(prefabs, "PlayModeSelect");
 			PlayModeSelectScreen screen = go.AddComponent<PlayModeSelectScreen>();
 			screen.listPrefab = ListPrefab(prefabs);
-			GameObject row = Node(prefabs, "PlayModeMenu", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
+			GameObject row = Row(prefabs, "PlayModeMenu");
 			PlayModeMenu menu = row.AddComponent<PlayModeMenu>();
 			menu.btnSelectSolo = Button(Node(row.transform, "Solo").transform);
 			menu.btnSelectCreateRoom = Button(Node(row.transform, "CreateRoom").transform);
@@ -108,7 +108,7 @@ namespace Player
 		// cell, the detail container and the buttons.
 		static T Slider<T>(Transform prefabs, string name) where T : BannerSlider
 		{
-			GameObject go = Node(prefabs, name, typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
+			GameObject go = Row(prefabs, name);
 			T slider = go.AddComponent<T>();
 			Transform bottom = Node(go.transform, "Bottom", typeof(UIAnchorExAnimator)).transform;
 			Node(Node(bottom, "GridAdjust", typeof(UIPanel)).transform, "Grid");

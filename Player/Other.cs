@@ -59,11 +59,12 @@ namespace Player
 			return row;
 		}
 
-		// A pushed list screen of type T, its back button on.
-		static T Pushed<T>(Transform prefabs, string name) where T : SimpleListMenuScreen
+		// A pushed list screen of type T on an object carrying the components given: its list (the list given, or one with
+		// the back button) and its back button on.
+		static T Pushed<T>(Transform prefabs, string name, GameObject list = null, params System.Type[] components) where T : SimpleListMenuScreen
 		{
-			T screen = Node(prefabs, name, typeof(T)).GetComponent<T>();
-			screen.listPrefab = BackList(prefabs);
+			T screen = Node(prefabs, name, components).AddComponent<T>();
+			screen.listPrefab = list != null ? list : BackList(prefabs);
 			screen.hasBackButton = true;
 			return screen;
 		}

@@ -10,7 +10,7 @@ namespace Player
 	{
 		public static GameObject QuestChoice(Transform prefabs)
 		{
-			GameObject description = Node(prefabs, "DescriptionRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
+			GameObject description = Row(prefabs, "DescriptionRow");
 			Label(description.transform, "Label");
 			GameObject info = CharacterDetailScreen(prefabs);
 			GameObject confirmation = QuestConfirmation(prefabs, description, info);
@@ -34,7 +34,7 @@ namespace Player
 			badge._labelPrefab = Node(prefabs, "BadgeLabel", typeof(UILabel));
 			screen.changeModeBadge = badge;
 			// A row: the dungeon's icon, name (moved by its anchor), state, event and restriction texts and achievements.
-			GameObject row = Node(prefabs, "DungeonRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
+			GameObject row = Row(prefabs, "DungeonRow");
 			DungeonSelectionRow contents = row.AddComponent<DungeonSelectionRow>();
 			contents.icon = Node(row.transform, "Icon", typeof(UITexture), typeof(ResourceUITexture)).GetComponent<ResourceUITexture>();
 			contents.localizedTitle = SysFontLabel(row.transform, "Title");
@@ -47,11 +47,8 @@ namespace Player
 		// The dungeon's quests: a row each (found by path), under the dungeon's restriction when it has one.
 		static GameObject QuestSelection(Transform prefabs, GameObject description, GameObject helpers, GameObject confirmation)
 		{
-			GameObject go = Node(prefabs, "QuestSelection", typeof(SyncBlinkAnimManager));
-			QuestSelectionScreen screen = go.AddComponent<QuestSelectionScreen>();
-			screen.listPrefab = BackList(prefabs);
-			screen.hasBackButton = true;
-			GameObject row = Node(prefabs, "QuestRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
+			QuestSelectionScreen screen = Pushed<QuestSelectionScreen>(prefabs, "QuestSelection", null, typeof(SyncBlinkAnimManager));
+			GameObject row = Row(prefabs, "QuestRow");
 			Transform t = row.transform;
 			Node(t, "Background", typeof(BoxCollider), typeof(UISlicedSprite), typeof(SimpleButton));
 			Part<UISprite>(t, "ClearState");
@@ -71,18 +68,15 @@ namespace Player
 			screen.descriptionRowPrefab = description;
 			screen.selectHelperPrefab = helpers;
 			screen.confirmQuestPrefab = confirmation;
-			return go;
+			return screen.gameObject;
 		}
 
 		// The helpers (the quest's NPCs, friends, others): a row each (ThumbRow) with the rank's icon, the time left and the
 		// friend points; the sort button set by the caption's background.
 		static GameObject HelperSelection(Transform prefabs, GameObject description, GameObject info, GameObject confirmation)
 		{
-			GameObject go = Node(prefabs, "HelperSelection");
-			HelperSelectionScreen screen = go.AddComponent<HelperSelectionScreen>();
-			screen.listPrefab = BackList(prefabs);
+			HelperSelectionScreen screen = Pushed<HelperSelectionScreen>(prefabs, "HelperSelection");
 			Part<UISprite>(screen.listPrefab.transform.Find("TopPanel/Bar/Caption"), "Background");
-			screen.hasBackButton = true;
 			GameObject sort = Node(prefabs, "SortButton", typeof(UIAnchorEx));
 			Button(sort.transform);
 			Label(sort.transform, "TextLabel");
@@ -97,18 +91,15 @@ namespace Player
 			screen.descriptionRowPrefab = description;
 			screen.infoPrefab = info;
 			screen.confirmQuestPrefab = confirmation;
-			return go;
+			return screen.gameObject;
 		}
 
 		// The confirmation: one row with the titles, the parties as pages of slots (a slider with its paging icons), the
 		// helper's slot and frame, the skills and the start and party edit buttons.
 		static GameObject QuestConfirmation(Transform prefabs, GameObject description, GameObject info)
 		{
-			GameObject go = Node(prefabs, "QuestConfirmation");
-			QuestConfirmationScreen screen = go.AddComponent<QuestConfirmationScreen>();
-			screen.listPrefab = BackList(prefabs);
-			screen.hasBackButton = true;
-			GameObject row = Node(prefabs, "ConfirmationRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
+			QuestConfirmationScreen screen = Pushed<QuestConfirmationScreen>(prefabs, "QuestConfirmation");
+			GameObject row = Row(prefabs, "ConfirmationRow");
 			Transform t = row.transform;
 			QuestConfirmationRow contents = row.AddComponent<QuestConfirmationRow>();
 			Part<UISprite>(t, "Background");
@@ -126,7 +117,7 @@ namespace Player
 			screen.rowPrefab = Parts(contents);
 			screen.descriptionRowPrefab = description;
 			screen.formationPrefab = FormationScreen(prefabs, info);
-			return go;
+			return screen.gameObject;
 		}
 
 		// A user's data under a row: the rank (its value and icon) and name, the time since the last play; the skills go

@@ -236,7 +236,7 @@ namespace Player
 			GameObject go = Node(prefabs, "FriendRequest");
 			FriendRequstScreen screen = go.AddComponent<FriendRequstScreen>();
 			screen.listPrefab = ListPrefab(prefabs);
-			GameObject row = Node(prefabs, "FriendRequestRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
+			GameObject row = Row(prefabs, "FriendRequestRow");
 			Node(row.transform, "Thumbnail");
 			Transform user = Node(row.transform, "UserParam").transform;
 			Part<UISysFontLabel>(user, "NickName");
@@ -334,17 +334,14 @@ namespace Player
 		// the frame around them.
 		static GameObject BuyStones(Transform prefabs)
 		{
-			GameObject go = Node(prefabs, "BuyStones");
-			ShopStoneScreen screen = go.AddComponent<ShopStoneScreen>();
+			ShopStoneScreen screen = Pushed<ShopStoneScreen>(prefabs, "BuyStones");
 			screen.showHeader = screen.showFooter = false;
-			screen.hasBackButton = true;
-			screen.listPrefab = BackList(prefabs);
-			screen.rowPrefab = Node(prefabs, "BuyStonesRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
+			screen.rowPrefab = Row(prefabs, "BuyStonesRow");
 			Label(Node(screen.rowPrefab.transform, "Bonus").transform, "Label");
 			Label(screen.rowPrefab.transform, "Label");
-			screen.headerPrefab = Node(prefabs, "BuyStonesHeader", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
+			screen.headerPrefab = Row(prefabs, "BuyStonesHeader");
 			Label(Node(screen.headerPrefab.transform, "Point").transform, "Value");
-			screen.footerPrefab = Node(prefabs, "BuyStonesFooter", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
+			screen.footerPrefab = Row(prefabs, "BuyStonesFooter");
 			Transform footer = screen.footerPrefab.transform;
 			// A row's buy button and the footer's links: a label and the background that takes the press.
 			foreach (Transform parent in new Transform[] { screen.rowPrefab.transform, Node(footer, "Rule").transform, Node(footer, "Detail").transform })
@@ -354,7 +351,7 @@ namespace Player
 				Node(button, "Background", typeof(BoxCollider), typeof(SimpleButton));
 			}
 			screen.framePrefab = Node(prefabs, "BuyStonesFrame", typeof(UISprite), typeof(UIStretchEx));
-			return go;
+			return screen.gameObject;
 		}
 
 		// The board: the grid the cells go in, a cell prefab and the chain counter's.
@@ -519,7 +516,7 @@ namespace Player
 			InitialPartySelectionScreen screen = go.AddComponent<InitialPartySelectionScreen>();
 			screen.showHeader = screen.showFooter = false;
 			screen.listPrefab = ListPrefab(prefabs);
-			GameObject row = Node(prefabs, "InitialPartyRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator));
+			GameObject row = Row(prefabs, "InitialPartyRow");
 			Transform t = row.transform;
 			InitialPartySelectionRowContents contents = row.AddComponent<InitialPartySelectionRowContents>();
 			contents.texture = Node(t, "Texture", typeof(UITexture), typeof(InitialPartyTexture)).GetComponent<InitialPartyTexture>();

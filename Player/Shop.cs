@@ -1,5 +1,5 @@
-// The Menu scene's shop, gacha, hunt event and achievement screens, and the age popup the stone purchase asks first,
-// each prefab a blank object carrying the components, named children and fields the code reads.
+// The Menu scene's shop, gacha and achievement screens, and the age popup the stone purchase asks first, each prefab a
+// blank object carrying the components, named children and fields the code reads.
 using UnityEngine;
 
 namespace Player
@@ -41,15 +41,13 @@ namespace Player
 		{
 			GameObject window = Node(prefabs, "AchievementWindow");
 			Node(window.transform, "Background", typeof(UISprite), typeof(UIStretchEx));
-			QuestAchievementMainScreen quest = Node(prefabs, "QuestAchievement").AddComponent<QuestAchievementMainScreen>();
-			quest.listPrefab = ClippedList(prefabs);
-			quest.hasBackButton = true;
+			QuestAchievementMainScreen quest = Pushed<QuestAchievementMainScreen>(prefabs, "QuestAchievement", ClippedList(prefabs));
 			quest.windowPrefab = window;
 			quest.headerPrefab = quest.headerNoRewardPrefab = AchievementCell(prefabs, "QuestAchievementHeader", typeof(QuestAchievementHeader));
 			Transform progress = Node(quest.headerPrefab.transform.Find("Reward"), "Progress").transform;
 			Label(progress, "Label");
 			Node(progress, "Complete");
-			quest.rowPrefab = Node(prefabs, "QuestAchievementRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator), typeof(QuestAchievementRow));
+			quest.rowPrefab = Row(prefabs, "QuestAchievementRow", typeof(QuestAchievementRow));
 			Transform row = quest.rowPrefab.transform;
 			Node(row, "Background", typeof(UISprite), typeof(UIStretchEx));
 			Label(Node(row, "Title").transform, "Label");
@@ -60,13 +58,11 @@ namespace Player
 			QuestSelectionScreen quests = dungeons.GetComponent<DungeonSelectionScreen>().selectQuestPrefab.GetComponent<QuestSelectionScreen>();
 			quests.achievementListPrefab = quest.gameObject;
 
-			DungeonAchievementMainScreen dungeon = Node(prefabs, "DungeonAchievement").AddComponent<DungeonAchievementMainScreen>();
-			dungeon.listPrefab = quest.listPrefab;
-			dungeon.hasBackButton = true;
+			DungeonAchievementMainScreen dungeon = Pushed<DungeonAchievementMainScreen>(prefabs, "DungeonAchievement", quest.listPrefab);
 			dungeon.windowPrefab = window;
 			dungeon.headerPrefab = dungeon.headerNoRewardPrefab = AchievementCell(prefabs, "DungeonAchievementHeader", typeof(DungeonAchievementHeader));
 			Node(dungeon.headerPrefab.transform, "None");
-			dungeon.rowPrefab = Node(prefabs, "DungeonAchievementRow", typeof(UISimpleGridCell), typeof(UIAnchorExAnimator), typeof(DungeonAchievementRow));
+			dungeon.rowPrefab = Row(prefabs, "DungeonAchievementRow", typeof(DungeonAchievementRow));
 			row = dungeon.rowPrefab.transform;
 			Node(row, "Background", typeof(UISprite), typeof(UIStretchEx));
 			Label(Node(row, "Title").transform, "Label");

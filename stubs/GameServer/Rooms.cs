@@ -1,7 +1,9 @@
-// Stand-in for the realtime server that the game's Photon networking talks to: the rooms, held here so that players
-// in two processes meet. The Photon stand-in (stubs/Photon) posts its operations as JSON to Host (/ops: those asked
-// together, in order), and long-polls /poll for its events in order. Property and RPC values are kept as the client wrote them; only equality
-// of the expected properties of a random join is read. A player that stops polling is dropped after Timeout.
+// Stand-in for the realtime server that the game's Photon networking talks to: the rooms, held here so that players in
+// two processes meet. The Photon stand-in (stubs/Photon) posts its operations as JSON to Host (/ops: those asked
+// together, in order), and long-polls /poll for its events in order. Property and RPC values are kept as the client
+// wrote them; only equality of the expected properties of a random join is read. A player that stops polling is dropped
+// at the first call after it has not polled for Timeout: as its last poll is held up to Wait and the others' calls come
+// at least every Wait, 12 to 20 s after its run ends.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -77,7 +79,7 @@ namespace GameServer
 				case "create":
 				{
 					string name = (string)q["name"];
-					if (rooms.Exists(r => r.Name == name)) { Failed(p, "OnPhotonCreateRoomFailed", 32766, "A game with the specified id already exist."); return; }
+					if (rooms.Exists(r => r.Name == name)) { Failed(p, "OnPhotonCreateRoomFailed", 1, "room name taken"); return; }
 					var room = new Room { Name = name, Max = (int)q["max"], Open = (bool)q["open"], Visible = (bool)q["visible"], Props = Copy(q["props"]),
 						LobbyKeys = q["lobbyKeys"].AsArray().Select(k => (string)k).ToArray() };
 					rooms.Add(room);
@@ -87,9 +89,9 @@ namespace GameServer
 				case "join":
 				{
 					Room room = rooms.Find(r => r.Name == (string)q["name"]);
-					if (room == null) Failed(p, "OnPhotonJoinRoomFailed", 32758, "Game does not exist");
-					else if (!room.Open) Failed(p, "OnPhotonJoinRoomFailed", 32764, "Game closed");
-					else if (Full(room)) Failed(p, "OnPhotonJoinRoomFailed", 32765, "Game full");
+					if (room == null) Failed(p, "OnPhotonJoinRoomFailed", 2, "no such room");
+					else if (!room.Open) Failed(p, "OnPhotonJoinRoomFailed", 3, "room closed");
+					else if (Full(room)) Failed(p, "OnPhotonJoinRoomFailed", 4, "room full");
 					else Enter(p, room, q, false);
 					return;
 				}
@@ -99,7 +101,7 @@ namespace GameServer
 					JsonObject expected = q["expected"] as JsonObject ?? new JsonObject();
 					Room room = rooms.Find(r => r.Open && r.Visible && !Full(r) && (max == 0 || r.Max == max)
 						&& expected.All(e => r.LobbyKeys.Contains(e.Key) && JsonNode.DeepEquals(r.Props[e.Key], e.Value)));
-					if (room == null) Failed(p, "OnPhotonRandomJoinFailed", 32760, "No match found");
+					if (room == null) Failed(p, "OnPhotonRandomJoinFailed", 5, "no open room matches");
 					else Enter(p, room, q, false);
 					return;
 				}
@@ -185,6 +187,7 @@ namespace GameServer
 			ToRoom(room, null, Event("exit", ("actor", p.Actor), ("master", room.Master.Actor)));
 		}
 
+		// A failed create or join: the callback with a code and text of this stand-in's own (the game reads neither).
 		void Failed(Peer p, string callback, int code, string message)
 		{
 			Push(p, Event("failed", ("callback", callback), ("code", code), ("message", message)));

@@ -259,7 +259,7 @@ namespace SG2.Tests
 		[Fact]
 		public void DataTransferPreparedInTheMenuMovesTheUserToAFreshPhoneFromItsEntrance()
 		{
-			OtherMenuTests.Menu(server);
+			ShopTests.Menu(server);
 			string token = SG2Instance.UserAccount.AuthToken;
 			string userId = SG2Instance.User.Data.registry.userId;
 			OtherMenuTests.Other("other.datatrans");

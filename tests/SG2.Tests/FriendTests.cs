@@ -19,9 +19,7 @@ namespace SG2.Tests
 		internal static string Saved(GameServer.Server server, string nickName)
 		{
 			string dataPath = QuestPlayTests.Boot();
-			UserData user = server.Api.User(QuestPlayTests.Register());
-			user.profile.nickName = nickName;
-			foreach (uint questId in new uint[] { 1, 2 }) user.questParticipations[questId] = new UserQuestParticipationData { isCleared = true };
+			MultiplayTests.Arrange(server, QuestPlayTests.Register(), nickName);
 			return dataPath;
 		}
 
@@ -44,7 +42,7 @@ namespace SG2.Tests
 		internal static T Friends<T>(int row) where T : SimpleScreen
 		{
 			Top<PlayModeSelectScreen>();
-			OtherMenuTests.Press(((FooterController)Object.FindObjectOfType(typeof(FooterController))).navigation.Find("Friends").gameObject);
+			ShopTests.Tab("Friends");
 			OtherMenuTests.Press(Top<FriendsMainScreen>().Menus[row].button.gameObject);
 			return Top<T>();
 		}
@@ -121,7 +119,7 @@ namespace SG2.Tests
 			QuestPlayTests.Boot();
 			QuestPlayTests.Register();
 			string inviteId = SG2Instance.User.Data.registry.inviteId;
-			OtherMenuTests.Menu(server);
+			ShopTests.Menu(server);
 			int mails = SG2Instance.User.Data.serviceMails.Count;
 
 			OtherMenuTests.Other("other.invite_user");

@@ -35,7 +35,7 @@ namespace SG2.Tests
 			var log = OtherMenuTests.Log();
 			ShopTests.Tab("Gacha");
 			OtherMenuTests.Press(Spin());
-			ShopTests.Press<GachaConfirmPopup>(popup => popup.doButton.gameObject);
+			QuestPlayTests.Press<GachaConfirmPopup>(popup => popup.doButton.gameObject);
 			GachaPodAnimationScreen pod = OtherMenuTests.Shown<GachaPodAnimationScreen>();
 			Assert.Equal(4, MenuUser.Data.deck.Count);
 			Assert.Equal(10u, new UserProxy().GetDeviceCurrencyAmount());   // the first spin is free
@@ -65,7 +65,7 @@ namespace SG2.Tests
 			var log = OtherMenuTests.Log();
 			ShopTests.Tab("Gacha");
 			OtherMenuTests.Press(Spin(info => info.GachaData.IsFriendGacha));
-			ShopTests.Press<GachaConfirmPopup>(popup => popup.doButton.gameObject);
+			QuestPlayTests.Press<GachaConfirmPopup>(popup => popup.doButton.gameObject);
 			GachaPodAnimationScreen pod = OtherMenuTests.Shown<GachaPodAnimationScreen>();
 			foreach (UserData user in new UserData[] { server.Api.User(token), MenuUser.Data })
 			{

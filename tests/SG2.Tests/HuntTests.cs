@@ -114,15 +114,15 @@ namespace SG2.Tests
 			Assert.Equal("2", reward.exchangeTimesLabel.I18nParameters[0]);
 			int deck = MenuUser.Data.deck.Count;
 			OtherMenuTests.Press(reward.exchangeButton.gameObject);
-			ShopTests.Press<HuntTrophyExchangePopup>(popup => popup.rightButton);
+			QuestPlayTests.Press<HuntTrophyExchangePopup>(popup => popup.rightButton);
 			MenuUser.Until(() => Phone.Message() == "popup.main.hunt_exchange.already_exchange");
-			ShopTests.Press<SimpleMessagePopup>(popup => popup.middleButton);
+			QuestPlayTests.Press<SimpleMessagePopup>(popup => popup.middleButton);
 			Assert.Equal(deck + 1, MenuUser.Data.deck.Count);
 			Assert.Equal(0u, server.Api.User(token).huntScore.trophies);
 			Assert.Equal("1", reward.exchangeTimesLabel.I18nParameters[0]);
 
 			OtherMenuTests.Press(reward.exchangeButton.gameObject);
-			ShopTests.Press<HuntTrophyExchangePopup>(popup => popup.rightButton);
+			QuestPlayTests.Press<HuntTrophyExchangePopup>(popup => popup.rightButton);
 			MenuUser.Until(() => Phone.Message() == "popup.main.hunt_exchange.trophies_insufficient");
 			Assert.Equal(deck + 1, MenuUser.Data.deck.Count);
 			Assert.DoesNotContain(log, line => line.Contains("Exception: "));

@@ -117,9 +117,9 @@ namespace SG2.Tests
 		}
 
 		[Fact]
-		public void SerialCodeMailIsOpenedForItsRewardAndRemoved()
+		public void SerialCodeGivesAMailThatOpensOnce()
 		{
-			OtherMenuTests.Menu(server);
+			ShopTests.Menu(server);
 
 			// SerialCodeInputContent.CheckSerialCode: a code of 12, typed as the code is handed out (in groups of four); an
 			// unknown one is refused, a second input is a duplicate.
@@ -130,15 +130,10 @@ namespace SG2.Tests
 			Assert.Equal("popup.main.serial_code.duplicate", TypedSerialCode("1000  0000  0003"));
 			Assert.Equal(before.Count + 1, MailIds().Count);
 
-			// ServiceMailPreviewScreen: opening takes the reward in; the mail is then removed.
-			uint stones = SG2Instance.User.Data.stones.provision;
+			// The mail opened (as the preview's receive opens it) is refused a second open.
 			var open = new ServiceMailOpenRequest { uniqueMailId = mailId };
 			Assert.Null(Phone.Execute(new ServiceMailOpenAPI(open), "service_mails_open"));
-			Assert.Equal(stones + 3, SG2Instance.User.Data.stones.provision);
-			Assert.Equal(2u, SG2Instance.User.Data.serviceMails[mailId][0].status);
 			Assert.Equal("already_opened", Phone.Execute(new ServiceMailOpenAPI(open), "service_mails_open").Code);
-			Assert.Null(Phone.Execute(new ServiceMailRemoveAPI(new ServiceMailRemoveRequest { uniqueMailId = mailId }), "service_mails_remove"));
-			Assert.DoesNotContain(mailId, MailIds());
 		}
 
 		// Service mail through the Player's Menu (the friends tab's present row): a reward mail's row opens its preview with the

@@ -29,15 +29,15 @@ namespace SG2.Tests
 			Assert.Null(QuestPlayTests.Run(new UserCharactersPartySetAPI(new UserCharactersPartySetRequest { party = party })));
 		}
 
-		// A registered user past the tutorial (a nickname, the tutorial's quests cleared), in the Player's Menu scene: the
-		// finger taps through the day's login popups to the play mode select.
+		// A registered user past the tutorial (a nickname, the tutorial's quests cleared), in the Player's Menu scene at the
+		// play mode select.
 		static PlayModeMenu PlayMode(GameServer.Server server, bool fullParty)
 		{
 			return PlayMode(token => Arrange(server, token, "Mika"), fullParty);
 		}
 
-		// The server's copy of the user past the tutorial, with the name given.
-		static void Arrange(GameServer.Server server, string token, string name)
+		// The server's copy of the user past the tutorial: the name given, the tutorial's quests cleared.
+		internal static void Arrange(GameServer.Server server, string token, string name)
 		{
 			UserData user = server.Api.User(token);
 			user.profile.nickName = name;
@@ -50,25 +50,11 @@ namespace SG2.Tests
 			// A new start: no connection left from an earlier run in this process.
 			PhotonNetwork.Disconnect();
 			MenuUser.Until(() => PhotonNetwork.connectionStateDetailed == PeerState.PeerCreated);
-			QuestPlayTests.Boot();
-			Player.Scenes.Register();
-			string token = QuestPlayTests.Register();
-			if (fullParty) FullParty();
-			arrange(token);
-			SG2Instance.User.Data.ForgetValuesUpdateTimes();
-			QuestPlayTests.Status();
-			Engine.LoadScene("Menu");
-			var finger = new GameObject("Finger").AddComponent<Player.Finger>();
-			PlayModeSelectScreen screen = OtherMenuTests.Shown<PlayModeSelectScreen>();
-			UnityEngine.Object.Destroy(finger.gameObject);
-			return screen.GetComponentInChildren<PlayModeMenu>();
-		}
-
-		static T Top<T>() where T : SimplePopup
-		{
-			T popup = null;
-			MenuUser.Until(() => (popup = ScreenController.Instance.TopPopup as T) != null && popup.enabled);
-			return popup;
+			ShopTests.Menu(token => {
+				if (fullParty) FullParty();
+				arrange(token);
+			});
+			return OtherMenuTests.Shown<PlayModeSelectScreen>().GetComponentInChildren<PlayModeMenu>();
 		}
 
 		// The play mode's create-room button, the popup's friend match, the first dungeon and its first quest, the party
@@ -76,7 +62,7 @@ namespace SG2.Tests
 		static MatchingRoomMenu CreateRoom(PlayModeMenu playMode, bool random = false)
 		{
 			OtherMenuTests.Press(playMode.btnSelectCreateRoom.gameObject);
-			RoomConfigPopup config = Top<RoomConfigPopup>();
+			RoomConfigPopup config = QuestPlayTests.TopPopup<RoomConfigPopup>();
 			OtherMenuTests.Press((random ? config.btnRandomMatch : config.btnFriendMatch).gameObject);
 			OtherMenuTests.Press(OtherMenuTests.Shown<DungeonSelectionScreen>().GetComponentInChildren<DungeonSelectionRow>().button.gameObject);
 			OtherMenuTests.Press(OtherMenuTests.Shown<QuestSelectionScreen>().GetComponentInChildren<UISimpleGridCell>().transform.Find("Background").gameObject);
@@ -110,15 +96,15 @@ namespace SG2.Tests
 			SimpleButton ok = OtherMenuTests.Shown<MultiPlayPartySelectScreen>().GetComponentInChildren<MultiPlayPartySelectRow>().confirmButton;
 			OtherMenuTests.Press(ok.gameObject);
 			MenuUser.Until(() => Phone.Message() == "popup.main.multiplay_error.character_shortage");
-			OtherMenuTests.Press(Top<SimpleMessagePopup>().middleButton);
+			OtherMenuTests.Press(QuestPlayTests.TopPopup<SimpleMessagePopup>().middleButton);
 			Assert.False(UnityEngine.Object.FindObjectOfType(typeof(RoomSearchScreen)));
 			FullParty();
 			OtherMenuTests.Press(ok.gameObject);
 			OtherMenuTests.Press(OtherMenuTests.Shown<RoomSearchScreen>().btnSearch.gameObject);
-			UnitedFrontCodeInputPopup input = Top<UnitedFrontCodeInputPopup>();
+			UnitedFrontCodeInputPopup input = QuestPlayTests.TopPopup<UnitedFrontCodeInputPopup>();
 			input.GetComponentInChildren<UIFormattedSysInput>().SendMessage("OnInput", "NOROOM", SendMessageOptions.DontRequireReceiver);
 			OtherMenuTests.Press(input.transform.Find("Participation").gameObject);
-			SimpleMessageWithDetailPopup refused = Top<SimpleMessageWithDetailPopup>();
+			SimpleMessageWithDetailPopup refused = QuestPlayTests.TopPopup<SimpleMessageWithDetailPopup>();
 			// The error's detail ends with the start of its code's hash.
 			Assert.EndsWith("-" + MD5.Hash("not_found").Substring(0, 5), (string)refused.localizedDetail.I18nParameters[0]);
 			Assert.Null(UnityEngine.Object.FindObjectOfType(typeof(MatchingRoomScreen)));
@@ -261,7 +247,7 @@ namespace SG2.Tests
 				return row != null;
 			});
 			OtherMenuTests.Press(row.contentButton.gameObject);
-			OtherMenuTests.Press(Top<SimpleMessageWithDetailPopup>().rightButton);
+			OtherMenuTests.Press(QuestPlayTests.TopPopup<SimpleMessageWithDetailPopup>().rightButton);
 			OtherMenuTests.Shown<MatchingRoomScreen>();
 		}
 
@@ -351,7 +337,7 @@ namespace SG2.Tests
 			PlayModeMenu playMode = PlayMode(server, true);
 			var log = OtherMenuTests.Log();
 			OtherMenuTests.Press(playMode.btnSelectCreateRoom.gameObject);
-			RoomConfigPopup config = Top<RoomConfigPopup>();
+			RoomConfigPopup config = QuestPlayTests.TopPopup<RoomConfigPopup>();
 			GameObject box = config.checkQuickMatch.gameObject;
 			box.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
 			box.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);

@@ -48,7 +48,7 @@ namespace SG2.Tests
 		[Fact]
 		public void NotificationOptionSetInTheMenuIsReadBackByTheNotificationManager()
 		{
-			OtherMenuTests.Menu(server);
+			ShopTests.Menu(server);
 			OtherMenuTests.Other("other.notification_options");
 			Set<NotificationOptionsPanel>("StaminaRecovery/Off");
 			Assert.False(LocalNotificationManager.ReadPreferences().isStaminaRecovery);

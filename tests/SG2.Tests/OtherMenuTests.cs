@@ -24,7 +24,7 @@ namespace SG2.Tests
 	}
 
 	// Job 22: the review request after a first clear; the help and the support FAQ (with its mail to support) through the
-	// Player's Menu. Menu, Entrance, Other, Shown, Type, Press and Log serve the other classes' tests through the Player.
+	// Player's Menu. Entrance, Other, Shown, Type, Press and Log serve the other classes' tests through the Player.
 	[Collection("GameServer")]
 	public class OtherMenuTests
 	{
@@ -50,13 +50,6 @@ namespace SG2.Tests
 			MenuController menu = QuestPlayTests.Menu(prefabs);
 			new GameObject("TextureResourceManager").AddComponent<TextureResourceManager>();
 			menu.requestReviewPrefab = Player.Scenes.RequestReview(prefabs);
-		}
-
-		// A saved user past the tutorial in the Player's Menu scene, at the play mode select (ShopTests.Menu).
-		internal static MenuController Menu(GameServer.Server server)
-		{
-			ShopTests.Menu(server);
-			return MenuController.Instance;
 		}
 
 		// The Player's Entrance on a fresh folder, once its options and login buttons show.
@@ -158,7 +151,7 @@ namespace SG2.Tests
 		[Fact]
 		public void HelpListsTheTableCategoriesAndOpensATipsPage()
 		{
-			Menu(server);
+			ShopTests.Menu(server);
 			ConcurrentQueue<string> log = Log();
 			Other("other.help");
 			TipCategorySelectionScreen categories = Shown<TipCategorySelectionScreen>();
@@ -191,7 +184,7 @@ namespace SG2.Tests
 			UserProfileNameInput input = Shown<UserProfileNameInput>();
 			Press(input.rightButton);
 			MenuUser.Until(() => Phone.Message() == "popup.main.user_nickname.unchanged");
-			ShopTests.Press<SimpleMessagePopup>(popup => popup.middleButton);
+			QuestPlayTests.Press<SimpleMessagePopup>(popup => popup.middleButton);
 			Type(input, new string('\b', 6) + "Renamed");   // the old name erased first
 			Press(input.rightButton);
 			MenuUser.Until(() => profile.enabled && nickName.Text == "Renamed");
@@ -204,7 +197,7 @@ namespace SG2.Tests
 		[Fact]
 		public void SupportFaqClosesWhenSolvedAndMailsSupportWhenNot()
 		{
-			Menu(server);
+			ShopTests.Menu(server);
 			ConcurrentQueue<string> log = Log();
 			Other("other.support");
 			WebViewField page = Shown<SupportFAQPopup>().webViewField;

@@ -155,12 +155,18 @@ namespace SG2.Tests
 			Assert.Equal(4, SG2Instance.User.Data.deck.Count);
 		}
 
-		// Waits for the top popup to be a T (the one asked for) taking touches, and presses its button.
-		internal static void Press<T>(Func<T, GameObject> button, Func<T, bool> which = null) where T : SimpleMessagePopup
+		// The top popup once it is a T (the one asked for) taking touches.
+		internal static T TopPopup<T>(Func<T, bool> which = null) where T : SimplePopup
 		{
 			T popup = null;
 			MenuUser.Until(() => (popup = ScreenController.Instance.TopPopup as T) != null && popup.enabled && (which == null || which(popup)));
-			OtherMenuTests.Press(button(popup));
+			return popup;
+		}
+
+		// Waits for the top popup to be a T (the one asked for) taking touches, and presses its button.
+		internal static void Press<T>(Func<T, GameObject> button, Func<T, bool> which = null) where T : SimplePopup
+		{
+			OtherMenuTests.Press(button(TopPopup(which)));
 		}
 
 		// Steps the quest, the finger playing, until the continue offer shows: while the party has more, the game's damage
@@ -187,8 +193,7 @@ namespace SG2.Tests
 			Boot();
 			Player.Scenes.Register();
 			string token = Register();
-			server.Api.User(token).profile.nickName = "Tester";
-			foreach (uint questId in new uint[] { 1, 2 }) server.Api.User(token).questParticipations[questId] = new UserQuestParticipationData { isCleared = true };
+			MultiplayTests.Arrange(server, token, "Tester");
 			SG2Instance.User.Data.ForgetValuesUpdateTimes();
 			Status();
 			MenuController menu = Menu();

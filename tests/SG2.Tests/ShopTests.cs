@@ -22,13 +22,20 @@ namespace SG2.Tests
 		// Menu scene, at the play mode select; arrange changes the server's copy of the user first. Gives the auth token.
 		internal static string Menu(GameServer.Server server, Action<UserData> arrange = null)
 		{
+			return Menu(token => {
+				MultiplayTests.Arrange(server, token, "Tester");
+				if (arrange != null) arrange(server.Api.User(token));
+			});
+		}
+
+		// A new user in the Player's Menu scene, at the play mode select (today's login bonuses seen); arrange is given the
+		// auth token once the user is registered, before its status is read again. Gives the token.
+		internal static string Menu(Action<string> arrange)
+		{
 			QuestPlayTests.Boot();
 			Player.Scenes.Register();
 			string token = QuestPlayTests.Register();
-			UserData user = server.Api.User(token);
-			user.profile.nickName = "Tester";
-			foreach (uint questId in new uint[] { 1, 2 }) user.questParticipations[questId] = new UserQuestParticipationData { isCleared = true };
-			if (arrange != null) arrange(user);
+			arrange(token);
 			SG2Instance.User.Data.ForgetValuesUpdateTimes();
 			QuestPlayTests.Status();
 			Assert.Null(SG2Instance.User.UpdateData((prev, cur, now) => { cur.contLoginRewards = null; cur.cumulativeLogin = null; return true; }));
@@ -44,14 +51,6 @@ namespace SG2.Tests
 			OtherMenuTests.Press(footer.navigation.Find(name).gameObject);
 		}
 
-		// Presses a button of the popup on top once it is a T.
-		internal static void Press<T>(Func<T, GameObject> button) where T : SimplePopup
-		{
-			T popup = null;
-			MenuUser.Until(() => (popup = ScreenController.Instance.TopPopup as T) != null && popup.enabled);
-			OtherMenuTests.Press(button(popup));
-		}
-
 		// The shop's rows: stamina recovered (the spend popup's yes) and the box expanded, a stone each, here and on the
 		// server; at full stamina the recovery is refused, and with no stone left the expansion offers the stone shop.
 		[Fact]
@@ -64,27 +63,27 @@ namespace SG2.Tests
 			ShopMainScreen shop = OtherMenuTests.Shown<ShopMainScreen>();
 
 			OtherMenuTests.Press(shop.Menus[1].button.gameObject);
-			Press<SpendPopup>(popup => popup.rightButton);
+			QuestPlayTests.Press<SpendPopup>(popup => popup.rightButton);
 			MenuUser.Until(() => Phone.Message() == "popup.main.stamina_recovered");
-			Press<SimpleMessagePopup>(popup => popup.middleButton);
+			QuestPlayTests.Press<SimpleMessagePopup>(popup => popup.middleButton);
 			var user = new UserProxy();
 			Assert.Equal(user.maxStamina, user.Stamina);
 			Assert.Equal(1u, user.GetDeviceCurrencyAmount());
 			Assert.Equal(1u, server.Api.User(token).stones.provision);
 
 			OtherMenuTests.Press(OtherMenuTests.Shown<ShopMainScreen>().Menus[2].button.gameObject);
-			Press<SpendPopup>(popup => popup.rightButton);
+			QuestPlayTests.Press<SpendPopup>(popup => popup.rightButton);
 			MenuUser.Until(() => Phone.Message() == "popup.main.extend_characters");
-			Press<SimpleMessagePopup>(popup => popup.middleButton);
+			QuestPlayTests.Press<SimpleMessagePopup>(popup => popup.middleButton);
 			Assert.Equal(size + 5, new UserProxy().maxCharacters);
 			Assert.Equal(size + 5, server.Api.User(token).profile.maxCharacters);
 			Assert.Equal(0u, new UserProxy().GetDeviceCurrencyAmount() + server.Api.User(token).stones.provision);
 
 			OtherMenuTests.Press(OtherMenuTests.Shown<ShopMainScreen>().Menus[1].button.gameObject);
 			MenuUser.Until(() => Phone.Message() == "popup.main.shop_stamina_recovery_limit");
-			Press<SimpleMessagePopup>(popup => popup.middleButton);
+			QuestPlayTests.Press<SimpleMessagePopup>(popup => popup.middleButton);
 			OtherMenuTests.Press(OtherMenuTests.Shown<ShopMainScreen>().Menus[2].button.gameObject);
-			Press<SpendPopup>(popup => popup.rightButton);
+			QuestPlayTests.Press<SpendPopup>(popup => popup.rightButton);
 			MenuUser.Until(() => Phone.Message() == "popup.main.shop_stones_insufficient_android");
 			Assert.Equal(size + 5, server.Api.User(token).profile.maxCharacters);
 			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
@@ -102,7 +101,7 @@ namespace SG2.Tests
 			ShopStoneScreen stones = OtherMenuTests.Shown<ShopStoneScreen>();
 			SimpleButton buy = Array.Find(stones.GetComponentsInChildren<SimpleButton>(), button => "stone_6".Equals(button.Data));
 			OtherMenuTests.Press(buy.gameObject);
-			Press<FlexiblePopup>(popup => popup.transform.Find("TwentyOrMore").gameObject);
+			QuestPlayTests.Press<FlexiblePopup>(popup => popup.transform.Find("TwentyOrMore").gameObject);
 			OtherMenuTests.Shown<ShopStoneScreen>();   // the purchase cancelled
 			Assert.True(File.Exists(AgeAuthenticationManager.Instance.GetAgeAuthenticationInfoPath()));
 			Assert.Equal(10u, new UserProxy().GetDeviceCurrencyAmount());
