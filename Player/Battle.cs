@@ -130,6 +130,10 @@ namespace Player
 			controller.spendPopupPrefab = SpendPopupPrefab(prefabs);
 			controller.bannerTurnChangePrefab = TurnChangeBanner(prefabs);
 			controller.bannerLeavePrefab = LeaveBanner(prefabs);
+			// The notice a player's quest shows while it waits for the others' turn (the same banner as the blood burst's wait).
+			WaitBBBanner wait = Node(prefabs, "WaitBanner").AddComponent<WaitBBBanner>();
+			wait.lblText = Part<UISysFontLabel>(wait.transform, "Label");
+			controller.bannerWaitBBePrefab = wait.gameObject;
 
 			Tutorial(controller, prefabs);
 			controller.tipPrefab = TipPopup(prefabs);

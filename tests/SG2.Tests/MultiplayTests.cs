@@ -165,18 +165,18 @@ namespace SG2.Tests
 				Assert.True(user.questParticipations[played.request.questId].isCleared);
 				Assert.Equal(served.score.coins, user.score.coins);
 				Assert.Equal(served.deck.Keys.OrderBy(id => id), user.deck.Keys.OrderBy(id => id));
-				Assert.Empty(Exceptions(log));
-				Assert.Empty(Exceptions(guest.Errors));
+				string[] thrown = Exceptions(log).Concat(Exceptions(guest.Errors)).ToArray();
+				Assert.True(thrown.Length == 0, string.Join("\n", thrown));
 			}
 		}
 
 		// The exceptions logged (a line and the stack under it), less the game's own one as a quest leaves for the Menu: its
 		// UnloadAll (at a tween's end) drops the puzzle before the frame's other updates, and GameRoomManager.CountThinkingTime
-		// reads it once more.
+		// reads it once more (a NullReferenceException in its first frame).
 		static string[] Exceptions(IEnumerable<string> log)
 		{
 			return System.Text.RegularExpressions.Regex.Split(string.Join("\n", log), "\n(?! )")
-				.Where(e => e.Contains("Exception: ") && !e.Contains("GameRoomManager.CountThinkingTime")).ToArray();
+				.Where(e => e.Contains("Exception: ") && !System.Text.RegularExpressions.Regex.IsMatch(e, "NullReferenceException: [^\n]*\n +at GameRoomManager\\.CountThinkingTime\\(\\)")).ToArray();
 		}
 
 		// The guest's part, in its own process: a user of its own registered at the test's server (which arranges it
@@ -251,16 +251,17 @@ namespace SG2.Tests
 			OtherMenuTests.Shown<MatchingRoomScreen>();
 		}
 
-		// Steps the engine until done, its game time at most three times the clock's: the other player's process keeps its
-		// own time, and the game's waits for it count game time.
+		// Steps the engine until done, its game time paced to the clock as a player's is (Engine.Run): the other player's
+		// process keeps its own time, and the game's waits for it (a turn's hand-over, a player's thinking) count game time.
 		static void Wait(Func<bool> done, float seconds = 30)
 		{
-			for (var clock = System.Diagnostics.Stopwatch.StartNew(); !done();)
+			var clock = System.Diagnostics.Stopwatch.StartNew();
+			for (float elapsed = 0f; !done(); elapsed += 1f / 30f)
 			{
 				Assert.True(clock.Elapsed.TotalSeconds < seconds, "timed out");
-				long next = clock.ElapsedMilliseconds + 11;
+				int ahead = (int)((elapsed - clock.Elapsed.TotalSeconds) * 1000);
+				if (ahead > 0) System.Threading.Thread.Sleep(ahead);
 				Engine.Step(1f / 30f);
-				System.Threading.Thread.Sleep((int)Math.Max(1, next - clock.ElapsedMilliseconds));
 			}
 		}
 
@@ -270,6 +271,7 @@ namespace SG2.Tests
 		{
 			readonly System.Diagnostics.Process process;
 			readonly System.Collections.Concurrent.ConcurrentQueue<string> lines = new System.Collections.Concurrent.ConcurrentQueue<string>();
+			readonly System.Collections.Concurrent.ConcurrentQueue<string> said = new System.Collections.Concurrent.ConcurrentQueue<string>();
 			public readonly System.Collections.Concurrent.ConcurrentQueue<string> Errors = new System.Collections.Concurrent.ConcurrentQueue<string>();
 
 			public GuestRun(GameServer.Server server)
@@ -280,8 +282,11 @@ namespace SG2.Tests
 				};
 				start.Environment["http_proxy"] = "http://127.0.0.1:" + server.Port;
 				process = System.Diagnostics.Process.Start(start);
-				process.OutputDataReceived += (sender, e) => { if (e.Data != null && e.Data.StartsWith("guest: ")) lines.Enqueue(e.Data.Substring(7)); };
-				process.ErrorDataReceived += (sender, e) => { if (e.Data != null) Errors.Enqueue(e.Data); };
+				process.OutputDataReceived += (sender, e) => {
+					if (e.Data != null) said.Enqueue(e.Data);
+					if (e.Data != null && e.Data.StartsWith("guest: ")) lines.Enqueue(e.Data.Substring(7));
+				};
+				process.ErrorDataReceived += (sender, e) => { if (e.Data != null) { Errors.Enqueue(e.Data); said.Enqueue(e.Data); } };
 				process.BeginOutputReadLine();
 				process.BeginErrorReadLine();
 			}
@@ -291,7 +296,8 @@ namespace SG2.Tests
 			{
 				string line = null;
 				System.Threading.SpinWait.SpinUntil(() => lines.TryDequeue(out line) || process.HasExited, 60000);
-				Assert.True(line != null, "the guest ended: " + string.Join("\n", Errors));
+				Assert.True(line != null, (process.HasExited ? "the guest ended" : "the guest said nothing for 60 s") + "; its last lines:\n"
+					+ string.Join("\n", said.Skip(Math.Max(0, said.Count - 40))));
 				Assert.StartsWith(start, line);
 				return line.Substring(start.Length);
 			}
@@ -326,7 +332,7 @@ namespace SG2.Tests
 			PartyFormationScreen formation = PartyTests.Shown<PartyFormationScreen>(null);
 			OtherMenuTests.Press(formation.backButton.gameObject);
 			MenuUser.Until(() => formation == null && select.enabled);
-			Assert.All(Exceptions(log), e => Assert.Matches("^NullReferenceException: (.|\n)*PartyBaseScreen.*LoadCharacters", e));
+			Assert.Empty(PartyTests.Others(Exceptions(log)));
 		}
 
 		// The quick-match box of the create-room popup, tapped (pressed, released, clicked, as UICamera passes it), then the

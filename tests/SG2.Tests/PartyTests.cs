@@ -81,6 +81,13 @@ namespace SG2.Tests
 		// The exceptions logged (with their stack) since the Entrance (on the way to the Menu) loaded.
 		internal static ConcurrentQueue<string> Exceptions;
 
+		// The exceptions given less the game's own one that each load of the formation logs: a NullReferenceException in
+		// PartyBaseScreen.LoadCharacters, which reads the sort button it never sets.
+		internal static string[] Others(IEnumerable<string> exceptions)
+		{
+			return exceptions.Where(e => !System.Text.RegularExpressions.Regex.IsMatch(e, "^NullReferenceException: [^\n]*\n +at PartyBaseScreen\\.LoadCharacters\\(\\)")).ToArray();
+		}
+
 		// The Player's Menu scene for a saved user past the tutorial (arrange changes the server's copy first; no login bonus
 		// left to show), reached as the Player's next run on its folder does: the Entrance, whose "touch to start" the finger
 		// taps. Then the footer's party button, then the party menu's row of that title; its screen once shown.
@@ -144,8 +151,7 @@ namespace SG2.Tests
 
 		// The formation: each slot has its thumb (the shield's abilities' icons made on the way); the bit's slot tapped, the
 		// shield picked on the list swaps with it; the back sends the party (characters/party/set) and the server's and the
-		// client's parties agree. Each load of the formation logs the game's own NullReferenceException (it never sets its
-		// sort button): no other.
+		// client's parties agree. No exception is logged but the game's own one of each formation load (Others).
 		[Fact]
 		public void FormationSwapsTwoSlotsThroughItsListAndItsBackSendsTheParty()
 		{
@@ -163,8 +169,7 @@ namespace SG2.Tests
 			MenuUser.Until(() => user.party[slot] == shield && MenuUser.Data.party[slot] == shield);
 			Assert.Equal(bit, user.party[other]);
 			Assert.Equal(user.party, MenuUser.Data.party);
-			Assert.NotEmpty(Exceptions);
-			Assert.All(Exceptions, e => Assert.Matches("^NullReferenceException: (.|\n)*PartyBaseScreen.*LoadCharacters", e));
+			Assert.Empty(Others(Exceptions));
 		}
 
 		// Evolution: the gunner at its maximum level tapped, its material (the bit, out of the parties) chosen with it, execute
