@@ -90,8 +90,7 @@ namespace SG2.Tests
 		public void AJoinNeedsFourInThePartyAndACodeNoRoomHasIsRefused()
 		{
 			PlayModeMenu playMode = PlayMode(server, false);
-			var log = new System.Collections.Concurrent.ConcurrentQueue<string>();
-			Application.RegisterLogCallback((text, stack, type) => log.Enqueue(text + "\n" + stack));
+			var log = Logged();
 			OtherMenuTests.Press(playMode.btnSelectJoinRoom.gameObject);
 			SimpleButton ok = OtherMenuTests.Shown<MultiPlayPartySelectScreen>().GetComponentInChildren<MultiPlayPartySelectRow>().confirmButton;
 			OtherMenuTests.Press(ok.gameObject);
@@ -118,8 +117,7 @@ namespace SG2.Tests
 			using (var guest = new GuestRun(server))
 			{
 				PlayModeMenu playMode = PlayMode(server, true);
-				var log = new System.Collections.Concurrent.ConcurrentQueue<string>();
-				Application.RegisterLogCallback((text, stack, type) => log.Enqueue(text + "\n" + stack));
+				var log = Logged();
 				string guestToken = guest.Expect("token ");
 				Arrange(server, guestToken, "Aki");
 				guest.Say("go");
@@ -168,6 +166,14 @@ namespace SG2.Tests
 				string[] thrown = Exceptions(log).Concat(Exceptions(guest.Errors)).ToArray();
 				Assert.True(thrown.Length == 0, string.Join("\n", thrown));
 			}
+		}
+
+		// What is logged from now on, each line with its stack.
+		static System.Collections.Concurrent.ConcurrentQueue<string> Logged()
+		{
+			var log = new System.Collections.Concurrent.ConcurrentQueue<string>();
+			Application.RegisterLogCallback((text, stack, type) => log.Enqueue(text + "\n" + stack));
+			return log;
 		}
 
 		// The exceptions logged (a line and the stack under it), less the game's own one as a quest leaves for the Menu: its
@@ -324,8 +330,7 @@ namespace SG2.Tests
 		public void ThePartySelectsEditButtonOpensTheFormation()
 		{
 			PlayModeMenu playMode = PlayMode(server, false);
-			var log = new System.Collections.Concurrent.ConcurrentQueue<string>();
-			Application.RegisterLogCallback((text, stack, type) => log.Enqueue(text + "\n" + stack));
+			var log = Logged();
 			OtherMenuTests.Press(playMode.btnSelectJoinRoom.gameObject);
 			MultiPlayPartySelectScreen select = OtherMenuTests.Shown<MultiPlayPartySelectScreen>();
 			OtherMenuTests.Press(select.GetComponentInChildren<MultiPlayPartySelectRow>().partyEditButton.gameObject);
