@@ -179,9 +179,9 @@ namespace SG2.Tests
 			Assert.Equal(coins + 400, server.Api.User(token).score.coins);
 			Assert.Equal(coins + 400, SG2Instance.User.Data.score.coins);
 			OtherMenuTests.Press(friend.GetComponentInChildren<FriendRequestRow>().transform.Find("Request/Button").gameObject);
-			Assert.True(StepUntil(() => ScreenController.Instance.TopPopup is SimpleMessagePopup && ScreenController.Instance.TopPopup.enabled));
+			SimpleMessagePopup sent = QuestPlayTests.TopPopup<SimpleMessagePopup>();
 			Assert.Contains("friends/requests/send 200", calls.ToString());
-			OtherMenuTests.Press(((SimpleMessagePopup)ScreenController.Instance.TopPopup).middleButton);
+			OtherMenuTests.Press(sent.middleButton);
 			Assert.True(StepUntil(() => friend.enabled));
 			OtherMenuTests.Press(friend.transform.Find("Button").gameObject);
 			Assert.True(StepUntil(() => friend == null && Object.FindObjectOfType(typeof(SimpleScreen)) != null));

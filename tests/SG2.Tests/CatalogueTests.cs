@@ -33,12 +33,15 @@ namespace SG2.Tests
 			return master;
 		}
 
-		// The party menu's catalogue: every master character by number; a tap on the shield opens its detail with an icon for
-		// each of its two abilities; back, the sort popup's rarity and "done" order them by rarity down, then number.
+		// The party menu's catalogue, four of its six characters owned: every master character by number; a tap on the shield
+		// opens its detail with an icon for each of its two abilities; back, each owned thumb is open (its button on), each
+		// other closed; the sort popup's rarity and "done" order them by rarity down, then number; after a second sort the
+		// owned thumbs are still the open ones, and a tap on each opens its character's detail.
 		[Fact]
 		public void ATapOpensTheCharactersDetailAndTheSortPopupOrdersTheCatalogue()
 		{
-			PartyCatalogScreen catalogue = PartyTests.Open<PartyCatalogScreen>(server, "party.catalog");
+			PartyCatalogScreen catalogue = PartyTests.Open<PartyCatalogScreen>(server, "party.catalog",
+				user => user.characterCollection[301] = new UserCharacterCollectionData { createdAt = 1 });
 			Assert.Equal(new uint[] { 101, 102, 201, 301, 302, 401 }, catalogue.DeckBox.CharacterProxies.Select(p => p.characterId));
 			PartyTests.Tap(PartyTests.Thumb(catalogue.DeckBox, c => c.characterId == 401).button);
 			CharacterDetailSliderScreen detail = null;
@@ -47,42 +50,38 @@ namespace SG2.Tests
 			PartyTests.Tap(detail.backButton);
 			PartyTests.Shown<PartyCatalogScreen>(null);
 
-			PartyTests.Tap(catalogue.DeckBox.sortButton);
-			SortMenuPopup sort = null;
-			MenuUser.Until(() => (sort = ScreenController.Instance.TopPopup as SortMenuPopup) != null && sort.enabled);
-			PartyTests.Tap(sort.GetComponentsInChildren<SortButton>()[5].button);
-			PartyTests.Tap(sort.doneButtonPrefab);
-			Assert.Equal(new uint[] { 102, 302, 101, 301, 401, 201 }, catalogue.DeckBox.CharacterProxies.Select(p => p.characterId));
-			Assert.Empty(PartyTests.Exceptions);
-		}
-
-		// Four of the six characters owned: each owned thumb open (its button on), each other closed, on the first opening and
-		// after two sorts.
-		[Fact]
-		public void EachOwnedCharacterShowsOpenAfterOpeningAndAfterTwoSorts()
-		{
-			PartyCatalogScreen catalogue = PartyTests.Open<PartyCatalogScreen>(server, "party.catalog",
-				user => user.characterCollection[301] = new UserCharacterCollectionData { createdAt = 1 });
-			// Each cell loaded with its entry, in the grid's order; the owned ones open.
-			Action shown = () => {
+			// Each cell loaded with its entry, in the grid's order; the owned ones open. Gives the owned ones.
+			Func<UserCharacterProxy[]> shown = () => {
 				CharacterThumb[] thumbs = null;
 				MenuUser.Until(() => (thumbs = catalogue.DeckBox.GetComponentsInChildren<CharacterThumb>().Where(t => t.Proxy != null)
 					.OrderBy(t => -t.transform.localPosition.y).ThenBy(t => t.transform.localPosition.x).ToArray())
 					.Select(t => t.Proxy).SequenceEqual(catalogue.DeckBox.CharacterProxies));
 				Assert.Equal(4, thumbs.Count(t => t.Proxy.IsInCollection));
 				Assert.All(thumbs, t => Assert.Equal(t.Proxy.IsInCollection, t.button.enabled));
+				return thumbs.Select(t => t.Proxy).Where(p => p.IsInCollection).ToArray();
+			};
+			// The sort popup's sorter of that index, then "done".
+			Action<int> sort = sorter => {
+				PartyTests.Tap(catalogue.DeckBox.sortButton);
+				SortMenuPopup popup = QuestPlayTests.TopPopup<SortMenuPopup>();
+				PartyTests.Tap(popup.GetComponentsInChildren<SortButton>()[sorter].button);
+				PartyTests.Tap(popup.doneButtonPrefab);
 			};
 			shown();
-			foreach (int sorter in new int[] { 5, 1 })
+			sort(5);
+			Assert.Equal(new uint[] { 102, 302, 101, 301, 401, 201 }, catalogue.DeckBox.CharacterProxies.Select(p => p.characterId));
+			shown();
+			sort(1);
+			foreach (UserCharacterProxy owned in shown())
 			{
-				PartyTests.Tap(catalogue.DeckBox.sortButton);
-				SortMenuPopup sort = null;
-				MenuUser.Until(() => (sort = ScreenController.Instance.TopPopup as SortMenuPopup) != null && sort.enabled);
-				PartyTests.Tap(sort.GetComponentsInChildren<SortButton>()[sorter].button);
-				PartyTests.Tap(sort.doneButtonPrefab);
-				shown();
+				PartyTests.Tap(PartyTests.Thumb(catalogue.DeckBox, c => c.characterId == owned.characterId).button);
+				CharacterDetailInfo info = null;
+				MenuUser.Until(() => (detail = (CharacterDetailSliderScreen)UnityEngine.Object.FindObjectOfType(typeof(CharacterDetailSliderScreen))) != null && detail.enabled
+					&& (info = detail.GetComponentInChildren<CharacterDetailInfo>()) != null && info.localizedName.GetComponent<UILabel>().text == owned.name.ToString());
+				PartyTests.Tap(detail.backButton);
+				PartyTests.Shown<PartyCatalogScreen>(null);
 			}
-			Assert.Empty(PartyTests.Exceptions);
+			Assert.Empty(ShopTests.Exceptions);
 		}
 
 		[Fact]

@@ -109,9 +109,9 @@ namespace SG2.Tests
 			SerialCodeInputContentRow input = OtherMenuTests.Shown<SerialCodeInputContentRow>();
 			OtherMenuTests.Type(input, typed);
 			OtherMenuTests.Press(input.rightButton);
-			Phone.Wait(() => ScreenController.Instance.TopPopup is SimpleMessageWithDetailPopup);
+			SimpleMessageWithDetailPopup answer = QuestPlayTests.TopPopup<SimpleMessageWithDetailPopup>();
 			string message = Phone.Message();
-			OtherMenuTests.Press(((SimpleMessagePopup)ScreenController.Instance.TopPopup).middleButton);
+			OtherMenuTests.Press(answer.middleButton);
 			Phone.Wait(() => ScreenController.Instance.TopPopup == null && UnityEngine.Object.FindObjectOfType(typeof(SerialCodeInputContent)) == null);
 			return message;
 		}

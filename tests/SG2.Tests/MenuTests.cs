@@ -198,15 +198,13 @@ namespace SG2.Tests
 
 			// As MenuController.ResumeTutorialOrNormalMode shows it; shown, it is taken from the user data.
 			menu.ShowCumulativeLoginBonus(login.rewardData);
-			CumulativeLoginPopup today = null;
-			MenuUser.Until(() => (today = menu.TopPopup as CumulativeLoginPopup) != null && today.enabled);
+			CumulativeLoginPopup today = QuestPlayTests.TopPopup<CumulativeLoginPopup>();
 			Assert.Equal("1", today.cumulativeCountLabel.text);
 			Assert.True(today.todaysReward.gameObject.activeSelf);
 			Assert.Equal(UserRewardFormatUtils.GetIconSpriteName(rewards[1][0]), today.rewardIcon.spriteName);
 
 			today.okButton.OnPressDelegate(false, today.okButton);
-			CumulativeLoginPopup next = null;
-			MenuUser.Until(() => (next = menu.TopPopup as CumulativeLoginPopup) != null && next != today);
+			CumulativeLoginPopup next = QuestPlayTests.TopPopup<CumulativeLoginPopup>(popup => popup != today);
 			Assert.Equal("1", next.cumulativeCountLabel.text);   // days left to the second
 			Assert.Equal(UserRewardFormatUtils.GetIconSpriteName(rewards[2][0]), next.rewardIcon.spriteName);
 			Assert.False(next.wordGet.activeSelf);

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -78,9 +77,6 @@ namespace SG2.Tests
 
 		static List<string> Ids(params string[] ids) { return new List<string>(ids); }
 
-		// The exceptions logged (with their stack) since the Entrance (on the way to the Menu) loaded.
-		internal static ConcurrentQueue<string> Exceptions;
-
 		// The exceptions given less the game's own one that each load of the formation logs: a NullReferenceException in
 		// PartyBaseScreen.LoadCharacters, which reads the sort button it never sets.
 		internal static string[] Others(IEnumerable<string> exceptions)
@@ -88,20 +84,11 @@ namespace SG2.Tests
 			return exceptions.Where(e => !System.Text.RegularExpressions.Regex.IsMatch(e, "^NullReferenceException: [^\n]*\n +at PartyBaseScreen\\.LoadCharacters\\(\\)")).ToArray();
 		}
 
-		// The Player's Menu scene for a saved user past the tutorial (arrange changes the server's copy first; no login bonus
-		// left to show), reached as the Player's next run on its folder does: the Entrance, whose "touch to start" the finger
-		// taps. Then the footer's party button, then the party menu's row of that title; its screen once shown.
+		// The Player's Menu scene for a saved user past the tutorial (ShopTests.Menu; arrange changes the server's copy first),
+		// then the footer's party button, then the party menu's row of that title; its screen once shown.
 		internal static T Open<T>(GameServer.Server server, string row, Action<UserData> arrange = null) where T : PartyBaseScreen
 		{
 			ShopTests.Menu(server, arrange);
-			Engine.Reset();
-			Exceptions = new ConcurrentQueue<string>();
-			Application.RegisterLogCallback((text, stack, type) => { if (type == LogType.Exception) Exceptions.Enqueue(text + "\n" + stack); });
-			Player.Scenes.Register();
-			Engine.LoadScene("Entrance");
-			var finger = new GameObject("Finger").AddComponent<Player.Finger>();
-			OtherMenuTests.Shown<PlayModeSelectScreen>();
-			UnityEngine.Object.Destroy(finger.gameObject);
 			Tap(MenuController.Instance.Footer.PartyButton);
 			PartyMainScreen party = null;
 			MenuUser.Until(() => (party = (PartyMainScreen)UnityEngine.Object.FindObjectOfType(typeof(PartyMainScreen))) != null && party.enabled && party.Menus != null);
@@ -136,9 +123,7 @@ namespace SG2.Tests
 		// Taps the right button ("yes") of the confirmation, then waits for done.
 		static void Yes(Func<bool> done)
 		{
-			SimpleMessageWithDetailPopup popup = null;
-			MenuUser.Until(() => (popup = ScreenController.Instance.TopPopup as SimpleMessageWithDetailPopup) != null && popup.enabled);
-			Tap(popup.rightButton.GetComponentInChildren<SimpleButton>());
+			Tap(QuestPlayTests.TopPopup<SimpleMessageWithDetailPopup>().rightButton.GetComponentInChildren<SimpleButton>());
 			MenuUser.Until(done);
 		}
 
@@ -169,7 +154,7 @@ namespace SG2.Tests
 			MenuUser.Until(() => user.party[slot] == shield && MenuUser.Data.party[slot] == shield);
 			Assert.Equal(bit, user.party[other]);
 			Assert.Equal(user.party, MenuUser.Data.party);
-			Assert.Empty(Others(Exceptions));
+			Assert.Empty(Others(ShopTests.Exceptions));
 		}
 
 		// Evolution: the gunner at its maximum level tapped, its material (the bit, out of the parties) chosen with it, execute
@@ -195,7 +180,7 @@ namespace SG2.Tests
 			}
 			// The animation ends on the evolved character's detail and its limit break banner.
 			MenuUser.Until(() => UnityEngine.Object.FindObjectOfType(typeof(CharacterLevelUpBanner)) != null);
-			Assert.Empty(Exceptions);
+			Assert.Empty(ShopTests.Exceptions);
 		}
 
 		// Sell: the shield (out of the parties) tapped, execute and "yes": it goes on both sides and its price comes in; the
@@ -216,7 +201,7 @@ namespace SG2.Tests
 			}
 			Tap(((SimpleMessagePopup)ScreenController.Instance.TopPopup).middleButton.GetComponentInChildren<SimpleButton>());
 			Assert.Equal(2, Shown(sell).DeckBox.CharacterProxies.Count);
-			Assert.Empty(Exceptions);
+			Assert.Empty(ShopTests.Exceptions);
 		}
 
 		// PartyFortifyScreen: the materials are used up, the target gains their experience, the coins pay for it; above

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -28,8 +29,12 @@ namespace SG2.Tests
 			});
 		}
 
-		// A new user in the Player's Menu scene, at the play mode select (today's login bonuses seen); arrange is given the
-		// auth token once the user is registered, before its status is read again. Gives the token.
+		// The exceptions logged (with their stack) since the Entrance (on the way to the Menu) loaded.
+		internal static ConcurrentQueue<string> Exceptions;
+
+		// A new user (today's login bonuses seen) in the Player's Menu scene, at the play mode select, reached as the Player's
+		// next run on its folder does: the Entrance, whose "touch to start" the finger taps. arrange is given the auth token
+		// once the user is registered, before its status is read again. Gives the token.
 		internal static string Menu(Action<string> arrange)
 		{
 			QuestPlayTests.Boot();
@@ -39,8 +44,14 @@ namespace SG2.Tests
 			SG2Instance.User.Data.ForgetValuesUpdateTimes();
 			QuestPlayTests.Status();
 			Assert.Null(SG2Instance.User.UpdateData((prev, cur, now) => { cur.contLoginRewards = null; cur.cumulativeLogin = null; return true; }));
-			Engine.LoadScene("Menu");
+			Engine.Reset();
+			Exceptions = new ConcurrentQueue<string>();
+			Application.RegisterLogCallback((text, stack, type) => { if (type == LogType.Exception) Exceptions.Enqueue(text + "\n" + stack); });
+			Player.Scenes.Register();
+			Engine.LoadScene("Entrance");
+			var finger = new GameObject("Finger").AddComponent<Player.Finger>();
 			OtherMenuTests.Shown<PlayModeSelectScreen>();
+			Object.Destroy(finger.gameObject);
 			return token;
 		}
 
