@@ -34,7 +34,9 @@ namespace Player
 
 		static Object Blank(string id, Transform prefabs)
 		{
-			if (id.StartsWith("sounds/bgm/")) return new AudioClip { name = id.EndsWith("_loop.u3d") ? "bgm_loop" : "bgm" };
+			// A quest's BGM is asked for as "bgm" or, from its loop's file, "bgm_loop"; the theme song (the other tab's) as
+			// "bgm_loop" from its one file.
+			if (id.StartsWith("sounds/bgm/")) return new AudioClip { name = id.EndsWith("_loop.u3d") || id == "sounds/bgm/2000.u3d" ? "bgm_loop" : "bgm" };
 			if (id.StartsWith("characters/") && id.EndsWith("/battle.u3d")) return Character(prefabs);
 			if (id.StartsWith("enemies/")) return Enemy(prefabs);
 			if (id.StartsWith("scenarios/")) return Scenario(prefabs);

@@ -16,12 +16,9 @@ namespace Player
 			OtherMainScreen screen = Node(prefabs, "OtherMain", typeof(OtherMainScreen)).GetComponent<OtherMainScreen>();
 			screen.listPrefab = ListPrefab(prefabs);
 			screen.rowPrefab = row;
-			screen.miniRowPrefab = Row(prefabs, "OtherMiniRow");
-			Label(screen.miniRowPrefab.transform, "Title");
-			Part<UISprite>(screen.miniRowPrefab.transform, "Icon");
-			Node(screen.miniRowPrefab.transform, "Background", typeof(BoxCollider), typeof(UISprite), typeof(SimpleButton), typeof(UIStretchEx));
+			screen.miniRowPrefab = MiniRow(prefabs, "OtherMiniRow");
 			screen.userProfilePrefab = UserProfile(prefabs);
-			screen.optionPrefab = Options<GameOptionsScreen, GameOptionsPanel>(prefabs, "BGM", "SE", "SaveDeckPosition");
+			screen.optionPrefab = GameOptions(prefabs);
 			screen.notificationPrefab = Options<NotificationOptionsScreen, NotificationOptionsPanel>(prefabs, "StaminaRecovery", "CumulativeLogin");
 			screen.tipsPrefab = Tips(prefabs, row);
 			screen.dataTransferPrefab = DataTransfer(prefabs);
@@ -48,6 +45,16 @@ namespace Player
 			foreach (string label in new string[] { "Title", "Explanation" }) Label(row.transform, label).gameObject.AddComponent<UIAnchorEx>();
 			Part<UISprite>(row.transform, "Icon");
 			Node(row.transform, "Background", typeof(BoxCollider), typeof(UISprite), typeof(SimpleButton));
+			return row;
+		}
+
+		// A mini row (the other tab's and the quest menu's back): the title, the icon, the button on "Background" (stretched).
+		static GameObject MiniRow(Transform prefabs, string name)
+		{
+			GameObject row = Row(prefabs, name);
+			Label(row.transform, "Title");
+			Part<UISprite>(row.transform, "Icon");
+			Node(row.transform, "Background", typeof(BoxCollider), typeof(UISprite), typeof(SimpleButton), typeof(UIStretchEx));
 			return row;
 		}
 
@@ -88,6 +95,12 @@ namespace Player
 			row.AddComponent<TPanel>();
 			screen.rowPrefab = row;
 			return screen.gameObject;
+		}
+
+		// The game options (the other tab's, the Entrance's and the quest menu's): BGM, SE and the deck position kept.
+		static GameObject GameOptions(Transform prefabs)
+		{
+			return Options<GameOptionsScreen, GameOptionsPanel>(prefabs, "BGM", "SE", "SaveDeckPosition");
 		}
 
 		// The help: the categories, a category's tips (menu rows), a tip's page (the tip popup in the list's place).
@@ -173,7 +186,7 @@ namespace Player
 		{
 			EntranceOptionsMenuScreen screen = Pushed<EntranceOptionsMenuScreen>(prefabs, "EntranceOptions");
 			screen.rowPrefab = MenuRow(prefabs, "EntranceOptionsRow");
-			screen.optionPrefab = Options<GameOptionsScreen, GameOptionsPanel>(prefabs, "BGM", "SE", "SaveDeckPosition");
+			screen.optionPrefab = GameOptions(prefabs);
 			return screen.gameObject;
 		}
 

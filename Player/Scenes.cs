@@ -110,7 +110,7 @@ namespace Player
 			Transform stage = Node(battle.transform.Find("BottomRight"), "Stage").transform;
 			foreach (string layer in new string[] { "BottomLayer", "MiddleLayer", "TopLayer", "UILayer", "ScreenLeft" })
 				Node(stage, layer);
-			QuestMenuBarController menuBar = MenuBar(t);
+			QuestMenuBarController menuBar = MenuBar(t, prefabs);
 			PuzzleController puzzle = Puzzle(t, prefabs, battle.GetComponent<BattleController>());
 			SuperChainController superChain = SuperChain(t);
 			ChabanController chaban = Part<ChabanController>(t, "Chaban");
@@ -162,11 +162,10 @@ namespace Player
 			controller.gameOverAnchor = Node(t, "GameOverAnchor").transform;
 			controller.bottomPopupAnchor = Node(t, "BottomPopupAnchor").transform;
 			// A continue with too few stones: the game's popup saying so, and the buy-stones screen its "yes" opens over the
-			// menu's background (hidden until then).
+			// menu's background (the menu bar's).
 			controller.simpleMessageWithDetailPrefab = DetailPopup(prefabs);
 			continueController.buyStonesPrefab = BuyStones(prefabs);
-			continueController.menuBackground = Node(t, "MenuBackground");
-			continueController.menuBackground.SetActive(false);
+			continueController.menuBackground = menuBar.menuBackground;
 			Battle(battle, prefabs, puzzle);
 			QuestPrefabs(controller, prefabs);
 			Bundles.Register();
@@ -192,8 +191,9 @@ namespace Player
 			Bundles.Defaults(prefabs.gameObject);
 		}
 
-		// The quest's menu bar: the children its set-up finds by path, and the multiplayer icons' root.
-		static QuestMenuBarController MenuBar(Transform parent)
+		// The quest's menu bar: the children its set-up finds by path, the multiplayer icons' root, and the menu its button
+		// opens over the scene's menu background (hidden until then).
+		static QuestMenuBarController MenuBar(Transform parent, Transform prefabs)
 		{
 			GameObject go = Node(parent, "MenuBar");
 			Transform t = go.transform;
@@ -207,7 +207,23 @@ namespace Player
 			bar.multiplayRoot = Node(t, "Multiplay", typeof(UIPanel));
 			Node(bar.multiplayRoot.transform, "back", typeof(UISprite));
 			MultiplayerIcons(bar.multiplayRoot);
+			bar.menuBackground = Node(parent, "MenuBackground");
+			bar.menuBackground.SetActive(false);
+			bar.menuPrefab = QuestMenu(prefabs);
 			return bar;
+		}
+
+		// The quest's menu: its rows (the achievement list, the options, forfeit), the back mini row last, and the Menu's
+		// game options and quest achievement list they open.
+		static GameObject QuestMenu(Transform prefabs)
+		{
+			QuestMainMenuScreen screen = Node(prefabs, "QuestMainMenu").AddComponent<QuestMainMenuScreen>();
+			screen.listPrefab = ListPrefab(prefabs);
+			screen.rowPrefab = MenuRow(prefabs, "QuestMenuRow");
+			screen.miniRowPrefab = MiniRow(prefabs, "QuestMenuMiniRow");
+			screen.optionPrefab = GameOptions(prefabs);
+			screen.achievementListPrefab = QuestAchievements(prefabs).gameObject;
+			return screen.gameObject;
 		}
 
 		// The review request after a dungeon's first clear: its popup with the image and the two buttons.
@@ -439,6 +455,7 @@ namespace Player
 			controller.communicationsPrefab = Node(prefabs, "Communications", typeof(UIPanel), typeof(UIPanelAlphaEx), typeof(SimplePopup));
 			controller.simpleMessagePrefab = MessagePopup<SimpleMessagePopup>(prefabs, "SimpleMessage").gameObject;
 			controller.alertPrefab = WebPopup<AlertPopup>(prefabs, "Alert");
+			Serialized(controller, "abilityDetailPopupPrefab", AbilityDetailPopup(prefabs));
 			return controller;
 		}
 
@@ -623,10 +640,12 @@ namespace Player
 			return go;
 		}
 
-		// A private field the prefab serializes ([SerializeField]), set by name.
+		// A private field the prefab serializes ([SerializeField]), set by name (its class's or a base class's).
 		static void Serialized(Component c, string field, object value)
 		{
-			c.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(c, value);
+			Type type = c.GetType();
+			while (type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic) == null) type = type.BaseType;
+			type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(c, value);
 		}
 
 		// The opening story: the clipped text panel, the skip button over the whole screen and the "tap to next" mark.
@@ -681,6 +700,16 @@ namespace Player
 			GameObject go = Node(prefabs, name);
 			Node(go.transform, "Panel", typeof(UIPanel), typeof(UIPanelAlphaEx));
 			return go.AddComponent<T>();
+		}
+
+		// An ability's detail, which a tap on its icon opens: the icon, the name and description, and the close button.
+		static GameObject AbilityDetailPopup(Transform prefabs)
+		{
+			FlexiblePopup popup = Popup<FlexiblePopup>(prefabs, "AbilityDetail");
+			Part<UISprite>(popup.gameObject.transform, "Icon");
+			foreach (string label in new string[] { "AbilityName", "Description" }) Part<UISysFontLabel>(popup.gameObject.transform, label);
+			Node(popup.gameObject.transform, "Close", typeof(BoxCollider), typeof(UISprite), typeof(SimpleButton));
+			return popup.gameObject;
 		}
 
 		// The message popup with a detail label under its message.

@@ -34,10 +34,32 @@ namespace Player
 		}
 
 		// The quest's and the dungeon's achievement lists, pushed by the quest row's and the dungeon row's achievement
-		// buttons: a list with a back button, the window whose background the rows stretch to, the header (the stage's
-		// name, its complete reward and the goals left) and a row a goal (its title and description, or the quest's
-		// progress, and the medal).
+		// buttons: the dungeon's shares the quest's list and window, its header (the stage's name and complete reward) and
+		// a row a quest (its progress and the medal).
 		static void Achievements(Transform prefabs, GameObject dungeons)
+		{
+			QuestAchievementMainScreen quest = QuestAchievements(prefabs);
+			QuestSelectionScreen quests = dungeons.GetComponent<DungeonSelectionScreen>().selectQuestPrefab.GetComponent<QuestSelectionScreen>();
+			quests.achievementListPrefab = quest.gameObject;
+
+			DungeonAchievementMainScreen dungeon = Pushed<DungeonAchievementMainScreen>(prefabs, "DungeonAchievement", quest.listPrefab);
+			dungeon.windowPrefab = quest.windowPrefab;
+			dungeon.headerPrefab = dungeon.headerNoRewardPrefab = AchievementCell(prefabs, "DungeonAchievementHeader", typeof(DungeonAchievementHeader));
+			Node(dungeon.headerPrefab.transform, "None");
+			dungeon.rowPrefab = Row(prefabs, "DungeonAchievementRow", typeof(DungeonAchievementRow));
+			Transform row = dungeon.rowPrefab.transform;
+			Node(row, "Background", typeof(UISprite), typeof(UIStretchEx));
+			Label(Node(row, "Title").transform, "Label");
+			Transform count = Node(row, "Progress").transform;
+			Part<UISprite>(count, "Icon");
+			Label(count, "Label");
+			dungeons.GetComponent<DungeonSelectionScreen>().dungeonAchievementPrefab = dungeon.gameObject;
+		}
+
+		// The quest's achievement list (also the quest menu's): a list with a back button, the window whose background the
+		// rows stretch to, the header (the stage's name, its complete reward and the goals left) and a row a goal (its title
+		// and description, and the medal).
+		static QuestAchievementMainScreen QuestAchievements(Transform prefabs)
 		{
 			GameObject window = Node(prefabs, "AchievementWindow");
 			Node(window.transform, "Background", typeof(UISprite), typeof(UIStretchEx));
@@ -55,21 +77,7 @@ namespace Player
 			Transform reward = Node(row, "Reward").transform;
 			Reward(reward, Node(reward, "Detail").transform);
 			Part<UISprite>(Node(row, "Icon").transform, "Background");
-			QuestSelectionScreen quests = dungeons.GetComponent<DungeonSelectionScreen>().selectQuestPrefab.GetComponent<QuestSelectionScreen>();
-			quests.achievementListPrefab = quest.gameObject;
-
-			DungeonAchievementMainScreen dungeon = Pushed<DungeonAchievementMainScreen>(prefabs, "DungeonAchievement", quest.listPrefab);
-			dungeon.windowPrefab = window;
-			dungeon.headerPrefab = dungeon.headerNoRewardPrefab = AchievementCell(prefabs, "DungeonAchievementHeader", typeof(DungeonAchievementHeader));
-			Node(dungeon.headerPrefab.transform, "None");
-			dungeon.rowPrefab = Row(prefabs, "DungeonAchievementRow", typeof(DungeonAchievementRow));
-			row = dungeon.rowPrefab.transform;
-			Node(row, "Background", typeof(UISprite), typeof(UIStretchEx));
-			Label(Node(row, "Title").transform, "Label");
-			Transform count = Node(row, "Progress").transform;
-			Part<UISprite>(count, "Icon");
-			Label(count, "Label");
-			dungeons.GetComponent<DungeonSelectionScreen>().dungeonAchievementPrefab = dungeon.gameObject;
+			return quest;
 		}
 
 		// An achievement list's header: the mission clear's complete reward (the stage's name, the reward) as a list cell.

@@ -391,6 +391,7 @@ public class OtherMainScreen : StandardListMenuScreen
                     SoundManager.Instance.ThemaSongAudio.Play();
                 }
             }
+            , true
         );
 
     }

@@ -44,6 +44,12 @@ namespace SG2.Tests
 			CharacterDetailSliderScreen detail = null;
 			MenuUser.Until(() => (detail = (CharacterDetailSliderScreen)UnityEngine.Object.FindObjectOfType(typeof(CharacterDetailSliderScreen))) != null && detail.enabled
 				&& detail.GetComponentsInChildren<AbilityIcon>().Length == 2);
+			// A tap on an ability icon (the mine sweeper's) shows the ability's detail, with its caption; its close closes it.
+			PartyTests.Tap(detail.GetComponentsInChildren<AbilityIcon>()[0].GetComponent<SimpleButton>());
+			FlexiblePopup ability = QuestPlayTests.TopPopup<FlexiblePopup>();
+			Assert.Equal("Mine sweeper", ability.transform.Find("AbilityName").GetComponent<UISysFontLabel>().Text);
+			PartyTests.Tap(ability.transform.Find("Close").GetComponent<SimpleButton>());
+			MenuUser.Until(() => ScreenController.Instance.TopPopup == null);
 			PartyTests.Tap(detail.backButton);
 			PartyTests.Shown<PartyCatalogScreen>(null);
 

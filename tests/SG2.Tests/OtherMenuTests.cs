@@ -214,5 +214,21 @@ namespace SG2.Tests
 			Assert.Contains(", attachment " + attachment, Assert.Single(log, line => line.StartsWith("AndroidMail:")));
 			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
 		}
+
+		// The theme song row: "yes" downloads the song and plays it; the row tapped again says it is already playing.
+		[Fact]
+		public void ThemeSongRowPlaysTheSongThenSaysItIsPlaying()
+		{
+			ShopTests.Menu(server);
+			ConcurrentQueue<string> log = Log();
+			Other("other.thema_song_listen");
+			QuestPlayTests.Press<SimpleMessagePopup>(popup => popup.rightButton, popup => popup.localizedMessage.I18nKey == "popup.main.thema_song_listen");
+			MenuUser.Until(() => SoundManager.Instance.ThemaSongAudio != null);
+			Assert.Equal(AudioSound.PlayingState.Playing, SoundManager.Instance.ThemaSongAudio.State);
+			Other("other.thema_song_listen");
+			QuestPlayTests.Press<SimpleMessagePopup>(popup => popup.middleButton, popup => popup.localizedMessage.I18nKey == "popup.main.already_play_thema_song");
+			MenuUser.Until(() => MenuController.Instance.TopPopup == null);
+			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
+		}
 	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -237,6 +238,48 @@ namespace SG2.Tests
 			Assert.Equal("stamina_insufficient", Run(refused).Code);
 			Assert.Null(refused.Response);
 			Assert.Equal(16u, SG2Instance.User.Data.stamina.lastUpdatedStamina);
+		}
+
+		// A story quest past the tutorial, in the Player's scenes: the menu bar's button opens the quest's menu, whose
+		// achievement list and options open and come back; forfeit asks first, "no" leaves the quest going and the back row
+		// resumes it; forfeit's "yes" sends the loss (quests/lose) and returns to the Menu.
+		[Fact]
+		public void TheQuestMenuOpensItsListsAndForfeitsOnceAsked()
+		{
+			ShopTests.Menu(server);
+			var log = OtherMenuTests.Log();
+			var calls = new StringWriter();
+			server.Log = calls;
+			MenuController.Instance.StartQuest(new QuestStartDetailInfo { dungeonId = 1, questId = 2 }, null, null, (apiError, resourceError) => { });
+			QuestController quest = null;
+			MenuUser.Until(() => (quest = QuestController.Instance) != null && quest.puzzle != null && quest.puzzle.enabled);
+			GameObject menuButton = quest.menuBar.transform.Find("Button/Background").gameObject;
+			OtherMenuTests.Press(menuButton);
+			QuestMainMenuScreen menu = OtherMenuTests.Shown<QuestMainMenuScreen>();
+			Assert.True(quest.IsPaused);
+			OtherMenuTests.Press(menu.Menus[0].button.gameObject);   // the achievement list
+			QuestAchievementMainScreen achievements = OtherMenuTests.Shown<QuestAchievementMainScreen>();
+			string goal = SG2Instance.Master.Data.dungeons[1].quests[2].conditionalAchievements[0].name.ToString();
+			Assert.Equal(goal, Assert.Single(achievements.GetComponentsInChildren<QuestAchievementRow>()).transform.Find("Title/Label").GetComponent<UILabel>().text);
+			OtherMenuTests.Press(achievements.transform.Find("Contents/TopPanel/Bar/BackButton").gameObject);
+			OtherMenuTests.Press(OtherMenuTests.Shown<QuestMainMenuScreen>().Menus[1].button.gameObject);   // the options
+			GameOptionsScreen options = OtherMenuTests.Shown<GameOptionsScreen>();
+			OtherMenuTests.Press(options.transform.Find("Contents/TopPanel/Bar/BackButton").gameObject);
+
+			OtherMenuTests.Press(OtherMenuTests.Shown<QuestMainMenuScreen>().Menus[2].button.gameObject);   // forfeit
+			Press<SimpleMessagePopup>(confirm => confirm.leftButton, confirm => confirm.localizedMessage.I18nKey == "popup.main.quest_forfeit_confirmation_title");   // no
+			OtherMenuTests.Press(OtherMenuTests.Shown<QuestMainMenuScreen>().GetComponentsInChildren<UISimpleGridCell>().Last().transform.Find("Background").gameObject);   // back
+			MenuUser.Until(() => UnityEngine.Object.FindObjectOfType(typeof(QuestMainMenuScreen)) == null && !quest.IsPaused);
+			Assert.True(SG2Instance.User.Data.currentQuestParticipation.IsUndecided);
+
+			OtherMenuTests.Press(menuButton);
+			OtherMenuTests.Press(OtherMenuTests.Shown<QuestMainMenuScreen>().Menus[2].button.gameObject);   // forfeit
+			Press<SimpleMessagePopup>(confirm => confirm.rightButton);   // yes
+			Press<TipPopup>(tip => tip.middleButton);   // the tip shown on the way out
+			MenuUser.Until(() => Application.loadedLevelName == "Menu" && SG2Instance.User.Data.currentQuestParticipation == null);
+			server.Log = null;
+			Assert.Contains("quests/lose 200", calls.ToString());
+			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
 		}
 	}
 }
