@@ -57,12 +57,20 @@ namespace SG2.Tests
 			return OtherMenuTests.Shown<PlayModeSelectScreen>().GetComponentInChildren<PlayModeMenu>();
 		}
 
-		// The play mode's create-room button, the popup's friend match, the first dungeon and its first quest, the party
-		// select's OK: the matching room's menu.
-		static MatchingRoomMenu CreateRoom(PlayModeMenu playMode, bool random = false)
+		// The play mode's create-room button, the popup's quick-match box if asked (tapped: pressed, released, clicked, as
+		// UICamera passes it), its friend or random match, the first dungeon and its first quest, the party select's OK: the
+		// matching room's menu.
+		static MatchingRoomMenu CreateRoom(PlayModeMenu playMode, bool random = false, bool quickMatch = false)
 		{
 			OtherMenuTests.Press(playMode.btnSelectCreateRoom.gameObject);
 			RoomConfigPopup config = QuestPlayTests.TopPopup<RoomConfigPopup>();
+			if (quickMatch)
+			{
+				GameObject box = config.checkQuickMatch.gameObject;
+				box.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+				box.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+				box.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			}
 			OtherMenuTests.Press((random ? config.btnRandomMatch : config.btnFriendMatch).gameObject);
 			OtherMenuTests.Press(OtherMenuTests.Shown<DungeonSelectionScreen>().GetComponentInChildren<DungeonSelectionRow>().button.gameObject);
 			OtherMenuTests.Press(OtherMenuTests.Shown<QuestSelectionScreen>().GetComponentInChildren<UISimpleGridCell>().transform.Find("Background").gameObject);
@@ -90,7 +98,7 @@ namespace SG2.Tests
 		public void AJoinNeedsFourInThePartyAndACodeNoRoomHasIsRefused()
 		{
 			PlayModeMenu playMode = PlayMode(server, false);
-			var log = Logged();
+			var log = OtherMenuTests.Log();
 			OtherMenuTests.Press(playMode.btnSelectJoinRoom.gameObject);
 			SimpleButton ok = OtherMenuTests.Shown<MultiPlayPartySelectScreen>().GetComponentInChildren<MultiPlayPartySelectRow>().confirmButton;
 			OtherMenuTests.Press(ok.gameObject);
@@ -117,11 +125,11 @@ namespace SG2.Tests
 			using (var guest = new GuestRun(server))
 			{
 				PlayModeMenu playMode = PlayMode(server, true);
-				var log = Logged();
+				var log = OtherMenuTests.Log();
 				string guestToken = guest.Expect("token ");
 				Arrange(server, guestToken, "Aki");
 				guest.Say("go");
-				MatchingRoomMenu room = CreateRoom(playMode, true);
+				MatchingRoomMenu room = CreateRoom(playMode, true, true);
 				SimpleButton kickoff = room.transform.Find("Kickoff/Button").GetComponent<SimpleButton>();
 				Assert.False(kickoff.enabled);
 				guest.Say(PhotonNetwork.room.name);
@@ -153,7 +161,7 @@ namespace SG2.Tests
 				Wait(() => receiver.onRecvAllyAttackHandler != null);
 				var attacks = new List<SocketAllyAttackData>();
 				receiver.onRecvAllyAttackHandler += attacks.Add;
-				string[] luck, friends = Won(out luck);
+				string[] luck, friends = Won(out luck, () => { guest.Say("cleared"); guest.Expect("cleared"); });
 				Assert.NotEmpty(attacks);
 				Assert.Equal(new[] { "Mika", "Aki" }, luck);
 				Assert.Equal(new[] { "Aki" }, friends);
@@ -168,14 +176,6 @@ namespace SG2.Tests
 			}
 		}
 
-		// What is logged from now on, each line with its stack.
-		static System.Collections.Concurrent.ConcurrentQueue<string> Logged()
-		{
-			var log = new System.Collections.Concurrent.ConcurrentQueue<string>();
-			Application.RegisterLogCallback((text, stack, type) => log.Enqueue(text + "\n" + stack));
-			return log;
-		}
-
 		// The exceptions logged (a line and the stack under it), less the game's own one as a quest leaves for the Menu: its
 		// UnloadAll (at a tween's end) drops the puzzle before the frame's other updates, and GameRoomManager.CountThinkingTime
 		// reads it once more (a NullReferenceException in its first frame).
@@ -186,8 +186,8 @@ namespace SG2.Tests
 		}
 
 		// The guest's part, in its own process: a user of its own registered at the test's server (which arranges it
-		// when told its token), then what the test says: the room to join from the room search, a leave, a join again;
-		// then the quest to its win and the results.
+		// when told its token), then what the test says: the room to join from the room search, a leave, a join again by
+		// the search's quick match; then the quest to its win and the results.
 		public static int Guest(string[] args)
 		{
 			var said = new System.Collections.Concurrent.BlockingCollection<string>();
@@ -203,23 +203,31 @@ namespace SG2.Tests
 			Assert.Equal("leave", heard());
 			OtherMenuTests.Press(OtherMenuTests.Shown<MatchingRoomScreen>().transform.Find("Contents/TopPanel/Bar/BackButton").gameObject);
 			Assert.Equal("again", heard());
-			Join(OtherMenuTests.Shown<RoomSearchScreen>(), room);
+			Join(OtherMenuTests.Shown<RoomSearchScreen>(), room, true);
 			Wait(() => ScreenController.Instance.TopPopup is SelectLeaderSkillPopup, 60);
 			Console.WriteLine("guest: sub-leader");
 			Wait(() => ScreenController.Instance.TopPopup is MatchingSyncDownloadPopup, 60);
 			Console.WriteLine("guest: download");
 			Wait(() => Application.loadedLevelName == "Quest", 60);
 			Console.WriteLine("guest: quest");
-			string[] luck, friends = Won(out luck);
+			string[] luck, friends = Won(out luck, () => {
+				Console.WriteLine("guest: cleared");
+				string line;
+				Assert.True(said.TryTake(out line, 60000) && line == "cleared", "the host's clear did not show");
+			});
 			Console.WriteLine("guest: won " + string.Join(",", friends));
 			return 0;
 		}
 
 		// The finger plays the quest to its win and taps the results on in the menu; the luck bonus's players (its screen
-		// tapped), then those the friend request after the results offers.
-		static string[] Won(out string[] luck)
+		// tapped), then those the friend request after the results offers. At its quest's clear this player's engine waits
+		// (a slower device) until the other's clear shows (cleared): the quest leaves the room as its clear ends, and one that
+		// leaves before the other has won drops it (a guest left by its room's owner loses the quest).
+		static string[] Won(out string[] luck, Action cleared)
 		{
 			var finger = new GameObject("Finger").AddComponent<Player.Finger>();
+			Wait(() => UnityEngine.Object.FindObjectOfType(typeof(QuestClearBanner)) != null, 120);
+			cleared();
 			LuckBonusScreen bonus = null;
 			Wait(() => (bonus = UnityEngine.Object.FindObjectOfType(typeof(LuckBonusScreen)) as LuckBonusScreen) != null && bonus.enabled, 120);
 			luck = Names(bonus, "MiddlePanel/UserParam/NickName");
@@ -242,8 +250,9 @@ namespace SG2.Tests
 				.Select(joined => joined.Find("PlayerName").GetComponent<UISysFontLabel>().Text).ToArray();
 		}
 
-		// The room search's row of the room named (the update pressed until it is listed), its yes: the matching room.
-		static void Join(RoomSearchScreen search, string room)
+		// The room search's row of the room named (the update pressed until it is listed), or then the search's quick
+		// match; its yes: the matching room.
+		static void Join(RoomSearchScreen search, string room, bool quickMatch = false)
 		{
 			RoomInfoRow row = null;
 			Wait(() =>
@@ -252,7 +261,7 @@ namespace SG2.Tests
 				if (row == null && search.enabled) OtherMenuTests.Press(search.btnUpdate.gameObject);
 				return row != null;
 			});
-			OtherMenuTests.Press(row.contentButton.gameObject);
+			OtherMenuTests.Press((quickMatch ? search.btnQuickMatch : row.contentButton).gameObject);
 			OtherMenuTests.Press(QuestPlayTests.TopPopup<SimpleMessageWithDetailPopup>().rightButton);
 			OtherMenuTests.Shown<MatchingRoomScreen>();
 		}
@@ -297,11 +306,17 @@ namespace SG2.Tests
 				process.BeginErrorReadLine();
 			}
 
-			// The guest's next line, which starts as given; the rest of it. This player's engine waits meanwhile.
+			// The guest's next line, which starts as given; the rest of it. This player's engine waits meanwhile. A guest that
+			// has ended may have lines not yet read: its output is read to its end first.
 			public string Expect(string start)
 			{
 				string line = null;
 				System.Threading.SpinWait.SpinUntil(() => lines.TryDequeue(out line) || process.HasExited, 60000);
+				if (line == null && process.HasExited)
+				{
+					process.WaitForExit();
+					lines.TryDequeue(out line);
+				}
 				Assert.True(line != null, (process.HasExited ? "the guest ended" : "the guest said nothing for 60 s") + "; its last lines:\n"
 					+ string.Join("\n", said.Skip(Math.Max(0, said.Count - 40))));
 				Assert.StartsWith(start, line);
@@ -330,7 +345,7 @@ namespace SG2.Tests
 		public void ThePartySelectsEditButtonOpensTheFormation()
 		{
 			PlayModeMenu playMode = PlayMode(server, false);
-			var log = Logged();
+			var log = OtherMenuTests.Log();
 			OtherMenuTests.Press(playMode.btnSelectJoinRoom.gameObject);
 			MultiPlayPartySelectScreen select = OtherMenuTests.Shown<MultiPlayPartySelectScreen>();
 			OtherMenuTests.Press(select.GetComponentInChildren<MultiPlayPartySelectRow>().partyEditButton.gameObject);
@@ -338,29 +353,6 @@ namespace SG2.Tests
 			OtherMenuTests.Press(formation.backButton.gameObject);
 			MenuUser.Until(() => formation == null && select.enabled);
 			Assert.Empty(PartyTests.Others(Exceptions(log)));
-		}
-
-		// The quick-match box of the create-room popup, tapped (pressed, released, clicked, as UICamera passes it), then the
-		// random match: the room is made for a quick match.
-		[Fact]
-		public void ARoomMadeWithTheQuickMatchBoxTappedIsOpenToAQuickMatch()
-		{
-			PlayModeMenu playMode = PlayMode(server, true);
-			var log = OtherMenuTests.Log();
-			OtherMenuTests.Press(playMode.btnSelectCreateRoom.gameObject);
-			RoomConfigPopup config = QuestPlayTests.TopPopup<RoomConfigPopup>();
-			GameObject box = config.checkQuickMatch.gameObject;
-			box.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
-			box.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
-			box.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
-			OtherMenuTests.Press(config.btnRandomMatch.gameObject);
-			OtherMenuTests.Press(OtherMenuTests.Shown<DungeonSelectionScreen>().GetComponentInChildren<DungeonSelectionRow>().button.gameObject);
-			OtherMenuTests.Press(OtherMenuTests.Shown<QuestSelectionScreen>().GetComponentInChildren<UISimpleGridCell>().transform.Find("Background").gameObject);
-			OtherMenuTests.Press(OtherMenuTests.Shown<MultiPlayPartySelectScreen>().GetComponentInChildren<MultiPlayPartySelectRow>().confirmButton.gameObject);
-			OtherMenuTests.Shown<MatchingRoomScreen>();
-			Assert.Equal(true, PhotonNetwork.room.customProperties["enableQuickMatch"]);
-			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
-			PhotonNetwork.Disconnect();
 		}
 	}
 }

@@ -85,11 +85,11 @@ namespace SG2.Tests
 			box.GetComponentInChildren<UIFormattedSysInput>().SendMessage("OnInput", text);
 		}
 
-		// The log from here on, as the game writes it.
+		// The log from here on, as the game writes it: a line each, with its stack under it but for a plain Debug.Log's.
 		internal static ConcurrentQueue<string> Log()
 		{
 			var log = new ConcurrentQueue<string>();
-			Application.RegisterLogCallback((text, stackTrace, type) => log.Enqueue(text));
+			Application.RegisterLogCallback((text, stackTrace, type) => log.Enqueue(type == LogType.Log ? text : text + "\n" + stackTrace));
 			return log;
 		}
 
