@@ -87,7 +87,7 @@ namespace SG2.Tests
 				PartyTests.Tap(detail.backButton);
 				PartyTests.Shown<PartyCatalogScreen>(null);
 			}
-			Assert.Empty(ShopTests.Exceptions);
+			Assert.DoesNotContain(ShopTests.Logged, line => line.Contains("Exception: "));
 		}
 
 		[Fact]

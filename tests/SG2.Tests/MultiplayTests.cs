@@ -179,7 +179,7 @@ namespace SG2.Tests
 		// The exceptions logged (a line and the stack under it), less the game's own one as a quest leaves for the Menu: its
 		// UnloadAll (at a tween's end) drops the puzzle before the frame's other updates, and GameRoomManager.CountThinkingTime
 		// reads it once more (a NullReferenceException in its first frame).
-		static string[] Exceptions(IEnumerable<string> log)
+		internal static string[] Exceptions(IEnumerable<string> log)
 		{
 			return System.Text.RegularExpressions.Regex.Split(string.Join("\n", log), "\n(?! )")
 				.Where(e => e.Contains("Exception: ") && !System.Text.RegularExpressions.Regex.IsMatch(e, "NullReferenceException: [^\n]*\n +at GameRoomManager\\.CountThinkingTime\\(\\)")).ToArray();

@@ -154,7 +154,7 @@ namespace SG2.Tests
 			MenuUser.Until(() => user.party[slot] == shield && MenuUser.Data.party[slot] == shield);
 			Assert.Equal(bit, user.party[other]);
 			Assert.Equal(user.party, MenuUser.Data.party);
-			Assert.Empty(Others(ShopTests.Exceptions));
+			Assert.Empty(Others(MultiplayTests.Exceptions(ShopTests.Logged)));
 		}
 
 		// Evolution: the gunner at its maximum level tapped, its material (the bit, out of the parties) chosen with it, execute
@@ -180,7 +180,7 @@ namespace SG2.Tests
 			}
 			// The animation ends on the evolved character's detail and its limit break banner.
 			MenuUser.Until(() => UnityEngine.Object.FindObjectOfType(typeof(CharacterLevelUpBanner)) != null);
-			Assert.Empty(ShopTests.Exceptions);
+			Assert.DoesNotContain(ShopTests.Logged, line => line.Contains("Exception: "));
 		}
 
 		// Sell: the shield (out of the parties) tapped, execute and "yes": it goes on both sides and its price comes in; the
@@ -201,7 +201,7 @@ namespace SG2.Tests
 			}
 			Tap(((SimpleMessagePopup)ScreenController.Instance.TopPopup).middleButton.GetComponentInChildren<SimpleButton>());
 			Assert.Equal(2, Shown(sell).DeckBox.CharacterProxies.Count);
-			Assert.Empty(ShopTests.Exceptions);
+			Assert.DoesNotContain(ShopTests.Logged, line => line.Contains("Exception: "));
 		}
 
 		// PartyFortifyScreen: the materials are used up, the target gains their experience, the coins pay for it; above

@@ -29,8 +29,8 @@ namespace SG2.Tests
 			});
 		}
 
-		// The exceptions logged (with their stack) since the Entrance (on the way to the Menu) loaded.
-		internal static ConcurrentQueue<string> Exceptions;
+		// The log (OtherMenuTests.Log) since the Entrance (on the way to the Menu) loaded.
+		internal static ConcurrentQueue<string> Logged;
 
 		// A new user (today's login bonuses seen) in the Player's Menu scene, at the play mode select, reached as the Player's
 		// next run on its folder does: the Entrance, whose "touch to start" the finger taps. arrange is given the auth token
@@ -45,8 +45,7 @@ namespace SG2.Tests
 			QuestPlayTests.Status();
 			Assert.Null(SG2Instance.User.UpdateData((prev, cur, now) => { cur.contLoginRewards = null; cur.cumulativeLogin = null; return true; }));
 			Engine.Reset();
-			Exceptions = new ConcurrentQueue<string>();
-			Application.RegisterLogCallback((text, stack, type) => { if (type == LogType.Exception) Exceptions.Enqueue(text + "\n" + stack); });
+			Logged = OtherMenuTests.Log();
 			Player.Scenes.Register();
 			Engine.LoadScene("Entrance");
 			var finger = new GameObject("Finger").AddComponent<Player.Finger>();
