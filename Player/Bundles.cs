@@ -27,16 +27,17 @@ namespace Player
 			foreach (string id in SG2Instance.MasterAsset.Data.files.Keys)
 			{
 				Object asset = Blank(id, root.transform);
-				if (asset != null) Engine.RegisterAssetBundle(Encoding.UTF8.GetBytes("placeholder " + id), asset, asset);
+				// A BGM's bundle holds its clip under both names the game asks for: "bgm", and "bgm_loop" (a quest's loop, the
+				// theme song).
+				if (asset is AudioClip) Engine.RegisterAssetBundle(Encoding.UTF8.GetBytes("placeholder " + id), asset, asset, new AudioClip { name = "bgm_loop" });
+				else if (asset != null) Engine.RegisterAssetBundle(Encoding.UTF8.GetBytes("placeholder " + id), asset, asset);
 			}
 			Defaults(root);
 		}
 
 		static Object Blank(string id, Transform prefabs)
 		{
-			// A quest's BGM is asked for as "bgm" or, from its loop's file, "bgm_loop"; the theme song (the other tab's) as
-			// "bgm_loop" from its one file.
-			if (id.StartsWith("sounds/bgm/")) return new AudioClip { name = id.EndsWith("_loop.u3d") || id == "sounds/bgm/2000.u3d" ? "bgm_loop" : "bgm" };
+			if (id.StartsWith("sounds/bgm/")) return new AudioClip { name = "bgm" };
 			if (id.StartsWith("characters/") && id.EndsWith("/battle.u3d")) return Character(prefabs);
 			if (id.StartsWith("enemies/")) return Enemy(prefabs);
 			if (id.StartsWith("scenarios/")) return Scenario(prefabs);
