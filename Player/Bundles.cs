@@ -27,8 +27,8 @@ namespace Player
 			foreach (string id in SG2Instance.MasterAsset.Data.files.Keys)
 			{
 				Object asset = Blank(id, root.transform);
-				// A BGM's bundle holds its clip under both names the game asks for: "bgm", and "bgm_loop" (a quest's loop, the
-				// theme song).
+				// A BGM's bundle holds its blank clip as "bgm" and a second blank clip named "bgm_loop" (a quest's loop, the
+				// theme song): both names the game asks for.
 				if (asset is AudioClip) Engine.RegisterAssetBundle(Encoding.UTF8.GetBytes("placeholder " + id), asset, asset, new AudioClip { name = "bgm_loop" });
 				else if (asset != null) Engine.RegisterAssetBundle(Encoding.UTF8.GetBytes("placeholder " + id), asset, asset);
 			}

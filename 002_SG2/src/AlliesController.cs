@@ -864,9 +864,9 @@ public class AlliesController : TeamController<AllyController>
 			_chargeSound = SimpleSE.Play(chargeSE, string.Empty);
 		}
 		if (_chargeSound != null) {
-			_checksumable.CheckSum();
+			_chargeSound.Rewind();
 		}
-		_chargeSound.Rewind();
+		_checksumable.CheckSum();
 		
 		// Each ally calls the wrapped callback once, and the caller's complete runs only after all
 		// of them have finished.

@@ -155,8 +155,11 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
-			foreach (GameObject go in objects.ToArray())
-				if (!go.destroyed && go.transform.parent == null) DestroyNow(go);
+			// Until no root is left: an OnDestroy may make a new one (a singleton asked for again, as the Menu's BGM release
+			// does).
+			List<GameObject> roots;
+			while ((roots = objects.FindAll(go => !go.destroyed && go.transform.parent == null)).Count > 0)
+				foreach (GameObject go in roots) DestroyNow(go);
 			objects.Clear();
 			behaviours.Clear();
 			invokes.Clear();

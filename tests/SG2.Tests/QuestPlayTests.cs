@@ -9,7 +9,7 @@ using Xunit;
 namespace SG2.Tests
 {
 	// Job 24: a quest started, resumed after a relaunch and won through the game's own API classes; continued and lost in the
-	// Player's Quest scene.
+	// Player's Quest scene; the quest's menu (its lists, options and forfeit) there.
 	[Collection("GameServer")]
 	public class QuestPlayTests
 	{
@@ -241,8 +241,9 @@ namespace SG2.Tests
 		}
 
 		// A story quest past the tutorial, in the Player's scenes: the menu bar's button opens the quest's menu, whose
-		// achievement list and options open and come back; forfeit asks first, "no" leaves the quest going and the back row
-		// resumes it; forfeit's "yes" sends the loss (quests/lose) and returns to the Menu.
+		// achievement list and options open and come back (SE switched off there); forfeit asks first, "no" leaves the quest
+		// going and the back row resumes it, where the finger's chain plays a turn to its end; forfeit's "yes" sends the loss
+		// (quests/lose) and returns to the Menu.
 		[Fact]
 		public void TheQuestMenuOpensItsListsAndForfeitsOnceAsked()
 		{
@@ -264,6 +265,8 @@ namespace SG2.Tests
 			OtherMenuTests.Press(achievements.transform.Find("Contents/TopPanel/Bar/BackButton").gameObject);
 			OtherMenuTests.Press(OtherMenuTests.Shown<QuestMainMenuScreen>().Menus[1].button.gameObject);   // the options
 			GameOptionsScreen options = OtherMenuTests.Shown<GameOptionsScreen>();
+			OtherMenuTests.Press(OtherMenuTests.Shown<GameOptionsPanel>().gameObject.transform.Find("SE/Off").gameObject);
+			Assert.True(SoundManager.Instance.IsSEMuted);
 			OtherMenuTests.Press(options.transform.Find("Contents/TopPanel/Bar/BackButton").gameObject);
 
 			OtherMenuTests.Press(OtherMenuTests.Shown<QuestMainMenuScreen>().Menus[2].button.gameObject);   // forfeit
@@ -271,6 +274,11 @@ namespace SG2.Tests
 			OtherMenuTests.Press(OtherMenuTests.Shown<QuestMainMenuScreen>().GetComponentsInChildren<UISimpleGridCell>().Last().transform.Find("Background").gameObject);   // back
 			MenuUser.Until(() => UnityEngine.Object.FindObjectOfType(typeof(QuestMainMenuScreen)) == null && !quest.IsPaused);
 			Assert.True(SG2Instance.User.Data.currentQuestParticipation.IsUndecided);
+			// With SE muted the finger's chain plays its turn to its end: the next turn takes the finger again.
+			int turn = quest.battle.Turn.Number;
+			var finger = new GameObject("Finger").AddComponent<Player.Finger>();
+			MenuUser.Until(() => quest.battle.Turn.Number > turn && quest.puzzle.GetComponent<FingerDownDetector>().enabled);
+			UnityEngine.Object.Destroy(finger.gameObject);
 
 			OtherMenuTests.Press(menuButton);
 			OtherMenuTests.Press(OtherMenuTests.Shown<QuestMainMenuScreen>().Menus[2].button.gameObject);   // forfeit

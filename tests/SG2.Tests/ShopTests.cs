@@ -38,7 +38,6 @@ namespace SG2.Tests
 		internal static string Menu(Action<string> arrange)
 		{
 			QuestPlayTests.Boot();
-			Player.Scenes.Register();
 			string token = QuestPlayTests.Register();
 			arrange(token);
 			SG2Instance.User.Data.ForgetValuesUpdateTimes();
