@@ -27,10 +27,11 @@ namespace Player
 			foreach (string id in SG2Instance.MasterAsset.Data.files.Keys)
 			{
 				Object asset = Blank(id, root.transform);
+				if (asset == null) continue;
 				// A BGM's bundle holds its blank clip as "bgm" and a second blank clip named "bgm_loop" (a quest's loop, the
 				// theme song): both names the game asks for.
-				if (asset is AudioClip) Engine.RegisterAssetBundle(Encoding.UTF8.GetBytes("placeholder " + id), asset, asset, new AudioClip { name = "bgm_loop" });
-				else if (asset != null) Engine.RegisterAssetBundle(Encoding.UTF8.GetBytes("placeholder " + id), asset, asset);
+				Object[] assets = asset is AudioClip ? new Object[] { asset, new AudioClip { name = "bgm_loop" } } : new Object[] { asset };
+				Engine.RegisterAssetBundle(Encoding.UTF8.GetBytes("placeholder " + id), asset, assets);
 			}
 			Defaults(root);
 		}

@@ -643,9 +643,9 @@ namespace Player
 		// A private field the prefab serializes ([SerializeField]), set by name (its class's or a base class's).
 		static void Serialized(Component c, string field, object value)
 		{
-			Type type = c.GetType();
-			while (type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic) == null) type = type.BaseType;
-			type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(c, value);
+			FieldInfo info = null;
+			for (Type type = c.GetType(); info == null; type = type.BaseType) info = type.GetField(field, BindingFlags.Instance | BindingFlags.NonPublic);
+			info.SetValue(c, value);
 		}
 
 		// The opening story: the clipped text panel, the skip button over the whole screen and the "tap to next" mark.

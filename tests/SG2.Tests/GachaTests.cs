@@ -32,7 +32,7 @@ namespace SG2.Tests
 		public void ABannersSpinGoesThroughItsConfirmationAndAnimationToTheResult()
 		{
 			string token = ShopTests.Menu(server, user => user.characterCollection.Clear());
-			var log = OtherMenuTests.Log();
+			var log = ShopTests.Logged;
 			ShopTests.Tab("Gacha");
 			OtherMenuTests.Press(Spin());
 			QuestPlayTests.Press<GachaConfirmPopup>(popup => popup.doButton.gameObject);
@@ -62,7 +62,7 @@ namespace SG2.Tests
 		public void TheFriendGachaSpinsForFriendPointsAndRefusesTooFew()
 		{
 			string token = ShopTests.Menu(server, user => user.score.friendPoints = 150);
-			var log = OtherMenuTests.Log();
+			var log = ShopTests.Logged;
 			ShopTests.Tab("Gacha");
 			OtherMenuTests.Press(Spin(info => info.GachaData.IsFriendGacha));
 			QuestPlayTests.Press<GachaConfirmPopup>(popup => popup.doButton.gameObject);
@@ -94,7 +94,7 @@ namespace SG2.Tests
 				user.stones.provision = 2;
 				user.gachaHistory[1] = new UserGachaHistoryData { firstSpinAt = 1, lastSpinAt = 1 };
 			});
-			var log = OtherMenuTests.Log();
+			var log = ShopTests.Logged;
 			ShopTests.Tab("Gacha");
 			OtherMenuTests.Press(Spin());
 			GachaInsufficientRowContents row = OtherMenuTests.Shown<GachaInsufficientScreen>().GetComponentInChildren<GachaInsufficientRowContents>();

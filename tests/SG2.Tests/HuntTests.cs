@@ -98,7 +98,7 @@ namespace SG2.Tests
 				user.huntScore = new UserHuntScoreData { points = 60, trophies = 1 };
 				user.huntTrophyExchangeHistory[1] = new UserHuntTrophyExchangeHistoryData { count = 1 };
 			});
-			var log = OtherMenuTests.Log();
+			var log = ShopTests.Logged;
 			HuntDungeonSelectionRow row = Open();
 			OtherMenuTests.Press(row.rewardListButton.gameObject);
 			HuntPointRewardScreen rewards = OtherMenuTests.Shown<HuntPointRewardScreen>();

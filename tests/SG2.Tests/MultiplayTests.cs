@@ -82,7 +82,7 @@ namespace SG2.Tests
 		public void ARoomCreatedFromThePlayModeReachesTheMatchingRoomShowingItsCode()
 		{
 			PlayModeMenu playMode = PlayMode(server, true);
-			var log = OtherMenuTests.Log();
+			var log = ShopTests.Logged;
 			MatchingRoomMenu room = CreateRoom(playMode);
 			Assert.True(room.inviteRoot.activeSelf);
 			string code = room.inviteRoot.transform.Find("Number").GetComponent<UISysFontLabel>().Text;
@@ -98,7 +98,7 @@ namespace SG2.Tests
 		public void AJoinNeedsFourInThePartyAndACodeNoRoomHasIsRefused()
 		{
 			PlayModeMenu playMode = PlayMode(server, false);
-			var log = OtherMenuTests.Log();
+			var log = ShopTests.Logged;
 			OtherMenuTests.Press(playMode.btnSelectJoinRoom.gameObject);
 			SimpleButton ok = OtherMenuTests.Shown<MultiPlayPartySelectScreen>().GetComponentInChildren<MultiPlayPartySelectRow>().confirmButton;
 			OtherMenuTests.Press(ok.gameObject);
@@ -125,7 +125,7 @@ namespace SG2.Tests
 			using (var guest = new GuestRun(server))
 			{
 				PlayModeMenu playMode = PlayMode(server, true);
-				var log = OtherMenuTests.Log();
+				var log = ShopTests.Logged;
 				string guestToken = guest.Expect("token ");
 				Arrange(server, guestToken, "Aki");
 				guest.Say("go");
@@ -345,7 +345,7 @@ namespace SG2.Tests
 		public void ThePartySelectsEditButtonOpensTheFormation()
 		{
 			PlayModeMenu playMode = PlayMode(server, false);
-			var log = OtherMenuTests.Log();
+			var log = ShopTests.Logged;
 			OtherMenuTests.Press(playMode.btnSelectJoinRoom.gameObject);
 			MultiPlayPartySelectScreen select = OtherMenuTests.Shown<MultiPlayPartySelectScreen>();
 			OtherMenuTests.Press(select.GetComponentInChildren<MultiPlayPartySelectRow>().partyEditButton.gameObject);

@@ -152,7 +152,7 @@ namespace SG2.Tests
 		public void HelpListsTheTableCategoriesAndOpensATipsPage()
 		{
 			ShopTests.Menu(server);
-			ConcurrentQueue<string> log = Log();
+			ConcurrentQueue<string> log = ShopTests.Logged;
 			Other("other.help");
 			TipCategorySelectionScreen categories = Shown<TipCategorySelectionScreen>();
 			Assert.Equal(new[] { "tips.category0", "tips.category1" }, System.Array.ConvertAll(categories.Menus, menu => menu.titleI18nKey));
@@ -174,7 +174,7 @@ namespace SG2.Tests
 		public void UserStatusShowsTheProfileAndItsButtonChangesTheNickname()
 		{
 			string token = ShopTests.Menu(server);
-			ConcurrentQueue<string> log = Log();
+			ConcurrentQueue<string> log = ShopTests.Logged;
 			Other("other.user_status");
 			UserProfileScreen profile = Shown<UserProfileScreen>();
 			UISysFontLabel nickName = profile.localizedNickName.GetComponent<UISysFontLabel>();
@@ -198,7 +198,7 @@ namespace SG2.Tests
 		public void SupportFaqClosesWhenSolvedAndMailsSupportWhenNot()
 		{
 			ShopTests.Menu(server);
-			ConcurrentQueue<string> log = Log();
+			ConcurrentQueue<string> log = ShopTests.Logged;
 			Other("other.support");
 			WebViewField page = Shown<SupportFAQPopup>().webViewField;
 			Assert.Equal("file:///android_asset/container.html", page.URL);
@@ -220,7 +220,7 @@ namespace SG2.Tests
 		public void ThemeSongRowPlaysTheSongThenSaysItIsPlaying()
 		{
 			ShopTests.Menu(server);
-			ConcurrentQueue<string> log = Log();
+			ConcurrentQueue<string> log = ShopTests.Logged;
 			Other("other.thema_song_listen");
 			QuestPlayTests.Press<SimpleMessagePopup>(popup => popup.rightButton, popup => popup.localizedMessage.I18nKey == "popup.main.thema_song_listen");
 			MenuUser.Until(() => SoundManager.Instance.ThemaSongAudio != null);

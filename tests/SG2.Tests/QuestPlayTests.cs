@@ -248,7 +248,7 @@ namespace SG2.Tests
 		public void TheQuestMenuOpensItsListsAndForfeitsOnceAsked()
 		{
 			ShopTests.Menu(server);
-			var log = OtherMenuTests.Log();
+			var log = ShopTests.Logged;
 			var calls = new StringWriter();
 			server.Log = calls;
 			MenuController.Instance.StartQuest(new QuestStartDetailInfo { dungeonId = 1, questId = 2 }, null, null, (apiError, resourceError) => { });
