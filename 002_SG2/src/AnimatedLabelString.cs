@@ -242,6 +242,7 @@ public class AnimatedLabelString : MonoConstructable
 			return;
 		}
 		
+		HOTweenUtils.Kill(ref _hideTween);
 		GenerateLabels(str);
 		ShowLabels(str, pivot);
 		AnimateLabels(str, complete);
