@@ -201,6 +201,7 @@ public class AudioChannel : MonoBehaviourBase
 		}
 
 		_isFadingOut = true;
+		AudioSound fadingSound = _sound;
 
 		while (IsPlaying)
 		{
@@ -212,6 +213,10 @@ public class AudioChannel : MonoBehaviourBase
 			else
 			{
 				yield return (null);
+				if (_sound != fadingSound || !_isFadingOut)
+				{
+					yield break;
+				}
 				// Each step is capped at 0.2 s so that a long frame cannot cut the volume in one
 				// jump. Volume is scaled by remaining/previous, e.g. with 1 s left and a 0.1 s
 				// step it keeps 90%.
