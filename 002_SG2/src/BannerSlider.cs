@@ -465,7 +465,7 @@ public class BannerSlider : MonoConstructable
  */
 	public void UpdateVisibility()
 	{
-		if( _textures == null )
+		if( _textures == null || _banners.Count == 0 )
 		{
 			return;
 		}
@@ -638,7 +638,7 @@ public class BannerSlider : MonoConstructable
 			return;
 		}
 
-		if( this._buttonTextures == null || this._buttonTextures.Count <= 0 )
+		if( ( this._buttonTextures == null || this._buttonTextures.Count <= 0 ) && !useDetailButton )
 		{
 			this.isButtonPositionCompleted = true;
 			return;
@@ -655,7 +655,7 @@ public class BannerSlider : MonoConstructable
  		
 		UnityEngine.Debug.Log("tex size:"+texture.Texture.transform.localScale.x+","+texture.Texture.transform.localScale.y);
 
-		foreach( var buttTex in _buttonTextures )
+		foreach( var buttTex in _buttonTextures ?? new List<ButtonTexture>() )
 		{
 			buttTex.Anchor.pixelOffset = buttTex.ButtonInfo.Offset;
 			buttTex.Anchor.widgetContainer = anchor;
@@ -1083,7 +1083,7 @@ public class BannerSlider : MonoConstructable
 	{
 		UpdateActions();
 		
-		if( enabled && textureButton.enabled && !isDown  )
+		if( enabled && textureButton.enabled && !isDown && 0 < _banners.Count )
 		{
 			int curIndex = CurrentIndex;
 			// The virtual index is wrapped, so the handler receives one of the loaded banners.
