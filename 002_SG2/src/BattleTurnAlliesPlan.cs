@@ -1506,6 +1506,7 @@ public class BattleTurnAlliesPlan
 			}
 
 			minEnemy = this._pickAliveEnemies[ index ];
+			minPersistDamagePoints = minEnemy.HitPoints - this._pickAliveEnemiesTotalDamage[ index ];
 		}
 
 		return minEnemy;
