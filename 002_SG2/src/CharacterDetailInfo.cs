@@ -581,6 +581,10 @@ public class CharacterDetailInfo : MonoConstructable
 		{
 			StartCoroutine(_SkillLevelUp(after));
 		}
+		else
+		{
+			_isSkillLevelFix = true;
+		}
 
 	}
 
@@ -644,6 +648,7 @@ public class CharacterDetailInfo : MonoConstructable
 				_fortify.onSkillLevelUpAction();
 			}
 		}
+		_isSkillLevelFix = true;
 
 	}
 
