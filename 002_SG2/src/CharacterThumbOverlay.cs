@@ -246,6 +246,8 @@ public class CharacterThumbOverlay : MonoConstructable
 
 	public void HideCenterSprite()
 	{
+		_keys.Clear();
+		_currentkeysIndex = 0;
 		if (_localizedCenterSprite.enabled == true) {
 			StopCoroutine("CenterSpriteChanger");
 			_localizedCenterSprite.enabled = false;
