@@ -227,7 +227,7 @@ public class DownloadPopup : SimpleMessageWithDetailPopup
         {
             // Bytes per second is 1000 × bytes / ms. For example, 500,000 bytes over 5,000 ms
             // gives 100,000 B/s, so 1,000,000 bytes left takes 10 s.
-            float f = (TotalBytes - CurrentBytes) / (1000 * totalDeltaBytes / (float)totalDiff);
+            float f = (TotalBytes - CurrentBytes) / (1000f * totalDeltaBytes / (float)totalDiff);
             timeRemaining = (uint)UnityEngine.Mathf.Max(UnityEngine.Mathf.CeilToInt(f), 0);
         }
         
@@ -255,6 +255,11 @@ public class DownloadPopup : SimpleMessageWithDetailPopup
                 NGUIUtils.SetActiveDownwards(balloon, false);
             }
             return;
+        }
+        
+        if (!balloon.activeSelf)
+        {
+            NGUIUtils.SetActiveDownwards(balloon, true);
         }
         
         TimeUtils.RelativeTime rt = TimeUtils.RelativeTimeFromNow(timeRemaining);
