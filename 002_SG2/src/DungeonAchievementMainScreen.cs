@@ -89,8 +89,8 @@ public class DungeonAchievementMainScreen : SimpleListMenuScreen
 		float num3 = 0f;
 		if (this._dungeonCompleteAchievement != null && this._dungeonCompleteAchievement.reward != null && this._dungeonCompleteAchievement.reward.type != 0u)
 		{
-			// The header height comes from the prefab that matches the reward case, even though
-			// GetHeaderCells always instantiates headerPrefab.
+			// The header height comes from the prefab that matches the reward case, as does the
+			// header GetHeaderCells instantiates.
 			num3 = this.headerPrefab.GetComponent<UISimpleGridCell>().GetSize(false).y;
 		}
 		else
@@ -218,13 +218,14 @@ public class DungeonAchievementMainScreen : SimpleListMenuScreen
 
 	protected IEnumerable<UISimpleGridCell> GetHeaderCells(Transform t)
 	{
-		if (this.headerPrefab == null)
+		GameObject prefab = (this._dungeonCompleteAchievement != null && this._dungeonCompleteAchievement.reward != null && this._dungeonCompleteAchievement.reward.type != 0u) ? this.headerPrefab : this.headerNoRewardPrefab;
+		if (prefab == null)
 		{
 			yield break;
 		}
 		// The header is created far away so it does not appear at a wrong position before the grid
 		// places it.
-		GameObject go = NGUIUtils.InstantiateFarAway(this.headerPrefab, t, null);
+		GameObject go = NGUIUtils.InstantiateFarAway(prefab, t, null);
 		if (go != null)
 		{
 			DungeonAchievementHeader header = go.GetComponent<DungeonAchievementHeader>();
