@@ -40,8 +40,8 @@ public class DungeonSelectionRow : MonoBehaviourBase {
 	
 	public void Load(UserDungeonParticipationListProxy.DungeonParticipation data, SimpleButton.OnPressHandler handler, SimpleButton.OnPressHandler onDungeonAchievementPressedHandler) {
         _data = data;
-		// Null when the current event is not a MasterDungeonEventData; FeatureStateMessage checks
-		// for this, but the day-of-week branch of UpdateMessage reads it without a check.
+		// Null when no event is running now; FeatureStateMessage and UpdateMessage then show no
+		// event text.
 		_eventData = _data.proxy.CurrentEvent as MasterDungeonEventData;
 		UpdateIcon();
         UpdateName();
@@ -148,7 +148,7 @@ public class DungeonSelectionRow : MonoBehaviourBase {
 		
 		// Type 0 rows show only the feature banner. Other types also show opening times, and all
 		// seven digits set means open every day.
-		if (_data.proxy.type != 0u) {
+		if (_data.proxy.type != 0u && _eventData != null) {
 			if (_eventData.dayOfWeekFlg == 1111111) {								
 				EventTimeMessage();
 			} else {
