@@ -209,7 +209,7 @@ public class EnemiesController : TeamController<EnemyController>
 				units[idx] = enemy;
 				// enemy may be null here after a failed load. Whatever happens, complete() must
 				// still be called once per enemy or okCallback/errCallback never fires.
-				LoadEffects( enemy.GetLoadEffects(), delegate( Boolean errors2) {
+				LoadEffects( enemy != null ? enemy.GetLoadEffects() : null, delegate( Boolean errors2) {
 					if (errors2) {
 						errors = true;
 					}
@@ -786,9 +786,10 @@ public class EnemiesController : TeamController<EnemyController>
 				}
 				else
 				{
-					// A missing skill adds no completion, so the final count check below never
-					// reaches attackList.Count and the coroutine keeps waiting.
+					// A missing skill still counts as one completion, so the final count check below
+					// can reach attackList.Count.
 					Dbg.Error( "EnemiesController _Attack Not Found Skill index. :" + attackList[i].skillIdx );
+					attackCompleteCount++;
 				}
 			}
 			else
