@@ -189,6 +189,7 @@ public class EnemySkillMine : AbstractEnemySkill
 			while (distanceMine > 0)
 			{
 				int randStart = Random.Range(0, cells.Length);
+				bool added = false;
 				for (int i = 0; i < cells.Length; i++)
 				{
 					int key = cells[randStart].Row * 1000 + cells[randStart].Column;
@@ -198,6 +199,7 @@ public class EnemySkillMine : AbstractEnemySkill
 						result.Add(key, destCell);
 						++disCount;
 						--distanceMine;
+						added = true;
 						break;
 					}
 					else
@@ -206,7 +208,7 @@ public class EnemySkillMine : AbstractEnemySkill
 					}
 				}
 
-				if (disCount >= cells.Length)
+				if (!added || disCount >= cells.Length)
 				{
 					break;
 				}
