@@ -13,6 +13,7 @@ public class EnemySkillSkillClear : AbstractEnemySkill
 		if (!TryGetAllyTarget(battle.Allies, ref targetAllies))
 		{
 			complete();
+			FinishExecute();
 			return;
 		}
 
