@@ -379,6 +379,7 @@ public class GachaPodAnimationScreen : SimpleScreen
 		var sqrtGrants = Mathf.Sqrt(grantsCount);
 		var maxColumnCount = Mathf.CeilToInt(sqrtGrants);
 		var lineCount = Mathf.FloorToInt(sqrtGrants);
+		while (lineCount * maxColumnCount + lineCount / 2 < grantsCount) { ++lineCount; }
 
 		var dropGridWidth = dropAreaWidth / maxColumnCount;
 		var dropGridHeight = dropAreaHeight / lineCount;
