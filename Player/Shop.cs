@@ -89,7 +89,8 @@ namespace Player
 			return go;
 		}
 
-		// The gacha: a banner slider a gacha (its first-free mark, step label and spin buttons; the rare one's rest time,
+		// The gacha: a header a kind of gacha (its price, the step-up's steps, the friend one's points and badge), a banner
+		// slider a gacha (its first-free mark, step label and spin buttons; the rare one's rest time,
 		// the friend one's points and badge), the confirmation popup whose "do" spins (its own GachaSpin), the pod animation,
 		// the result's grant box (the mission clear's) and a new character's grant animation, which the mission clear's
 		// window also shows.
@@ -98,7 +99,12 @@ namespace Player
 			GameObject go = Node(prefabs, "GachaSelection", typeof(GachaSpin));
 			GachaSelectionScreen screen = go.AddComponent<GachaSelectionScreen>();
 			screen.listPrefab = ListPrefab(prefabs);
-			screen.friendHeaderPrefab = screen.rareHeaderPrefab = screen.stepUpHeaderPrefab = Node(prefabs, "GachaHeader", typeof(UISimpleGridCell));
+			BadgeController shown = controller.questPrefab.GetComponent<DungeonSelectionScreen>().changeModeBadge;
+			screen.rareHeaderPrefab = Parts(Row(prefabs, "GachaRareHeader", typeof(GachaBannerRareHeader)).GetComponent<GachaBannerRareHeader>());
+			screen.stepUpHeaderPrefab = Parts(Row(prefabs, "GachaStepUpHeader", typeof(GachaBannerStepUpHeader)).GetComponent<GachaBannerStepUpHeader>());
+			Label(Node(Node(screen.stepUpHeaderPrefab.transform, "Value").transform, "Remain").transform, "CountLabel");
+			screen.friendHeaderPrefab = Parts(Row(prefabs, "GachaFriendHeader", typeof(GachaBannerFriendHeader)).GetComponent<GachaBannerFriendHeader>());
+			Badge(Node(screen.friendHeaderPrefab.transform, "Header").transform, shown);
 			GachaBannerSlider slider = Slider<GachaBannerSlider>(prefabs, "GachaBanner");
 			Node(slider.gameObject.transform, "FirstFreeContainer", typeof(UIAnchorEx));
 			Part<UISysFontLabel>(Node(slider.gameObject.transform, "CurrentStepContainer").transform, "StepLabel");
@@ -109,10 +115,7 @@ namespace Player
 			SysFontLabel(screen.restTimePrefab.transform, "Label");
 			screen.friendGachaInfoPrefab = Node(prefabs, "FriendGachaInfo", typeof(FriendGachaBannerInfo));
 			Part<UILabel>(Node(screen.friendGachaInfoPrefab.transform, "Have", typeof(UIAnchorEx)).transform, "Value");
-			BadgeController badge = Node(screen.friendGachaInfoPrefab.transform, "Badge", typeof(UIAnchorEx), typeof(BadgeController)).GetComponent<BadgeController>();
-			BadgeController shown = controller.questPrefab.GetComponent<DungeonSelectionScreen>().changeModeBadge;
-			badge._backgroundDigit1Prefab = badge._backgroundDigit2Prefab = badge._backgroundDigit3Prefab = badge._backgroundDigitOtherPrefab = shown._backgroundDigit1Prefab;
-			badge._labelPrefab = shown._labelPrefab;
+			Badge(screen.friendGachaInfoPrefab.transform, shown);
 
 			GachaConfirmPopup confirm = Popup<GachaConfirmPopup>(prefabs, "GachaConfirm");
 			Transform t = confirm.gameObject.transform;
@@ -154,6 +157,14 @@ namespace Player
 			window.animPrefab = result.animPrefab = Parts(grant);
 			animation.resultPrefab = Parts(result);
 			return go;
+		}
+
+		// A badge under the parent, drawn with the quest tab's badge parts.
+		static void Badge(Transform parent, BadgeController shown)
+		{
+			BadgeController badge = Node(parent, "Badge", typeof(UIAnchorEx), typeof(BadgeController)).GetComponent<BadgeController>();
+			badge._backgroundDigit1Prefab = badge._backgroundDigit2Prefab = badge._backgroundDigit3Prefab = badge._backgroundDigitOtherPrefab = shown._backgroundDigit1Prefab;
+			badge._labelPrefab = shown._labelPrefab;
 		}
 
 		// A gacha's price: the title (its background and word), the cost and the stones had (each a title and a value).

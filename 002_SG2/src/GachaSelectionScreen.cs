@@ -404,6 +404,11 @@ public class GachaSelectionScreen : SimpleListMenuScreen
 			var masterGachaData = _gachas[gachaId];
 			var headerType = GetHeaderType(masterGachaData);
 			
+			if (lastHeaderType != headerType) {
+				lastHeaderType = headerType;
+				yield return CreateHeader(masterGachaData, gachaId, t);
+			}
+
 			// バナーを作成
 			var bannerCell = CreateBanner(gachaId, t, masterGachaData);
 			if (bannerCell != null) {
