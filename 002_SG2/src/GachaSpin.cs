@@ -74,6 +74,7 @@ public class GachaSpin : MonoBehaviourBase
 		if (gacha.IsStepUpGacha) {
 			if (GachaCommon.CanSpinStepUpGacha(_gacha, _gachaId)) {
 				uint num = GachaCommon.GetStepUpCount (gachaId);
+				request.stepUpCount = num;
 
 				request.price = GachaCommon.GetNextStepUpPrice(_gacha, _gachaId);
 			} else {
