@@ -598,6 +598,7 @@ public partial class GameRoomManager : RealTimeNetworkBase
 				this.errorInfo = new RealTimeNetworkErrorInfo(2001, cause, "multiplay_error.exception");
 
 				OnWaitStateError(errorInfo);
+				yield break;
 			}
 			yield return null;
 		}
@@ -637,6 +638,7 @@ public partial class GameRoomManager : RealTimeNetworkBase
 				this.errorInfo = new RealTimeNetworkErrorInfo(2001, cause, "multiplay_error.exception");
 
 				OnWaitStateError(errorInfo);
+				yield break;
 			}
 			yield return null;
 		}
