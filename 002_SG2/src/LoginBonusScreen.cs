@@ -370,8 +370,7 @@ public class LoginBonusScreen : SimpleScreen
 
 		// 本日分受け取る
 		List<UserRewardData> rewardDataList = _loginBonus.rewards[_curDays];
-		// The indexer throws if the key is absent; only a null list stored under the key gets past
-		// this check.
+		// The map gives null for an absent, null or empty entry, so no popup is shown then.
 		if (rewardDataList != null) 
 		{	// 本日分報酬が存在したら
 			var popup = ScreenController.Instance.CreateTopPopup(loginBonusCurrentPopupPrefab, true) as LoginBonusCurrentPopup;
@@ -387,8 +386,8 @@ public class LoginBonusScreen : SimpleScreen
 
 		// 明日分ポップアップ表示
 		uint nextKey = _curDays + 1;
-		// For the last day nextKey is past the final key, so that key must be present, with null
-		// allowed, or the indexer throws.
+		// For the last day nextKey is past the final key; the map gives null for an absent key,
+		// so the last-day message is shown instead.
 		rewardDataList = _loginBonus.rewards[nextKey];
 		if (rewardDataList != null) 
 		{	// 翌日分報酬が存在したら
