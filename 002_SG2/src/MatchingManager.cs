@@ -463,6 +463,8 @@ public class MatchingManager : RealTimeNetworkBase
             foreach(PhotonPlayer wkPlayer in playerList)
             {
                 string uid                  = (string)GetPlayerCustomProperty(wkPlayer, "userId");
+                //放り出されているユーザーは外す
+                if(!playerPartyTable.ContainsKey(uid)) { continue; }
                 int rank                    = (int)GetPlayerCustomProperty(wkPlayer, "rank");
 
                 RoomPlayerParty wkParty     = playerPartyTable[uid];
