@@ -64,9 +64,9 @@ public class PagingIconManager : MonoConstructable
 	{
 		this.Construct();
 		// Centres the row on x = 0. With 4 icons and space 10, the offset is 5 and the start is
-		// -2*10-5 = -25, giving -25, -15, -5, 5.
+		// -2*10+5 = -15, giving -15, -5, 5, 15.
 		float num = (this._pagingIconList.Count % 2 != 0) ? 0f : (this.space / 2f);
-		float num2 = (float)(-(float)Mathf.FloorToInt((float)(this._pagingIconList.Count / 2)) * this.space) - num;
+		float num2 = (float)(-(float)Mathf.FloorToInt((float)(this._pagingIconList.Count / 2)) * this.space) + num;
 		for (int i = 0; i < this._pagingIconList.Count; i++)
 		{
 			Transform transform = this._pagingIconList[i].transform;
