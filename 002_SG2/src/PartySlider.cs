@@ -174,7 +174,8 @@ public class PartySlider : MonoConstructable
 	{
 		this.Construct();
 		this.GridReposition();
-		this.pagingIconManager.Reposition();
+		if(this.pagingIconManager != null)
+			this.pagingIconManager.Reposition();
 		this.UpdateActions();
 	}
 	
@@ -440,7 +441,7 @@ public class PartySlider : MonoConstructable
 		if( next.x > this._dragArea.x || next.x < this._dragArea.z )
 			delta.x = delta.x * 0.5f;
 		
-		if( next.y > this._dragArea.y || next.y < this._dragArea.w )
+		if( next.y < this._dragArea.y || next.y > this._dragArea.w )
 			delta.y = delta.y * 0.5f;
 		
 		go.x += delta.x;
