@@ -96,9 +96,9 @@ public class QuestAchievementHeader : MonoConstructable
 				}
 			}
 
-            // masterQuestConditionalAchievements is dereferenced here without a null check,
-            // although the loop above allows it to be null.
-            if (clearCount < masterQuestConditionalAchievements.Count)
+            // masterQuestConditionalAchievements may be null here,
+            // as the loop above allows.
+            if (masterQuestConditionalAchievements != null && clearCount < masterQuestConditionalAchievements.Count)
             {
                 Transform progress = _transform.Find("Reward/Progress/Label");
                 if (progress != null)
