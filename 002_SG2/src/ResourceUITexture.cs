@@ -15,6 +15,7 @@ public class ResourceUITexture : MonoConstructable
 	protected TextureResourceHandle		_imageTextureHandle;
 	protected TextureLoader.ImageTexture _imageTexture;
 	protected Material _material;
+	private TextureLoader.ImageTexture _pendingImageTexture;
 	public bool autoEnable = true;
 
 	public UITexture Texture { get
@@ -42,6 +43,11 @@ public class ResourceUITexture : MonoConstructable
 	protected virtual void OnDestroy()
 	{
 		Unload();
+		if (_pendingImageTexture != null)
+		{
+			_pendingImageTexture.Destroy();
+			_pendingImageTexture = null;
+		}
 	}
 
 	/// <summary>
@@ -110,6 +116,7 @@ public class ResourceUITexture : MonoConstructable
 			{
 				// Decoding didn't finish at once, so the loader is polled once per frame by the
 				// coroutine.
+				_pendingImageTexture = imageTexture;
 				StartCoroutine(LoadFromResourcesDelayed(resourceId, imageTexture, colored, complete));
 			}
 		}
@@ -127,6 +134,10 @@ public class ResourceUITexture : MonoConstructable
 			{
 				//Log error
 				Dbg.Error("TextureResourceLoadQueue: Error loading texture from " + resourceId);
+				if (_pendingImageTexture == imageTexture)
+				{
+					_pendingImageTexture = null;
+				}
 				imageTexture.Destroy();
 				if (complete != null)
 				{
@@ -142,6 +153,10 @@ public class ResourceUITexture : MonoConstructable
 			}
 		}
 
+		if (_pendingImageTexture == imageTexture)
+		{
+			_pendingImageTexture = null;
+		}
 		CompleteLoadFromResources(resourceId, imageTexture, colored, complete);
 	}
 
