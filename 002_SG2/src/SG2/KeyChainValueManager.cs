@@ -161,7 +161,9 @@ namespace SG2{
 			}
 			// The path and encoding only decide which directory is created; the bytes go to the
 			// file held by _keychainFile.
-			WriteText(path,valueData,System.Text.Encoding.UTF8);
+			if (!WriteText(path,valueData,System.Text.Encoding.UTF8)) {
+				return 1;
+			}
 			Dbg.Warning("_Keychain_ItemAdd:" + account);
 			
 			return 0;
@@ -240,17 +242,19 @@ namespace SG2{
 		
 		#endregion
 		#region CryptUtils
-		private void WriteText(string path, string txt, System.Text.Encoding encoding)
+		private bool WriteText(string path, string txt, System.Text.Encoding encoding)
 		{
 			CreateDirectory(path);
 			try
 			{
 				var data = TextUtils.StringToByteArray(txt);
-				_keychainFile.Save(data);
+				return _keychainFile.Save(data);
 			}
 			catch (Exception e)
 			{
+				Dbg.Exception("Exception writing keychain file: " + e);
 			}
+			return false;
 		}
 		
 		private string ReadText(string filePath,System.Text.Encoding encoding)
