@@ -40,7 +40,7 @@ namespace SG2
 		 */
 		public string GetUrlByIndex(uint index)
 		{
-			if (_database.Data == null || _database.Data.urls == null)
+			if (_database.Data == null || _database.Data.urls == null || index >= (uint)_database.Data.urls.Count)
 			{
 				return null;
 			}
