@@ -706,8 +706,8 @@ namespace SG2
 			if (maxLevel <= 1U)
 				return length;
 			// Scales the level onto the param table. For example, with 50 rows, maxLevel 99 and
-			// level 50: 49*49/98 = 24.5. Math.Round rounds half to even, which gives 24.
-			return UserCharacterProxy.GetParamMin(UserCharacterProxy.GetParamRound((double) ((length - 1U) * (this.level - 1U)) / (double) (maxLevel - 1U)), length);
+			// level 50: 49*49/98 = 24.5. Math.Round rounds half to even, which gives 24, so row 25.
+			return UserCharacterProxy.GetParamMin(UserCharacterProxy.GetParamRound((double) ((length - 1U) * (this.level - 1U)) / (double) (maxLevel - 1U)) + 1U, length);
 		}
 
 		public uint GetParamValueForLevel(uint level, uint minValue, uint maxValue)
@@ -996,6 +996,7 @@ namespace SG2
 			this._leaderSkill = source._leaderSkill;
 			this._leaderSkillMetaData = source._leaderSkillMetaData;
 			this._collection = source._collection;
+			this._ability = source._ability;
 			// Fields are shared by reference, so both proxies see the same user data and master
 			// records.
 			this._luck = source.luck;
