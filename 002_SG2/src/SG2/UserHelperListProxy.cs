@@ -148,10 +148,10 @@ namespace SG2
 			var selectedFriends = SelectFriends ((int)SG2Instance.Master.Data.commonDefinitions.maxBattleFriends, item);
 			int otherCount=0;
 			// Example: minBattleHelperDisplay 10 and 3 friends gives 7 others if
-			// maxBattleNotFriends is 5. With 6 friends, 4 is less than 5, so minBattleNotFriends
+			// minBattleNotFriends is 5. With 6 friends, 4 is less than 5, so minBattleNotFriends
 			// is used instead.
 			if(SG2Instance.Master.Data.commonDefinitions.minBattleHelperDisplay - selectedFriends.Count < 
-				(int) SG2Instance.Master.Data.commonDefinitions.maxBattleNotFriends){
+				(int) SG2Instance.Master.Data.commonDefinitions.minBattleNotFriends){
 				otherCount = (int) SG2Instance.Master.Data.commonDefinitions.minBattleNotFriends;
 			}else{
 				otherCount = (int) SG2Instance.Master.Data.commonDefinitions.minBattleHelperDisplay - selectedFriends.Count;
