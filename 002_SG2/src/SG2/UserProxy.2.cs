@@ -181,7 +181,7 @@ namespace SG2
 					{
 						// Before the snapshot time, the full wait is counted from the snapshot
 						// value with no partial tick.
-						return (maxStamina - lastUpdatedStamina) * secsPerTick;
+						return lastUpdatedStamina >= maxStamina ? 0 : (maxStamina - lastUpdatedStamina) * secsPerTick;
 					}
 
 					uint ticks = (currentTime - lastUpdatedStaminaAt) / secsPerTick;
