@@ -44,7 +44,7 @@ public class ScheduleManager
 		int nextTimeToTotalMin = GetTotalMinute(nextTimeTo);
 
 		//同じ日付の連続
-		if(previousEndDate.Date == nextStartDate.Date &&
+		if(previousEndDate.Date.Date == nextStartDate.Date &&
 		   previousTimeToTotalMin >= nextTimeFromTotalMin &&
 		   nextTimeToTotalMin > previousTimeToTotalMin)
 		{
@@ -423,7 +423,7 @@ public class ScheduleManager
 		JstDateTime nextDate = ConvertSchedulePublishAtToDate(nextPublishAt);
 
 		//同日の、もっと範囲が広いデータが取れていた時は、そっちを使う.
-		if(previousDate.Date == nextDate.Date)
+		if(previousDate.Date.Date == nextDate.Date)
 		{
 			//TimeTo
 			int previousTimeToTotalMin = GetTotalMinute(previousTimeTo);
