@@ -2133,6 +2133,7 @@ public abstract class ScreenController : MonoConstructable
 				});
 				return true;
 			}
+			callback(true);
 			return true;
 		}, false);
 	}
