@@ -203,11 +203,13 @@ public class SelectLeaderSkillPopup : SimplePopup
         }
 
         // helpersList.Count equals parties.Count - 1. The rows past the number of distinct helpers
-        // (checkUsers.Count - 1) are hidden. These are the trailing rows, not necessarily the
-        // duplicate ones.
+        // (checkUsers.Count - 1) are hidden; UpdateRoomParties fills the slots round-robin, so these
+        // are the duplicate rows. Their UserId is cleared, as in UpdateHelperCells, so they can
+        // never match a selection.
         for (int i = checkUsers.Count - 1; i < helpersList.Count; i++)
         {
             helpersList[i].gameObject.SetActive(false);
+            helpersList[i].UserId = string.Empty;
         }
     }
 
@@ -299,6 +301,7 @@ public class SelectLeaderSkillPopup : SimplePopup
             if (this.helpersList[i].UserId == userId)
             {
                 isThereTarget = true;
+                selectData.partyIndex = i + 1;
                 selectData.userId = this.helpersList[i].UserId;
                 this.helpersList[i].UpdateSelectedRow();
             }
@@ -312,11 +315,12 @@ public class SelectLeaderSkillPopup : SimplePopup
         {
             selectData.partyIndex = 1;
             selectData.userId = this.helpersList[0].UserId;
+            this.helpersList[0].UpdateSelectedRow();
         }                
         
-        // If the user is unchanged, the index is not resynced and the grid is not laid out again.
-        // The row sizes were still refreshed above.
-        if (selectData.userId == prevSelectData.userId)
+        // If the user and its index are unchanged, the index is not resynced and the grid is not
+        // laid out again. The row sizes were still refreshed above.
+        if (selectData.userId == prevSelectData.userId && selectData.partyIndex == prevSelectData.partyIndex)
         {
             return;
         }
