@@ -178,7 +178,7 @@ public class SimpleScreen : MonoBehaviourBase
   {
     // A coroutine cannot be started on an inactive object, so an inactive screen skips the
     // animation and finishes closing at once.
-    if(gameObject.activeSelf)
+    if(gameObject.activeInHierarchy)
     {
       StartCoroutine(_AnimateClose(destroy, factor));
     }
