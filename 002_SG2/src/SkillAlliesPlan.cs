@@ -863,7 +863,7 @@ public class SkillAlliesPlan
             // effectValue3 is the percent of current HP to remove, clamped to 0..1. For example,
             // 30 against 1000 HP removes 300. Values above 100 remove all HP, and negative values
             // remove none.
-            float permyriadAfterSkill = Mathf.Clamp01(1.0f - skill.effectValue3 / 100.0f);
+            float permyriadAfterSkill = Mathf.Clamp01(skill.effectValue3 / 100.0f);
             uint damagePoints = (uint)((double)enemy.HitPoints * (double)permyriadAfterSkill);
             damageInfo.damagePoints = (uint)damagePoints;
             damageInfo.damagePointsOriginal = (uint)damagePoints;
