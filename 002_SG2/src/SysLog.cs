@@ -71,6 +71,7 @@ public class SysLog : MonoBehaviour
     protected LogFile _logFile;
     protected StringBuilder _strBuilder;
     protected DateTime _now;
+    private bool _reportingOpenFailure;
 
     public string LogDir
     {
@@ -204,7 +205,18 @@ public class SysLog : MonoBehaviour
             }
             catch (Exception e)
             {
-                PrintConsole(Level.Error, "SysLog failed to open log file for writing: " + e);
+                if (!_reportingOpenFailure)
+                {
+                    _reportingOpenFailure = true;
+                    try
+                    {
+                        PrintConsole(Level.Error, "SysLog failed to open log file for writing: " + e);
+                    }
+                    finally
+                    {
+                        _reportingOpenFailure = false;
+                    }
+                }
                 // _logFile stays null, so the next message retries the open.
                 return;
             }
