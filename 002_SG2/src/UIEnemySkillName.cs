@@ -62,7 +62,8 @@ public class UIEnemySkillName : MonoBehaviour
         labelName.alpha = 0.0f;
         spriteBg.alpha = 0.0f;
 
-        StartCoroutine(showSkillName());
+        StopCoroutine("showSkillName");
+        StartCoroutine("showSkillName");
     }
 
     /// <summary>
