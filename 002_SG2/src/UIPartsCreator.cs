@@ -85,7 +85,7 @@ public class UIPartsCreator : MonoConstructable
 	public bool CreateAbilityIcon(Transform transHeaderIcon, UserCharacterProxy characterProxy, UISimpleGrid grid, Transform transNoneText, bool hasParentPopup, bool isEnablePushEvent, AbilityIcon.OnPressIconDelegate onPressEvent = null, float abilityIconPositionZ = 0f)
 	{
 		bool result = false;
-		if (characterProxy != null && characterProxy.HasAbility && characterProxy.abilityDatas != null)
+		if (characterProxy != null && characterProxy.HasAbility && characterProxy.abilityDatas != null && transHeaderIcon != null)
 		{
 			result = true;
 			Vector3 localPosition = new Vector3(0f, 0f, 0f);
