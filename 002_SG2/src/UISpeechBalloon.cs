@@ -102,15 +102,19 @@ public class UISpeechBalloon : MonoBehaviourBase
 		}));
 		_intervalSeq.AppendInterval( dispDuration );
 		_intervalSeq.Play();
+		Sequence seq = _intervalSeq;
 
-		while (interval)
+		while (interval && _intervalSeq == seq)
 		{
 			UpdateSpeechBalloonPosition(spballoon);
 			yield return null;
 		}
 
 		// 吹き出し隠す
-		Hide();
+		if (_intervalSeq == seq)
+		{
+			Hide();
+		}
 
 		// 表示後処理
 		if (onComplete != null)
