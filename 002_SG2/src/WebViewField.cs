@@ -79,17 +79,20 @@ public class WebViewField : WebViewController
 	}
 
 	/// <summary>
-	/// Messages from the page are comma-separated, with the command first. Because splitting is
-	/// plain, any comma inside a value is cut into extra fields.
+	/// Messages from the page are comma-separated, with the command first. Each field is
+	/// unescaped after splitting, so an escaped comma inside a value stays in that value.
 	/// </summary>
 	protected void OnWebViewCallBack(string msg)
 	{
-		msg = WWW.UnEscapeURL(msg);
 		if (string.IsNullOrEmpty(msg))
 		{
 			return;
 		}
 		string[] array = msg.Split(new string[1] { "," }, StringSplitOptions.None);
+		for (int i = 0; i < array.Length; i++)
+		{
+			array[i] = WWW.UnEscapeURL(array[i]);
+		}
 		if (array.Length <= 0)
 		{
 			return;
@@ -133,7 +136,7 @@ public class WebViewField : WebViewController
 		else if (text == "openBrowser" && array.Length >= 2)
 		{
 			// The URL is unescaped a second time here, on top of the unescape already applied to
-			// the whole message.
+			// each field.
 			Application.OpenURL(WWW.UnEscapeURL(array[1]));
 		}
 		else if (text == "openMailerForQA" && this.OnReceiveScreenChangeRequest != null)
