@@ -9,6 +9,8 @@ namespace SG2
 	{		
 		protected IUserDeckData _data;
 		private List<UserCharacterProxy> _proxies;
+		private List<UserCharacterProxy> _formationProxies;
+		private List<UserCharacterProxy> _evolutionProxies;
 
 		public UserDeckProxy()
 		{
@@ -46,7 +48,7 @@ namespace SG2
 		{
 			get
 			{
-				if(this._proxies == null)
+				if(this._formationProxies == null)
 				{
 					int num = 0;
 					if(this._data != null)
@@ -54,12 +56,12 @@ namespace SG2
 						num = this._data.Count;
 					}
 					
-					this._proxies = new List<UserCharacterProxy>(num);
+					this._formationProxies = new List<UserCharacterProxy>(num);
 					if(this._data != null)
 					{
-						foreach(string id in this._data.Keys)
+						// The proxies are All's own, so a proxy of one list is found in the other.
+						foreach(UserCharacterProxy proxy in this.All)
 						{
-							UserCharacterProxy proxy = new UserCharacterProxy(id, null, null);
 							// Evolution materials, fortify materials and sell materials are all
 							// left out of the formation list.
 							if(proxy.characterTypeEnum == UserCharacterProxy.CharacterTypeKind.EvolutionMaterial)
@@ -76,12 +78,12 @@ namespace SG2
 							}
 							else
 							{
-								this._proxies.Add(new UserCharacterProxy(id, null, null));
+								this._formationProxies.Add(proxy);
 							}
 						}
 					}
 				}
-				return (IList<UserCharacterProxy>)this._proxies;
+				return (IList<UserCharacterProxy>)this._formationProxies;
 			}
 		}
 		
@@ -89,7 +91,7 @@ namespace SG2
 		{
 			get
 			{
-				if(this._proxies == null)
+				if(this._evolutionProxies == null)
 				{
 					int num = 0;
 					if(this._data != null)
@@ -97,12 +99,12 @@ namespace SG2
 						num = this._data.Count;
 					}
 					
-					this._proxies = new List<UserCharacterProxy>(num);
+					this._evolutionProxies = new List<UserCharacterProxy>(num);
 					if(this._data != null)
 					{
-						foreach(string id in this._data.Keys)
+						// The proxies are All's own, so a proxy of one list is found in the other.
+						foreach(UserCharacterProxy proxy in this.All)
 						{
-							UserCharacterProxy proxy = new UserCharacterProxy(id, null, null);
 							// Evolution materials are kept here, and only fortify and sell
 							// materials are dropped.
 							if(proxy.characterTypeEnum == UserCharacterProxy.CharacterTypeKind.FortifyMaterial)
@@ -115,12 +117,12 @@ namespace SG2
 							}
 							else
 							{
-								this._proxies.Add(new UserCharacterProxy(id, null, null));
+								this._evolutionProxies.Add(proxy);
 							}
 						}
 					}
 				}
-				return (IList<UserCharacterProxy>)this._proxies;
+				return (IList<UserCharacterProxy>)this._evolutionProxies;
 			}
 		}
 	}
