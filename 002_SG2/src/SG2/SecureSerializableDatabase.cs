@@ -1,182 +1,149 @@
-using System;
+#define SYSLOG_ERROR
+#define SYSLOG_EXCEPTION
+#define SYSLOG_WARNING
+
 using System.IO;
+using System;
 
-using UnityEngine;
 
-namespace SG2
-{
-	/// <summary>
-	/// Encrypted file whose plaintext is a 16-byte MD5 of the payload followed by the payload.
-	/// </summary>
-	public class SecureFile
-	{
-		protected string _path;
-		protected AESCrypt _crypt;
+namespace SG2{
 
-		public SecureFile(string path, AESCrypt crypt)
-		{
-			_path = path;
-			_crypt = crypt;
-		}
 
-		public string Path { get { return _path; } set { _path = value; } }
-		
-		/// <summary>
-		/// Returns a reader positioned just after the hash, or null when the file is missing,
-		/// empty, too short, fails the hash check or throws. The caller owns and must close the
-		/// reader.
-		/// </summary>
-		public BinaryReader GetReader()
-		{
-			/// Retrieves the file bytes
-			byte[] bytes = IOUtils.ReadBinaryFile(_path);
-			if (bytes == null || bytes.Length <= 0)
-			{
-				Dbg.Warning("Secure file is empty or nonexistent: " + _path);
-				return null;
-			}
-			
-			/// Decrypts the bytes and checks integrity
-			byte[] decryptedBytes = _crypt.DecryptBytes(bytes);
-			
-			/// MD5 is made up of 128 bits, or 16 bytes, so the file must contain at least 16 bytes
-			if (decryptedBytes == null || decryptedBytes.Length < 16)
-			{
-				Dbg.Error("Secure file is corrupt: " + _path);
-				return null;
-			}
-			
-			/// Copies the section for MD5 hash
-			MemoryStream stream = null;
-			
-			try
-			{
-				stream = new MemoryStream(decryptedBytes, false);
-				
-				byte[] md5Hash = new byte[16];
-				// Reads the stored hash; the stream is then at byte 16, so the recalculation below
-				// covers only the payload.
-				stream.Read(md5Hash,0,md5Hash.Length);
-				
-				/// Checks the integrity
-				byte[] md5Recalc = MD5.HashBytes(stream);
-				
-				if (!TextUtils.ByteArraysEqual(md5Hash, md5Recalc))
-				{
-					Dbg.Error("Secure file has been tampered with: " + _path);
-					return null;
-				}
-				
-				/// Sets the position to after MD5 hash
-				stream.Seek(md5Hash.Length, SeekOrigin.Begin);
-				
-				/// Wraps the stream with BinaryReader
-				BinaryReader reader = new BinaryReader(stream);
-				
-				return reader;
-			}
-			catch (Exception e)
-			{
-				Dbg.Error("Exception reading secure file: " + e);
-				
-				/// Closes the stream before returning null
-				if (stream != null)
-				{
-					stream.Close();
-				}
-				
-				return null;
-			}
-		}
+    /// <summary>
+    /// Base for a store of one object of type T kept in a SecureFile; subclasses supply only the
+    /// byte conversion.
+    /// </summary>
+    public abstract class SecureSerializableDatabase<T> : SecureFile where T : class, new(){
 
-		public byte[] Load()
-		{
-			byte[] bytes = null;
-			
-			try
-			{
-				/// Gets a BinaryReader
-				BinaryReader reader = GetReader();
-				if (reader == null)
-				{
-					return bytes;
-				}
-				
-				try
-				{
-					/// Reads the rest of the stream
-					bytes = reader.ReadBytes((int)reader.BaseStream.Length);
-				}
-				finally
-				{
-					reader.Close();
-				}
-				
-				return bytes;
-			}
-			catch (Exception e)
-			{
-				Dbg.Exception("Exception reading file: " + e);
-				bytes = null;
-			}
-			
-			return bytes;
-		}
+        protected string _name;
+        protected T _data;
 
-		/// <summary>
-		/// Writes MD5(payload) + payload, encrypted; must stay in step with the layout GetReader
-		/// expects.
-		/// </summary>
-		public bool Save(byte[] plainBytes)
-		{
-			if (plainBytes == null)
-			{
-				return false;
-			}
-			
-			/// Creates an MD5 and prepends it to the byte array
-			byte[] md5 = MD5.HashBytes(plainBytes);
-			plainBytes = TextUtils.CombineArrays(md5, plainBytes);
 
-			/// Encrypts the bytes
-			byte[] cryptBytes = _crypt.Encrypt(plainBytes);
+        public SecureSerializableDatabase(string name, string path, AESCrypt crypt) : base (path, crypt){
+            _name = name;
+            Dbg.Warning("Constructing database " + _name + " at " + path );
+        }
 
-			return IOUtils.WriteBinaryFile(_path, cryptBytes);
-		}
+        /// <summary>
+        /// Reading when nothing is loaded triggers a load from disk, so a missing or unreadable
+        /// file makes every read retry the load and return null.
+        /// </summary>
+        public T Data{
 
-		public virtual void Delete()
-		{
-			IOUtils.FileDelete(_path);
-		}
-	}
+            get{
+				if( _data == null ){
+                    Deserialize();
+                }
 
-	/// <summary>
-	/// Stores T as JSON text inside a SecureFile layout.
-	/// </summary>
-	public class SecureJSONDatabase<T> : SecureSerializableDatabase<T> where T : class, new()
-	{
-		public SecureJSONDatabase (string name, string path, AESCrypt crypt)
-			: base (name, path, crypt)
-		{
-		}
+                return _data;
+            }
+            // Setting the value does not write it; call Serialize() to persist it.
+            set{
+                _data = value;
+            }
+        }
 
-		protected override T Deserialize(byte[] bytes)
-		{
-			string rawJson = TextUtils.ByteArrayToString(bytes);
-			
-			// A null string from the byte conversion yields null rather than a default T.
-			if (rawJson == null)
-			{
-				return null;
-			}
-			
-			return JsonFx.Json.JsonReader.Deserialize<T>(rawJson);
-		}
+        
 
-		protected override byte[] Serialize(T data)
-		{
-			string rawJson = JsonFx.Json.JsonWriter.Serialize(data);
-			return TextUtils.StringToByteArray(rawJson);
-		}
-	}
+        #region Serializing
+
+        protected abstract T Deserialize(byte[] bytes);
+
+        protected abstract byte[] Serialize(T data);
+
+
+        /// <summary>
+        /// Loads from disk and replaces the cached object; returns null when the file is missing,
+        /// empty or fails to decode, never throwing.
+        /// </summary>
+        public T Deserialize(){
+
+            Dbg.Warning("Deserializing database " + _name);
+            try
+            {
+                // Cleared first so any failure below leaves null rather than the previous object.
+                _data = null;
+
+                BinaryReader reader = GetReader();
+                if( reader == null ){
+                    return _data;
+                }
+
+                byte[] bytes;
+                try{
+                    // The whole stream is read in one call, so stores are limited to int.MaxValue
+                    // bytes.
+                    bytes = reader.ReadBytes((int)reader.BaseStream.Length);
+                }
+                finally{
+                    // Closed even if the read throws, so the file is not left open.
+                    reader.Close();
+                }
+
+                if( bytes == null || bytes.Length == 0 ){
+                    Dbg.Error("Deserializing of database " + _name + " failed: no data in stream");
+                    return _data;
+                }
+
+                _data = Deserialize(bytes);
+            }
+            catch (Exception e)
+            {
+                Dbg.Exception("Exception deserializing database " + _name + ": " + e);
+                _data = null;
+            }
+
+            return _data;
+        }
+
+        /// <summary>
+        /// Writes the cached object through the SecureFile; returns false if nothing is loaded, the
+        /// conversion gives no bytes, or an exception is thrown.
+        /// </summary>
+        public bool Serialize(){
+
+            bool success = false;
+            Dbg.Warning("Serializing database " + _name );
+
+            if(_data == null ){
+                Dbg.Error("Serializing of database " + _name + " failed");
+                return false;
+            }
+
+            try
+            {
+                Type t = _data.GetType();
+                Dbg.Error("Serialize TYPE:" + t.ToString());
+                byte[] bytes = Serialize( _data );
+                if( bytes == null ){
+                    Dbg.Error("Serializing of database " + _name + " failed: no data returned");
+                }
+                else{
+                    success = Save( bytes );
+                }
+            }
+            catch (Exception e)
+            {
+                Dbg.Exception("Exception serializing database " + _name + ": " + e);
+                success = false;
+            }
+
+            return success;
+        }
+
+        #endregion Serializing
+
+        /// <summary>
+        /// Drops the cached object before removing the file so Data reloads instead of returning
+        /// stale content.
+        /// </summary>
+        public override void Delete(){
+            Dbg.Warning("Deleting database " + _name);
+            _data = null;
+            base.Delete();
+        }
+
+        
+    }
+
 }
