@@ -8,7 +8,7 @@ public class DeckUtils
     /// <returns><c>true</c>, if the user character ids differ, <c>false</c> otherwise.</returns>
     /// <param name="proxy1">Proxy1.</param>
     /// <param name="proxy2">Proxy2.</param>
-    public static bool IsEqualUserCharacterId(SG2.UserDeckProxy proxy1, SG2.UserDeckProxy proxy2)
+    public static bool IsChangedUserCharacterId(SG2.UserDeckProxy proxy1, SG2.UserDeckProxy proxy2)
     {
         bool is_changed = false;
 

@@ -575,8 +575,8 @@ public abstract class PartyBaseScreen : SimpleScreen {
   protected bool NeedsReload() {
     bool rv;
     SG2.UserDeckProxy newDeckProxy = new SG2.UserDeckProxy();
-    // Result comes straight from IsEqualUserCharacterId on the snapshot and the current deck.
-    rv = DeckUtils.IsEqualUserCharacterId(_needsReloadCheckDeckProxy, newDeckProxy);
+    // Result comes straight from IsChangedUserCharacterId on the snapshot and the current deck.
+    rv = DeckUtils.IsChangedUserCharacterId(_needsReloadCheckDeckProxy, newDeckProxy);
     return rv;
   }
 
