@@ -58,8 +58,8 @@ public class AllyTrailController : MonoBehaviourBase
         {
             Line l = _lines[i];
             
-            // A line that already has a controller is reused and only reactivated, even if it is
-            // fading out.
+            // A line that already has a controller is left as it is, even if it is fading out; its
+            // particle's finish callback resets it.
             if (l.controller != null) continue;
             
             {

@@ -107,7 +107,6 @@ public class EnemySkillMine : AbstractEnemySkill
 			// Plan x holds columns and y holds rows. GetPuzzleCellAt takes the row first.
 			UIPuzzleCell cell = qc.puzzle.GetPuzzleCellAt(plan.y[i], plan.x[i]);
 			cell.CellTypeChangeForGimmick(7, mineAttack);
-			// #275
 			qc.puzzle.PutDanagerZonesWithNeighbours(cell.Cell);
 
 			// 機雷設置エフェクト

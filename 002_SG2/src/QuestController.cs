@@ -574,8 +574,9 @@ public class QuestController : ScreenController
         var errors = false;
         var bgmInfos = new List<BundledAudioSound.BGMInfo>();
         BundledAudioSound.AddBGMClip(bgmInfos, _questData.mainBgmId, true);
-        // A boss quest gets a second clip only when its boss BGM differs from the main BGM.
-        // Otherwise there is one entry, and PlayBGM with an index outside the array does nothing.
+        // Each clip takes two entries, its intro and its loop (null when absent). A boss quest gets
+        // its boss clips (2 and 3) only when its boss BGM differs from the main BGM; otherwise
+        // PlayBGM(2) is outside the array and does nothing.
         if (_questData.isBoss && _questData.mainBgmId != _questData.bossBgmId) {
             BundledAudioSound.AddBGMClip(bgmInfos, _questData.bossBgmId, false);
         }

@@ -141,7 +141,7 @@ public class SpendPopup : SimpleMessagePopup
         break;
     }
 
-    // #533 購入するアイテムがチケットの場合Need（所持）チケットConsume（必要であること）チケットと表示されるので修正
+    // 購入するアイテムがチケットの場合Need（所持）チケットConsume（必要であること）チケットと表示されるので修正
     {
       // The prefab has both currency and ticket icons; the one not matching the spend type is
       // hidden.
