@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -220,6 +221,54 @@ namespace SG2.Tests
 			Assert.True(plans[2].IsSkill);
 			Assert.Equal(3, plans[2].skillIdx);
 			Assert.Matches("^\\{\"enable\":true,\"x\":\\[\\d,\\d\\],\"y\":\\[\\d,\\d\\]\\}$", plans[2].skillEffectJson);   // two cells become mines
+		}
+
+		// The enemies' turn: mines planned on a priority that names a cell twice still end, and an attack with a skill the
+		// enemy lacks still completes.
+		[Fact]
+		public void EnemiesPlanMinesOnARepeatedPriorityAndFinishTheirAttackPastASkillTheyLack()
+		{
+			// The dragon lays mines on every attack, swords first and swords again (33), more of them than the board has cells:
+			// the plan stops once every sword is taken (the planning runs on its own thread, so that a hang fails here).
+			master.enemySkillConditions[3].effectValue2 = 1;
+			master.enemySkillMetas[3].effectValue3 = 33;
+			master.enemySkillMetas[3].effectValue4 = 40;
+			BattleController battle = Battle(master, new uint[] { 101, 301 }, new uint[] { 9 });
+			var planning = new Thread(() => battle.BattlePlan.CreateBattlePlanInfomation(battle, battle.Turn, null)) { IsBackground = true };
+			planning.Start();
+			Assert.True(planning.Join(5000));
+			var plan = Assert.Single(battle.BattlePlan.GetPlanInfomation().enemyPlan);
+			Assert.Equal(3, plan.skillIdx);
+			Assert.StartsWith("{\"enable\":true,", plan.skillEffectJson);
+
+			// A planned skill the dragon lacks (as a multiplay plan may name one): the enemies' attack still completes.
+			plan.skillIdx = 4;
+			bool done = false;
+			battle.Enemies.Attack(battle, () => done = true);
+			for (int i = 0; i < 100 && !done; i++) Engine.Step(1f / 30f);
+			Assert.True(done);
+		}
+
+		// The allies' turn: a chain goes to the enemy with the least HP left, and a skill that shaves a share of the enemies'
+		// HP takes that share.
+		[Fact]
+		public void AlliesAimAtTheEnemyWithTheLeastHitPointsAndTheShavingSkillTakesItsShare()
+		{
+			// The gunner alone against three bats (not weak to guns) at 1000, 500 and 800 HP: its chain goes to the 500 one.
+			master.characterSkills[1].skillType = 5;   // its skill shaves 30% off each enemy's HP
+			master.characterSkills[1].effectValue3 = 30;
+			I18nInstance.GetLanguage();   // the translator, as the game's boot sets it up: a skill without a name is none
+			BattleController battle = Battle(master, new uint[] { 101 }, new uint[] { 2, 2, 2 });
+			uint[] hitPoints = { 1000, 500, 800 };
+			for (int i = 0; i < 3; i++)
+				Set(battle.Enemies.Units[i], "_state", new UserQuestEnemyStateData { hitPoints = hitPoints[i], maxHitPoints = 1000, previousHitPoints = hitPoints[i] });
+			battle.Turn.AddChain((int)WeaponType.Gun, 3);
+			battle.BattlePlan.CreateBattlePlanInfomation(battle, battle.Turn, null);
+			Assert.Equal("Enemy1", Assert.Single(battle.BattlePlan.GetPlanInfomation().allyPlan).targetEnemyName);
+
+			// As the quest plans the skill when its button is pressed: 300 off the 1000 one.
+			battle.CreateSkillPlan(battle.Allies.Units[0]);
+			Assert.Equal(300u, battle.SkillAlliesPlan.PlanInfo.executePlan.damageInfos[0].damagePoints);
 		}
 
 		[Fact]
