@@ -204,6 +204,12 @@ namespace SG2.Tests
 			Assert.Equal(environment.deviceModel, SG2Instance.User.Data.environment.deviceModel);
 			Assert.Equal(UdidManager.UDID, server.Api.User(token).environment.udId);
 
+			// A forced login again, as after an authorization error: the same account's status syncs and the caller goes on.
+			bool? relogged = null;
+			ScreenController.Instance.ForceUserLogin(true, true, success => relogged = success);
+			Phone.Wait(() => relogged != null);
+			Assert.True(relogged.Value);
+
 			// A token the server does not know: the status call reports the server's error.
 			SG2Instance.UserAccount.SetGuestAuthToken(Guid.NewGuid().ToString("N"));
 			Assert.True(Phone.LoadUser());

@@ -43,6 +43,24 @@ namespace SG2.Tests
 			Assert.Null(party.GetLeaderUserCharacterFromPartyIndex(2));
 		}
 
+		// A character's values at its level: the gunner at level 2 of 5 reads the second row of its param table (a quarter
+		// of the way from its minimum to its maximum); a copy of the shield's proxy keeps its abilities.
+		[Fact]
+		public void CharacterProxyReadsItsLevelsRowOfTheParamTableAndItsCopyKeepsTheAbilities()
+		{
+			GameStart.NewData();
+			GameStart.Boot();
+			global::SG2Instance.Master.Data = new GameServer.Master(GameServer.Master.BuiltIn()).Data;
+			var deck = new UserDeckData();
+			deck["a"] = new UserCharacterData { characterId = 101, level = 2 };
+			deck["d"] = new UserCharacterData { characterId = 401, level = 1 };
+			var gunner = new UserCharacterProxy("a", deck, null);
+			Assert.Equal(308u, gunner.hitPoints);   // 300 + 300 * 25/1000, rounded half to even
+			Assert.Equal(105u, gunner.sellPrice);   // 100 + 200 * 25/1000
+			var copy = new UserCharacterProxy(new UserCharacterProxy("d", deck, null));
+			Assert.Equal(new[] { "mine_sweeper", "footwork" }, copy.abilityDatas.Select(a => a.abilityId));
+		}
+
 		// The translator keeps the tables it has read for the whole run, as the game runs once: a test that reads its own
 		// tables starts it anew, before and after.
 		class Translator : I18nInstance

@@ -151,5 +151,18 @@ namespace SG2.Tests
 			Engine.Step(0.1f);
 			Assert.False(menu.enabled);   // the debug menu stays off in this build
 		}
+
+		// A regular file where the log folder should be: an error logged is dropped and the call returns (the open's
+		// failure, reported as an error itself, is not taken for another message to write).
+		[Fact]
+		public void LogErrorReturnsWhenTheLogFolderIsAFile()
+		{
+			string dir = GameStart.NewData();
+			Directory.CreateDirectory(dir);
+			File.WriteAllText(Path.Combine(dir, "log"), "");
+			SysLogRestart.Forget();
+			SysLog.Error("lost error");
+			Assert.Empty(SysLog.Instance.LogFiles);
+		}
 	}
 }
