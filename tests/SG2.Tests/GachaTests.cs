@@ -16,13 +16,13 @@ namespace SG2.Tests
 			server = fixture.Server;
 		}
 
-		// The gacha list's button of a single spin of the gacha given (the rare one by default).
-		static GameObject Spin(Predicate<GachaBannerButtonInfo> gachaOf = null)
+		// The gacha list's button of a single spin (or of playCount spins) of the gacha given (the rare one by default).
+		static GameObject Spin(Predicate<GachaBannerButtonInfo> gachaOf = null, uint playCount = 1)
 		{
 			GachaSelectionScreen gacha = OtherMenuTests.Shown<GachaSelectionScreen>();
 			ButtonTexture spin = null;
 			MenuUser.Until(() => (spin = Array.Find(gacha.GetComponentsInChildren<ButtonTexture>(), b => b.gameObject.activeInHierarchy && b.ButtonInfo is GachaBannerButtonInfo
-				&& (gachaOf ?? (info => info.GachaId == 1))((GachaBannerButtonInfo)b.ButtonInfo) && ((GachaBannerButtonInfo)b.ButtonInfo).PlayCount == 1)) != null);
+				&& (gachaOf ?? (info => info.GachaId == 1))((GachaBannerButtonInfo)b.ButtonInfo) && ((GachaBannerButtonInfo)b.ButtonInfo).PlayCount == playCount)) != null);
 			return spin.Button.gameObject;
 		}
 
@@ -82,6 +82,24 @@ namespace SG2.Tests
 			OtherMenuTests.Press(Spin(info => info.GachaData.IsFriendGacha));
 			MenuUser.Until(() => Phone.Message() == "popup.main.friend_points_insufficient");
 			Assert.Equal(50u, server.Api.User(token).score.friendPoints);
+			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
+		}
+
+		// The rare gacha's ten-spin with a free bonus of four: its fourteen pods all dropped by the skip, then the result.
+		[Fact]
+		public void ATenSpinWithItsFreeBonusDropsAllFourteenPodsToTheResult()
+		{
+			string token = ShopTests.Menu(server, user => user.stones.provision = 50);
+			var log = ShopTests.Logged;
+			SG2Instance.Master.Data.gachas[1].maxSpinTimeFreeBonus = 4;
+			ShopTests.Tab("Gacha");
+			OtherMenuTests.Press(Spin(playCount: 10));
+			QuestPlayTests.Press<GachaConfirmPopup>(popup => popup.doButton.gameObject);
+			GachaPodAnimationScreen pod = OtherMenuTests.Shown<GachaPodAnimationScreen>();
+			Assert.Equal(3 + 14, server.Api.User(token).deck.Count);   // ten and the bonus four granted
+			MenuUser.Until(() => pod.skipButton.OnPressDelegate != null);
+			OtherMenuTests.Press(pod.skipButton.gameObject);
+			OtherMenuTests.Shown<GachaResultScreen>();
 			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
 		}
 

@@ -50,6 +50,20 @@ namespace SG2.Tests
 			Assert.Null(Phone.Execute(new FriendMailRemoveAPI(remove), "friends_mails_remove"));
 			Assert.True(SG2Instance.User.Data.friendMails.mails == null || !SG2Instance.User.Data.friendMails.mails.ContainsKey(mailId));
 			Assert.Equal("not_found", Phone.Execute(new FriendMailRemoveAPI(remove), "friends_mails_remove").Code);
+
+			// The body as the send screen reads it from its preview's page (MailPreview.GetInput): a comma typed in it is kept.
+			Phone.SignIn(second);
+			MailPreview preview = Phone.Child(new UnityEngine.GameObject("UIRoot", typeof(UIRoot)), "MailPreview").AddComponent<MailPreview>();
+			preview.webViewField = Phone.Child(preview.gameObject, "WebView").AddComponent<WebViewField>();
+			bool ready = false;
+			string typed = null;
+			preview.UpdateInput(() => ready = true, "", 255);
+			Phone.Wait(() => ready);
+			preview.webViewField.TextareaValue = "a,b";
+			preview.GetInput(message => typed = message);
+			Phone.Wait(() => typed != null);
+			Assert.Null(Phone.Execute(new FriendMailSendAPI(new FriendMailSendRequest { userId = firstId, message = typed }), "friends_mails_send"));
+			Assert.Equal("a,b", server.Api.User(first).friendMails.mails.Values.Single().message);
 		}
 
 		// The inbox's own list (FriendsMailInboxScreen.AppendFriendMails) of the mails the user holds.
