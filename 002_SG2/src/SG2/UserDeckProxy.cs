@@ -40,7 +40,7 @@ namespace SG2
 						}
 					}
 				}
-				return (IList<UserCharacterProxy>)this._proxies;
+				return this._proxies;
 			}
 		}
 
@@ -83,7 +83,7 @@ namespace SG2
 						}
 					}
 				}
-				return (IList<UserCharacterProxy>)this._formationProxies;
+				return this._formationProxies;
 			}
 		}
 		
@@ -122,7 +122,7 @@ namespace SG2
 						}
 					}
 				}
-				return (IList<UserCharacterProxy>)this._evolutionProxies;
+				return this._evolutionProxies;
 			}
 		}
 	}
