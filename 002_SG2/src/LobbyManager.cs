@@ -114,7 +114,6 @@ public class LobbyManager : RealTimeNetworkBase
 		{
 			"dungeonId",
 			"questId",
-			"password",
 			"matchingMode",
 			"status",
 			"ownerName",
