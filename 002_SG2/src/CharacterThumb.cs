@@ -461,8 +461,7 @@ public class CharacterThumb : MonoConstructable
 				break;
 			case ParameterType.CreatedAt:
 				levelFormat ="menu.character_thumb.createdAt.format";
-				// Shows the number field, like the Number case.
-				levelNumber = _proxy.number.ToString();
+				levelNumber = new JstDateTime(TimeUtils.FromUnixTime(_proxy.createdAt)).Date.ToString("yyyy/MM/dd");
 				break;
 			}
 		}
