@@ -139,9 +139,6 @@ public class GachaConfirmPopup : FlexiblePopup
 				Transform title = _transform.Find("Title");
 				UISprite background = title.Find("Background").GetComponent<UISprite>();
 				LocalizedStateUISpriteHelper sprite = title.Find("Sprite").GetComponent<LocalizedStateUISpriteHelper>();
-				// The sprite name is refreshed before the prefix is changed below, so this call
-				// uses the previous prefix.
-				sprite.UpdateSpriteName();
 				
 				UISysFontLabel costTitle         		= transform.Find("Cost/Title").GetComponent<UISysFontLabel>();
 				UISysFontLabel description 				= transform.Find("Description").GetComponent<UISysFontLabel>();
@@ -178,6 +175,7 @@ public class GachaConfirmPopup : FlexiblePopup
 						background.spriteName		= "bg_friendGachaB";
 						sprite.prefix				= "word_friendGacha_L";
 				}
+				sprite.UpdateSpriteName();
 				
 				// Resizes the icons to their new sprites, since the sprite names were just
 				// swapped.

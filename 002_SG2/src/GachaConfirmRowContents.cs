@@ -23,8 +23,6 @@ public class GachaConfirmRowContents : MonoBehaviourBase
 				Transform title = _transform.Find("Title");
 				UISprite background = title.Find("Background").GetComponent<UISprite>();
 				LocalizedStateUISpriteHelper sprite = title.Find("Sprite").GetComponent<LocalizedStateUISpriteHelper>();
-				// Like the popup, the sprite name is refreshed before the prefix is set.
-				sprite.UpdateSpriteName();
 				
 				if( isStepUp == true ){
 						background.spriteName = "bg_otokuRareGachaB";
@@ -33,6 +31,7 @@ public class GachaConfirmRowContents : MonoBehaviourBase
 						background.spriteName = "bg_rareGachaB";
 						sprite.prefix = "word_rareGacha_L";
 				}
+				sprite.UpdateSpriteName();
 				
 				UISysFontLabel costTitle         		= transform.Find("Cost/Title").GetComponent<UISysFontLabel>();
 				UISysFontLabel description       		= transform.Find("Description").GetComponent<UISysFontLabel>();
