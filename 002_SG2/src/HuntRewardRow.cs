@@ -68,12 +68,7 @@ public class HuntRewardRow : MonoBehaviourBase
 		{
 			i18nParameters = new string[]{ rewardValue };
 		}
-		// Parameters are assigned only when none exist, so a second call with a different reward
-		// keeps the first reward's values.
-		if (null == rewardDetail.I18nParameters)
-		{
-			rewardDetail.I18nParameters = i18nParameters;
-		}
+		rewardDetail.I18nParameters = i18nParameters;
 		
 		rewardDetail.UpdateTranslation();
 	}
