@@ -57,11 +57,9 @@ public class LoginBonusStage : MonoConstructable
 		SetupAnchorWidgetContainer(this.scenarioAnchor,   anchorWidgetContainer);
 		SetupAnchorWidgetContainer(this.progressAnchor,   anchorWidgetContainer);
 
-		// Completion is reported before the progress row is built, but the build is synchronous,
-		// so the row exists once Initialize returns.
-		complete();
-
 		InitializeProgress(loginRewards, maxDays);
+
+		complete();
 	}
 
 	//
