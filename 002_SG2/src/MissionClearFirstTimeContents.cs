@@ -154,7 +154,7 @@ public class MissionClearFirstTimeContents : BaseBanner
 			{
 				//チケット
 				BonusPoint pointData = new BonusPoint();
-				pointData.spriteName = "icon_cosmo_L";
+				pointData.spriteName = "icon_ticket_ML_" + I18nInstance.GetLanguage();
 				pointData.bonusPoint = point;
 				BonusList.Add(pointData);
 			}

@@ -656,7 +656,7 @@ public class MissionClearWindow : MonoConstructable {
             if (_stones > 0) {
                 AnimateFirstClear(MissionClearFirstTimeContents.BonusType.cosmos, (uint)_stones);
             } else if (_tickets > 0) {
-                AnimateFirstClear(MissionClearFirstTimeContents.BonusType.cosmos, (uint)_tickets);
+                AnimateFirstClear(MissionClearFirstTimeContents.BonusType.tickets, (uint)_tickets);
             }
             return;
         }
