@@ -391,10 +391,10 @@ public class SuperChainController : MonoConstructable
 	
 	public void CompleteChain(Puzzle.Chain chain, bool didSucceed)
 	{
+		_chainInProgress = false;
+
 		// チェイン中にカウントダウン時間が経過したら。
 		if(_state != State.CountingDown && _state != State.CountDownTimeUp) return;
-
-		_chainInProgress = false;
 		
 		CheckCountDownTimeUp();
 	}
