@@ -125,6 +125,11 @@ namespace SG2.Tests
 			QuestPlayTests.Press<HuntTrophyExchangePopup>(popup => popup.rightButton);
 			MenuUser.Until(() => Phone.Message() == "popup.main.hunt_exchange.trophies_insufficient");
 			Assert.Equal(deck + 1, MenuUser.Data.deck.Count);
+
+			// The row set up again with another exchange (the first tier's coins) describes that reward.
+			MasterHuntDungeonData hunt = SG2Instance.Master.Data.dungeons[Hunt].hunt;
+			reward.Setup(new MasterHuntTrophyExchangeProxy(2, new MasterHuntTrophyExchangeData { count = 1, maxTimes = 3, reward = hunt.huntReward[1].reward }), null);
+			Assert.Equal(hunt.huntReward[1].reward.coins.ToString(), reward.rewardDetail.I18nParameters[0]);
 			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
 		}
 	}

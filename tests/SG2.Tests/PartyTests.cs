@@ -147,6 +147,14 @@ namespace SG2.Tests
 			Func<CharacterThumb> slotThumb = () => formation.partyCharacters.Find("Grid/Party0/Slot" + slot + "/Character").GetComponent<CharacterThumb>();
 			Tap(slotThumb().button);
 			PartyFormationListScreen list = Shown<PartyFormationListScreen>(null);
+			// The sort popup's acquisition-date sorter labels the shield's thumb with the day it was obtained.
+			Tap(list.DeckBox.sortButton);
+			SortMenuPopup sort = QuestPlayTests.TopPopup<SortMenuPopup>();
+			Tap(sort.GetComponentsInChildren<SortButton>()[7].button);
+			Tap(sort.doneButtonPrefab);
+			CharacterThumb dated = null;
+			MenuUser.Until(() => (dated = Thumb(list.DeckBox, c => c.userCharacterId == shield)).localizedLevel.I18nKey == "menu.character_thumb.createdAt.format");
+			Assert.Equal(DateTimeOffset.FromUnixTimeSeconds(MenuUser.Data.deck[shield].createdAt).LocalDateTime.ToString("yyyy/MM/dd"), dated.localizedLevel.I18nParameters[0]);
 			Tap(Thumb(list.DeckBox, c => c.userCharacterId == shield).button);
 			MenuUser.Until(() => formation.enabled && slotThumb().Id == shield);
 			Tap(formation.backButton);
