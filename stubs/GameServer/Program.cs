@@ -10,7 +10,8 @@ namespace GameServer
 		{
 			var server = new Server { Log = Console.Out };
 			int port = server.Start(args.Length > 0 ? int.Parse(args[0]) : 8765);
-			Console.WriteLine("Game server stand-in listening on http://127.0.0.1:" + port + " (use it as http_proxy)");
+			AppDomain.CurrentDomain.ProcessExit += delegate { server.Stop(); };
+			Console.WriteLine("Game server stand-in listening on http://127.0.0.1:" + port + " (use it as http_proxy and https_proxy)");
 			Thread.Sleep(Timeout.Infinite);
 		}
 	}

@@ -1,11 +1,16 @@
 // Stand-in for the game's API and download server: a small HTTP/1.1 server on 127.0.0.1. It takes the proxy-form
 // requests that the game's HTTP makes when pointed at it with the proxy setting, and answers by host and path:
-// the API, the asset pack (Range requests answered 206), the status pages and the static pages.
+// the API, the asset pack (Range requests answered 206), the status pages and the static pages. The API's HTTPS
+// comes as a proxy's CONNECT: the tunnel's TLS ends here, with a certificate for the API host made at the start
+// and trusted for this user's .NET programs (the user's root store) until the stop.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading.Tasks;
 
@@ -44,6 +49,7 @@ namespace GameServer
 		public int Port { get; private set; }
 
 		TcpListener listener;
+		X509Certificate2 certificate, trusted;
 		readonly List<TcpClient> open = new List<TcpClient>();
 
 		public Server() : this(Master.BuiltIn())
@@ -59,6 +65,21 @@ namespace GameServer
 		// Listens on 127.0.0.1 (port 0: a free one) and gives the port.
 		public int Start(int port = 0)
 		{
+			using (RSA key = RSA.Create(2048))
+			{
+				var request = new CertificateRequest("CN=" + ApiHost, key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+				var names = new SubjectAlternativeNameBuilder();
+				names.AddDnsName(ApiHost);
+				request.CertificateExtensions.Add(names.Build());
+				X509Certificate2 made = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1));
+				certificate = X509CertificateLoader.LoadPkcs12(made.Export(X509ContentType.Pkcs12), null);
+				trusted = X509CertificateLoader.LoadCertificate(made.RawData);
+			}
+			using (var roots = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+			{
+				roots.Open(OpenFlags.ReadWrite);
+				roots.Add(trusted);
+			}
 			listener = new TcpListener(IPAddress.Loopback, port);
 			listener.Start();
 			Port = ((IPEndPoint)listener.LocalEndpoint).Port;
@@ -83,6 +104,13 @@ namespace GameServer
 		{
 			if (listener != null) listener.Stop();
 			listener = null;
+			if (trusted != null)
+				using (var roots = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
+				{
+					roots.Open(OpenFlags.ReadWrite);
+					roots.Remove(trusted);
+				}
+			trusted = null;
 			lock (open)
 			{
 				foreach (TcpClient client in open) client.Close();
@@ -96,8 +124,9 @@ namespace GameServer
 			{
 				using (client)
 				{
-					NetworkStream net = client.GetStream();
+					Stream net = client.GetStream();
 					var input = new BufferedStream(net);
+					string scheme = "http://";
 					for (;;)
 					{
 						string[] line = (ReadLine(input) ?? "").Split(' ');
@@ -105,11 +134,23 @@ namespace GameServer
 						var headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 						for (string h = ReadLine(input); !string.IsNullOrEmpty(h); h = ReadLine(input))
 							if (h.IndexOf(':') > 0) headers[h.Substring(0, h.IndexOf(':')).Trim()] = h.Substring(h.IndexOf(':') + 1).Trim();
+						// A tunnel to the API host: its requests come through TLS on this connection.
+						if (line[0] == "CONNECT")
+						{
+							if (line[1].Split(':')[0].ToLowerInvariant() != ApiHost) { Write(net, Answer.Text(404, "not found"), null, true); return; }
+							Send(net, Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n"));
+							var tls = new SslStream(net);
+							tls.AuthenticateAsServer(certificate);
+							net = tls;
+							input = new BufferedStream(tls);
+							scheme = "https://";
+							continue;
+						}
 						if (Header(headers, "Expect") == "100-continue") Send(net, Encoding.ASCII.GetBytes("HTTP/1.1 100 Continue\r\n\r\n"));
 						byte[] body = new byte[int.Parse(Header(headers, "Content-Length") ?? "0")];
 						for (int read = 0, n; read < body.Length; read += n)
 							if ((n = input.Read(body, read, body.Length - read)) == 0) return;
-						Uri uri = line[1].StartsWith("/") ? new Uri("http://" + Header(headers, "Host") + line[1]) : new Uri(line[1]);
+						Uri uri = line[1].StartsWith("/") ? new Uri(scheme + Header(headers, "Host") + line[1]) : new Uri(line[1]);
 						Answer answer;
 						try
 						{
@@ -129,6 +170,7 @@ namespace GameServer
 			}
 			catch (IOException) { }
 			catch (ObjectDisposedException) { }
+			catch (System.Security.Authentication.AuthenticationException) { }
 			finally
 			{
 				lock (open) open.Remove(client);

@@ -103,6 +103,7 @@ namespace SG2.Tests
 			// Fortify (the leader with the drop), then the second quest with the NPC helper.
 			Assert.True(StepUntil(() => Application.loadedLevelName == "Quest"));
 			Assert.Contains("characters/fortify 200", calls.ToString());
+			Assert.Contains("POST https://api.game-server.example:3002/api/characters/fortify 200", calls.ToString());   // the API through TLS
 			Assert.True(new UserPartyProxy().GetLeaderUserCharacterFromPartyIndex(0).level > 1);
 			UserQuestStartRequest start = SG2Instance.User.Data.currentQuestParticipation.request;
 			Assert.Equal(2u, start.questId);

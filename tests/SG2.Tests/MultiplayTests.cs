@@ -295,7 +295,7 @@ namespace SG2.Tests
 				{
 					RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false
 				};
-				start.Environment["http_proxy"] = "http://127.0.0.1:" + server.Port;
+				start.Environment["http_proxy"] = start.Environment["https_proxy"] = "http://127.0.0.1:" + server.Port;
 				process = System.Diagnostics.Process.Start(start);
 				process.OutputDataReceived += (sender, e) => {
 					if (e.Data != null) said.Enqueue(e.Data);

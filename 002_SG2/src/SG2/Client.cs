@@ -23,7 +23,7 @@ public class Client : MonoBehaviourBase
     protected string ApiBase
     {
         get {
-            return "http://api.game-server.example:3002/api/";
+            return "https://api.game-server.example:3002/api/";
         }
     }
 
