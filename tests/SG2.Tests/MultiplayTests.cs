@@ -89,6 +89,11 @@ namespace SG2.Tests
 			var find = new MultiPlayFindRoomAPI(new MultiPlayFindRoomRequest { shareId = code });
 			Assert.Null(QuestPlayTests.Run(find));
 			Assert.Equal(PhotonNetwork.room.name, find.Response.roomId);
+			// A player in the lobby is listed the room's mode, not its code.
+			int actor = (int)System.Text.Json.Nodes.JsonNode.Parse(server.Rooms.Call("/connect", new byte[0]).Body)["actor"];
+			string listing = System.Text.Encoding.UTF8.GetString(server.Rooms.Call("/poll", System.Text.Encoding.UTF8.GetBytes("{\"actor\":" + actor + ",\"after\":0}")).Body);
+			Assert.Contains("\"matchingMode\":[\"i\",1]", listing);
+			Assert.DoesNotContain(code, listing);
 			Assert.DoesNotContain(log, line => line.Contains("Exception: "));
 		}
 
