@@ -35,6 +35,8 @@ namespace SG2.Tests
 			var log = ShopTests.Logged;
 			ShopTests.Tab("Gacha");
 			OtherMenuTests.Press(Spin());
+			// The confirmation's title shows the rare gacha's word.
+			Assert.StartsWith("word_rareGacha_L", QuestPlayTests.TopPopup<GachaConfirmPopup>().transform.Find("Title/Sprite").GetComponent<UISprite>().spriteName);
 			QuestPlayTests.Press<GachaConfirmPopup>(popup => popup.doButton.gameObject);
 			GachaPodAnimationScreen pod = OtherMenuTests.Shown<GachaPodAnimationScreen>();
 			Assert.Equal(4, MenuUser.Data.deck.Count);

@@ -40,6 +40,8 @@ namespace SG2.Tests
 			// The first hunt quest, started as the menu starts it, played in the Player's Quest scene, the finger chaining and
 			// the dragon left a hit point: as it dies its hunt points show and fly to the menu bar, the win sends them (the
 			// score quests/win answers) and the mission clear shows the hunt point alert.
+			MasterQuestData paid = server.Master.Data.dungeons[Hunt].quests[21];
+			paid.ticketsReceived = 2;   // the server's first clear pays two tickets
 			QuestPlayTests.Menu().StartQuest(new QuestStartDetailInfo { dungeonId = Hunt, questId = 21 }, null, null, (apiError, resourceError) => { });
 			new GameObject("Finger").AddComponent<Player.Finger>();
 			AnimatedHuntPointsLabel points = null;
@@ -53,6 +55,15 @@ namespace SG2.Tests
 			Assert.Equal("60P", points.labelPoint.text);
 			QuestMenuBarController bar = QuestController.Instance.menuBar;
 			MenuUser.Until(() => bar.Hunts == 60);
+			// The first clear's alert shows its tickets: a row with the ticket icon and their count.
+			Transform ticket = null;
+			MenuUser.Until(() => {
+				var firstTime = (MissionClearFirstTimeContents)UnityEngine.Object.FindObjectOfType(typeof(MissionClearFirstTimeContents));
+				return firstTime != null && (ticket = firstTime.GetComponentsInChildren<Transform>().FirstOrDefault(t => t.name == "InfoRow00")) != null;
+			});
+			paid.ticketsReceived = 0;
+			Assert.Equal("icon_ticket_ML_" + I18nInstance.GetLanguage(), ticket.Find("Icon").GetComponent<UISprite>().spriteName);
+			Assert.Equal("2", ticket.Find("Label").GetComponent<LocalizedUILabelHelper>().I18nParameters[0]);
 			MenuUser.Until(() => UnityEngine.Object.FindObjectOfType(typeof(MissionClearHuntPointRewardContents)) != null);
 			Assert.Equal(60u, MenuUser.Data.huntScore.points);
 
