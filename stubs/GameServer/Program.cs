@@ -1,5 +1,6 @@
 // Stand-in for the game's API and download server: the console program. Usage: GameServer [port] (default 8765).
 using System;
+using System.Runtime.InteropServices;
 using System.Threading;
 
 namespace GameServer
@@ -10,9 +11,13 @@ namespace GameServer
 		{
 			var server = new Server { Log = Console.Out };
 			int port = server.Start(args.Length > 0 ? int.Parse(args[0]) : 8765);
-			AppDomain.CurrentDomain.ProcessExit += delegate { server.Stop(); };
 			Console.WriteLine("Game server stand-in listening on http://127.0.0.1:" + port + " (use it as http_proxy and https_proxy)");
-			Thread.Sleep(Timeout.Infinite);
+			// Ctrl+C or a kill stops it, which takes its certificate out of the user's root store.
+			var stop = new ManualResetEventSlim();
+			using (PosixSignalRegistration.Create(PosixSignal.SIGINT, signal => { signal.Cancel = true; stop.Set(); }))
+			using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, signal => { signal.Cancel = true; stop.Set(); }))
+				stop.Wait();
+			server.Stop();
 		}
 	}
 }
