@@ -75,13 +75,13 @@ namespace GameServer
 				certificate = X509CertificateLoader.LoadPkcs12(made.Export(X509ContentType.Pkcs12), null);
 				trusted = X509CertificateLoader.LoadCertificate(made.RawData);
 			}
+			listener = new TcpListener(IPAddress.Loopback, port);
+			listener.Start();
 			using (var roots = new X509Store(StoreName.Root, StoreLocation.CurrentUser))
 			{
 				roots.Open(OpenFlags.ReadWrite);
 				roots.Add(trusted);
 			}
-			listener = new TcpListener(IPAddress.Loopback, port);
-			listener.Start();
 			Port = ((IPEndPoint)listener.LocalEndpoint).Port;
 			TcpListener l = listener;
 			Task.Run(async () => {
